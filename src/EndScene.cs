@@ -1,0 +1,22 @@
+using System.Collections;
+using Framework;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public class EndScene : MonoBehaviour
+{
+    [SerializeField] private SceneReference _titleScene;
+
+    private void Start()
+    {
+        CursorController.UpdateCursorVisibilityBasedOnState();
+        StartCoroutine(RestartRoutine());
+    }
+
+    private IEnumerator RestartRoutine()
+    {
+        // Stays 8 s on the end screen, then loads the title scene; no input shortens this.
+        yield return new WaitForSeconds(8f);
+        SceneManager.LoadScene(_titleScene.SceneName);
+    }
+}

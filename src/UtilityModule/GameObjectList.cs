@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace UtilityModule
+{
+    /// <summary>
+    /// Wrapping the list in a class lets it sit inside another list or array, which a bare nested
+    /// list cannot do in Unity.
+    /// </summary>
+    [System.Serializable]
+    public class GameObjectList
+    {
+        public List<GameObject> GameObjects;
+    }
+}

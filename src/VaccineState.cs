@@ -1,0 +1,38 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using Framework;
+
+public class VaccineState : EnemyState
+{
+    public override IEnumerator RunStateRoutine(EnemyAI enemyAI)
+    {
+        if (SingletonBehaviour<ItemManager>.Instance.HasVaccine(enemyAI.AssignedUnit) && !enemyAI.HasSkipped && ShouldUseItem(enemyAI))
+        {
+            List<Item> inventory = new List<Item>();
+            foreach (Item item in enemyAI.AssignedUnit.ItemsInInventory)
+            {
+                if (item.AssignedItemData == ItemData.Vaccine)
+                {
+                    inventory.Add(item);
+                }
+            }
+
+            Item chosenItem = inventory.ChooseRandom();
+            yield return SingletonBehaviour<ItemManager>.Instance.UseItem(chosenItem);
+        }
+    }
+
+    public override bool ShouldUseItem(EnemyAI enemyAI)
+    {
+        // Skipped when already vaccinated or holding a heal vaccine. Otherwise uses the same
+        // tolerance rule as shock therapy: a pill that does not raise tolerance, at tolerance 3 or
+        // below.
+        if (!enemyAI.AssignedUnit.HasVaccine && !enemyAI.AssignedUnit.HasHealVaccine && enemyAI.ChosenPill.ToleranceInfluence <= 0 && enemyAI.AssignedUnit.CurrentTolerance <= 3)
+        {
+            return true;
+        }
+
+        return false;
+    }
+}
