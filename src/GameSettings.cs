@@ -14,7 +14,7 @@ public class GameSettings : SingletonBehaviour<GameSettings>
 			// "as" cast yields null if nothing of type T is found.
 			return HasInstance && Instance._appInfo != null
 				? Instance._appInfo
-				: LoadSafe<SideEffectsAppInfo>("SideEffectsAppInfo.asset");
+				: LoadSafe<SideEffectsAppInfo>("SideEffectsAppInfo");
 		}
 	}
 	

@@ -4,12 +4,10 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using TMPro;
-using Sirenix.OdinInspector;
 using I2.Loc;
 using MoreMountains.Feedbacks;
 using Framework;
 using SoundManager;
-using NetworkGameState;
 
 public class InWorldMenuScreen : SingletonBehaviour<InWorldMenuScreen>
 {

@@ -646,7 +646,7 @@ public class LobbyMenuUI : SingletonBehaviour<LobbyMenuUI>
         var unlockDataProperties = MatchSettings.CreateSessionPropertiesForUnlockData();
 
         _currentTaskName = LocalisationManager.LocaliseKey("LobbyUI_Task_Hosting");
-        _currentTask = NetworkGameState.SessionManager.HostSession(NetworkGameState.LocalPlayerName, _hostMaxPlayers, sessionProperties: sessionPropertiesToSet, playerProperties: playerPropertiesToSet, roomProperties: unlockDataProperties);
+        _currentTask = NetworkGameState.SessionManager.HostSession(NetworkGameState.LocalPlayerName, _hostMaxPlayers, isPrivate: false, password: null, sessionProperties: sessionPropertiesToSet, playerProperties: playerPropertiesToSet, otherSessionProperties: unlockDataProperties);
         SetupUIForSessionManagerState();
     }
 
@@ -704,9 +704,9 @@ public class LobbyMenuUI : SingletonBehaviour<LobbyMenuUI>
         var unlockDataProperties = MatchSettings.CreateSessionPropertiesForUnlockData();
 
         _currentTaskName = LocalisationManager.LocaliseKey("LobbyUI_Task_Finding");
-        // The join slider value is passed as the minimum player count, and at most four quick-join
-        // attempts are made.
-        _currentTask = NetworkGameState.SessionManager.QuickJoinSession(sessionCode: null, minPlayers: _joinMaxPlayers, matchMakerOptions: queryOptions, maxQuickJoinAttempts: 4, gatherAllAvailablePlayers: true, sessionProperties: sessionPropertiesToSet, playerProperties: playerPropertiesToSet, roomProperties: unlockDataProperties);
+        // The join slider value is the player count of the session hosted when no join succeeds,
+        // and four quick-join retries are made.
+        _currentTask = NetworkGameState.SessionManager.QuickJoinSession(name: NetworkGameState.LocalPlayerName, password: null, maxPlayers: _joinMaxPlayers, optionsToSet: queryOptions, numberOfRetries: 4, tryHostAfterRetries: true, canBeHost: false, isPrivate: false, sessionProperties: sessionPropertiesToSet, playerProperties: playerPropertiesToSet, otherSessionProperties: unlockDataProperties);
         SetupUIForSessionManagerState();
         GUIUtility.systemCopyBuffer = "";
     }

@@ -49,8 +49,8 @@ public class LobbyUISettingsToggle : MonoBehaviour
         Status = status;
         switch(status)
         {
-            // Removed forces the option off and redacted, even if it has been unlocked.
-            case MatchSettings.EMatchSettingStatus.Removed:
+            // Redacted forces the option off and redacted, even if it has been unlocked.
+            case MatchSettings.EMatchSettingStatus.Redacted:
                 {
                     _thisToggle.interactable = false;
                     _redactedImage.gameObject.SetActive(true);

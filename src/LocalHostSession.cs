@@ -5,7 +5,6 @@ using Unity.Services.Multiplayer;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Framework;
-using Framework.Async;
 using Unity.Netcode;
 using System.Net;
 
@@ -132,6 +131,15 @@ public class LocalHostSession : LocalSession, IHostSession
     public Task SavePlayerDataAsync(string playerId)
     {
         NetworkManager.Singleton.GetComponent<LocalNetworkService>().SavePlayerProperties(playerId);
+        return Task.CompletedTask;
+    }
+
+    /// <summary>
+    /// The removal runs synchronously, and the returned task is already complete.
+    /// </summary>
+    public Task RemovePlayerAsync(string playerId)
+    {
+        NetworkManager.Singleton.GetComponent<LocalNetworkService>().RemovePlayerFromCurrentSession(playerId);
         return Task.CompletedTask;
     }
 

@@ -19,6 +19,9 @@ public class LocalNetworkService : MonoBehaviour, IMultiplayerService
     [SerializeField] private ushort _discoveryPortRangeStart = 47770;
     [SerializeField] private int _discoveryPortRange = 10;
     [SerializeField][HideField] private long _uniqueApplicationId;
+    // Where discovery broadcasts go, and the address whose route tells the local address.
+    [SerializeField] private string _broadcastAddress = "255.255.255.255";
+    [SerializeField] private string _localAddressProbe = "8.8.8.8";
 
     private UnityTransport _transport;
     private Dictionary<string, LocalSession> _sessions = new Dictionary<string, LocalSession>();
@@ -280,6 +283,22 @@ public class LocalNetworkService : MonoBehaviour, IMultiplayerService
 		_currentSession.SetState(SessionState.Left);
 		_currentSession = null;    
     }
+
+    /// <summary>
+    /// Host only: tells every other player, the removed one included, then drops the player here.
+    /// </summary>
+    public void RemovePlayerFromCurrentSession(string playerID)
+    {
+        SendMessageToOtherPlayers(new LeaveMessage()
+        {
+            Nonce = GenerateNewNonce(),
+            PlayerID = playerID,
+            SessionID = _currentSession.Id,
+        });
+
+        _currentSession.RemovePlayer(playerID);
+        _currentSession.OnPlayerLeft(playerID);
+    }
     
     public void CancelCurrentSession()
     {
@@ -459,7 +478,7 @@ public class LocalNetworkService : MonoBehaviour, IMultiplayerService
 			for (int i = 0; i < _discoveryPortRange; ++i)
 			{
                 int port = (ushort)(_discoveryPortRangeStart + i);
-				IPEndPoint anyEndpoint = new IPEndPoint(IPAddress.Broadcast, port);
+				IPEndPoint anyEndpoint = new IPEndPoint(IPAddress.Parse(_broadcastAddress), port);
 #pragma warning disable 4014
 				_updClient.SendAsync(messageBytes, messageBytes.Length, anyEndpoint);
 #pragma warning restore 4014
@@ -602,8 +621,18 @@ public class LocalNetworkService : MonoBehaviour, IMultiplayerService
 		}
         else if (message is LeaveMessage leaveMessage)
         {
-            if (_currentSession != null && _currentSession.Id == leaveMessage.SessionID && IsFromSessionPlayer(sender, leaveMessage.PlayerID))
+            if (_currentSession != null && _currentSession.Id == leaveMessage.SessionID && (IsFromSessionPlayer(sender, leaveMessage.PlayerID) || IsFromSessionPlayer(sender, _currentSession.Host)))
             {
+                // The host removed this player: leave as a kicked player.
+                if (leaveMessage.PlayerID == _currentSession.CurrentPlayer.Id)
+                {
+                    _sessions.Remove(_currentSession.Id);
+                    SessionRemoved?.Invoke(_currentSession);
+
+                    _currentSession.OnCurrentPlayerRemoved();
+                    _currentSession = null;
+                    return null;
+                }
                 _currentSession.RemovePlayer(leaveMessage.PlayerID);
                 _currentSession.OnPlayerLeft(leaveMessage.PlayerID);
             }
@@ -743,7 +772,7 @@ public class LocalNetworkService : MonoBehaviour, IMultiplayerService
 	{
 		using (Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, 0))
 		{
-			socket.Connect("8.8.8.8", 65530);
+			socket.Connect(_localAddressProbe, 65530);
             return new IPEndPoint((socket.LocalEndPoint as IPEndPoint).Address, (_updClient.Client.LocalEndPoint as IPEndPoint).Port);
         }
 	}

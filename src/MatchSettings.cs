@@ -9,8 +9,7 @@ using I2.Loc;
 using static UnlockData;
 using Sirenix.Utilities;
 using System.Linq;
-using NetworkGameState;
-using static UnityEngine.GraphicsBuffer;
+using Framework;
 using TMPro;
 
 /// <summary>
@@ -215,9 +214,9 @@ public static class MatchSettings
 
         foreach(UnlockData unlock in UnlockData.AllUnlockDatas.Where(u => u.canBeEditedInMultiplayerLobby))
         {
-            SessionManager.CurrentSession.AsHost().SetProperty(unlock.GUID, new SessionProperty(((int)GetMatchSettingStatus(saveData, unlock, true)).ToString(), VisibilityPropertyOptions.Public));
+            NetworkGameState.SessionManager.CurrentSession.AsHost().SetProperty(unlock.GUID, new SessionProperty(((int)GetMatchSettingStatus(saveData, unlock, true)).ToString(), VisibilityPropertyOptions.Public));
         }
 
-        SessionManager.CurrentSession.AsHost().SavePropertiesAsync();
+        NetworkGameState.SessionManager.CurrentSession.AsHost().SavePropertiesAsync();
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Framework;
-using SmartMonoBehaviourExtensions;
 using Unity.Netcode;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -74,7 +73,7 @@ public class NetworkGameManager : NetworkSingletonBehaviour<NetworkGameManager>
 
         // A local, non-networked player is spawned only outside a session and only when auto
         // quick-join is off.
-        if (EditorPreferences.AutoQuickJoin == false && !NetworkGameState.SessionManager.IsInSession)
+        if (EditorPreferences.AutoQuickJoin == AutoQuickJoinMode.Off && !NetworkGameState.SessionManager.IsInSession)
         {
             SpawnPlayer(null);
         }

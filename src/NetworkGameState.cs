@@ -32,7 +32,7 @@ public static class NetworkGameState
     /// </summary>
     public static int ExpectedPlayerCount => EditorPreferences.AutoQuickJoin switch
     {
-        global::AutoQuickJoin.Disabled => NetworkManager.Singleton.ConnectedClientsIds.Count,
+        AutoQuickJoinMode.Off => NetworkManager.Singleton.ConnectedClientsIds.Count,
         _ => EditorPreferences.ExpectedNumberOfVirtualPlayersDuringQuickJoin
     };
 

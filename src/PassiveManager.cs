@@ -1,7 +1,6 @@
 using System.Collections;
 using Framework;
 using UnityEngine;
-using Utility.Extensions;
 
 public class PassiveManager : SingletonBehaviour<PassiveManager>
 {

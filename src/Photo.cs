@@ -1,11 +1,9 @@
 using Framework;
-using Fantastic.Data.Players;
 using UnityEngine;
 using MoreMountains.Feedbacks;
 using Unity.Services.Lobbies.Models;
 using Unity.Services.Multiplayer;
 using Unity.Collections;
-using Sound;
 
 public class Photo : MonoBehaviour
 {

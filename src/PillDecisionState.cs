@@ -312,4 +312,12 @@ public class PillDecisionState : EnemyState
 
         return questDesiredPotentialChoices;
     }
+
+    /// <summary>
+    /// This state chooses a pill and uses no item.
+    /// </summary>
+    public override bool ShouldUseItem(EnemyAI enemyAI)
+    {
+        return false;
+    }
 }

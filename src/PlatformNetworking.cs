@@ -1,4 +1,3 @@
-using NetworkRoomManagement;
 using Steamworks;
 using System.Collections;
 using System.Collections.Generic;
@@ -43,7 +42,7 @@ public class PlatformNetworking : MonoBehaviour, IPlatformNetworking
     private ERemoteInviteState  _currentRemoteInviteState;
     /// <summary>
     /// Details of an invite waiting to be acted on. All three are cleared together when the invite
-    /// state returns to NoInvite.
+    /// state returns to None.
     /// </summary>
     private CSteamID            _steamInviteLobbyId;
     private string              _steamInviterName;
@@ -173,7 +172,7 @@ public class PlatformNetworking : MonoBehaviour, IPlatformNetworking
     public ERemoteInviteState CurrentRemoteInviteState => _currentRemoteInviteState;
     
     /// <summary>
-    /// Setting the current state again does nothing. Moving to NoInvite wipes the stored lobby,
+    /// Setting the current state again does nothing. Moving to None wipes the stored lobby,
     /// name and code.
     /// </summary>
     public void SetRemoteInviteState(ERemoteInviteState stateToSet)
@@ -182,7 +181,7 @@ public class PlatformNetworking : MonoBehaviour, IPlatformNetworking
         {
             _currentRemoteInviteState = stateToSet;
             
-            if (_currentRemoteInviteState == ERemoteInviteState.NoInvite)
+            if (_currentRemoteInviteState == ERemoteInviteState.None)
             {
                 _steamInviteLobbyId      = CSteamID.Nil;
                 _steamInviterName        = string.Empty;

@@ -3,15 +3,12 @@ using Framework;
 using Unity.Cinemachine;
 using Unity.Collections;
 using Unity.Services.Multiplayer;
-using Sirenix.Serialization;
 using UnityEngine;
 using Unity.Netcode;
 using MoreMountains.Feedbacks;
 using UnityEngine.Rendering;
 using System.Linq;
-using HellTap.PlayerCustomization;
 using SoundManager;
-using TriInspector;
 using UnityEngine.AI;
 using UnityEngine.Serialization;
 

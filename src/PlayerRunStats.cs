@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using Framework;
 using Unity.Cinemachine;
 using UnityEngine;
-using Mono.CSharp;
 using UnityEngine.SceneManagement;
-using Debug = Framework.Debug;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
-using Sirenix.Serialization;
 
 /// <summary>
 /// Really a POD with a few utility functions. Can't be stored in a persistant manager since individual statistics need to be set when called.

@@ -28,7 +28,7 @@ public class RoundManager : NetworkSingletonBehaviour<RoundManager>
     private IEnumerator _delayBeforeStartRoutine;
     public bool RoundOrderMovesForward { get; private set; } = true;
 
-    public static bool IsMultiplayer => NetworkGameState.NetworkMode == NetworkMode.Host ||
+    public static bool IsMultiplayer => NetworkGameState.NetworkMode == NetworkMode.Online ||
                                         NetworkGameState.NetworkMode == NetworkMode.Local;
 
     public int CurrentRound=>_currentRound.Value;
@@ -108,7 +108,7 @@ public class RoundManager : NetworkSingletonBehaviour<RoundManager>
                 ParticipantsInGame.Add(ai);
             }
         }
-        else if(NetworkGameState.NetworkMode == NetworkMode.Host || NetworkGameState.NetworkMode == NetworkMode.Local)
+        else if(NetworkGameState.NetworkMode == NetworkMode.Online || NetworkGameState.NetworkMode == NetworkMode.Local)
         {
             while (NetworkGameState.SessionManager?.CurrentSession == null || !NetworkGameState.SessionManager.IsInitialized)
             {

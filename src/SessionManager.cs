@@ -403,7 +403,7 @@ public class SessionManager
 			Log("Leaving Session");
 
 			// Must be set before LeaveAsync so the RemovedFromSession callback reports
-			// PlayerHasLeft rather than PlayerWasKicked.
+			// PlayerChoseToLeave rather than PlayerWasKicked.
 			_currentSessionHandler.SetLeavingIntentionally();
 			
 			// Cleanup happens in the RemovedFromSession callback, not here.
@@ -587,7 +587,7 @@ public class SessionManager
 			if (_session == null) return;
 			
 			_leaveReason =
-				_leavingIntentionally ? LeftSessionReason.PlayerHasLeft : LeftSessionReason.PlayerWasKicked;
+				_leavingIntentionally ? LeftSessionReason.PlayerChoseToLeave : LeftSessionReason.PlayerWasKicked;
 
 			// Reset so that a later removal is not also treated as intentional.
 			_leavingIntentionally = false;

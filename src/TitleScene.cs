@@ -211,7 +211,7 @@ public class TitleScene : SingletonBehaviour<TitleScene>
                 }
                 else
                 {
-                    LobbyMenuUI.Instance.SetupUIForSessionManagerState(comingFromExisitingSession: false);
+                    LobbyMenuUI.Instance.SetupUIForSessionManagerState(fromPreviousRound: false);
                 }
             }
             else

@@ -4,7 +4,7 @@ using Unity.Collections;
 using Unity.Netcode;
 using UnityEngine;
 using UtilityModule;
-using NetworkSerialization;
+using static NetworkSerialization;
 
 //A Script to apply various value blank the materials and blend shapes of the contained renderers
 //based on the the likelihood of one of several options for renderers and blend shapes.

@@ -1,10 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Utility.Extensions;
 using Framework;
 using System.Linq;
-using Fantastic.RoundManagement.Phases;
 
 public class UnitPassives : MonoBehaviour
 {

@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using TMPro;
 using I2.Loc;
-using Sirenix.OdinInspector;
 
 
 /// <summary>

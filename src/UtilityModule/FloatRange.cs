@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace UtilityModule
+namespace Framework
 {
     [System.Serializable]
     public struct FloatRange
@@ -50,6 +50,21 @@ namespace UtilityModule
         public float ReverseInverseLerp(float t)
         {
             return Mathf.Lerp(Min, Max, t);
+        }
+
+        public float Clamp(float value)
+        {
+            return Mathf.Clamp(value, Min, Max);
+        }
+
+        public float ChooseRandom()
+        {
+            return RandomValue();
+        }
+
+        public float GetProportion(float value)
+        {
+            return InverseLerp(value);
         }
     }
 }

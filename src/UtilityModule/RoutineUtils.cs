@@ -9,7 +9,7 @@ using UnityEngine.UI;
 
 namespace UtilityModule {
 	// Contains functions that use coroutines to perform simple functions (alphas, colours, sizes)
-	public class RoutineUtils{
+	public static class RoutineUtils{
 		
 		/// <summary>
 		/// Assign is a plain method, not an iterator, and that is what lets it take a ref
@@ -18,7 +18,7 @@ namespace UtilityModule {
 		/// StartCoroutine. If parentBehaviour is null, the old routine keeps running but the field
 		/// is replaced anyway.
 		/// </summary>
-		public static IEnumerator Assign(MonoBehaviour parentBehaviour, ref IEnumerator varToReplace, IEnumerator newRoutineToUse) {		
+		public static IEnumerator Assign(this MonoBehaviour parentBehaviour, ref IEnumerator varToReplace, IEnumerator newRoutineToUse) {		
 			// Stops the var from running if it had already been assigned, and the MonoBehaviour we are using is not null
 			if (varToReplace != null && parentBehaviour != null) {
 				// StopCoroutine with an IEnumerator only stops a routine started from that same

@@ -1,10 +1,10 @@
 using System;
 using UnityEngine;
 
-namespace UtilityModule {
+namespace Framework {
  // Small trick to store scenes in the inspector
  [Serializable]
- public class SceneField
+ public class SceneReference
  {
    [SerializeField] private string m_ScenePath;
 

@@ -1,0 +1,22 @@
+// The scenes and prefabs that Unity would load from asset files, registered with the engine stand-in by name.
+using Framework;
+using StandIn;
+
+namespace Host
+{
+    public static class Scenes
+    {
+        public static void Register(Options options)
+        {
+            Prefabs.Register(options);
+            Engine.SceneBuilders[SceneNames.SplashScene] = SplashSceneBuilder.Build;
+            Engine.SceneBuilders[SceneNames.TitleScene] = TitleSceneBuilder.Build;
+        }
+
+        /// <summary>A scene field as the inspector stores it: the scene's path.</summary>
+        public static SceneReference Reference(string sceneName)
+        {
+            return new SceneReference().Set("m_ScenePath", sceneName);
+        }
+    }
+}

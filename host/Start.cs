@@ -1,0 +1,53 @@
+// What entering play mode does: a fresh engine and game statics, the platform user, the scenes and prefabs, the first scene.
+using System;
+using System.Reflection;
+using StandIn;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Host
+{
+    public static class Start
+    {
+        public static Options Options { get; private set; }
+
+        public static void Boot(Options options)
+        {
+            Options = options;
+            Engine.Reset(options.DataDirectory);
+            ReloadStatics(typeof(GameConfig).Assembly);
+            Engine.IsEditor = options.Editor;
+            if (options.Seed.HasValue)
+            {
+                UnityEngine.Random.InitState(options.Seed.Value);
+            }
+            OnlineServices.Reset();
+            Steamworks.SteamStandIn.Reset();
+            Steamworks.SteamStandIn.PersonaName = options.Name;
+            Steamworks.SteamStandIn.Language = options.Language;
+            Scenes.Register(options);
+            Engine.RunInitializeOnLoadMethods(typeof(GameConfig).Assembly);
+            SceneManager.LoadScene(options.Scene);
+        }
+
+        /// <summary>Static fields back to their initial values, as Unity's domain reload on entering play mode.</summary>
+        static void ReloadStatics(Assembly assembly)
+        {
+            foreach (Type type in assembly.GetTypes())
+            {
+                if (type.ContainsGenericParameters)
+                {
+                    continue;
+                }
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!field.IsLiteral && !field.IsInitOnly)
+                    {
+                        field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+                    }
+                }
+                type.TypeInitializer?.Invoke(null, null);
+            }
+        }
+    }
+}

@@ -1,0 +1,92 @@
+// Small factories for the UI objects that the scene builders make: texts, buttons, toggles, sliders, groups, feedbacks.
+using MoreMountains.Feedbacks;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Host
+{
+    public static class Ui
+    {
+        public static TextMeshProUGUI Text(string name, Transform parent, string text = "")
+        {
+            return Build.Object<TextMeshProUGUI>(name, parent, t => t.text = text);
+        }
+
+        public static Image Image(string name, Transform parent)
+        {
+            return Build.Object<Image>(name, parent);
+        }
+
+        public static CanvasGroup Group(string name, Transform parent, float alpha = 1f)
+        {
+            return Build.Object<CanvasGroup>(name, parent, g => g.alpha = alpha);
+        }
+
+        /// <summary>A feedback player; with seconds, it plays (IsPlaying) that long, as the scene's tweens and fades would.</summary>
+        public static MMF_Player Feedback(string name, Transform parent, float seconds = 0f)
+        {
+            MMF_Player player = Build.Object<MMF_Player>(name, parent);
+            if (seconds > 0f)
+            {
+                player.AddFeedback(new MMF_Pause { PauseDuration = seconds });
+            }
+            return player;
+        }
+
+        /// <summary>A button with a label child "NAMELabel"; with a target, onClick calls target.method as a scene's wiring would.</summary>
+        public static Button Button(string name, Transform parent, string label, Object target = null, string method = null)
+        {
+            Button button = Build.Object<Button>(name, parent);
+            Text(name + "Label", button.transform, label);
+            if (target != null)
+            {
+                button.onClick.AddPersistentListener(target, method);
+            }
+            return button;
+        }
+
+        /// <summary>As Button, with a fixed argument for the called method (a scene's static parameter).</summary>
+        public static Button Button(string name, Transform parent, string label, Object target, string method, object argument)
+        {
+            Button button = Button(name, parent, label);
+            button.onClick.AddPersistentListener(target, method, argument);
+            return button;
+        }
+
+        /// <summary>A toggle with a label child "NAMELabel"; with a target, onValueChanged passes the new value to target.method.</summary>
+        public static Toggle Toggle(string name, Transform parent, string label, bool isOn = false, Object target = null, string method = null)
+        {
+            Toggle toggle = Build.Object<Toggle>(name, parent);
+            toggle.SetIsOnWithoutNotify(isOn);
+            Text(name + "Label", toggle.transform, label);
+            if (target != null)
+            {
+                toggle.onValueChanged.AddPersistentListener(target, method);
+            }
+            return toggle;
+        }
+
+        public static Slider Slider(string name, Transform parent, float min = 0f, float max = 1f, float value = 0f)
+        {
+            return Build.Object<Slider>(name, parent, s =>
+            {
+                s.minValue = min;
+                s.maxValue = max;
+                s.SetValueWithoutNotify(value);
+            });
+        }
+
+        /// <summary>A settings slider row: the Slider on the same object (so `press NAME VALUE` moves it), value/min/max texts as children.</summary>
+        public static MenuSlider MenuSlider(string name, Transform parent)
+        {
+            Slider slider = Slider(name, parent);
+            return Build.Add<MenuSlider>(slider.gameObject, m => m
+                .Set("_thisSlider", slider)
+                .Set("_valueText", Text(name + "Value", slider.transform))
+                .Set("_minText", Text(name + "Min", slider.transform))
+                .Set("_maxText", Text(name + "Max", slider.transform))
+                .Set("_buttonImageTransform", Image(name + "Highlight", slider.transform).transform));
+        }
+    }
+}

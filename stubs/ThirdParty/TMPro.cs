@@ -1,0 +1,90 @@
+// Stand-in for TextMesh Pro (TMPro): text components whose text, colour and size are kept and readable.
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace TMPro
+{
+    public abstract class TMP_Text : MaskableGraphic
+    {
+        [SerializeField] protected string m_text = "";
+        [SerializeField] protected float m_fontSize = 36f;
+        [SerializeField] protected bool m_enableAutoSizing;
+        [SerializeField] protected int m_maxVisibleCharacters = 99999;
+
+        public virtual string text
+        {
+            get => m_text;
+            set => m_text = value ?? "";
+        }
+
+        public float fontSize { get => m_fontSize; set => m_fontSize = value; }
+        public bool enableAutoSizing { get => m_enableAutoSizing; set => m_enableAutoSizing = value; }
+        public int maxVisibleCharacters { get => m_maxVisibleCharacters; set => m_maxVisibleCharacters = value; }
+
+        public float alpha
+        {
+            get => color.a;
+            set { Color c = color; c.a = value; color = c; }
+        }
+
+        /// <summary>The text without rich-text tags.</summary>
+        public string GetParsedText() => StripTags(m_text);
+
+        public void SetText(string sourceText) { text = sourceText; }
+        public void SetText(string sourceText, bool syncTextInputBox) { text = sourceText; }
+        public void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false) { }
+
+        /// <summary>An estimate: the longest line's visible characters at 0.5 em each.</summary>
+        public float preferredWidth
+        {
+            get
+            {
+                int longest = 0;
+                foreach (string line in GetParsedText().Split('\n'))
+                {
+                    longest = Math.Max(longest, line.Length);
+                }
+                return longest * m_fontSize * 0.5f;
+            }
+        }
+
+        public float preferredHeight => GetParsedText().Split('\n').Length * m_fontSize * 1.2f;
+
+        public Vector2 GetPreferredValues() => new Vector2(preferredWidth, preferredHeight);
+
+        private static string StripTags(string s)
+        {
+            if (s.IndexOf('<') < 0)
+            {
+                return s;
+            }
+            var sb = new System.Text.StringBuilder(s.Length);
+            bool inTag = false;
+            foreach (char c in s)
+            {
+                if (c == '<')
+                {
+                    inTag = true;
+                }
+                else if (c == '>' && inTag)
+                {
+                    inTag = false;
+                }
+                else if (!inTag)
+                {
+                    sb.Append(c);
+                }
+            }
+            return sb.ToString();
+        }
+    }
+
+    public class TextMeshProUGUI : TMP_Text
+    {
+    }
+
+    public class TextMeshPro : TMP_Text
+    {
+    }
+}

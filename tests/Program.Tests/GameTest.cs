@@ -1,0 +1,35 @@
+// What every test of the game shares: its own data folder, and the start booting the engine stand-in into a scene.
+using System;
+using System.IO;
+using Host;
+using StandIn;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Program.Tests
+{
+    public abstract class GameTest : IDisposable
+    {
+        protected readonly string DataDirectory = Path.Combine(Path.GetTempPath(), "pills-test-" + Guid.NewGuid().ToString("N"));
+
+        protected void Boot(string scene, string name = "Ann", string language = "english", bool editor = false, int seed = 1)
+        {
+            Start.Boot(new Options { Scene = scene, DataDirectory = DataDirectory, Name = name, Language = language, Editor = editor, Seed = seed });
+        }
+
+        protected static string ActiveScene => SceneManager.GetActiveScene().name;
+
+        protected static void RunUntil(Func<bool> condition, float maxSeconds = 30f)
+        {
+            Assert.True(Engine.RunUntil(condition, maxSeconds), "timed out");
+        }
+
+        public virtual void Dispose()
+        {
+            Engine.Reset(DataDirectory);
+            Directory.Delete(DataDirectory, true);
+        }
+    }
+}
