@@ -71,10 +71,10 @@ namespace Host
             return !Engine.QuitRequested;
         }
 
-        /// <summary>The first active object of that name, or of that path of names ("Parent/Child").</summary>
+        /// <summary>The first active object on screen of that name, or of that path of names ("Parent/Child").</summary>
         public static GameObject Find(string name)
         {
-            GameObject found = Engine.SceneObjects(false).FirstOrDefault(o => o.name == name || PathOf(o).EndsWith("/" + name));
+            GameObject found = Engine.SceneObjects(false).FirstOrDefault(o => (o.name == name || PathOf(o).EndsWith("/" + name)) && !FadedOut(o.transform));
             if (found == null)
             {
                 Console.WriteLine($"no active object named {name}");
@@ -100,7 +100,7 @@ namespace Host
             }
             else if (target.GetComponent<Button>() is Button button)
             {
-                if (button.interactable)
+                if (button.IsInteractable())
                 {
                     button.onClick.Invoke();
                 }
@@ -133,12 +133,16 @@ namespace Host
             Engine.RunFrames(1);
         }
 
-        /// <summary>The plain stand-in of the screen: the active scene's active objects, with their texts.</summary>
+        /// <summary>The plain stand-in of the screen: the active objects that are not faded out, with their texts.</summary>
         public static string Show()
         {
             var text = new StringBuilder($"scene {UnityEngine.SceneManagement.SceneManager.GetActiveScene().name}\n");
             foreach (GameObject o in Engine.SceneObjects(false))
             {
+                if (FadedOut(o.transform))
+                {
+                    continue;
+                }
                 string line = new string(' ', 2 * (PathOf(o).Count(c => c == '/') - 1)) + o.name;
                 if (o.GetComponent<TMP_Text>() is TMP_Text label && !string.IsNullOrEmpty(label.text) && label.enabled)
                 {
@@ -152,13 +156,25 @@ namespace Host
                 {
                     line += $" [{slider.value.ToString(CultureInfo.InvariantCulture)}]";
                 }
-                if (o.GetComponent<Button>() is Button button && !button.interactable)
+                if (o.GetComponent<Button>() is Button button && !button.IsInteractable())
                 {
                     line += " (disabled)";
                 }
                 text.Append(line).Append('\n');
             }
             return text.ToString();
+        }
+
+        static bool FadedOut(Transform t)
+        {
+            for (; t != null; t = t.parent)
+            {
+                if (t.GetComponent<CanvasGroup>() is CanvasGroup group && group.alpha <= 0f)
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         static string PathOf(GameObject o)

@@ -22,6 +22,7 @@ namespace Host
                 UnityEngine.Random.InitState(options.Seed.Value);
             }
             OnlineServices.Reset();
+            I2.Loc.LocalizationManager.Reset();
             Steamworks.SteamStandIn.Reset();
             Steamworks.SteamStandIn.PersonaName = options.Name;
             Steamworks.SteamStandIn.Language = options.Language;

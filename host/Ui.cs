@@ -8,9 +8,15 @@ namespace Host
 {
     public static class Ui
     {
+        /// <summary>A text; a text of the form "Sheet1/Term" is a localised term (I2's Localize), as the scenes' labels are.</summary>
         public static TextMeshProUGUI Text(string name, Transform parent, string text = "")
         {
-            return Build.Object<TextMeshProUGUI>(name, parent, t => t.text = text);
+            TextMeshProUGUI label = Build.Object<TextMeshProUGUI>(name, parent, t => t.text = text);
+            if (text.StartsWith("Sheet1/"))
+            {
+                Build.Add<I2.Loc.Localize>(label.gameObject, l => l.mTerm = text);
+            }
+            return label;
         }
 
         public static Image Image(string name, Transform parent)
@@ -34,23 +40,18 @@ namespace Host
             return player;
         }
 
-        /// <summary>A button with a label child "NAMELabel"; with a target, onClick calls target.method as a scene's wiring would.</summary>
-        public static Button Button(string name, Transform parent, string label, Object target = null, string method = null)
+        /// <summary>
+        /// A button with a label child "NAMELabel"; with a target, onClick calls target.method as a scene's wiring would
+        /// (with argument: the method's fixed parameter, as the inspector's static argument).
+        /// </summary>
+        public static Button Button(string name, Transform parent, string label, Object target = null, string method = null, object argument = null)
         {
             Button button = Build.Object<Button>(name, parent);
             Text(name + "Label", button.transform, label);
             if (target != null)
             {
-                button.onClick.AddPersistentListener(target, method);
+                button.onClick.AddPersistentListener(target, method, argument);
             }
-            return button;
-        }
-
-        /// <summary>As Button, with a fixed argument for the called method (a scene's static parameter).</summary>
-        public static Button Button(string name, Transform parent, string label, Object target, string method, object argument)
-        {
-            Button button = Button(name, parent, label);
-            button.onClick.AddPersistentListener(target, method, argument);
             return button;
         }
 

@@ -11,8 +11,8 @@ namespace Host
             {
                 return;
             }
-            Build.Object<SteamController>("SteamController");
-            GameObject platform = Build.Object("Platform");
+            SteamController steam = Build.Object<SteamController>("SteamController");
+            GameObject platform = Build.Object("Platform", steam.transform);
             PlatformUser user = Build.Add<PlatformUser>(platform);
             PlatformNetworking networking = Build.Add<PlatformNetworking>(platform);
             Build.Add<Platform>(platform).Set("UserData", user).Set("Networking", networking);

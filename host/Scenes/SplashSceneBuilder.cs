@@ -10,6 +10,7 @@ namespace Host
         public static void Build()
         {
             KeptObjects.BuildIfMissing();
+            TitleSceneBuilder.MainCamera();
             SplashScreen splash = Host.Build.Object<SplashScreen>("SplashScreen", null, s => s.Set("_sceneReference", Scenes.Reference(SceneNames.TitleScene)));
             Host.Build.Add<AnimationEventAtTime>(splash.gameObject, e => e.Play(AnimationLength, splash.TransitionToNextScene));
         }

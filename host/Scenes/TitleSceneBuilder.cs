@@ -27,11 +27,11 @@ namespace Host
             Transform root = title.transform;
 
             CanvasGroup baseMenu = Ui.Group("BaseMenu", root);
-            Ui.Button("StartButton", baseMenu.transform, "Start", title, nameof(TitleScene.StartGame));
-            Button multiplayerButton = Ui.Button("MultiplayerButton", baseMenu.transform, "Multiplayer", title, nameof(TitleScene.MultiplayerButtonPressed), false);
-            Ui.Button("SettingsButton", baseMenu.transform, "Settings", title, nameof(TitleScene.SettingsButtonPressed));
-            Ui.Button("StoreButton", baseMenu.transform, "Wishlist", title, nameof(TitleScene.OpenSteamLink));
-            Ui.Button("QuitButton", baseMenu.transform, "Quit", escAndQuit, nameof(EscAndQuit.QuitGame));
+            Ui.Button("StartButton", baseMenu.transform, "Sheet1/TitleMenu_Play", title, nameof(TitleScene.StartGame));
+            Button multiplayerButton = Ui.Button("MultiplayerButton", baseMenu.transform, "Sheet1/TitleMenu_Multiplayer", title, nameof(TitleScene.MultiplayerButtonPressed), false);
+            Ui.Button("SettingsButton", baseMenu.transform, "Sheet1/TitleMenu_Settings", title, nameof(TitleScene.SettingsButtonPressed));
+            Ui.Button("StoreButton", baseMenu.transform, "Sheet1/TitleMenu_Wishlist", title, nameof(TitleScene.OpenSteamLink));
+            Ui.Button("QuitButton", baseMenu.transform, "Sheet1/TitleMenu_Quit", escAndQuit, nameof(EscAndQuit.QuitGame));
 
             CanvasGroup multiplayerMenu = Ui.Group("MultiplayerMenu", root, 0f);
             LobbyMenuUI lobby = Lobby(multiplayerMenu.transform);
@@ -48,7 +48,7 @@ namespace Host
                 .Set("_clickFeedback", Ui.Feedback("StartGameFeedback", root, FadeSeconds))
                 .Set("_multiplayerPressedFeedback", multiplayerPressed)
                 .Set("_versionText", Ui.Text("VersionText", root))
-                .Set("_demoText", Ui.Text("DemoText", root, "DEMO"))
+                .Set("_demoText", Ui.Text("DemoText", root, "Sheet1/TitleMenu_Demo"))
                 .Set("_multiplayerButton", multiplayerButton)
                 .Set("_baseMenuCanvasGroup", baseMenu)
                 .Set("_multiplayerCanvasGroup", multiplayerMenu)
@@ -61,7 +61,7 @@ namespace Host
         /// <summary>At the end of the feedback's fade, shown is faded in and hidden out (persistent calls to CanvasGroup.alpha).</summary>
         static void ShowGroups(MMF_Player feedback, CanvasGroup shown, CanvasGroup hidden)
         {
-            var events = feedback.AddFeedback(new MMF_Events());
+            MMF_Events events = feedback.AddFeedback(new MMF_Events());
             events.PlayEvents.AddPersistentListener(hidden, "set_alpha", 0f);
             events.PlayEvents.AddPersistentListener(shown, "set_alpha", 1f);
         }
@@ -69,7 +69,7 @@ namespace Host
         /// <summary>The scene's camera: the kept CursorController casts its pointer ray from Camera.main every frame.</summary>
         public static Camera MainCamera()
         {
-            Camera camera = Host.Build.Object<Camera>("Main Camera");
+            Camera camera = Host.Build.Object<Camera>("MainCamera");
             camera.gameObject.tag = "MainCamera";
             return camera;
         }
@@ -80,8 +80,8 @@ namespace Host
             PauseMenu menu = Host.Build.Object<PauseMenu>("PauseMenu", parent);
             Transform t = menu.transform;
             CanvasGroup group = Host.Build.Add<CanvasGroup>(menu.gameObject);
-            TextMeshProUGUI heading = Ui.Text("PauseMenuHeading", t, "Paused");
-            Localize headingLoc = Host.Build.Add<Localize>(heading.gameObject);
+            TextMeshProUGUI heading = Ui.Text("PauseMenuHeading", t);
+            Localize headingLoc = Host.Build.Add<Localize>(heading.gameObject, l => l.mTerm = "Sheet1/PauseMenu_Heading");
             ArrowSelectorBase refreshRate = Selector("RefreshRate", t, "Refresh rate");
             refreshRate.OnOptionSelected.AddPersistentListener(menu, nameof(global::PauseMenu.OnRefreshRateSet));
 
