@@ -24,6 +24,7 @@ namespace UtilityModule
                     Instance.m_RoutineKeys.Add(componentKey, key);
                 }
                 RoutineUtils.Assign(Instance, ref key, routineToStart);
+                Instance.m_RoutineKeys[componentKey] = key;
                 Instance.StartCoroutine(key);
             }
             else
