@@ -50,6 +50,10 @@ namespace Host
                         Engine.RunFrames(3);
                     }
                     break;
+                case "hover":
+                    Engine.PointerTarget = argument.Length == 0 ? null : Find(argument);
+                    Engine.RunFrames(2);
+                    break;
                 case "press":
                     Press(argument);
                     break;
@@ -62,6 +66,9 @@ namespace Host
                 case "show":
                     Console.Out.Write(Show());
                     break;
+                case "lan":
+                    LanCommands.Execute(argument);
+                    break;
                 case "quit":
                     return false;
                 default:
@@ -71,10 +78,17 @@ namespace Host
             return !Engine.QuitRequested;
         }
 
-        /// <summary>The first active object on screen of that name, or of that path of names ("Parent/Child").</summary>
+        /// <summary>
+        /// The first active object on screen of that name, or of that path of names ("Parent/Child"); "NAME#N" is the N-th of
+        /// them (rows instantiated from one prefab share a name).
+        /// </summary>
         public static GameObject Find(string name)
         {
-            GameObject found = Engine.SceneObjects(false).FirstOrDefault(o => (o.name == name || PathOf(o).EndsWith("/" + name)) && !FadedOut(o.transform));
+            int hash = name.LastIndexOf('#');
+            bool numbered = hash > 0 && int.TryParse(name.Substring(hash + 1), out int index);
+            string path = numbered ? name.Substring(0, hash) : name;
+            int skip = numbered ? int.Parse(name.Substring(hash + 1)) - 1 : 0;
+            GameObject found = Engine.SceneObjects(false).Where(o => (o.name == path || PathOf(o).EndsWith("/" + path)) && !FadedOut(o.transform)).Skip(skip).FirstOrDefault();
             if (found == null)
             {
                 Console.WriteLine($"no active object named {name}");
@@ -147,6 +161,10 @@ namespace Host
                 if (o.GetComponent<TMP_Text>() is TMP_Text label && !string.IsNullOrEmpty(label.text) && label.enabled)
                 {
                     line += $": \"{label.text}\"";
+                }
+                if (o.GetComponent<Image>() is Image image && (!image.enabled || o.transform.localScale == Vector3.zero))
+                {
+                    line += " (hidden)";
                 }
                 if (o.GetComponent<Toggle>() is Toggle toggle)
                 {

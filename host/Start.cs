@@ -1,6 +1,7 @@
 // What entering play mode does: a fresh engine and game statics, the platform user, the scenes and prefabs, the first scene.
 using System;
 using System.Reflection;
+using System.Reflection.Emit;
 using StandIn;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -47,7 +48,15 @@ namespace Host
                         field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
                     }
                 }
-                type.TypeInitializer?.Invoke(null, null);
+                if (type.TypeInitializer != null)
+                {
+                    // ConstructorInfo.Invoke does not run an already-run type initializer again on .NET; a direct call does.
+                    var rerun = new DynamicMethod("cctor", null, Type.EmptyTypes, type.Module, true);
+                    ILGenerator il = rerun.GetILGenerator();
+                    il.Emit(OpCodes.Call, type.TypeInitializer);
+                    il.Emit(OpCodes.Ret);
+                    ((Action)rerun.CreateDelegate(typeof(Action)))();
+                }
             }
         }
     }

@@ -1,5 +1,5 @@
 /// <summary>
-/// An AI seat with no Player, always alive and never local. Its client ID falls back to the session
+/// An AI seat with no Player, alive while its unit is, and never local. Its client ID falls back to the session
 /// owner.
 /// </summary>
 public class AIPlayer : IRoundParticipant
@@ -9,5 +9,5 @@ public class AIPlayer : IRoundParticipant
     public Player AssociatedPlayer => null;
     public bool ShouldSkipNextTurn { get; set; }
     public Unit AssociatedUnit { get; set; }
-    public bool IsAlive => true;
+    public bool IsAlive => AssociatedUnit?.IsAlive ?? false;
 }

@@ -238,6 +238,7 @@ public class CursorController : SingletonBehaviour<CursorController>
                 Cursor.SetCursor(_hoverCursorTexture, _hotspot, CursorMode.Auto);
                 break;
             case ECursorTextureMode.HoverCantUse:
+                Cursor.SetCursor(_hoverCantUseCursorTexture, _hotspot, CursorMode.Auto);
                 break;
             case ECursorTextureMode.Grab:
                 Cursor.SetCursor(_grabCursorTexture, _hotspot, CursorMode.Auto);

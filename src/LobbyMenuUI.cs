@@ -91,7 +91,7 @@ public class LobbyMenuUI : SingletonBehaviour<LobbyMenuUI>
         _leaveLobbyButton.onClick.AddListener(LeaveLobbyButtonPressed);
 
         _joinWithIdButton.onClick.AddListener(JoinWithIdButtonPressed);
-        _showJoinOptionsButton.onClick.AddListener(JoinRandomButtonPressed);
+        _showJoinOptionsButton.onClick.AddListener(ShowJoinOptionsButtonPressed);
         _copyIdButton.onClick.AddListener(CopyIdButtonPressed);
         _inviteButton.onClick.AddListener(InviteButtonPressed);
         _quitLobbyButton.onClick.AddListener(QuitMultiplayerButtonPressed);
@@ -450,7 +450,7 @@ public class LobbyMenuUI : SingletonBehaviour<LobbyMenuUI>
                     {
                         // The session player is matched to the Netcode client by the ClientId
                         // player property.
-                        var disconnectedPlayer = NetworkGameState.SessionManager.CurrentSession.Players.FirstOrDefault(p => p.GetProperty<ulong>(PlayerPropertyType.ClientId) == clientDisconnected);
+                        var disconnectedPlayer = NetworkGameState.SessionManager.CurrentSession.Players.FirstOrDefault(p => p.GetProperty<int>(PlayerPropertyType.ClientId) == (int)clientDisconnected);
                         if (disconnectedPlayer != null)
                         {
                             Debug.Log($"[LOBBYMENUUI] - Host found ");

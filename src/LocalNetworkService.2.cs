@@ -262,6 +262,7 @@ public class LocalSession : ISession, INetworkSerializable
     {
         LocalNetworkService networkService = NetworkManager.Singleton.GetComponent<LocalNetworkService>();
         networkService.LeaveCurrentSession();
+        OnCurrentPlayerRemoved();
         return System.Threading.Tasks.Task.CompletedTask;
     }
 

@@ -200,6 +200,11 @@ public class LocalNetworkService : MonoBehaviour, IMultiplayerService
 			StartAsClient();
 		}
 
+		// Only the answers to this code count, not the sessions that an earlier query found.
+		_discoveredSessions.Clear();
+		_discoveredSessionsByID.Clear();
+		_hostEndPoints.Clear();
+
 		// Send message asking for all sessions with the given join code
 		long nonce = GenerateNewNonce();
         BroadcastMessage(new ClientDiscoveryBroadcastMessage()

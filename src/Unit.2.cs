@@ -261,7 +261,7 @@ public partial class Unit : NetworkBehaviour
 
         if (IsOwner)
         {
-            if(toleranceInfluence < 0)
+            if(toleranceInfluence < 0 && AssociatedRoundParticipant.IsLocalParticipant)
                 PlayerRunStats.ToleranceLost += -toleranceInfluence;
             _currentTolerance.Value = newTolerance;
         }

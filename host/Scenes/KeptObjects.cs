@@ -18,7 +18,13 @@ namespace Host
             Build.Add<Platform>(platform).Set("UserData", user).Set("Networking", networking);
             Build.Object<GameSettings>("GameSettings");
             Build.Object<GameSaveDataController>("GameSaveDataController");
-            Build.Object<CursorController>("CursorController");
+            Build.Object<CursorController>("CursorController", null, c => c
+                .Set("_interactableLayerMask", (LayerMask)(LayerMasks.Default | LayerMasks.CursorButNoPhysics))
+                .Set("_noControlCursorTexture", new Texture2D(1, 1) { name = "NoControlCursor" })
+                .Set("_pointCursorTexture", new Texture2D(1, 1) { name = "PointCursor" })
+                .Set("_hoverCursorTexture", new Texture2D(1, 1) { name = "HoverCursor" })
+                .Set("_hoverCantUseCursorTexture", new Texture2D(1, 1) { name = "HoverCantUseCursor" })
+                .Set("_grabCursorTexture", new Texture2D(1, 1) { name = "GrabCursor" }));
         }
     }
 }

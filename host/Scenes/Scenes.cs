@@ -11,6 +11,12 @@ namespace Host
             Prefabs.Register(options);
             Engine.SceneBuilders[SceneNames.SplashScene] = SplashSceneBuilder.Build;
             Engine.SceneBuilders[SceneNames.TitleScene] = TitleSceneBuilder.Build;
+            Engine.SceneBuilders[SceneNames.TicketMachineScene] = TicketMachineSceneBuilder.Build;
+            Engine.SceneBuilders[SceneNames.EndScene] = AfterMatchSceneBuilders.BuildEndScene;
+            Engine.SceneBuilders[SceneNames.MpEndScene] = AfterMatchSceneBuilders.BuildMpEndScene;
+            Engine.SceneBuilders[SceneNames.MainScene] = MatchSceneBuilder.Build;
+            Engine.SceneBuilders[SceneNames.WinScene] = EndSceneBuilders.BuildWinScene;
+            Engine.SceneBuilders[SceneNames.LoseScene] = EndSceneBuilders.BuildLoseScene;
         }
 
         /// <summary>A scene field as the inspector stores it: the scene's path.</summary>

@@ -109,6 +109,77 @@ namespace Host
             return menu;
         }
 
+        /// <summary>
+        /// The scene's eyelids and full-screen effects: the eyelid feedbacks play as long as their fades; the effects' amounts
+        /// are the material's floats of the same names.
+        /// </summary>
+        public static PostProcessingManager PostProcessing(string nextScene)
+        {
+            PostProcessingManager manager = Host.Build.Object<PostProcessingManager>("PostProcessingManager");
+            Transform t = manager.transform;
+            MMF_Player death = Ui.Feedback("DeathFeedback", t, 1f);
+            var effects = new System.Collections.Generic.List<PostProcessingManager.FullScreenEffect>();
+            foreach (string effect in FullScreenEffects)
+            {
+                effects.Add(new PostProcessingManager.FullScreenEffect { fullScreenEffectName = effect, amountRange = new Framework.FloatRange(0f, 1f) });
+            }
+            return manager.Set("_deathFeedback", death)
+                .Set("_lastDeathFeedback", Ui.Feedback("LastDeathFeedback", t, 1.5f))
+                .Set("_loseScene", Scenes.Reference(SceneNames.LoseScene))
+                .Set("_deathRingSound", Sound("DeathRing", 0.8f))
+                .Set("_closeEyelidsFeedback", Ui.Feedback("CloseEyelidsFeedback", t, 0.75f))
+                .Set("_openEyelidsFeedback", Ui.Feedback("OpenEyelidsFeedback", t, 0.75f))
+                .Set("_nextScene", Scenes.Reference(nextScene))
+                .Set("_fullScreenEffectMaterial", new Material { name = "FullScreenEffect" })
+                .Set("_fullScreenEffects", effects);
+        }
+
+        /// <summary>The shader properties that PostProcessingManager's calls name (the heartbeat is set directly).</summary>
+        public static readonly string[] FullScreenEffects =
+        {
+            "_Veins_Blend", "_Purple_Veins_Vaccine", "_Green_Veins_Blend", "_HalfScreen_Effect", "_BlackOut", "_Death_Desaturation",
+        };
+
+        /// <summary>The scene's music: the ambience from Start, the two drone layers (started by a match's pills).</summary>
+        public static MusicManager Music()
+        {
+            return Host.Build.Object<MusicManager>("MusicManager")
+                .Set("_ambienceSound", Ambience("Ambience", 0.6f))
+                .Set("_risingDroneSound", Sound("RisingDrone", 0.25f))
+                .Set("_risingDroneSoundLayer2", Sound("RisingDroneLayer2", 0.25f));
+        }
+
+        /// <summary>The tooltip that PopUpManager shows for the hovered UIPopUp: "PopUp" with "PopUpPrimary" and "PopUpSecondary".</summary>
+        public static PopUpManager PopUps()
+        {
+            PopUpManager manager = Host.Build.Object<PopUpManager>("PopUpManager");
+            GameObject popUp = Host.Build.Object("PopUp", manager.transform);
+            TextMeshProUGUI primary = Ui.Text("PopUpPrimary", popUp.transform);
+            TextMeshProUGUI secondary = Ui.Text("PopUpSecondary", popUp.transform);
+            popUp.SetActive(false);
+            return manager.Set("_pillPopUpTransform", popUp.transform)
+                .Set("_pillPopUpPrimaryText", primary)
+                .Set("_primaryTextLayoutElement", Host.Build.Add<LayoutElement>(primary.gameObject))
+                .Set("_pillPopUpSecondaryText", secondary)
+                .Set("_secondaryTextLayoutElement", Host.Build.Add<LayoutElement>(secondary.gameObject))
+                .Set("_showUI", true);
+        }
+
+        /// <summary>A sound effect asset (its clips are blank: the audio stand-in plays nothing, but keeps the volume).</summary>
+        public static SoundManager.EffectSoundBank Sound(string name, float volume = 1f)
+        {
+            SoundManager.EffectSoundBank bank = ScriptableObject.CreateInstance<SoundManager.EffectSoundBank>().Set("_volume", volume);
+            bank.name = name;
+            return bank;
+        }
+
+        public static SoundManager.AmbienceSoundBank Ambience(string name, float volume = 1f)
+        {
+            SoundManager.AmbienceSoundBank bank = ScriptableObject.CreateInstance<SoundManager.AmbienceSoundBank>().Set("_volume", volume);
+            bank.name = name;
+            return bank;
+        }
+
         /// <summary>A left/right picker "NAMESelector" with "NAMELeftArrow", "NAMERightArrow" and its value text "NAMEValue".</summary>
         static ArrowSelectorBase Selector(string name, Transform parent, string label)
         {

@@ -225,6 +225,33 @@ namespace Unity.Netcode
             return true;
         }
 
+        /// <summary>Stand-in only, called by the online service's stand-in: another member's client reaches this host
+        /// (as over Relay): the next client id is connected and OnConnectionEvent(ClientConnected) raised.</summary>
+        internal ulong ConnectRemoteClient()
+        {
+            NetworkClient client = new NetworkClient { ClientId = _connectedClientsIds.Max() + 1 };
+            _connectedClients[client.ClientId] = client;
+            _connectedClientsList.Add(client);
+            _connectedClientsIds.Add(client.ClientId);
+            OnConnectionEvent?.Invoke(this, new ConnectionEventData { EventType = ConnectionEvent.ClientConnected, ClientId = client.ClientId });
+            return client.ClientId;
+        }
+
+        /// <summary>Server only: drops a remote client; OnClientDisconnectCallback and OnConnectionEvent(ClientDisconnected)
+        /// are raised here, as Netcode raises them on the server.</summary>
+        public void DisconnectClient(ulong clientId)
+        {
+            if (!IsServer || clientId == _localClient.ClientId || !_connectedClients.TryGetValue(clientId, out NetworkClient client))
+            {
+                return;
+            }
+            _connectedClients.Remove(clientId);
+            _connectedClientsList.Remove(client);
+            _connectedClientsIds.Remove(clientId);
+            OnClientDisconnectCallback?.Invoke(clientId);
+            OnConnectionEvent?.Invoke(this, new ConnectionEventData { EventType = ConnectionEvent.ClientDisconnected, ClientId = clientId });
+        }
+
         /// <summary>Despawns every spawned object (OnNetworkDespawn; those spawned at run time are destroyed, as in
         /// Netcode), clears clients and the scene manager; IsListening is false after. Raises no events.</summary>
         public void Shutdown(bool discardMessageQueue = false)

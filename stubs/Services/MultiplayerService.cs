@@ -36,6 +36,8 @@ namespace Unity.Services.Multiplayer
         public string Type;
         public string HostId;
         public bool UsesNetwork;
+        // Netcode was started as host for this session in this process: members who join later connect to it.
+        public bool NetcodeHostedHere;
         public DateTime Created;
         public DateTime LastUpdated;
         public Dictionary<string, SessionProperty> Properties = new Dictionary<string, SessionProperty>();
@@ -54,6 +56,8 @@ namespace Unity.Services.Multiplayer
     {
         public string Id;
         public string AllocationId = "";
+        // The Netcode client id of this member's connection to a host in this process (null: none).
+        public ulong? NetcodeClientId;
         public Dictionary<string, PlayerProperty> Properties;
         public DateTime Joined;
         public DateTime LastUpdated;
@@ -222,7 +226,7 @@ namespace Unity.Services.Multiplayer
     /// <summary>
     /// One member's view of a session. It holds its own copy of the session: the host's edits (SetProperty, IsLocked,
     /// IsPrivate, Name, Password) and a player's own property edits stay local until saved, then every member's copy is
-    /// refreshed and its events raised, synchronously, on the caller's thread.
+    /// refreshed and its events raised when the save is answered (the next frame, on the main thread).
     /// </summary>
     internal sealed class InProcessSession : IHostSession
     {
@@ -551,18 +555,12 @@ namespace Unity.Services.Multiplayer
             }
         }
 
-        // Runs the work now; a failure becomes a faulted task, as an awaited service call would report it.
-        static Task Run(Action work)
+        // Runs the work after the caller has the task (a service call answers later, on the main thread's next frame);
+        // a failure faults the task, as an awaited service call would report it.
+        static async Task Run(Action work)
         {
-            try
-            {
-                work();
-                return Task.CompletedTask;
-            }
-            catch (Exception e)
-            {
-                return Task.FromException(e);
-            }
+            await Task.Yield();
+            work();
         }
     }
 
@@ -577,11 +575,13 @@ namespace Unity.Services.Multiplayer
 
         public async Task<IHostSession> CreateSessionAsync(SessionOptions sessionOptions)
         {
+            await Task.Yield();
             return Create(null, sessionOptions);
         }
 
         public async Task<ISession> CreateOrJoinSessionAsync(string sessionId, SessionOptions sessionOptions)
         {
+            await Task.Yield();
             SessionRecord record = SessionRegistry.FindById(sessionId);
             if (record == null)
             {
@@ -592,6 +592,7 @@ namespace Unity.Services.Multiplayer
 
         public async Task<ISession> JoinSessionByIdAsync(string sessionId, JoinSessionOptions sessionOptions = null)
         {
+            await Task.Yield();
             string playerId = RequirePlayer();
             SessionRecord record = SessionRegistry.FindById(sessionId);
             if (record == null)
@@ -607,6 +608,7 @@ namespace Unity.Services.Multiplayer
 
         public async Task<ISession> JoinSessionByCodeAsync(string joinCode, JoinSessionOptions sessionOptions = null)
         {
+            await Task.Yield();
             RequirePlayer();
             SessionRecord record = SessionRegistry.FindByCode(joinCode);
             if (record == null)
@@ -618,6 +620,7 @@ namespace Unity.Services.Multiplayer
 
         public async Task<ISession> ReconnectToSessionAsync(string sessionId, ReconnectSessionOptions options = null)
         {
+            await Task.Yield();
             string playerId = RequirePlayer();
             SessionRecord record = SessionRegistry.FindById(sessionId);
             if (record == null || record.FindPlayer(playerId) == null)
@@ -637,6 +640,7 @@ namespace Unity.Services.Multiplayer
         /// <summary>Joins the oldest public, unlocked session with a free slot; else creates one from sessionOptions.</summary>
         public async Task<ISession> MatchmakeSessionAsync(QuickJoinOptions quickJoinOptions, SessionOptions sessionOptions)
         {
+            await Task.Yield();
             RequirePlayer();
             SessionRecord record = SessionRegistry.Records
                 .Where(r => !r.IsPrivate && !r.IsLocked && r.AvailableSlots > 0)
@@ -656,6 +660,7 @@ namespace Unity.Services.Multiplayer
         /// <summary>Public sessions that pass every filter, sorted by the sort options (then oldest first), at most Count.</summary>
         public async Task<QuerySessionsResults> QuerySessionsAsync(QuerySessionsOptions queryOptions)
         {
+            await Task.Yield();
             RequirePlayer();
             QuerySessionsOptions options = queryOptions ?? new QuerySessionsOptions();
             List<SessionRecord> found = SessionRegistry.Records.Where(r => !r.IsPrivate).ToList();
@@ -689,6 +694,7 @@ namespace Unity.Services.Multiplayer
 
         public async Task<List<string>> GetJoinedSessionIdsAsync()
         {
+            await Task.Yield();
             string playerId = RequirePlayer();
             return SessionRegistry.Records.Where(r => r.FindPlayer(playerId) != null).Select(r => r.Id).ToList();
         }
@@ -771,7 +777,7 @@ namespace Unity.Services.Multiplayer
             record.LastUpdated = DateTime.UtcNow;
 
             InProcessSession view = Attach(record, playerId);
-            if (!StartNetcode(record, false))
+            if (!StartNetcode(record, false, player))
             {
                 record.Players.Remove(player);
                 Detach(view);
@@ -785,18 +791,28 @@ namespace Unity.Services.Multiplayer
         }
 
         // Where the real SDK starts Netcode for a session with a network (WithRelayNetwork): host on create,
-        // client on join. Nothing to do without a NetworkManager, or when it is already running in this process.
-        static bool StartNetcode(SessionRecord record, bool asHost)
+        // client on join. Nothing to do without a NetworkManager; when it already runs in this process as this
+        // session's host, the joiner's client connects to it instead.
+        static bool StartNetcode(SessionRecord record, bool asHost, PlayerRecord joiner = null)
         {
             if (!record.UsesNetwork)
             {
                 return true;
             }
             NetworkManager networkManager = NetworkManager.Singleton;
-            if (networkManager == null || networkManager.IsListening)
+            if (networkManager == null)
             {
                 return true;
             }
+            if (networkManager.IsListening)
+            {
+                if (joiner != null && record.NetcodeHostedHere && networkManager.IsHost)
+                {
+                    joiner.NetcodeClientId = networkManager.ConnectRemoteClient();
+                }
+                return true;
+            }
+            record.NetcodeHostedHere = asHost;
             return asHost ? networkManager.StartHost() : networkManager.StartClient();
         }
 
@@ -886,6 +902,11 @@ namespace Unity.Services.Multiplayer
             foreach (InProcessSession view in others)
             {
                 view.OnPlayerLeft(playerId, hostChanged);
+            }
+            // The removed member's game shuts its client down: the host here sees it disconnect.
+            if (player.NetcodeClientId.HasValue && NetworkManager.Singleton != null)
+            {
+                NetworkManager.Singleton.DisconnectClient(player.NetcodeClientId.Value);
             }
         }
 

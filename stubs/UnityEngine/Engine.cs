@@ -51,6 +51,8 @@ namespace UnityEngine
             {
                 if (mode == LoadSceneMode.Single)
                 {
+                    // The pointer's screen position now shows the new scene, not what it was over (kept objects too).
+                    StandIn.Engine.PointerTarget = null;
                     DestroyObjects(Objects.Where(go => go.m_Scene != DontDestroyScene && go.transform.m_Parent is null).ToList());
                     foreach (SceneData old in Scenes)
                     {
@@ -238,6 +240,9 @@ namespace StandIn
         public static Dictionary<string, Object> Prefabs = new Dictionary<string, Object>();
 
         public static GameObject PointerTarget { get; set; }
+
+        /// <summary>The texture the game last gave the cursor (Cursor.SetCursor): what the pointer looks like.</summary>
+        public static Texture2D CursorTexture => Cursor.s_Texture;
         public static Vector3 MousePosition { get; set; }
         public static string ClipboardText { get; set; } = "";
         public static bool IsEditor { get; set; }
@@ -249,6 +254,8 @@ namespace StandIn
 
         public static void Reset(string dataDirectory)
         {
+            // Leaving play mode: the game's OnApplicationQuit runs before its objects go.
+            Application.Quit();
             EngineCore.Reset();
             Prefabs.Clear();
             Resources.ClearCache();

@@ -44,11 +44,11 @@ namespace UnityEngine
 
     public static class Physics
     {
-        // The first enabled Collider on the pointer target or its active children.
-        internal static Collider PointerCollider()
+        // The first enabled Collider on the pointer target or its active children (on a layer of the mask).
+        internal static Collider PointerCollider(int layerMask = ~0)
         {
             GameObject target = StandIn.Engine.PointerTarget;
-            return target == null ? null : System.Array.Find(target.GetComponentsInChildren<Collider>(), c => c.enabled);
+            return target == null ? null : System.Array.Find(target.GetComponentsInChildren<Collider>(), c => c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0);
         }
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo)
@@ -58,7 +58,7 @@ namespace UnityEngine
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
         {
-            Collider collider = PointerCollider();
+            Collider collider = PointerCollider(layerMask);
             hitInfo = collider == null ? default : new RaycastHit { m_Collider = collider, m_Point = collider.transform.position };
             return collider != null;
         }

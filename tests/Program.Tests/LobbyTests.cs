@@ -1,0 +1,474 @@
+// The multiplayer lobby (LobbyMenuUI in the title) on the online service's stand-in, and platform invites.
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using Host;
+using StandIn;
+using Steamworks;
+using TMPro;
+using Unity.Collections;
+using Unity.Netcode;
+using Unity.Services.Authentication;
+using Unity.Services.Core;
+using Unity.Services.Multiplayer;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Program.Tests
+{
+    public class LobbyTests : GameTest
+    {
+        static readonly string[] NoSessionButtons = { "HostOptionsButton", "JoinWithCodeButton", "JoinOptionsButton", "QuitLobbyButton" };
+        static readonly string[] HostButtons = { "StartMatchButton", "LeaveLobbyButton", "CopyCodeButton", "InviteButton" };
+
+        static ISession Session => NetworkGameState.SessionManager?.CurrentSession;
+
+        static string StatusText => Object.FindObjectsByType<TextMeshProUGUI>(FindObjectsInactive.Include, FindObjectsSortMode.None).First(t => t.name == "LobbyStatusText").text;
+
+        static string[] ShownButtons => Engine.SceneObjects(false).Where(o => o.transform.parent != null && o.transform.parent.name == "LobbyBaseButtons").Select(o => o.name).ToArray();
+
+        static void Press(string name, string value = null)
+        {
+            Commands.Execute(value == null ? $"press {name}" : $"press {name} {value}");
+        }
+
+        void BootToTitle()
+        {
+            Boot(SceneNames.TitleScene, "Ann");
+            RunUntil(() => GameSaveDataController.IsInitialised && NetworkGameState.LocalPlayerName == "Ann");
+        }
+
+        void OpenLobby()
+        {
+            Press("MultiplayerButton");
+            RunUntil(() => ShownButtons.Contains("HostOptionsButton") || ShownButtons.Contains("LeaveLobbyButton"));
+        }
+
+        void Host(int players = 4)
+        {
+            OpenLobby();
+            Press("HostOptionsButton");
+            Press("HostPlayerCountSlider", players.ToString());
+            Press("HostButton");
+            RunUntil(() => Session != null && ShownButtons.Contains("StartMatchButton"));
+        }
+
+        /// <summary>The player properties that the lobby's buttons give, for another player's game.</summary>
+        static Dictionary<string, PlayerProperty> PlayerProperties(string name)
+        {
+            return new Dictionary<PlayerPropertyType, object>
+            {
+                { PlayerPropertyType.Name, name }, { PlayerPropertyType.ClientId, -1 }, { PlayerPropertyType.Ready, true },
+                { PlayerPropertyType.WaitingInScene, false }, { PlayerPropertyType.UnitsSetupDone, false },
+                { PlayerPropertyType.PlayerIndex, -1 }, { PlayerPropertyType.AliveAtEndOfMatch, false },
+            }.Serialize();
+        }
+
+        /// <summary>The service answers on a later frame: run frames until it has.</summary>
+        static T Answer<T>(System.Threading.Tasks.Task<T> task)
+        {
+            Assert.True(Engine.RunUntil(() => task.IsCompleted, 5f), "no answer");
+            return task.Result;
+        }
+
+        static void Answer(System.Threading.Tasks.Task task)
+        {
+            Assert.True(Engine.RunUntil(() => task.IsCompleted, 5f), "no answer");
+            task.Wait();
+        }
+
+        /// <summary>Another person's game in this process: a new anonymous player (SignOut(true)) on the same service.</summary>
+        static void SignInAsAnotherPlayer()
+        {
+            UnityServices.InitializeAsync().Wait();
+            AuthenticationService.Instance.SignOut(true);
+            AuthenticationService.Instance.SignInAnonymouslyAsync().Wait();
+        }
+
+        static ISession OtherJoins(string name)
+        {
+            SignInAsAnotherPlayer();
+            return Answer(MultiplayerService.Instance.JoinSessionByCodeAsync(Session.Code, new JoinSessionOptions { PlayerProperties = PlayerProperties(name) }));
+        }
+
+        /// <summary>Another player hosts (with Relay, as the lobby does); then this process's player signs in anew.</summary>
+        static IHostSession OtherHosts(string name)
+        {
+            SignInAsAnotherPlayer();
+            Dictionary<string, SessionProperty> properties = new Dictionary<SessionPropertyType, object> { { SessionPropertyType.IsStarted, false } }.Serialize();
+            foreach (KeyValuePair<string, object> unlock in MatchSettings.CreateSessionPropertiesForUnlockData())
+            {
+                properties.Add(unlock.Key, new SessionProperty(unlock.Value.ToString()));
+            }
+            IHostSession session = Answer(MultiplayerService.Instance.CreateSessionAsync(new SessionOptions
+            {
+                MaxPlayers = 4, Name = name, SessionProperties = properties, PlayerProperties = PlayerProperties(name)
+            }.WithRelayNetwork()));
+            SignInAsAnotherPlayer();
+            return session;
+        }
+
+        [Fact]
+        public void TheMultiplayerButtonOpensTheLobbyOnlineAndSignedIn()
+        {
+            BootToTitle();
+            OpenLobby();
+            Assert.Equal(NetworkMode.Online, NetworkGameState.NetworkMode);
+            Assert.True(NetworkGameState.SessionManager.IsInitialized);
+            Assert.True(AuthenticationService.Instance.IsSignedIn);
+            Assert.Equal(NoSessionButtons, ShownButtons);
+        }
+
+        [Fact]
+        public void HostingShowsTheHostTheCodeAndTheHostsButtons()
+        {
+            BootToTitle();
+            GameSaveDataController.GetMainData().TotalGamesWon = 99;
+            Host(3);
+            Assert.True(Session.IsHost);
+            Assert.Equal(3, Session.MaxPlayers);
+            Assert.Matches("^[A-Z0-9]{6}$", Session.Code);
+            Assert.Equal("False", Session.Properties["IsStarted"].Value);
+            UnlockData coin = UnlockData.AllUnlockDatas.First(u => u.name == "Coin");
+            Assert.Equal(MatchSettings.EMatchSettingStatus.Deactivated, Session.GetUnlockStateProperty(coin));
+            Assert.True(NetworkManager.Singleton.IsHost);
+            Assert.Equal(HostButtons, ShownButtons);
+            Assert.Equal("Ann", Commands.Find("PlayerSlot0Name").GetComponent<TextMeshProUGUI>().text);
+            Assert.Null(Engine.SceneObjects(false).FirstOrDefault(o => o.name == "PlayerSlot3"));
+            RunUntil(() => StatusText == "Hosting lobby: done");
+        }
+
+        [Fact]
+        public void CopyCodePutsTheSessionCodeOnTheClipboard()
+        {
+            BootToTitle();
+            Host();
+            Press("CopyCodeButton");
+            Assert.Equal(Session.Code, Engine.ClipboardText);
+            Assert.Equal("Code copied", StatusText);
+        }
+
+        [Fact]
+        public void TheHostsPrivacyAndMatchSettingTogglesArePublishedAndMirrored()
+        {
+            BootToTitle();
+            MainGameData save = GameSaveDataController.GetMainData();
+            save.TotalGamesWon = 99;
+            Host();
+            ISession other = OtherJoins("Bob");
+
+            Press("PrivacyToggle", "true");
+            Assert.True(other.IsPrivate);
+            UnlockData coin = UnlockData.AllUnlockDatas.First(u => u.name == "Coin");
+            Toggle coinToggle = Object.FindObjectsByType<LobbyUISettingsToggle>(FindObjectsInactive.Include, FindObjectsSortMode.None).First(t => t.LinkedUnlockData == coin).GetComponent<Toggle>();
+            coinToggle.isOn = true;
+            Engine.RunFrames(2);
+            Assert.Equal(MatchSettings.EMatchSettingStatus.Activated, other.GetUnlockStateProperty(coin));
+            Assert.Contains("Coin", save.UnlocksActiveInMultiplayerPlayerMatch);
+            coinToggle.isOn = false;
+            Engine.RunFrames(2);
+            Assert.Equal("2", other.Properties[coin.GUID].Value);
+            Assert.DoesNotContain("Coin", save.UnlocksActiveInMultiplayerPlayerMatch);
+        }
+
+        [Fact]
+        public void JoiningByTheClipboardsCodeEntersTheOtherPlayersSessionAndItsPlatformLobby()
+        {
+            BootToTitle();
+            IHostSession bobs = OtherHosts("Bob");
+            CSteamID bob = SteamStandIn.AddFriend("Bob");
+            CSteamID platformLobby = SteamStandIn.CreateLobbyAs(bob, new Dictionary<string, string> { { "SessionCode", bobs.Code } });
+            OpenLobby();
+
+            Press("JoinWithCodeButton");
+            Assert.Equal("Invalid lobby code", StatusText);
+            Commands.Execute("clipboard ZZZZZZ");
+            Press("JoinWithCodeButton");
+            RunUntil(() => StatusText == "Joining lobby: failed");
+            Assert.Null(Session);
+
+            Commands.Execute("clipboard " + bobs.Code);
+            Press("JoinWithCodeButton");
+            RunUntil(() => Session != null && ShownButtons.Contains("LeaveLobbyButton"));
+            Assert.Equal(bobs.Id, Session.Id);
+            Assert.False(Session.IsHost);
+            Assert.Equal(2, bobs.PlayerCount);
+            Assert.Equal(new[] { "LeaveLobbyButton" }, ShownButtons);
+            Assert.Equal("Bob", Commands.Find("PlayerSlot0Name").GetComponent<TextMeshProUGUI>().text);
+            Assert.Equal("Ann", Commands.Find("PlayerSlot1Name").GetComponent<TextMeshProUGUI>().text);
+            RunUntil(() => SteamStandIn.GetLobbyMembers(platformLobby).Contains(new CSteamID(SteamStandIn.SteamId)));
+        }
+
+        [Fact]
+        public void TheJoinOptionsButtonOpensTheJoinPanel()
+        {
+            BootToTitle();
+            OpenLobby();
+            Press("JoinOptionsButton");
+            Assert.NotNull(Commands.Find("JoinPlayerCountSlider"));
+            Assert.Empty(ShownButtons);
+            Assert.Null(Session);
+            Press("JoinOptionsBackButton");
+            Assert.Equal(NoSessionButtons, ShownButtons);
+        }
+
+        [Fact]
+        public void QuickJoinFindsAnOpenSession()
+        {
+            BootToTitle();
+            IHostSession bobs = OtherHosts("Bob");
+            OpenLobby();
+            Press("JoinOptionsButton");
+            Press("JoinRandomButton");
+            RunUntil(() => Session != null && ShownButtons.Contains("LeaveLobbyButton"));
+            Assert.Equal(bobs.Id, Session.Id);
+        }
+
+        [Fact]
+        public void QuickJoinPassesOverPrivateAndLockedSessions()
+        {
+            BootToTitle();
+            IHostSession locked = OtherHosts("Locked");
+            IHostSession hidden = OtherHosts("Hidden");
+            locked.IsLocked = true;
+            Answer(locked.SavePropertiesAsync());
+            hidden.IsPrivate = true;
+            Answer(hidden.SavePropertiesAsync());
+            OpenLobby();
+
+            var filters = new QuerySessionsOptions { FilterOptions = new List<FilterOption>
+            {
+                new FilterOption(FilterField.IsPrivate, "False", FilterOperation.Equal),
+                new FilterOption(FilterField.IsLocked, "False", FilterOperation.Equal),
+                new FilterOption(FilterField.AvailableSlots, "1", FilterOperation.GreaterOrEqual),
+            } };
+            var task = NetworkGameState.SessionManager.QuickJoinSession("Ann", 4, false, false, null, new Dictionary<SessionPropertyType, object>(),
+                new Dictionary<PlayerPropertyType, object> { { PlayerPropertyType.Name, "Ann" } }, null, filters, 0, false);
+            RunUntil(() => task.IsCompleted);
+            Assert.False(task.Result);
+            Assert.Empty(NetworkGameState.SessionManager.AvailableSessions);
+            Assert.Null(Session);
+        }
+
+        [Fact]
+        public void TheHostKicksAPlayerWhoseSessionIsToldItWasRemoved()
+        {
+            BootToTitle();
+            Host();
+            ISession bobs = OtherJoins("Bob");
+            bool removed = false;
+            bobs.RemovedFromSession += () => removed = true;
+            Engine.RunFrames(2);
+            Press("PlayerSlot1KickButton");
+            Assert.True(removed);
+            Assert.Equal(SessionState.Left, bobs.State);
+            Assert.Equal(1, Session.PlayerCount);
+            Assert.Equal(new ulong[] { 0 }, NetworkManager.Singleton.ConnectedClientsIds);
+        }
+
+        [Fact]
+        public void AKickedPlayerIsToldAndLeftWithoutASession()
+        {
+            BootToTitle();
+            IHostSession bobs = OtherHosts("Bob");
+            OpenLobby();
+            Commands.Execute("clipboard " + bobs.Code);
+            Press("JoinWithCodeButton");
+            RunUntil(() => Session != null && ShownButtons.Contains("LeaveLobbyButton"));
+
+            Answer(bobs.RemovePlayerAsync(Session.CurrentPlayer.Id));
+            RunUntil(() => StatusText == "You were removed from the lobby.");
+            Assert.Null(Session);
+            Assert.False(NetworkManager.Singleton.IsListening);
+            RunUntil(() => ShownButtons.SequenceEqual(NoSessionButtons));
+        }
+
+        [Fact]
+        public void TheHostClosesTheLobby()
+        {
+            BootToTitle();
+            Host();
+            ISession bobs = OtherJoins("Bob");
+            Press("LeaveLobbyButton");
+            RunUntil(() => StatusText == "Closing lobby: done");
+            Assert.Equal(SessionState.Deleted, bobs.State);
+            Assert.False(NetworkManager.Singleton.IsListening);
+            Assert.Null(Session);
+            Assert.Equal(NoSessionButtons, ShownButtons);
+        }
+
+        [Fact]
+        public void AClientLeavesTheLobbyThenQuitsMultiplayer()
+        {
+            BootToTitle();
+            IHostSession carls = OtherHosts("Carl");
+            OpenLobby();
+            Commands.Execute("clipboard " + carls.Code);
+            Press("JoinWithCodeButton");
+            RunUntil(() => Session != null && ShownButtons.Contains("LeaveLobbyButton"));
+            Press("LeaveLobbyButton");
+            RunUntil(() => StatusText == "Leaving lobby: done");
+            Assert.Equal(1, carls.PlayerCount);
+            Assert.Null(Session);
+            Assert.False(NetworkManager.Singleton.IsListening);
+            Assert.Equal(NoSessionButtons, ShownButtons);
+            Press("QuitLobbyButton");
+            Assert.Equal(NetworkMode.Offline, NetworkGameState.NetworkMode);
+            RunUntil(() => Commands.Find("StartButton") != null);
+        }
+
+        [Fact]
+        public void StartingNeedsTwoConnectedPlayersThenLocksSavesAndLoadsTheMatch()
+        {
+            BootToTitle();
+            Host();
+            Press("StartMatchButton");
+            Assert.Equal("Not enough players to start.", StatusText);
+
+            ISession bobs = OtherJoins("Bob");
+            string save = Path.Combine(DataDirectory, "GameData", "MainSave.pill");
+            File.Delete(save);
+            string match = GameConfig.Instance.MainSceneToPlay(2).SceneName;
+            Press("StartMatchButton");
+            RunUntil(() => ActiveScene == match);
+            Assert.True(bobs.IsLocked);
+            Assert.True(bobs.GetProperty<bool>(SessionPropertyType.IsStarted));
+            Assert.True(File.Exists(save));
+        }
+
+        [Fact]
+        public void TheHostRemovesAPlayerWhoseClientDropsWhileAnotherIsStillConnecting()
+        {
+            BootToTitle();
+            Host();
+            OtherJoins("Bob");
+            ISession carls = OtherJoins("Carl");
+            ulong carlsClient = NetworkManager.Singleton.ConnectedClientsIds.Last();
+            carls.CurrentPlayer.SetProperty(PlayerPropertyType.ClientId, (int)carlsClient);
+            Answer(carls.SaveCurrentPlayerDataAsync());
+
+            NetworkManager.Singleton.DisconnectClient(carlsClient);
+            Engine.RunFrames(2);
+            Assert.Equal(new[] { "Ann", "Bob" }, Session.Players.Select(p => p.GetProperty<string>(PlayerPropertyType.Name)));
+            Assert.Equal(SessionState.Left, carls.State);
+        }
+
+        [Fact]
+        public void APlatformLobbyInviteOpensTheLobbyAndJoinsTheInvitersSession()
+        {
+            BootToTitle();
+            IHostSession bobs = OtherHosts("Bob");
+            CSteamID bob = SteamStandIn.AddFriend("Bob");
+            CSteamID platformLobby = SteamStandIn.CreateLobbyAs(bob, new Dictionary<string, string> { { "SessionCode", bobs.Code } });
+
+            SteamStandIn.RaiseLobbyJoinRequest(platformLobby);
+            RunUntil(() => Session != null && ShownButtons.Contains("LeaveLobbyButton"));
+            Assert.Equal(bobs.Id, Session.Id);
+            Assert.Equal(2, bobs.PlayerCount);
+            Assert.Equal(ERemoteInviteState.InviteJoinedSuccessfully, Platform.Instance.Networking.CurrentRemoteInviteState);
+            Assert.Contains(new CSteamID(SteamStandIn.SteamId), SteamStandIn.GetLobbyMembers(platformLobby));
+        }
+
+        [Fact]
+        public void ALaunchArgumentInviteIsPendingAndTheTitleOpensTheLobbyForIt()
+        {
+            using var other = new StartProcess("Bob", "+connect_lobby", "109775241000000001");
+            other.Send("wait 3");
+            other.WaitForLine(l => l.Contains("Found Steam lobby to join from invite in commandlines"));
+            other.WaitForLine(l => l.Contains("Recevied Call to join on Pending invite"));
+            other.WaitForLine(l => l.Contains("Successfully joined Steam Lobby 109775241000000001"));
+        }
+
+        [Fact]
+        public void TheHostsPlatformLobbyCarriesTheCodeRichPresenceAndAchievementsReachThePlatform()
+        {
+            BootToTitle();
+            Host();
+            Engine.RunFrames(5);
+            Press("InviteButton");
+            CSteamID platformLobby = SteamStandIn.LastInviteDialogLobby;
+            Assert.Equal(Session.Code, SteamMatchmaking.GetLobbyData(platformLobby, "SessionCode"));
+
+            Platform.Instance.Networking.SetOnlinePresence(EOnlinePresence.InLobbyJoinable);
+            Assert.Equal(platformLobby.ToString(), SteamStandIn.GetRichPresence("connect"));
+            Quest quest = ScriptableObject.CreateInstance<Quest>();
+            quest.achievementSteamAPIName = "ACH_FIRST_WIN";
+            Platform.Instance.UserData.SetAchievementQuestComplete(quest);
+            Assert.True(Engine.RunUntil(() => SteamStandIn.StoredAchievements.Contains("ACH_FIRST_WIN"), 3f));
+        }
+
+        [Fact]
+        public void SessionAndPlayerPropertiesKeepTheirTypesAndTheirWireForm()
+        {
+            Engine.Reset(DataDirectory);
+            var endPoint = new IPEndPoint(IPAddress.Loopback, 47771);
+            var session = new LocalHostSession(new SessionOptions
+            {
+                MaxPlayers = 2,
+                SessionProperties = new Dictionary<SessionPropertyType, object> { { SessionPropertyType.IsStarted, true }, { SessionPropertyType.JoinCode, "AB12CD" } }.Serialize(),
+                PlayerProperties = new Dictionary<PlayerPropertyType, object> { { PlayerPropertyType.ClientId, 3 }, { PlayerPropertyType.Name, "Ann" } }.Serialize(),
+            }, 7777, endPoint);
+            session.SetProperty(SessionPropertyType.SteamLobbyOwnerID, 76561197960265729UL);
+            Assert.True(session.GetProperty<bool>(SessionPropertyType.IsStarted));
+            Assert.Equal("AB12CD", session.GetProperty<string>(SessionPropertyType.JoinCode));
+            Assert.Equal(76561197960265729UL, session.GetProperty<ulong>(SessionPropertyType.SteamLobbyOwnerID));
+            Assert.Equal(3, session.CurrentPlayer.GetProperty<int>(PlayerPropertyType.ClientId));
+
+            LocalSession copy = new LocalSession();
+            using (var writer = new FastBufferWriter(1024, Allocator.Temp, 2 << 15))
+            {
+                LocalSession original = new LocalSession(session, session.Host);
+                writer.WriteNetworkSerializable(ref original);
+                using var reader = new FastBufferReader(new System.ArraySegment<byte>(writer.ToArray()), Allocator.Persistent);
+                reader.ReadNetworkSerializableInPlace(ref copy);
+            }
+            Assert.Equal("76561197960265729", copy.Properties["SteamLobbyOwnerID"].Value);
+            Assert.Equal("3", copy.CurrentPlayer.Properties["ClientId"].Value);
+
+            byte[] corrupt;
+            using (var writer = new FastBufferWriter(64, Allocator.Temp, 64))
+            {
+                writer.WriteValueSafe(0L);
+                writer.WriteValueSafe("S");
+                writer.WriteValueSafe(1000);
+                corrupt = writer.ToArray();
+            }
+            var update = new LocalNetworkService.UpdateSessionPropertiesMessage();
+            using (var reader = new FastBufferReader(new System.ArraySegment<byte>(corrupt), Allocator.Persistent))
+            {
+                Assert.Throws<System.OverflowException>(() => reader.ReadNetworkSerializableInPlace(ref update));
+            }
+        }
+
+        [Fact]
+        public void KeyedNetworkDictionariesRoundTripAsKeyAndValueArrays()
+        {
+            Engine.Reset(DataDirectory);
+            var endPoint = new IPEndPoint(IPAddress.Loopback, 47771);
+            LocalPlayer ann = new LocalPlayer(new Dictionary<string, PlayerProperty>(), endPoint);
+            var infos = new Dictionary<LocalPlayer, LocalSessionInfo> { { ann, new LocalSessionInfo(new LocalHostSession(new SessionOptions { Name = "Ann", MaxPlayers = 2 }, 7777, endPoint)) } };
+            var holder = new DictionaryHolder { Value = infos };
+            var copy = new DictionaryHolder();
+            using (var writer = new FastBufferWriter(1024, Allocator.Temp, 2 << 15))
+            {
+                writer.WriteNetworkSerializable(ref holder);
+                using var reader = new FastBufferReader(new System.ArraySegment<byte>(writer.ToArray()), Allocator.Persistent);
+                reader.ReadNetworkSerializableInPlace(ref copy);
+            }
+            KeyValuePair<LocalPlayer, LocalSessionInfo> pair = Assert.Single(copy.Value);
+            Assert.Equal((ann.Id, "Ann", 1), (pair.Key.Id, pair.Value.Name, pair.Value.AvailableSlots));
+        }
+
+        class DictionaryHolder : INetworkSerializable
+        {
+            public Dictionary<LocalPlayer, LocalSessionInfo> Value;
+
+            public void NetworkSerialize<T>(BufferSerializer<T> serializer) where T : IReaderWriter
+            {
+                serializer.SerializeValue(ref Value);
+            }
+        }
+    }
+}
