@@ -66,9 +66,6 @@ namespace Host
                 case "show":
                     Console.Out.Write(Show());
                     break;
-                case "lan":
-                    LanCommands.Execute(argument);
-                    break;
                 case "quit":
                     return false;
                 default:

@@ -13,6 +13,8 @@ namespace Host
         public string LanAddress = "127.0.0.1";
         public int? Seed;
         public bool Editor;
+        public AutoQuickJoinMode AutoQuickJoin = AutoQuickJoinMode.Off;
+        public int VirtualPlayer = 1;
 
         public static Options FromCommandLine()
         {
@@ -26,7 +28,10 @@ namespace Host
             {
                 options.Seed = CommandLine.GetArgInt("--seed");
             }
-            options.Editor = CommandLine.HasArg("--editor");
+            options.AutoQuickJoin = System.Enum.Parse<AutoQuickJoinMode>(CommandLine.GetArg("--auto-quick-join", "Off"), true);
+            options.VirtualPlayer = CommandLine.GetArgInt("--virtual-player", options.VirtualPlayer);
+            // The auto quick join is an editor preference: it plays as in the editor.
+            options.Editor = CommandLine.HasArg("--editor") || options.AutoQuickJoin != AutoQuickJoinMode.Off;
             return options;
         }
     }

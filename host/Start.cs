@@ -29,6 +29,7 @@ namespace Host
             Steamworks.SteamStandIn.Language = options.Language;
             Scenes.Register(options);
             Engine.RunInitializeOnLoadMethods(typeof(GameConfig).Assembly);
+            EditorPlayMode.Enter(options);
             SceneManager.LoadScene(options.Scene);
         }
 

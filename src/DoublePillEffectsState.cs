@@ -85,7 +85,7 @@ public class DoublePillEffectsState : EnemyState
     /// </summary>
     private Pill LastAvailablePill(EnemyAI enemyAI)
     {
-        List<Pill> availablePills = PillManager.Instance.CurrentPills;
+        List<Pill> availablePills = new List<Pill>(PillManager.Instance.CurrentPills);
         availablePills.Remove(enemyAI.ChosenPill);
         return availablePills.ChooseRandom();
     }

@@ -25,6 +25,7 @@ public class HammerState : EnemyState
                     }
                     else
                     {
+                        enemyAI.AssignChosenPill(null);
                         yield return pillDecisionState.RunStateRoutine(enemyAI);
                     }
                 }

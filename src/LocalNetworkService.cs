@@ -714,6 +714,11 @@ public class LocalNetworkService : MonoBehaviour, IMultiplayerService
 			{
 				break;
 			}
+			// .NET ends a pending receive on a closed socket with this, where Unity's runtime throws the one above.
+			catch (SocketException e) when (e.SocketErrorCode == SocketError.OperationAborted)
+			{
+				break;
+			}
 			catch (Exception e)
 			{
                 Debug.LogException(e);

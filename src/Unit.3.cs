@@ -491,8 +491,8 @@ public partial class Unit : NetworkBehaviour
 
         SetItemOptionTraySlot(null, 0, 0);
 
-        // The target's item takes the inventory index my used item had.
-        SetItemInventorySlot(SwapTargetItem, MySwapItemIndex, MySwapItemLives);
+        // The target's item takes the inventory index my used item had, with the lives it had.
+        SetItemInventorySlot(SwapTargetItem, MySwapItemIndex, SwapTargetLives);
 
         //restore the other unit
         if (newLives > 0)

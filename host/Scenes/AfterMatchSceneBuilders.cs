@@ -54,7 +54,7 @@ namespace Host
             var units = new System.Collections.Generic.List<Unit>();
             for (int i = 0; i < unitCount; i++)
             {
-                Unit unit = MatchUnit(i, new Vector3(0f, 0f, 2f), Quaternion.Euler(0f, 180f, 0f));
+                Unit unit = MatchSceneBuilder.Unit(i, new Vector3(0f, 0f, 2f), Quaternion.Euler(0f, 180f, 0f));
                 unit.Customisation.Set("_setCustomisationFromRunStatsAtStart", true);
                 unit.GetComponent<CharacterMorphs>().Set("_setCharacterMorphsAtStart", true);
                 units.Add(unit);
@@ -76,13 +76,6 @@ namespace Host
                 .Set("_wallGlass", Inactive(Host.Build.Object("WallGlass", t)))
                 .Set("_nameTagParent", nameTags)
                 .Set("_nameTagPrefab", NameTag());
-        }
-
-        /// <summary>A unit as the match scene builds it (MatchSceneBuilder.Unit).</summary>
-        static Unit MatchUnit(int index, Vector3 position, Quaternion rotation)
-        {
-            var method = typeof(MatchSceneBuilder).GetMethod("Unit", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static);
-            return (Unit)method.Invoke(null, new object[] { index, position, rotation });
         }
 
         static GameObject Inactive(GameObject gameObject)

@@ -19,6 +19,7 @@ namespace Host
         public const string PillQuestIconPrefab = "PillQuestIcon";
         /// <summary>How long an item's use animation plays; its event (ItemAnimator.UseItem) is raised halfway.</summary>
         public const float ItemUseSeconds = 1f;
+        const string UseState = "Use";
 
         static readonly string[] ItemNames =
         {
@@ -28,8 +29,10 @@ namespace Host
 
         static readonly string[] PillNames = { "BluePill", "BluePill Deadly", "GreenPill", "GreenPill Deadly", "RedPill", "RedPillDeadly" };
 
-        /// <summary>Items whose use ends with their animation (the item takes the pill, then is put away).</summary>
-        static readonly string[] PillItems = { "Hammer", "DrugTest", "Centrifuge", "DoublePillEffects" };
+        /// <summary>Items whose use ends with their animation's last events: the item is put away (Item.OnFinishedUsingItem)
+        /// and the round's animation ends (Item.EndAnimation). Their routines leave both to the animation; the hammer's
+        /// Item.UseItem and routine do both themselves.</summary>
+        static readonly string[] PillItems = { "DrugTest", "Centrifuge", "DoublePillEffects" };
 
         public static void Register(Options options)
         {
@@ -75,7 +78,8 @@ namespace Host
         }
 
         /// <summary>"Item NAME": the tray/inventory object the cursor clicks; its use feedback is the item's animation,
-        /// whose events call ItemAnimator.UseItem (and for the pill items Item.OnFinishedUsingItem) as the clip's would.</summary>
+        /// whose events call ItemAnimator.UseItem (and at the end, for the pill items, Item.OnFinishedUsingItem and
+        /// Item.EndAnimation) as the clip's would.</summary>
         static void ItemPrefab(string name, ItemData data)
         {
             GameObject prefab = (GameObject)Engine.Prefabs["Item " + name];
@@ -96,22 +100,26 @@ namespace Host
                     .Set("_negativeMaterial", new Material { name = "Negative" }).Set("_positiveMaterial", new Material { name = "Positive" });
             }
 
-            MMF_Player use = Ui.Feedback("UseFeedback", t, ItemUseSeconds / 2f);
-            MMF_Events useEvent = use.AddFeedback(new MMF_Events());
-            useEvent.PlayEvents.AddPersistentListener(animator, nameof(ItemAnimator.UseItem));
+            // The use feedback starts the item's one-shot use animation, which stays in its last frame until the item goes:
+            // a second play does not restart it.
+            Animator clip = animatorObject.GetComponent<Animator>();
+            MMF_Player use = Ui.Feedback("UseFeedback", t);
+            use.AddFeedback(new MMF_Events()).PlayEvents.AddPersistentListener(clip, nameof(Animator.Play), UseState);
+            use.AddFeedback(new MMF_Pause { PauseDuration = ItemUseSeconds });
+            clip.AddEvent(UseState, animator, nameof(ItemAnimator.UseItem), null, ItemUseSeconds / 2f);
             if (name == "Vaccine")
             {
-                useEvent.PlayEvents.AddPersistentListener(animator, nameof(ItemAnimator.ShowPurpleVeins));
+                clip.AddEvent(UseState, animator, nameof(ItemAnimator.ShowPurpleVeins), null, ItemUseSeconds / 2f);
             }
             if (name == "HealVaccine")
             {
-                useEvent.PlayEvents.AddPersistentListener(animator, nameof(ItemAnimator.ShowGreenVeins));
+                clip.AddEvent(UseState, animator, nameof(ItemAnimator.ShowGreenVeins), null, ItemUseSeconds / 2f);
             }
-            use.AddFeedback(new MMF_Pause { PauseDuration = ItemUseSeconds / 2f });
             Item item = prefab.GetComponent<Item>();
             if (Array.IndexOf(PillItems, name) >= 0)
             {
-                use.AddFeedback(new MMF_Events()).PlayEvents.AddPersistentListener(item, nameof(Item.OnFinishedUsingItem));
+                clip.AddEvent(UseState, item, nameof(Item.OnFinishedUsingItem), null, ItemUseSeconds);
+                clip.AddEvent(UseState, item, nameof(Item.EndAnimation), null, ItemUseSeconds);
             }
 
             item.Set("_assignedItemData", data)

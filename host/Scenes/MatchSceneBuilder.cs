@@ -40,6 +40,9 @@ namespace Host
             Camera camera = TitleSceneBuilder.MainCamera();
             Host.Build.Object<LocalisationManager>("LocalisationManager");
             TitleSceneBuilder.PauseMenu();
+            Host.Build.Object<EscAndQuit>("EscAndQuit", null, e => e.Set("_titleScene", Scenes.Reference(SceneNames.TitleScene)));
+            Host.Build.Object<DebugControls>("DebugControls");
+            Host.Build.Object<Restart>("Restart");
 
             GameObject networkGameManager = Host.Build.Object("NetworkGameManager");
             Host.Build.Add<NetworkObject>(networkGameManager);
@@ -197,7 +200,7 @@ namespace Host
         /// "UnitN/RerollButton", health and tolerance icons, cameras, and the character animator whose clips (pliers, eye
         /// spider, shock, lobotomy, force feed) raise their events: the pliers' PullToothOut, then SetAnimationFinish.
         /// </summary>
-        static Unit Unit(int index, Vector3 position, Quaternion rotation)
+        public static Unit Unit(int index, Vector3 position, Quaternion rotation)
         {
             GameObject root = Host.Build.Object("Unit" + index);
             Transform t = root.transform;

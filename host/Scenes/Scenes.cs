@@ -15,6 +15,7 @@ namespace Host
             Engine.SceneBuilders[SceneNames.EndScene] = AfterMatchSceneBuilders.BuildEndScene;
             Engine.SceneBuilders[SceneNames.MpEndScene] = AfterMatchSceneBuilders.BuildMpEndScene;
             Engine.SceneBuilders[SceneNames.MainScene] = MatchSceneBuilder.Build;
+            Engine.SceneBuilders[SceneNames.MultiplayerScene] = () => MatchSceneBuilder.Build(2);
             Engine.SceneBuilders[SceneNames.WinScene] = EndSceneBuilders.BuildWinScene;
             Engine.SceneBuilders[SceneNames.LoseScene] = EndSceneBuilders.BuildLoseScene;
         }

@@ -241,8 +241,18 @@ namespace UnityEngine
         public void ResetTrigger(string name) { m_Triggers.Remove(name); }
         public bool IsTriggerSet(string name) => m_Triggers.Contains(name);
 
-        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
+        public void Play(string stateName)
         {
+            Play(stateName, -1);
+        }
+
+        /// <summary>Without a time, a state that is already playing goes on (its events are not raised again).</summary>
+        public void Play(string stateName, int layer, float normalizedTime = float.NegativeInfinity)
+        {
+            if (stateName == currentState && float.IsNegativeInfinity(normalizedTime))
+            {
+                return;
+            }
             currentState = stateName;
             Triggered(stateName);
         }

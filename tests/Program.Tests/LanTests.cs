@@ -1,4 +1,5 @@
-// LAN sessions (LocalNetworkService over UDP on 127.0.0.1): this test process and a second start (Host.dll) driven on stdin.
+// LAN sessions (LocalNetworkService over UDP on 127.0.0.1): the game's SessionManager in Offline mode here against a second
+// LocalNetworkService (another machine's) in this process, and against a second start with the editor's auto quick join.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -6,9 +7,11 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
+using System.Threading.Tasks;
 using Host;
 using StandIn;
 using Unity.Netcode;
+using Unity.Netcode.Transports.UTP;
 using Unity.Services.Multiplayer;
 using UnityEngine;
 using Xunit;
@@ -85,80 +88,119 @@ namespace Program.Tests
 
     public class LanTests : GameTest
     {
-        void BootToTitle()
+        static ISession Session => NetworkGameState.SessionManager?.CurrentSession;
+
+        /// <summary>The title settled, then Offline mode (the LAN service) as the auto quick join sets it up.</summary>
+        void BootToTitleInOfflineMode()
         {
             Boot(SceneNames.TitleScene, "Ann");
             RunUntil(() => GameSaveDataController.IsInitialised && NetworkGameState.LocalPlayerName == "Ann");
+            NetworkGameState.SetNetworkMode(NetworkMode.Offline);
+            Assert.True(Await(NetworkGameState.SessionManager.Initialize()));
         }
 
-        static ISession Session => NetworkGameState.SessionManager?.CurrentSession;
-
-        static string Code(StartProcess other)
+        /// <summary>Another machine's LAN service (its own UDP socket), on 127.0.0.1 like every run here.</summary>
+        static LocalNetworkService OtherMachine()
         {
-            string line = other.WaitForLine(l => l.StartsWith("lan session ") && l.Contains("code="));
-            return line.Substring(line.IndexOf("code=") + 5).Split(' ')[0];
+            var other = new GameObject("OtherMachine");
+            other.AddComponent<UnityTransport>();
+            return other.AddComponent<LocalNetworkService>().Set("_broadcastAddress", "127.0.0.1").Set("_localAddressProbe", "127.0.0.1");
+        }
+
+        /// <summary>The other machine hosts "Bob" (4 players, not started).</summary>
+        static LocalHostSession HostOnOtherMachine(LocalNetworkService other)
+        {
+            return (LocalHostSession)Await(other.CreateSessionAsync(new SessionOptions
+            {
+                Name = "Bob", MaxPlayers = 4,
+                SessionProperties = new Dictionary<SessionPropertyType, object> { { SessionPropertyType.IsStarted, false } }.Serialize(),
+                PlayerProperties = new Dictionary<PlayerPropertyType, object> { { PlayerPropertyType.Name, "Bob" } }.Serialize(),
+            }));
+        }
+
+        /// <summary>The other machine hosts; this process joins it by its code.</summary>
+        static LocalHostSession JoinOtherMachinesSession(LocalNetworkService other)
+        {
+            LocalHostSession host = HostOnOtherMachine(other);
+            Assert.True(Await(NetworkGameState.SessionManager.JoinSession(host.Code, PlayerProperties())));
+            return host;
+        }
+
+        static Dictionary<PlayerPropertyType, object> PlayerProperties()
+        {
+            return new Dictionary<PlayerPropertyType, object> { { PlayerPropertyType.Name, "Ann" }, { PlayerPropertyType.ClientId, -1 }, { PlayerPropertyType.Ready, true } };
+        }
+
+        /// <summary>Runs frames, paced by the clock (the other side answers over UDP), until the task ends.</summary>
+        static T Await<T>(Task<T> task)
+        {
+            Assert.True(Engine.RunUntil(() => task.IsCompleted, 10f, true), "timed out");
+            return task.Result;
+        }
+
+        static void RunUntilTrue(Func<bool> condition)
+        {
+            Assert.True(Engine.RunUntil(condition, 10f, true), "timed out");
         }
 
         [Fact]
-        public void TheOtherStartDiscoversTheHostJoinsByCodeAndPropertyUpdatesCrossOver()
+        public void AnotherMachinesSessionIsDiscoveredAndJoinedByItsCode()
         {
-            BootToTitle();
-            Commands.Execute("lan host 4");
-            Assert.True(Session.IsHost);
-            using var other = new StartProcess("Bob");
+            BootToTitleInOfflineMode();
+            LocalHostSession host = HostOnOtherMachine(OtherMachine());
 
-            other.Send("lan query");
-            other.WaitForLine(l => l == $"lan found Ann id={Session.Id} slots=3/4");
-            other.Send($"lan join {Session.Code}");
-            other.WaitForLine(l => l == "lan join: done");
-            RunUntil(() => Session.PlayerCount == 2, 10f);
-            Assert.Equal("Bob", Session.Players[1].GetProperty<string>(PlayerPropertyType.Name));
+            Assert.True(Await(NetworkGameState.SessionManager.QueryAvailableSessions()));
+            ISessionInfo found = NetworkGameState.SessionManager.AvailableSessions.Single(s => s.Id == host.Id);
+            Assert.Equal(("Bob", 3), (found.Name, found.AvailableSlots));
 
-            other.Send("lan player Ready False");
-            Assert.True(Engine.RunUntil(() => Session.Players[1].GetProperty<string>(PlayerPropertyType.Ready) == "False", 10f, true));
+            Assert.True(Await(NetworkGameState.SessionManager.JoinSession(host.Code, PlayerProperties())));
+            Assert.Equal((host.Id, false, 2), (Session.Id, Session.IsHost, Session.PlayerCount));
+            Assert.Equal(2, host.PlayerCount);
+            Assert.Equal("Ann", host.Players[1].GetProperty<string>(PlayerPropertyType.Name));
+            Assert.True(NetworkManager.Singleton.IsClient);
+        }
 
-            Commands.Execute("lan session IsStarted True");
-            other.Send("wait 1");
-            other.Send("lan show");
-            other.WaitForLine(l => l == "lan property IsStarted=True");
+        [Fact]
+        public void PlayerAndSessionPropertyUpdatesReachTheOtherSide()
+        {
+            BootToTitleInOfflineMode();
+            LocalNetworkService other = OtherMachine();
+            LocalHostSession host = JoinOtherMachinesSession(other);
+
+            NetworkGameState.SessionManager.LocalPlayer.SetAndPublishProperty(PlayerPropertyType.Ready, false, NetworkGameState.SessionManager);
+            RunUntilTrue(() => host.Players[1].GetProperty<bool>(PlayerPropertyType.Ready) == false);
+
+            host.SetProperty(SessionPropertyType.IsStarted, true);
+            other.SaveCurrentSessionProperties();
+            RunUntilTrue(() => Session.GetProperty<bool>(SessionPropertyType.IsStarted));
         }
 
         [Fact]
         public void LeavingALanSessionClearsItHereAndTheHostSeesTheLeave()
         {
-            BootToTitle();
-            using var other = new StartProcess("Bob");
-            other.Send("lan host 4");
-            string code = Code(other);
-            other.Send("wait 3");
+            BootToTitleInOfflineMode();
+            LocalHostSession host = JoinOtherMachinesSession(OtherMachine());
+            LeftSessionReason? reason = null;
+            NetworkGameState.SessionManager.OnLeftSession += r => reason = r;
 
-            Commands.Execute($"lan join {code}");
-            Assert.Equal(2, Session.PlayerCount);
-            Assert.True(NetworkManager.Singleton.IsClient);
-
-            Commands.Execute("lan leave");
+            Assert.True(Await(NetworkGameState.SessionManager.LeaveSession()));
+            Assert.Equal(LeftSessionReason.PlayerChoseToLeave, reason);
             Assert.False(NetworkGameState.SessionManager.IsInSession);
             Assert.False(NetworkManager.Singleton.IsListening);
-            other.Send("wait 1");
-            other.Send("lan show");
-            other.WaitForLine(l => l.StartsWith("lan session Bob") && l.EndsWith("players=1/4"));
+            RunUntilTrue(() => host.PlayerCount == 1);
         }
 
         [Fact]
         public void TheHostsCancelEndsTheSessionOnTheOtherSide()
         {
-            BootToTitle();
-            using var other = new StartProcess("Bob");
-            other.Send("lan host 4");
-            string code = Code(other);
-            other.Send("wait 3");
-            Commands.Execute($"lan join {code}");
-            Assert.True(NetworkGameState.SessionManager.IsInSession);
+            BootToTitleInOfflineMode();
+            LocalNetworkService other = OtherMachine();
+            JoinOtherMachinesSession(other);
             LeftSessionReason? reason = null;
             NetworkGameState.SessionManager.OnLeftSession += r => reason = r;
 
-            other.Send("lan close");
-            Assert.True(Engine.RunUntil(() => reason != null, 10f, true));
+            other.CancelCurrentSession();
+            RunUntilTrue(() => reason != null);
             Assert.Equal(LeftSessionReason.SessionWasClosed, reason);
             Assert.False(NetworkGameState.SessionManager.IsInSession);
             Assert.False(NetworkManager.Singleton.IsListening);
@@ -167,9 +209,40 @@ namespace Program.Tests
         [Fact]
         public void JoiningACodeNoHostAnswersFails()
         {
-            BootToTitle();
-            Commands.Execute("lan join NOSUCHCD");
+            BootToTitleInOfflineMode();
+            Task<bool> join = NetworkGameState.SessionManager.JoinSession("NOSUCHCD", PlayerProperties());
+            Assert.True(Engine.RunUntil(() => join.IsCompleted, 10f, true));
+            Assert.IsType<LocalNetworkService.SessionNotFoundException>(join.Exception.InnerException);
             Assert.False(NetworkGameState.SessionManager.IsInSession);
+            Assert.False(NetworkManager.Singleton.IsListening);
+        }
+
+        /// <summary>
+        /// The editor's auto quick join (LocalPublic) across two starts: the main player's start hosts and starts the match; the
+        /// virtual player here finds that session and joins it already started; the host's pause menu (Main Menu) closes it.
+        /// </summary>
+        [Fact]
+        public void AVirtualPlayersAutoQuickJoinJoinsTheMainPlayersStartedSessionUntilTheHostClosesIt()
+        {
+            using var main = new StartProcess("Bob", "--auto-quick-join", "LocalPublic");
+            main.Send("wait 8");
+            main.WaitForLine(l => l.StartsWith("[Session] Session Connected: Auto Quick Join Game: Bob"));
+
+            Start.Boot(new Options { Scene = SceneNames.TitleScene, DataDirectory = DataDirectory, Name = "Ann", Editor = true, Seed = 1,
+                AutoQuickJoin = AutoQuickJoinMode.LocalPublic, VirtualPlayer = 2 });
+            main.Send("wait 8");
+            RunUntilTrue(() => Session != null);
+            Assert.Equal(("Auto Quick Join Game: Bob", false, 2), (Session.Name, Session.IsHost, Session.PlayerCount));
+            Assert.True(Session.GetProperty<bool>(SessionPropertyType.IsStarted));
+            Assert.Equal("Ann VirtualPlayer 2", NetworkGameState.SessionManager.LocalPlayer.GetProperty<string>(PlayerPropertyType.Name));
+            LeftSessionReason? reason = null;
+            NetworkGameState.SessionManager.OnLeftSession += r => reason = r;
+
+            main.Send("key Escape");
+            main.Send("press MainMenuButton");
+            main.Send("wait 3");
+            Assert.True(Engine.RunUntil(() => reason != null, 20f, true), "timed out");
+            Assert.Equal(LeftSessionReason.SessionWasClosed, reason);
             Assert.False(NetworkManager.Singleton.IsListening);
         }
 

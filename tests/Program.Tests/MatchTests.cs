@@ -9,66 +9,8 @@ using Xunit;
 namespace Program.Tests
 {
     /// <summary>A single-player match in MainScene: the player (Unit0) against one AI (Unit1), by clicks and frames.</summary>
-    public class MatchTests : GameTest
+    public class MatchTests : MatchTest
     {
-        static RoundManager Round => RoundManager.Instance;
-        static RoundManager.RoundStates State => Round.CurrentRoundState;
-        static Unit PlayerUnit => UnitManager.Instance.AllUnits[0];
-        static Unit AiUnit => UnitManager.Instance.AllUnits[1];
-
-        /// <summary>Boots into the match; unlocks are the ones a player who earned them has active (set before the match reads them).</summary>
-        void StartMatch(params string[] unlocks)
-        {
-            Boot(SceneNames.MainScene);
-            RunUntil(() => GameSaveDataController.IsInitialised);
-            GameSaveDataController.GetMainData().AlreadyUnlockedUnlocks.AddRange(unlocks);
-            // The offline session starts with tasks that take wall-clock time (the LAN service's socket).
-            Assert.True(Engine.RunUntil(() => RoundManager.HasInstance && Round.IsInitialised, 30f, realTime: true), "timed out");
-        }
-
-        static void Click(string name)
-        {
-            Commands.Execute("click " + name);
-        }
-
-        static void Click(Component target)
-        {
-            Engine.Click(target.gameObject);
-            Engine.RunFrames(3);
-        }
-
-        /// <summary>The item offer: the player takes the first two options; the round sets up once the AI has its own.</summary>
-        void ChooseItems()
-        {
-            RunUntil(() => State == RoundManager.RoundStates.OfferItems && PlayerUnit.ItemOptions.Count == 4);
-            Click("Unit0/ItemOption0");
-            Click("Unit0/ItemOption1");
-            RunUntil(() => State == RoundManager.RoundStates.SetUp);
-        }
-
-        /// <summary>Clicks the dispenser button until the round's pills are all out and the first turn starts.</summary>
-        void Dispense()
-        {
-            for (int i = 0; i < 30 && State == RoundManager.RoundStates.SetUp; i++)
-            {
-                Click(MatchSceneBuilder.DispenserButton);
-                Engine.RunSeconds(1f);
-            }
-            RunUntil(() => State == RoundManager.RoundStates.ChoosingPillOrUsingItem);
-        }
-
-        static Pill PillWhere(System.Func<Pill, bool> condition)
-        {
-            return PillManager.Instance.CurrentPills.First(condition);
-        }
-
-        static bool IsPlain(Pill p) => !p.IsKillerPill && !p.IsHealthPill;
-
-        void WaitForTurn(bool player)
-        {
-            RunUntil(() => State == RoundManager.RoundStates.ChoosingPillOrUsingItem && RoundManager.ActiveParticipant.IsAI != player && !Round.AnimationPlaying, 60f);
-        }
-
         [Fact]
         public void MatchSetUpSeatsThePlayerAndOneAiAtFullHealthAndTolerance()
         {

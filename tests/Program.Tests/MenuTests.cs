@@ -229,6 +229,43 @@ namespace Program.Tests
             Assert.Equal(1f, Time.timeScale);
         }
 
+        void BootToMatch(bool editor = false)
+        {
+            Boot(SceneNames.MainScene, editor: editor);
+            Assert.True(Engine.RunUntil(() => RoundManager.HasInstance && RoundManager.Instance.IsInitialised, 20f, realTime: true));
+            Engine.RunFrames(2);
+        }
+
+        [Fact]
+        public void EscapeInAMatchPausesAndSavesAndMainMenuLeavesForTheTitle()
+        {
+            BootToMatch();
+            GameSaveDataController.GetMainData().TotalGamesWon = 2;
+            Do("key Escape");
+            Assert.True(PauseMenu.Instance.IsVisible);
+            Assert.Equal(0.2f, Time.timeScale);
+            Assert.Equal(2, Saved.TotalGamesWon);
+
+            Do("key Escape");
+            Assert.Equal(1f, Time.timeScale);
+
+            Do("key Escape");
+            Do("press MainMenuButton");
+            Assert.True(Engine.RunUntil(() => ActiveScene == SceneNames.TitleScene, 10f, realTime: true));
+            Assert.Null(NetworkManager.Singleton);
+            Engine.RunFrames(5);
+            Assert.Equal(1f, Commands.Find("BaseMenu").GetComponent<CanvasGroup>().alpha);
+        }
+
+        [Fact]
+        public void PauseQuitButtonQuitsTheGame()
+        {
+            BootToMatch();
+            Do("key Escape");
+            Assert.False(Commands.Execute("press PauseQuitButton"));
+            Assert.True(Engine.QuitRequested);
+        }
+
         [Fact]
         public void QuitButtonQuitsTheGameAndEndsTheStart()
         {
@@ -376,6 +413,33 @@ namespace Program.Tests
         }
 
         // Editor-only keys
+
+        [Fact]
+        public void DebugKeysInAMatchWorkOnlyInTheEditor()
+        {
+            BootToMatch();
+            Do("key LeftControl+H");
+            Do("key Alpha2");
+            Assert.Equal(0, Saved.TotalGamesWon);
+            Assert.Equal(1f, Time.timeScale);
+
+            Engine.IsEditor = true;
+            Do("key LeftControl+H");
+            Assert.Equal(1, Saved.TotalGamesWon);
+            Do("key Alpha2");
+            Assert.Equal(0.1f, Time.timeScale);
+            Do("key Alpha1");
+            Assert.Equal(1f, Time.timeScale);
+
+            Unit ai = UnitManager.Instance.AllUnits.First(u => !u.AssociatedRoundParticipant.IsLocalParticipant);
+            int health = ai.CurrentHealth;
+            Do("key K");
+            RunUntil(() => ai.CurrentHealth == health - 1, 12f);
+
+            Do("key LeftControl+J");
+            Assert.Equal(0, Saved.TotalGamesWon);
+            Assert.Equal(0, GameSaveDataController.GetMainData().TotalGamesWon);
+        }
 
         [Fact]
         public void BackspaceReloadsTheSceneWithoutTheSessionOnlyInTheEditor()

@@ -1,0 +1,71 @@
+// What the match tests share: booting into MainScene with unlocks, clicks, the item offer, dispensing and turns.
+using System.Linq;
+using Host;
+using StandIn;
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests
+{
+    /// <summary>A single-player match in MainScene: the player (Unit0) against one AI (Unit1), by clicks and frames.</summary>
+    public abstract class MatchTest : GameTest
+    {
+        protected static RoundManager Round => RoundManager.Instance;
+        protected static RoundManager.RoundStates State => Round.CurrentRoundState;
+        protected static Unit PlayerUnit => UnitManager.Instance.AllUnits[0];
+        protected static Unit AiUnit => UnitManager.Instance.AllUnits[1];
+
+        /// <summary>Boots into the match; unlocks are the ones a player who earned them has active (set before the match reads them).</summary>
+        protected void StartMatch(params string[] unlocks)
+        {
+            Boot(SceneNames.MainScene);
+            RunUntil(() => GameSaveDataController.IsInitialised);
+            GameSaveDataController.GetMainData().AlreadyUnlockedUnlocks.AddRange(unlocks);
+            // The offline session starts with tasks that take wall-clock time (the LAN service's socket).
+            Assert.True(Engine.RunUntil(() => RoundManager.HasInstance && Round.IsInitialised, 30f, realTime: true), "timed out");
+        }
+
+        protected static void Click(string name)
+        {
+            Commands.Execute("click " + name);
+        }
+
+        protected static void Click(Component target)
+        {
+            Engine.Click(target.gameObject);
+            Engine.RunFrames(3);
+        }
+
+        /// <summary>The item offer: the player takes the first two options; the round sets up once the AI has its own.</summary>
+        protected void ChooseItems()
+        {
+            RunUntil(() => State == RoundManager.RoundStates.OfferItems && PlayerUnit.ItemOptions.Count == 4);
+            Click("Unit0/ItemOption0");
+            Click("Unit0/ItemOption1");
+            RunUntil(() => State == RoundManager.RoundStates.SetUp);
+        }
+
+        /// <summary>Clicks the dispenser button until the round's pills are all out and the first turn starts.</summary>
+        protected void Dispense()
+        {
+            for (int i = 0; i < 30 && State == RoundManager.RoundStates.SetUp; i++)
+            {
+                Click(MatchSceneBuilder.DispenserButton);
+                Engine.RunSeconds(1f);
+            }
+            RunUntil(() => State == RoundManager.RoundStates.ChoosingPillOrUsingItem);
+        }
+
+        protected static Pill PillWhere(System.Func<Pill, bool> condition)
+        {
+            return PillManager.Instance.CurrentPills.First(condition);
+        }
+
+        protected static bool IsPlain(Pill p) => !p.IsKillerPill && !p.IsHealthPill;
+
+        protected void WaitForTurn(bool player)
+        {
+            RunUntil(() => State == RoundManager.RoundStates.ChoosingPillOrUsingItem && RoundManager.ActiveParticipant.IsAI != player && !Round.AnimationPlaying, 60f);
+        }
+    }
+}
