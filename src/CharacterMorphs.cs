@@ -782,7 +782,9 @@ public class CharacterMorphs : NetworkBehaviour
     /// </summary>
     void SetFloatVariable(ref float varToSet, NetworkVariableTracker tracker)
     {
-        if (!_setCharacterMorphsAtStart)
+        // Mended (here and in SetListVariable): in single player the host owns the AI's seat too, whose side effects
+        // were written over the local player's in the run stats.
+        if (!_setCharacterMorphsAtStart && _unit.AssociatedRoundParticipant.IsLocalParticipant)
         {
             // Skipped while _setCharacterMorphsAtStart is set. Each tracker constructor fires this
             // callback with the value currently synced, which is still the default until the run
@@ -796,7 +798,7 @@ public class CharacterMorphs : NetworkBehaviour
     /// </summary>
     void SetListVariable(ref List<float> varToSet, NetworkVariableTracker tracker)
     {
-        if (!_setCharacterMorphsAtStart)
+        if (!_setCharacterMorphsAtStart && _unit.AssociatedRoundParticipant.IsLocalParticipant)
         {
             // The run-stat list grows to the network list length but is never shortened. With 3
             // entries here and 5 stored, the first 3 are overwritten and the last 2 stored values

@@ -40,6 +40,8 @@ public class UnitCustomisation : NetworkBehaviour
         // owner.
         if (!_unit.IsOwner) return;
         Debug.Log($"[UNITCUSTOMISATION] - Randomising All Values and assigning to Run Stats");
+        // Mended: in single player the host owns the AI's seat too, whose picks replaced the local player's look in the run stats.
+        var localLook = (PlayerRunStats.CustomisationMaterialIndices, PlayerRunStats.CustomisationBlendShapeValues, PlayerRunStats.CustomisationObjectIndices);
 
         // Picks go into the run stats first, so SetFromRunStats can push them and later units can
         // reuse them.
@@ -68,6 +70,7 @@ public class UnitCustomisation : NetworkBehaviour
         }
         
         SetFromRunStats();
+        if (!_unit.AssociatedRoundParticipant.IsLocalParticipant) (PlayerRunStats.CustomisationMaterialIndices, PlayerRunStats.CustomisationBlendShapeValues, PlayerRunStats.CustomisationObjectIndices) = localLook;
         // This is set after the values are assigned, so Initialised only turns true once the picks
         // have been written.
         _initialised.Value = true;

@@ -1,26 +1,26 @@
-// WinScene and LoseScene, where a single-player match ends: EndScene returns to the title after its wait.
-using UnityEngine;
-
+// WinScene and LoseScene, where a single-player match ends: the photo of the table and the run stats of the match, whose
+// accept button (NextSceneButton) leads on to EndScene, which returns to the title.
 namespace Host
 {
     public static class EndSceneBuilders
     {
+        public const string AcceptPrefab = "NextSceneAcceptButton";
+
         public static void BuildWinScene()
         {
-            EndSceneWith("WinText", "You survived");
+            PhotoAndStats();
         }
 
         public static void BuildLoseScene()
         {
-            EndSceneWith("LoseText", "You died");
+            PhotoAndStats();
         }
 
-        static void EndSceneWith(string textName, string text)
+        /// <summary>The photo of the player and the AI (MainScene's two seats) and the stats, with "NextSceneAcceptButton(Clone)".</summary>
+        static void PhotoAndStats()
         {
-            KeptObjects.BuildIfMissing();
-            TitleSceneBuilder.MainCamera();
-            EndScene end = Host.Build.Object<EndScene>("EndScene", null, e => e.Set("_titleScene", Scenes.Reference(SceneNames.TitleScene)));
-            Ui.Text(textName, end.transform, text);
+            AfterMatchSceneBuilders.PhotoAndStats(AfterMatchSceneBuilders.AcceptButton<NextSceneButton>(AcceptPrefab, nameof(NextSceneButton.NextScene),
+                b => b.Set("_nextScene", Scenes.Reference(SceneNames.EndScene))), 2);
         }
     }
 }

@@ -69,6 +69,7 @@ namespace Host
             PostProcessing();
             MatchPrefabs.FillSounds(Host.Build.Object<MusicManager>("MusicManager"));
             PopUps();
+            NotificationArea();
 
             float step = 360f / unitCount;
             for (int i = 0; i < unitCount; i++)
@@ -194,6 +195,17 @@ namespace Host
             popUp.SetActive(false);
         }
 
+        /// <summary>The notices the host sends to every player (a player died or left): "Notification" with "NotificationText",
+        /// hidden until a notice fades in.</summary>
+        static void NotificationArea()
+        {
+            GameObject area = Host.Build.Object("NetworkNotificationArea");
+            Host.Build.Add<NetworkObject>(area);
+            CanvasGroup notification = Ui.Group("Notification", area.transform, 0f);
+            Host.Build.Add<NetworkNotificationArea>(area, n => n.Set("_messageGroup", notification)
+                .Set("_messageText", Ui.Text("NotificationText", notification.transform)));
+        }
+
         /// <summary>
         /// A seat "UnitN": the patient (NetworkObject, Unit, UnitPassives, EnemyAI with its states, UnitIK, UnitCustomisation,
         /// CharacterMorphs), its item tray "UnitN/ItemOption0..3", inventory "UnitN/InventorySlot0..4", reroll button
@@ -251,10 +263,7 @@ namespace Host
                 .Set("_tableHeightReference", Point("TableHeight", t, new Vector3(0f, 1f, 0f)))
                 .Set("_allowedHandZones", new BoxCollider[0]));
             ik.Set("Unit", unit);
-            UnitCustomisation customisation = Host.Build.Add<UnitCustomisation>(root, c => c.Set("_unit", unit)
-                .Set("rendererOptions", new UnitCustomisation.RendererOptions[0])
-                .Set("blendShapeRanges", new UnitCustomisation.BlendShapeOptions[0])
-                .Set("objectSwitchOptions", new UnitCustomisation.ObjectSwitchOptions[0]));
+            UnitCustomisation customisation = Customisation(root, unit, patient, head);
             CharacterMorphs morphs = Host.Build.Add<CharacterMorphs>(root, m => m.Set("_unit", unit)
                 .Set("_eyeSkinDeformationNormalMaps", new System.Collections.Generic.List<Texture2D> { new Texture2D(1, 1) })
                 .Set("_noseRenderers", new Renderer[0])
@@ -356,6 +365,50 @@ namespace Host
             MatchPrefabs.FillSounds(unit);
             Host.Build.Add<VitalsDisplay>(Ui.Text("Vitals", t).gameObject, v => v.Unit = unit);
             return unit;
+        }
+
+        /// <summary>
+        /// The look a seat draws (in single player too) and keeps in the run stats, from blank placeholders: the gown's material
+        /// ("Gown", materials "Gown A|B|C"), the face's shape (the "Face" mesh's blend shapes "Face.Nose" and "Face.Chin") and
+        /// the headwear "Cap" or "Bandage" (hidden to the unit's own player, whose camera sits in its head).
+        /// </summary>
+        static UnitCustomisation Customisation(GameObject root, Unit unit, Transform patient, Transform head)
+        {
+            Mesh faceMesh = new Mesh { name = "Face" };
+            foreach (string shape in new[] { "Face.Nose", "Face.Chin" })
+            {
+                faceMesh.AddBlendShapeFrame(shape, 100f, null, null, null);
+            }
+            SkinnedMeshRenderer face = Host.Build.Object<SkinnedMeshRenderer>("Face", head, r => r.sharedMesh = faceMesh);
+            var gown = new UnitCustomisation.RendererOptions
+            {
+                identicalRenderersToChange = new Renderer[] { Host.Build.Object<MeshRenderer>("Gown", patient) },
+                materialOptions = new[] { "Gown A", "Gown B", "Gown C" }
+                    .Select(name => new UnitCustomisation.RendererOptions.MaterialLikelihood { likelihood = 0.3f, material = new Material { name = name } }).ToArray(),
+            };
+            var faceShape = new UnitCustomisation.BlendShapeOptions
+            {
+                identicalSkinnedMeshesWithBlendShape = new[] { face },
+                blendConfigs = new[] { "Nose", "Chin" }.Select(shape => new UnitCustomisation.BlendShapeOptions.BlendShapeConfig
+                {
+                    percentageLikelihoodOfChanging = 100f, blendShapeName = shape, blendShapeRange = new Framework.FloatRange(0f, 100f),
+                }).ToArray(),
+            };
+            var headwear = new UnitCustomisation.ObjectSwitchOptions
+            {
+                dontShowForLocalPlayer = true,
+                objectToSetActiveOptions = new[] { "Cap", "Bandage" }.Select(name =>
+                {
+                    GameObject choice = Host.Build.Object(name, head);
+                    choice.SetActive(false);
+                    return new UnitCustomisation.ObjectSwitchOptions.ObjectLikelihood { likelihood = 0.5f, objectChoice = choice };
+                }).ToArray(),
+            };
+            return Host.Build.Add<UnitCustomisation>(root, c => c.Set("_unit", unit)
+                .Set("_randomiseEvenInSP", true)
+                .Set("rendererOptions", new[] { gown })
+                .Set("blendShapeRanges", new[] { faceShape })
+                .Set("objectSwitchOptions", new[] { headwear }));
         }
 
         /// <summary>The unit's close-up, medium, item and pill-tracker shots (raised by the camera types).</summary>

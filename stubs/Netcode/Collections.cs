@@ -7,10 +7,7 @@ namespace Unity.Collections
 {
     public enum Allocator
     {
-        Invalid = 0,
-        None = 1,
         Temp = 2,
-        TempJob = 3,
         Persistent = 4
     }
 
@@ -37,12 +34,6 @@ namespace Unity.Collections
             byte[] utf8 = Encoding.UTF8.GetBytes(source);
             this = FromUtf8(utf8);
         }
-
-        public int Length => _utf8LengthInBytes;
-
-        public bool IsEmpty => _utf8LengthInBytes == 0;
-
-        public int Capacity => UTF8MaxLengthInBytes;
 
         public string Value => ToString();
 
@@ -91,16 +82,6 @@ namespace Unity.Collections
         public override int GetHashCode()
         {
             return ToString().GetHashCode();
-        }
-
-        public static bool operator ==(FixedString64Bytes a, FixedString64Bytes b)
-        {
-            return a.Equals(b);
-        }
-
-        public static bool operator !=(FixedString64Bytes a, FixedString64Bytes b)
-        {
-            return !a.Equals(b);
         }
     }
 }

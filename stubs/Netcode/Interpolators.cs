@@ -30,18 +30,6 @@ namespace Unity.Netcode
             return _current;
         }
 
-        public T GetInterpolatedValue()
-        {
-            return _current;
-        }
-
-        public void Clear()
-        {
-            _hasValue = false;
-            _current = default;
-            _target = default;
-        }
-
         protected abstract T Interpolate(T start, T end, float time);
 
         protected abstract T InterpolateUnclamped(T start, T end, float time);

@@ -50,19 +50,13 @@ namespace Unity.Netcode
 
         public bool IsServer => NetworkManager != null && NetworkManager.IsServer;
 
-        public bool IsClient => NetworkManager != null && NetworkManager.IsClient;
-
         public bool IsHost => NetworkManager != null && NetworkManager.IsHost;
 
         public bool IsOwner => HasNetworkObject && NetworkObject.IsOwner;
 
-        public bool IsOwnedByServer => HasNetworkObject && NetworkObject.IsOwnedByServer;
-
         public bool IsLocalPlayer => HasNetworkObject && NetworkObject.IsLocalPlayer;
 
         public ulong OwnerClientId => HasNetworkObject ? NetworkObject.OwnerClientId : NetworkManager.ServerClientId;
-
-        public ulong NetworkObjectId => HasNetworkObject ? NetworkObject.NetworkObjectId : 0;
 
         /// <summary>This behaviour's index among its NetworkObject's behaviours.</summary>
         public ushort NetworkBehaviourId => HasNetworkObject ? NetworkObject.GetBehaviourIndex(this) : (ushort)0;

@@ -10,17 +10,13 @@ namespace Unity.Netcode
     public enum LogLevel
     {
         Developer,
-        Normal,
-        Error,
-        Nothing
+        Normal
     }
 
     public enum ConnectionEvent
     {
         ClientConnected,
-        PeerConnected,
-        ClientDisconnected,
-        PeerDisconnected
+        ClientDisconnected
     }
 
     public struct ConnectionEventData
@@ -54,7 +50,6 @@ namespace Unity.Netcode
 
         public uint TickRate { get; }
         public double Time { get; }
-        public float TimeAsFloat => (float)Time;
         public double TickWithPartial => Time * TickRate;
         public int Tick => (int)Math.Floor(TickWithPartial);
 

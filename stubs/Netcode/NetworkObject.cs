@@ -28,19 +28,12 @@ namespace Unity.Netcode
 
         public bool IsOwner => NetworkManager != null && OwnerClientId == NetworkManager.LocalClientId;
 
-        public bool IsOwnedByServer => OwnerClientId == NetworkManager.ServerClientId;
-
         public bool IsLocalPlayer => IsPlayerObject && IsOwner;
 
         /// <summary>Server only: spawns this object, owned by the server.</summary>
         public void Spawn(bool destroyWithScene = false)
         {
             RequireServer().SpawnObject(this, NetworkManager.ServerClientId, false, destroyWithScene, false);
-        }
-
-        public void SpawnWithOwnership(ulong clientId, bool destroyWithScene = false)
-        {
-            RequireServer().SpawnObject(this, clientId, false, destroyWithScene, false);
         }
 
         /// <summary>Server only: spawns this object as that client's player object (ConnectedClients[clientId].PlayerObject).</summary>
@@ -91,11 +84,6 @@ namespace Unity.Netcode
                     behaviour.InvokeOwnershipChanged(previous, newOwnerClientId);
                 });
             }
-        }
-
-        public void RemoveOwnership()
-        {
-            ChangeOwnership(NetworkManager.ServerClientId);
         }
 
         private NetworkManager RequireServer()

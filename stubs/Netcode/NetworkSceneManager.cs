@@ -6,15 +6,8 @@ namespace Unity.Netcode
 {
     public enum SceneEventProgressStatus
     {
-        None,
         Started,
-        SceneNotLoaded,
-        SceneEventInProgress,
-        InvalidSceneName,
-        SceneFailedVerification,
-        InternalNetcodeError,
-        ServerOnlyAction,
-        SceneManagementNotEnabled
+        ServerOnlyAction
     }
 
     /// <summary>
@@ -58,11 +51,6 @@ namespace Unity.Netcode
             }
             UnityEngine.SceneManagement.SceneManager.LoadScene(sceneName, loadSceneMode);
             return SceneEventProgressStatus.Started;
-        }
-
-        internal void RaiseSynchronizeComplete(ulong clientId)
-        {
-            OnSynchronizeComplete?.Invoke(clientId);
         }
     }
 }

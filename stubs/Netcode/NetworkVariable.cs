@@ -8,8 +8,7 @@ namespace Unity.Netcode
 {
     public enum NetworkVariableReadPermission
     {
-        Everyone,
-        Owner
+        Everyone
     }
 
     public enum NetworkVariableWritePermission
@@ -56,8 +55,6 @@ namespace Unity.Netcode
         {
             return _networkBehaviour;
         }
-
-        internal bool HasBehaviour => !ReferenceEquals(_networkBehaviour, null);
     }
 
     public class NetworkVariable<T> : NetworkVariableBase
@@ -96,12 +93,9 @@ namespace Unity.Netcode
         public enum EventType : byte
         {
             Add,
-            Insert,
             Remove,
-            RemoveAt,
             Value,
-            Clear,
-            Full
+            Clear
         }
 
         public EventType Type;
@@ -156,12 +150,6 @@ namespace Unity.Netcode
             Raise(NetworkListEvent<T>.EventType.Add, item, _list.Count - 1);
         }
 
-        public void Insert(int index, T item)
-        {
-            _list.Insert(index, item);
-            Raise(NetworkListEvent<T>.EventType.Insert, item, index);
-        }
-
         public bool Remove(T item)
         {
             int index = _list.IndexOf(item);
@@ -174,27 +162,10 @@ namespace Unity.Netcode
             return true;
         }
 
-        public void RemoveAt(int index)
-        {
-            T value = _list[index];
-            _list.RemoveAt(index);
-            Raise(NetworkListEvent<T>.EventType.RemoveAt, value, index);
-        }
-
         public void Clear()
         {
             _list.Clear();
             Raise(NetworkListEvent<T>.EventType.Clear, default, 0);
-        }
-
-        public bool Contains(T item)
-        {
-            return _list.Contains(item);
-        }
-
-        public int IndexOf(T item)
-        {
-            return _list.IndexOf(item);
         }
 
         public IEnumerator<T> GetEnumerator()
@@ -213,44 +184,16 @@ namespace Unity.Netcode
         }
     }
 
-    /// <summary>Only the authoritative value: Anticipate sets the shown value; AuthoritativeValue raises the event.</summary>
+    /// <summary>Nothing anticipates or receives a value in one process: Value stays the default and the event is never raised.</summary>
     public class AnticipatedNetworkVariable<T> : NetworkVariableBase
     {
         public delegate void OnAuthoritativeValueChangedDelegate(AnticipatedNetworkVariable<T> variable, in T previousValue, in T newValue);
 
         public OnAuthoritativeValueChangedDelegate OnAuthoritativeValueChanged;
 
-        private T _authoritativeValue;
         private T _anticipatedValue;
 
-        public AnticipatedNetworkVariable(T value = default)
-            : base()
-        {
-            _authoritativeValue = value;
-            _anticipatedValue = value;
-        }
-
         public T Value => _anticipatedValue;
-
-        public T AuthoritativeValue
-        {
-            get => _authoritativeValue;
-            set
-            {
-                T previousValue = _authoritativeValue;
-                _authoritativeValue = value;
-                _anticipatedValue = value;
-                if (!EqualityComparer<T>.Default.Equals(previousValue, value))
-                {
-                    OnAuthoritativeValueChanged?.Invoke(this, in previousValue, in value);
-                }
-            }
-        }
-
-        public void Anticipate(T value)
-        {
-            _anticipatedValue = value;
-        }
     }
 
     /// <summary>Called by the game's generated __GEN helper; nothing needs recording in one process.</summary>

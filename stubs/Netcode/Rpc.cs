@@ -23,8 +23,7 @@ namespace Unity.Netcode
 
     public enum RpcTargetUse
     {
-        Temp,
-        Persistent
+        Temp
     }
 
     [AttributeUsage(AttributeTargets.Method)]
@@ -36,9 +35,6 @@ namespace Unity.Netcode
         }
 
         public SendTo Target { get; }
-        public bool RequireOwnership;
-        public bool DeferLocal;
-        public bool AllowTargetOverride;
     }
 
     /// <summary>Who an RPC goes to: a fixed kind (Everyone, Owner...) or a set of client ids.</summary>
@@ -90,21 +86,11 @@ namespace Unity.Netcode
         {
             return new BaseRpcTarget(SendTo.SpecifiedInParams, excludedClientIds, true);
         }
-
-        public BaseRpcTarget Not(ulong excludedClientId, RpcTargetUse use)
-        {
-            return new BaseRpcTarget(SendTo.SpecifiedInParams, new[] { excludedClientId }, true);
-        }
     }
 
     public struct RpcSendParams
     {
         public BaseRpcTarget Target;
-
-        public static implicit operator RpcSendParams(BaseRpcTarget target)
-        {
-            return new RpcSendParams { Target = target };
-        }
     }
 
     /// <summary>SenderClientId is 0 (the default), which is this process's LocalClientId: the sender is always here.</summary>
@@ -121,11 +107,6 @@ namespace Unity.Netcode
         public static implicit operator RpcParams(BaseRpcTarget target)
         {
             return new RpcParams { Send = new RpcSendParams { Target = target } };
-        }
-
-        public static implicit operator RpcParams(RpcSendParams send)
-        {
-            return new RpcParams { Send = send };
         }
     }
 }

@@ -25,7 +25,6 @@ namespace Unity.Netcode
     public interface IReaderWriter
     {
         bool IsReader { get; }
-        bool IsWriter { get; }
         FastBufferReader GetFastBufferReader();
         FastBufferWriter GetFastBufferWriter();
     }
@@ -40,7 +39,6 @@ namespace Unity.Netcode
         }
 
         public bool IsReader => true;
-        public bool IsWriter => false;
         public FastBufferReader GetFastBufferReader() => _reader;
         public FastBufferWriter GetFastBufferWriter() => throw new InvalidOperationException("Cannot retrieve a FastBufferWriter from a serializer where IsWriter = false");
     }
@@ -55,7 +53,6 @@ namespace Unity.Netcode
         }
 
         public bool IsReader => false;
-        public bool IsWriter => true;
         public FastBufferReader GetFastBufferReader() => throw new InvalidOperationException("Cannot retrieve a FastBufferReader from a serializer where IsReader = false");
         public FastBufferWriter GetFastBufferWriter() => _writer;
     }
@@ -72,7 +69,6 @@ namespace Unity.Netcode
         }
 
         public bool IsReader => _implementation.IsReader;
-        public bool IsWriter => _implementation.IsWriter;
         public FastBufferReader GetFastBufferReader() => _implementation.GetFastBufferReader();
         public FastBufferWriter GetFastBufferWriter() => _implementation.GetFastBufferWriter();
 
@@ -100,19 +96,7 @@ namespace Unity.Netcode
             else GetFastBufferWriter().WriteValueSafe(in value);
         }
 
-        public void SerializeValue(ref ulong value)
-        {
-            if (IsReader) GetFastBufferReader().ReadValueSafe(out value);
-            else GetFastBufferWriter().WriteValueSafe(in value);
-        }
-
         public void SerializeValue(ref ushort value)
-        {
-            if (IsReader) GetFastBufferReader().ReadValueSafe(out value);
-            else GetFastBufferWriter().WriteValueSafe(in value);
-        }
-
-        public void SerializeValue(ref byte value)
         {
             if (IsReader) GetFastBufferReader().ReadValueSafe(out value);
             else GetFastBufferWriter().WriteValueSafe(in value);
@@ -182,12 +166,9 @@ namespace Unity.Netcode
             _maxCapacity = maxSize < size ? size : maxSize;
         }
 
-        public int Position => _position;
         public int Length => Math.Max(_length, _position);
-        public int Capacity => _buffer.Length;
-        public int MaxCapacity => _maxCapacity;
 
-        /// <summary>Makes room for that many bytes at the position; false if it would pass MaxCapacity.</summary>
+        /// <summary>Makes room for that many bytes at the position; false if it would pass maxSize.</summary>
         public bool TryBeginWrite(int bytes)
         {
             if (bytes < 0 || (long)_position + bytes > _maxCapacity)
@@ -237,11 +218,9 @@ namespace Unity.Netcode
             Reserve(1)[0] = value;
         }
 
-        public void WriteValueSafe(in byte value) => WriteUnmanaged(value);
         public void WriteValueSafe(in bool value) => WriteUnmanaged((byte)(value ? 1 : 0));
         public void WriteValueSafe(in ushort value) => WriteUnmanaged(value);
         public void WriteValueSafe(in int value) => WriteUnmanaged(value);
-        public void WriteValueSafe(in uint value) => WriteUnmanaged(value);
         public void WriteValueSafe(in long value) => WriteUnmanaged(value);
         public void WriteValueSafe(in ulong value) => WriteUnmanaged(value);
         public void WriteValueSafe(in float value) => WriteUnmanaged(value);
@@ -293,11 +272,6 @@ namespace Unity.Netcode
             WriteUnmanaged(value);
         }
 
-        public void WriteValueSafe<T>(in T value, ForNetworkSerializable unused = default) where T : INetworkSerializable
-        {
-            WriteNetworkSerializable(in value);
-        }
-
         /// <summary>An int count (-1 for null), then each element's NetworkSerialize.</summary>
         public void WriteValueSafe<T>(T[] array, ForNetworkSerializable unused = default) where T : INetworkSerializable, new()
         {
@@ -333,27 +307,12 @@ namespace Unity.Netcode
             Array.Copy(buffer.Array, buffer.Offset + offset, _buffer, 0, count);
         }
 
-        public FastBufferReader(byte[] buffer, Allocator copyAllocator, int length = -1, int offset = 0)
-            : this(new ArraySegment<byte>(buffer), copyAllocator, length, offset)
-        {
-        }
-
         public int Position => _position;
         public int Length => _buffer.Length;
 
         public bool TryBeginRead(int bytes)
         {
             return bytes >= 0 && (long)_position + bytes <= _buffer.Length;
-        }
-
-        public void Seek(int where)
-        {
-            _position = Math.Clamp(where, 0, _buffer.Length);
-        }
-
-        public byte[] ToArray()
-        {
-            return (byte[])_buffer.Clone();
         }
 
         public void Dispose()
@@ -381,11 +340,9 @@ namespace Unity.Netcode
             value = Take(1)[0];
         }
 
-        public void ReadValueSafe(out byte value) => value = Take(1)[0];
         public void ReadValueSafe(out bool value) => value = Take(1)[0] != 0;
         public void ReadValueSafe(out ushort value) => value = ReadUnmanaged<ushort>();
         public void ReadValueSafe(out int value) => value = ReadUnmanaged<int>();
-        public void ReadValueSafe(out uint value) => value = ReadUnmanaged<uint>();
         public void ReadValueSafe(out long value) => value = ReadUnmanaged<long>();
         public void ReadValueSafe(out ulong value) => value = ReadUnmanaged<ulong>();
         public void ReadValueSafe(out float value) => value = ReadUnmanaged<float>();
@@ -448,11 +405,6 @@ namespace Unity.Netcode
         public void ReadValueSafe<TEnum>(out TEnum value, ForEnums unused = default) where TEnum : unmanaged, Enum
         {
             value = ReadUnmanaged<TEnum>();
-        }
-
-        public void ReadValueSafe<T>(out T value, ForNetworkSerializable unused = default) where T : INetworkSerializable, new()
-        {
-            ReadNetworkSerializable(out value);
         }
 
         public void ReadValueSafe<T>(out T[] array, ForNetworkSerializable unused = default) where T : INetworkSerializable, new()

@@ -8,7 +8,6 @@ namespace Unity.Services.Multiplayer
     {
         None,
         Connected,
-        Disconnected,
         Left,
         Deleted
     }
@@ -24,10 +23,7 @@ namespace Unity.Services.Multiplayer
     {
         None,
         String1,
-        String2,
-        String3,
-        String4,
-        String5
+        String2
     }
 
     /// <summary>A session property: text value, who may see it, and an optional query index.</summary>
@@ -105,11 +101,7 @@ namespace Unity.Services.Multiplayer
         Name,
         IsLocked,
         IsPrivate,
-        StringIndex1,
-        StringIndex2,
-        StringIndex3,
-        StringIndex4,
-        StringIndex5
+        StringIndex1
     }
 
     public enum FilterOperation
@@ -139,13 +131,11 @@ namespace Unity.Services.Multiplayer
 
     public enum SortOrder
     {
-        Ascending,
         Descending
     }
 
     public enum SortField
     {
-        Name,
         PlayerCount,
         AvailableSlots
     }

@@ -8,8 +8,6 @@ namespace Steamworks
 {
     public static class SteamAPI
     {
-        internal static bool Initialized;
-
         /// <summary>Always false: the game already runs under the platform. Remembers the app id (SteamStandIn.AppId).</summary>
         public static bool RestartAppIfNecessary(AppId_t unOwnAppID)
         {
@@ -19,13 +17,11 @@ namespace Steamworks
 
         public static bool Init()
         {
-            Initialized = true;
             return true;
         }
 
         public static void Shutdown()
         {
-            Initialized = false;
         }
 
         public static void RunCallbacks()

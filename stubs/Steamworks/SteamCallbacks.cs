@@ -122,11 +122,6 @@ namespace Steamworks
             s_pending.Add(() => CallResult<T>.Dispatch(call, result()));
         }
 
-        public static void Queue(Action action)
-        {
-            s_pending.Add(action);
-        }
-
         /// <summary>Delivers what was queued before this call; what handlers queue waits for the next RunCallbacks.</summary>
         public static void Run()
         {

@@ -41,11 +41,6 @@ namespace Steamworks
             public readonly Dictionary<string, string> Data = new Dictionary<string, string>();
         }
 
-        public static bool Initialized => SteamAPI.Initialized;
-
-        /// <summary>Achievements set (SetAchievement) and not reset.</summary>
-        public static IReadOnlyCollection<string> Achievements => AchievementSet.ToList();
-
         /// <summary>Achievements uploaded by StoreStats.</summary>
         public static IReadOnlyCollection<string> StoredAchievements => StoredAchievementSet.ToList();
 
@@ -93,15 +88,8 @@ namespace Steamworks
             CallbackQueue.QueueCallback(new GameLobbyJoinRequested_t { m_steamIDLobby = lobby, m_steamIDFriend = friend });
         }
 
-        /// <summary>As if the user joined friend's game from its rich presence: GameRichPresenceJoinRequested_t with that
-        /// connect string on the next RunCallbacks.</summary>
-        public static void RaiseRichPresenceJoinRequest(CSteamID friend, string connect)
-        {
-            CallbackQueue.QueueCallback(new GameRichPresenceJoinRequested_t { m_steamIDFriend = friend, m_rgchConnect = connect });
-        }
-
-        /// <summary>Back to a fresh platform: settings to defaults, not initialised, no handlers, queue, lobbies, presence
-        /// or achievements.</summary>
+        /// <summary>Back to a fresh platform: settings to defaults, no handlers, queue, lobbies, presence or
+        /// achievements.</summary>
         public static void Reset()
         {
             PersonaName = "Player";
@@ -116,7 +104,6 @@ namespace Steamworks
             Lobbies.Clear();
             s_nextFriendId = FirstFriendId;
             s_nextLobbyId = FirstLobbyId;
-            SteamAPI.Initialized = false;
             SteamUserStats.StatsRequested = false;
             SteamClient.SetWarningMessageHook(null);
             SteamMatchmaking.Reset();

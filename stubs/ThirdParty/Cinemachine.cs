@@ -10,13 +10,6 @@ namespace Unity.Cinemachine
         public bool Enabled;
         public int m_Value;
 
-        public int Value
-        {
-            get => Enabled ? m_Value : 0;
-            set { m_Value = value; Enabled = true; }
-        }
-
-        public static implicit operator int(PrioritySettings settings) => settings.Value;
         public static implicit operator PrioritySettings(int value) => new PrioritySettings { Enabled = true, m_Value = value };
     }
 
@@ -55,6 +48,5 @@ namespace Unity.Cinemachine
     public class CinemachinePositionComposer : CinemachineComponentBase
     {
         public Vector3 TargetOffset;
-        public float CameraDistance = 10f;
     }
 }

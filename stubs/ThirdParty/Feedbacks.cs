@@ -15,7 +15,6 @@ namespace MoreMountains.Feedbacks
     public class MMF_Feedback
     {
         public bool Active = true;
-        public string Label = "";
 
         /// <summary>The feedback's work; runs alongside the ones that follow it (an MMF_Pause holds those).</summary>
         protected internal virtual IEnumerator Play(MMF_Player owner)
@@ -131,8 +130,6 @@ namespace MoreMountains.Feedbacks
             return feedback;
         }
 
-        public void AddFeedback(MMF_Feedback feedback) { FeedbacksList.Add(feedback); }
-
         public T GetFeedbackOfType<T>() where T : MMF_Feedback
         {
             foreach (MMF_Feedback f in FeedbacksList)
@@ -143,19 +140,6 @@ namespace MoreMountains.Feedbacks
                 }
             }
             return null;
-        }
-
-        public List<T> GetFeedbacksOfType<T>() where T : MMF_Feedback
-        {
-            var found = new List<T>();
-            foreach (MMF_Feedback f in FeedbacksList)
-            {
-                if (f is T t)
-                {
-                    found.Add(t);
-                }
-            }
-            return found;
         }
 
         public override void PlayFeedbacks()

@@ -63,12 +63,6 @@ namespace I2.Loc
             OnLocalizeEvent = null;
         }
 
-        public static List<string> GetAllLanguages(bool SkipDisabled = true)
-        {
-            Load();
-            return new List<string>(s_Languages);
-        }
-
         public static bool HasLanguage(string Language, bool AllowDiscartingRegion = true, bool Initialize = true, bool SkipDisabled = true)
         {
             Load();
@@ -251,12 +245,6 @@ namespace I2.Loc
     public class Localize : MonoBehaviour
     {
         public string mTerm = "";
-
-        public string Term
-        {
-            get => mTerm;
-            set => SetTerm(value);
-        }
 
         public void SetTerm(string primary)
         {

@@ -1,8 +1,8 @@
 // Stand-in for MoreMountains.Tools (Feel's tool library): imported by src but nothing from it is called.
 namespace MoreMountains.Tools
 {
-    public static class MMMaths
+    // Only makes the namespace exist for `using MoreMountains.Tools;`.
+    internal static class NamespacePlaceholder
     {
-        public static float Remap(float x, float a, float b, float c, float d) => c + (x - a) * (d - c) / (b - a);
     }
 }

@@ -9,8 +9,6 @@ namespace TMPro
     {
         [SerializeField] protected string m_text = "";
         [SerializeField] protected float m_fontSize = 36f;
-        [SerializeField] protected bool m_enableAutoSizing;
-        [SerializeField] protected int m_maxVisibleCharacters = 99999;
 
         public virtual string text
         {
@@ -19,21 +17,9 @@ namespace TMPro
         }
 
         public float fontSize { get => m_fontSize; set => m_fontSize = value; }
-        public bool enableAutoSizing { get => m_enableAutoSizing; set => m_enableAutoSizing = value; }
-        public int maxVisibleCharacters { get => m_maxVisibleCharacters; set => m_maxVisibleCharacters = value; }
-
-        public float alpha
-        {
-            get => color.a;
-            set { Color c = color; c.a = value; color = c; }
-        }
 
         /// <summary>The text without rich-text tags.</summary>
         public string GetParsedText() => StripTags(m_text);
-
-        public void SetText(string sourceText) { text = sourceText; }
-        public void SetText(string sourceText, bool syncTextInputBox) { text = sourceText; }
-        public void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false) { }
 
         /// <summary>An estimate: the longest line's visible characters at 0.5 em each.</summary>
         public float preferredWidth
@@ -48,10 +34,6 @@ namespace TMPro
                 return longest * m_fontSize * 0.5f;
             }
         }
-
-        public float preferredHeight => GetParsedText().Split('\n').Length * m_fontSize * 1.2f;
-
-        public Vector2 GetPreferredValues() => new Vector2(preferredWidth, preferredHeight);
 
         private static string StripTags(string s)
         {
@@ -81,10 +63,6 @@ namespace TMPro
     }
 
     public class TextMeshProUGUI : TMP_Text
-    {
-    }
-
-    public class TextMeshPro : TMP_Text
     {
     }
 }

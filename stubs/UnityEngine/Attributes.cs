@@ -21,7 +21,6 @@ namespace UnityEngine
         public readonly float height;
 
         public SpaceAttribute() { height = 8f; }
-        public SpaceAttribute(float height) { this.height = height; }
     }
 
     [AttributeUsage(AttributeTargets.Field)]
@@ -41,36 +40,15 @@ namespace UnityEngine
         public RangeAttribute(float min, float max) { this.min = min; this.max = max; }
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class TextAreaAttribute : PropertyAttribute
-    {
-        public TextAreaAttribute() { }
-        public TextAreaAttribute(int minLines, int maxLines) { }
-    }
-
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class CreateAssetMenuAttribute : Attribute
     {
         public string menuName { get; set; }
         public string fileName { get; set; }
-        public int order { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class DisallowMultipleComponent : Attribute
-    {
-    }
-
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public sealed class RequireComponent : Attribute
-    {
-        public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-
-        public Type m_Type0;
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class ExecuteAlways : Attribute
     {
     }
 
@@ -89,11 +67,8 @@ namespace UnityEngine
 
 namespace UnityEngine.Serialization
 {
-    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-    public sealed class FormerlySerializedAsAttribute : Attribute
+    // Only makes the namespace exist for `using UnityEngine.Serialization;`.
+    internal static class NamespacePlaceholder
     {
-        public FormerlySerializedAsAttribute(string oldName) { this.oldName = oldName; }
-
-        public string oldName { get; }
     }
 }

@@ -15,20 +15,9 @@ namespace UnityEngine
             get { return m_GameObject.transform; }
         }
 
-        public string tag
-        {
-            get { return m_GameObject.tag; }
-            set { m_GameObject.tag = value; }
-        }
-
         public bool CompareTag(string tag)
         {
             return m_GameObject.CompareTag(tag);
-        }
-
-        public Component GetComponent(System.Type type)
-        {
-            return m_GameObject.GetComponent(type);
         }
 
         public T GetComponent<T>()
@@ -36,19 +25,9 @@ namespace UnityEngine
             return m_GameObject.GetComponent<T>();
         }
 
-        public bool TryGetComponent<T>(out T component)
-        {
-            return m_GameObject.TryGetComponent(out component);
-        }
-
         public T GetComponentInChildren<T>()
         {
             return m_GameObject.GetComponentInChildren<T>(false);
-        }
-
-        public T GetComponentInChildren<T>(bool includeInactive)
-        {
-            return m_GameObject.GetComponentInChildren<T>(includeInactive);
         }
 
         public T[] GetComponentsInChildren<T>()
@@ -64,11 +43,6 @@ namespace UnityEngine
         public T GetComponentInParent<T>()
         {
             return m_GameObject.GetComponentInParent<T>(false);
-        }
-
-        public T GetComponentInParent<T>(bool includeInactive)
-        {
-            return m_GameObject.GetComponentInParent<T>(includeInactive);
         }
     }
 }

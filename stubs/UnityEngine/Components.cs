@@ -22,27 +22,17 @@ namespace UnityEngine
         [SerializeField] private float m_Mass = 1f;
         [SerializeField] private bool m_IsKinematic;
         [SerializeField] private bool m_UseGravity = true;
-        [SerializeField] private float m_LinearDamping;
-        [SerializeField] private float m_AngularDamping = 0.05f;
         private Vector3 m_Velocity;
         private Vector3 m_AngularVelocity;
 
         public float mass { get => m_Mass; set => m_Mass = Mathf.Max(1E-07f, value); }
         public bool isKinematic { get => m_IsKinematic; set => m_IsKinematic = value; }
         public bool useGravity { get => m_UseGravity; set => m_UseGravity = value; }
-        public float linearDamping { get => m_LinearDamping; set => m_LinearDamping = value; }
-        public float angularDamping { get => m_AngularDamping; set => m_AngularDamping = value; }
         public Vector3 linearVelocity { get => m_Velocity; set => m_Velocity = value; }
-        public Vector3 velocity { get => m_Velocity; set => m_Velocity = value; }
         public Vector3 angularVelocity { get => m_AngularVelocity; set => m_AngularVelocity = value; }
-        public Vector3 position { get => transform.position; set => transform.position = value; }
-        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
 
         public bool IsSleeping() => m_Velocity.sqrMagnitude < 1E-08f && m_AngularVelocity.sqrMagnitude < 1E-08f;
         public void Sleep() { m_Velocity = Vector3.zero; m_AngularVelocity = Vector3.zero; }
-        public void WakeUp() { }
-        public void MovePosition(Vector3 position) { transform.position = position; }
-        public void MoveRotation(Quaternion rot) { transform.rotation = rot; }
 
         private Vector3 Change(Vector3 amount, ForceMode mode)
         {
@@ -62,8 +52,6 @@ namespace UnityEngine
                 m_Velocity += Change(force, mode);
             }
         }
-
-        public void AddForce(float x, float y, float z, ForceMode mode = ForceMode.Force) => AddForce(new Vector3(x, y, z), mode);
 
         public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
         {
@@ -93,10 +81,8 @@ namespace UnityEngine
     public class Collider : Component
     {
         [SerializeField] private bool m_Enabled = true;
-        [SerializeField] private bool m_IsTrigger;
 
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
-        public bool isTrigger { get => m_IsTrigger; set => m_IsTrigger = value; }
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
 
@@ -123,39 +109,11 @@ namespace UnityEngine
         [SerializeField] private Vector3 m_Center;
         [SerializeField] private Vector3 m_Size = Vector3.one;
 
-        public Vector3 center { get => m_Center; set => m_Center = value; }
-        public Vector3 size { get => m_Size; set => m_Size = value; }
         public override Bounds bounds => WorldBounds(m_Center, m_Size);
-    }
-
-    public class SphereCollider : Collider
-    {
-        [SerializeField] private Vector3 m_Center;
-        [SerializeField] private float m_Radius = 0.5f;
-
-        public Vector3 center { get => m_Center; set => m_Center = value; }
-        public float radius { get => m_Radius; set => m_Radius = value; }
-        public override Bounds bounds => WorldBounds(m_Center, Vector3.one * (m_Radius * 2f));
-    }
-
-    public class MeshCollider : Collider
-    {
-        [SerializeField] private Mesh m_Mesh;
-        [SerializeField] private bool m_Convex;
-
-        public Mesh sharedMesh { get => m_Mesh; set => m_Mesh = value; }
-        public bool convex { get => m_Convex; set => m_Convex = value; }
     }
 
     public struct ContactPoint
     {
-        /// <summary>Stand-in: the start builds contacts for the collisions it raises.</summary>
-        public ContactPoint(Vector3 point, Vector3 normal)
-        {
-            this.point = point;
-            this.normal = normal;
-        }
-
         public Vector3 point { get; }
         public Vector3 normal { get; }
     }
@@ -164,37 +122,22 @@ namespace UnityEngine
     {
         private readonly ContactPoint[] m_Contacts;
 
-        /// <summary>Stand-in: the start raises OnCollisionEnter with one of these.</summary>
-        public Collision(Collider collider, Vector3 relativeVelocity, params ContactPoint[] contacts)
-        {
-            this.collider = collider;
-            this.relativeVelocity = relativeVelocity;
-            m_Contacts = contacts ?? new ContactPoint[0];
-        }
-
         public Collider collider { get; }
         public Vector3 relativeVelocity { get; }
         public Rigidbody rigidbody => collider == null ? null : collider.attachedRigidbody;
-        public GameObject gameObject => collider == null ? null : collider.gameObject;
-        public Transform transform => collider == null ? null : collider.transform;
         public ContactPoint[] contacts => (ContactPoint[])m_Contacts.Clone();
-        public int contactCount => m_Contacts.Length;
-        public ContactPoint GetContact(int index) => m_Contacts[index];
     }
 
     public class ParticleSystem : Component
     {
         public bool isPlaying { get; private set; }
-        public bool isStopped => !isPlaying;
 
         public void Play() { isPlaying = true; }
-        public void Stop() { isPlaying = false; }
     }
 
     /// <summary>
     /// Keeps parameter values; plays nothing. Stand-in extension: events attached with AddEvent run when the
-    /// parameter or state of that name is triggered (SetTrigger, SetBool to true, Play), after their delay
-    /// (0 = the next frame), or at once with FireEvent.
+    /// parameter or state of that name is triggered (SetBool to true, Play), after their delay (0 = the next frame).
     /// </summary>
     public class Animator : Behaviour
     {
@@ -207,19 +150,13 @@ namespace UnityEngine
         }
 
         private readonly Dictionary<string, float> m_Floats = new Dictionary<string, float>();
-        private readonly Dictionary<string, int> m_Ints = new Dictionary<string, int>();
         private readonly Dictionary<string, bool> m_Bools = new Dictionary<string, bool>();
-        private readonly HashSet<string> m_Triggers = new HashSet<string>();
         [SerializeField] private List<EventEntry> m_Events = new List<EventEntry>();
-        [SerializeField] private float m_Speed = 1f;
 
-        public float speed { get => m_Speed; set => m_Speed = value; }
         public string currentState { get; private set; }
 
         public void SetFloat(string name, float value) { m_Floats[name] = value; }
         public float GetFloat(string name) => m_Floats.TryGetValue(name, out float v) ? v : 0f;
-        public void SetInteger(string name, int value) { m_Ints[name] = value; }
-        public int GetInteger(string name) => m_Ints.TryGetValue(name, out int v) ? v : 0;
         public bool GetBool(string name) => m_Bools.TryGetValue(name, out bool v) && v;
 
         public void SetBool(string name, bool value)
@@ -231,15 +168,6 @@ namespace UnityEngine
                 Triggered(name);
             }
         }
-
-        public void SetTrigger(string name)
-        {
-            m_Triggers.Add(name);
-            Triggered(name);
-        }
-
-        public void ResetTrigger(string name) { m_Triggers.Remove(name); }
-        public bool IsTriggerSet(string name) => m_Triggers.Contains(name);
 
         public void Play(string stateName)
         {
@@ -267,18 +195,6 @@ namespace UnityEngine
         public void AddEvent(string name, Object target, string methodName, object argument = null, float delay = 0f)
         {
             Entry(name, delay).action.AddPersistentListener(target, methodName, argument);
-        }
-
-        /// <summary>Stand-in: runs the events attached under this name now.</summary>
-        public void FireEvent(string name)
-        {
-            foreach (EventEntry e in m_Events.ToArray())
-            {
-                if (e.name == name)
-                {
-                    e.action.Invoke();
-                }
-            }
         }
 
         private EventEntry Entry(string name, float delay)

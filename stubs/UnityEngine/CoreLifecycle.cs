@@ -10,7 +10,6 @@ namespace UnityEngine
     {
         internal string name;
         internal int handle;
-        internal bool loaded = true;
     }
 
     // The lifecycle messages a script type declares (the most-derived declaration, private ones in base classes too).

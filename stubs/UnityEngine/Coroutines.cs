@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine (UnityEngine): coroutine handle and yield instructions.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -20,10 +19,6 @@ namespace UnityEngine
     }
 
     public sealed class WaitForEndOfFrame : YieldInstruction
-    {
-    }
-
-    public sealed class WaitForFixedUpdate : YieldInstruction
     {
     }
 
@@ -73,36 +68,6 @@ namespace UnityEngine
                 m_Until = -1;
                 return false;
             }
-        }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        private readonly Func<bool> m_Predicate;
-
-        public WaitUntil(Func<bool> predicate)
-        {
-            m_Predicate = predicate;
-        }
-
-        public override bool keepWaiting
-        {
-            get { return !m_Predicate(); }
-        }
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> m_Predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            m_Predicate = predicate;
-        }
-
-        public override bool keepWaiting
-        {
-            get { return m_Predicate(); }
         }
     }
 

@@ -15,22 +15,12 @@ namespace UnityEngine
             Write("", message);
         }
 
-        public static void Log(object message, Object context)
-        {
-            Write("", message);
-        }
-
         public static void LogFormat(string format, params object[] args)
         {
             Write("", string.Format(format, args));
         }
 
         public static void LogWarning(object message)
-        {
-            Write("WARNING: ", message);
-        }
-
-        public static void LogWarning(object message, Object context)
         {
             Write("WARNING: ", message);
         }
@@ -46,11 +36,6 @@ namespace UnityEngine
         }
 
         public static void LogException(Exception exception)
-        {
-            Write("ERROR: ", exception);
-        }
-
-        public static void LogException(Exception exception, Object context)
         {
             Write("ERROR: ", exception);
         }

@@ -54,10 +54,6 @@ namespace UnityEngine
                     // The pointer's screen position now shows the new scene, not what it was over (kept objects too).
                     StandIn.Engine.PointerTarget = null;
                     DestroyObjects(Objects.Where(go => go.m_Scene != DontDestroyScene && go.transform.m_Parent is null).ToList());
-                    foreach (SceneData old in Scenes)
-                    {
-                        old.loaded = false;
-                    }
                     Scenes.Clear();
                 }
                 var scene = new SceneData { name = name, handle = ++NextSceneHandle };

@@ -8,8 +8,6 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
-    public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
 
     public enum PersistentListenerMode
     {
@@ -99,10 +97,6 @@ namespace UnityEngine.Events
     {
         [SerializeField] private List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
 
-        public int GetPersistentEventCount() => m_PersistentCalls.Count;
-        public Object GetPersistentTarget(int index) => m_PersistentCalls[index].target;
-        public string GetPersistentMethodName(int index) => m_PersistentCalls[index].methodName;
-
         /// <summary>
         /// Stand-in: wires a call as a scene's inspector would. With an argument the method takes that one
         /// (Object, int, float, string or bool); without, it takes none, or the event's own arguments if it has
@@ -126,8 +120,6 @@ namespace UnityEngine.Events
             }
             m_PersistentCalls.Add(call);
         }
-
-        public void RemoveAllPersistentListeners() { m_PersistentCalls.Clear(); }
 
         private static bool HasParameterlessMethod(Object target, string methodName)
         {
@@ -159,8 +151,6 @@ namespace UnityEngine.Events
         private List<UnityAction> Calls => m_Calls ??= new List<UnityAction>();
 
         public void AddListener(UnityAction call) { Calls.Add(call); }
-        public void RemoveListener(UnityAction call) { Calls.Remove(call); }
-        public void RemoveAllListeners() { Calls.Clear(); }
 
         public void Invoke()
         {
@@ -181,7 +171,6 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction<T0> call) { Calls.Add(call); }
         public void RemoveListener(UnityAction<T0> call) { Calls.Remove(call); }
-        public void RemoveAllListeners() { Calls.Clear(); }
 
         public void Invoke(T0 arg0)
         {
@@ -196,42 +185,10 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent<T0, T1> : UnityEventBase
     {
-        [NonSerialized] private List<UnityAction<T0, T1>> m_Calls = new List<UnityAction<T0, T1>>();
-
-        private List<UnityAction<T0, T1>> Calls => m_Calls ??= new List<UnityAction<T0, T1>>();
-
-        public void AddListener(UnityAction<T0, T1> call) { Calls.Add(call); }
-        public void RemoveListener(UnityAction<T0, T1> call) { Calls.Remove(call); }
-        public void RemoveAllListeners() { Calls.Clear(); }
-
-        public void Invoke(T0 arg0, T1 arg1)
-        {
-            InvokePersistent(new object[] { arg0, arg1 });
-            foreach (UnityAction<T0, T1> call in Calls.ToArray())
-            {
-                call(arg0, arg1);
-            }
-        }
     }
 
     [Serializable]
     public class UnityEvent<T0, T1, T2> : UnityEventBase
     {
-        [NonSerialized] private List<UnityAction<T0, T1, T2>> m_Calls = new List<UnityAction<T0, T1, T2>>();
-
-        private List<UnityAction<T0, T1, T2>> Calls => m_Calls ??= new List<UnityAction<T0, T1, T2>>();
-
-        public void AddListener(UnityAction<T0, T1, T2> call) { Calls.Add(call); }
-        public void RemoveListener(UnityAction<T0, T1, T2> call) { Calls.Remove(call); }
-        public void RemoveAllListeners() { Calls.Clear(); }
-
-        public void Invoke(T0 arg0, T1 arg1, T2 arg2)
-        {
-            InvokePersistent(new object[] { arg0, arg1, arg2 });
-            foreach (UnityAction<T0, T1, T2> call in Calls.ToArray())
-            {
-                call(arg0, arg1, arg2);
-            }
-        }
     }
 }

@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): GameObject, its components, activation and scene membership.
 using System;
 using System.Collections.Generic;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -12,10 +11,6 @@ namespace UnityEngine
         internal bool m_IsAsset;
         internal SceneData m_Scene;
         private string m_Tag = "Untagged";
-
-        public GameObject() : this("New Game Object")
-        {
-        }
 
         public GameObject(string name) : this(name, false)
         {
@@ -73,11 +68,6 @@ namespace UnityEngine
 
         public int layer { get; set; }
 
-        public Scene scene
-        {
-            get { return new Scene(m_Scene); }
-        }
-
         public bool CompareTag(string tag)
         {
             return m_Tag == tag;
@@ -127,17 +117,6 @@ namespace UnityEngine
         public T GetComponent<T>()
         {
             return (T)(object)GetComponent(typeof(T));
-        }
-
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
-
-        public T GetComponentInChildren<T>()
-        {
-            return GetComponentInChildren<T>(false);
         }
 
         public T GetComponentInChildren<T>(bool includeInactive)

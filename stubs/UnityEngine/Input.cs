@@ -5,7 +5,6 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None = 0,
         Backspace = 8,
         Escape = 27,
         Alpha1 = 49,
@@ -81,11 +80,6 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key)
         {
             return s_Down.Contains((int)key);
-        }
-
-        public static bool GetKeyUp(KeyCode key)
-        {
-            return s_Up.Contains((int)key);
         }
 
         public static bool GetMouseButton(int button)

@@ -1,6 +1,6 @@
-// Stand-in for the Unity engine (UnityEngine and its small modules): gizmos, clipboard, system info, timeline, video, navigation, rigging, render volumes.
+// Stand-in for the Unity engine (UnityEngine and its small modules): gizmos, clipboard, system info, timeline, video, rigging,
+// and the navigation and render-volume namespaces that src only imports.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -12,10 +12,7 @@ namespace UnityEngine
 
         public static void DrawLine(Vector3 from, Vector3 to) { }
         public static void DrawSphere(Vector3 center, float radius) { }
-        public static void DrawWireSphere(Vector3 center, float radius) { }
-        public static void DrawCube(Vector3 center, Vector3 size) { }
         public static void DrawWireCube(Vector3 center, Vector3 size) { }
-        public static void DrawRay(Vector3 from, Vector3 direction) { }
     }
 
     public class GUIUtility
@@ -31,23 +28,6 @@ namespace UnityEngine
     public static class SystemInfo
     {
         public static string deviceName => Environment.MachineName;
-        public static string deviceUniqueIdentifier => Environment.MachineName;
-        public static string operatingSystem => Environment.OSVersion.ToString();
-        public static int processorCount => Environment.ProcessorCount;
-    }
-
-    /// <summary>Only present for `using static UnityEngine.GraphicsBuffer`; nothing is allocated.</summary>
-    public sealed class GraphicsBuffer : IDisposable
-    {
-        [Flags]
-        public enum Target
-        {
-            Vertex = 1,
-            Index = 2,
-            Structured = 16,
-        }
-
-        public void Dispose() { }
     }
 }
 
@@ -56,14 +36,7 @@ namespace UnityEngine.Playables
     public enum DirectorWrapMode
     {
         Hold = 0,
-        Loop = 1,
         None = 2,
-    }
-
-    public enum PlayState
-    {
-        Paused,
-        Playing,
     }
 
     /// <summary>A timeline player without a timeline: time advances only when set.</summary>
@@ -75,54 +48,29 @@ namespace UnityEngine.Playables
         public DirectorWrapMode extrapolationMode { get => m_WrapMode; set => m_WrapMode = value; }
         public double duration { get => m_Duration; set => m_Duration = value; }
         public double time { get; set; }
-        public PlayState state { get; private set; }
-
-        public void Play() { state = PlayState.Playing; }
-        public void Pause() { state = PlayState.Paused; }
-        public void Stop() { state = PlayState.Paused; time = 0; }
     }
 }
 
 namespace UnityEngine.Video
 {
-    public class VideoClip : Object
-    {
-    }
-
-    /// <summary>A video player that plays nothing; Prepare() makes it prepared at once.</summary>
+    /// <summary>A video player that plays nothing and is never prepared.</summary>
     public class VideoPlayer : Behaviour
     {
-        [SerializeField] private VideoClip m_Clip;
-        [SerializeField] private bool m_IsLooping;
-
-        public VideoClip clip { get => m_Clip; set => m_Clip = value; }
-        public bool isLooping { get => m_IsLooping; set => m_IsLooping = value; }
         public bool isPrepared { get; private set; }
-        public bool isPlaying { get; private set; }
-
-        public void Prepare() { isPrepared = true; }
-        public void Play() { isPrepared = true; isPlaying = true; }
-        public void Pause() { isPlaying = false; }
-        public void Stop() { isPlaying = false; isPrepared = false; }
     }
 }
 
 namespace UnityEngine.AI
 {
-    /// <summary>Only imported by src; nothing navigates.</summary>
-    public class NavMeshAgent : Behaviour
+    // Only makes the namespace exist for `using UnityEngine.AI;`.
+    internal static class NamespacePlaceholder
     {
     }
 }
 
 namespace UnityEngine.Animations.Rigging
 {
-    public interface IRigConstraint
-    {
-        float weight { get; set; }
-    }
-
-    public class TwoBoneIKConstraint : MonoBehaviour, IRigConstraint
+    public class TwoBoneIKConstraint : MonoBehaviour
     {
         [SerializeField] private float m_Weight = 1f;
 
@@ -132,45 +80,16 @@ namespace UnityEngine.Animations.Rigging
 
 namespace UnityEngine.Rendering
 {
-    public abstract class VolumeComponent : ScriptableObject
+    // Only makes the namespace exist for `using UnityEngine.Rendering;`.
+    internal static class NamespacePlaceholder
     {
-        public bool active = true;
-    }
-
-    public class VolumeProfile : ScriptableObject
-    {
-        public List<VolumeComponent> components = new List<VolumeComponent>();
-
-        public bool TryGet<T>(out T component) where T : VolumeComponent
-        {
-            component = (T)components.Find(c => c is T);
-            return component != null;
-        }
-
-        public T Add<T>() where T : VolumeComponent
-        {
-            T component = ScriptableObject.CreateInstance<T>();
-            components.Add(component);
-            return component;
-        }
-    }
-
-    public class Volume : Behaviour
-    {
-        [SerializeField] private VolumeProfile m_Profile;
-        [SerializeField] private float m_Weight = 1f;
-
-        public VolumeProfile sharedProfile { get => m_Profile; set => m_Profile = value; }
-        public VolumeProfile profile { get => m_Profile == null ? (m_Profile = ScriptableObject.CreateInstance<VolumeProfile>()) : m_Profile; set => m_Profile = value; }
-        public float weight { get => m_Weight; set => m_Weight = value; }
     }
 }
 
 namespace UnityEngine.Rendering.Universal
 {
-    public sealed class Vignette : VolumeComponent
+    // Only makes the namespace exist for `using UnityEngine.Rendering.Universal;`.
+    internal static class NamespacePlaceholder
     {
-        public float intensity;
-        public Color color = Color.black;
     }
 }

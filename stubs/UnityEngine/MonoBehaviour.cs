@@ -42,11 +42,6 @@ namespace UnityEngine
             EngineCore.StopCoroutines(this, c => c.m_Routine == routine);
         }
 
-        public void StopCoroutine(Coroutine routine)
-        {
-            EngineCore.StopCoroutines(this, c => c == routine);
-        }
-
         public void StopAllCoroutines()
         {
             EngineCore.StopCoroutines(this, c => true);

@@ -76,11 +76,6 @@ namespace UnityEngine
             return !(a == b);
         }
 
-        public static implicit operator bool(Object o)
-        {
-            return !IsDead(o);
-        }
-
         public static void Destroy(Object obj)
         {
             Destroy(obj, 0f);
@@ -89,11 +84,6 @@ namespace UnityEngine
         public static void Destroy(Object obj, float t)
         {
             EngineCore.QueueDestroy(obj, t);
-        }
-
-        public static void DestroyImmediate(Object obj)
-        {
-            EngineCore.DestroyNow(obj);
         }
 
         public static void DontDestroyOnLoad(Object target)

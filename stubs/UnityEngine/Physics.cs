@@ -26,11 +26,6 @@ namespace UnityEngine
             get { return m_Collider; }
         }
 
-        public Transform transform
-        {
-            get { return m_Collider == null ? null : m_Collider.transform; }
-        }
-
         public Vector3 point
         {
             get { return m_Point; }

@@ -32,25 +32,15 @@ namespace UnityEngine
             m_Keywords = new HashSet<string>(source.m_Keywords);
         }
 
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-
         public void SetFloat(string name, float value) { m_Floats[name] = value; }
         public float GetFloat(string name) => m_Floats.TryGetValue(name, out float v) ? v : 0f;
-        public void SetInt(string name, int value) { m_Floats[name] = value; }
-        public int GetInt(string name) => (int)GetFloat(name);
         public void SetColor(string name, Color value) { m_Colors[name] = value; }
         public Color GetColor(string name) => m_Colors.TryGetValue(name, out Color c) ? c : Color.white;
         public void SetTexture(string name, Texture value) { m_Textures[name] = value; }
         public Texture GetTexture(string name) => m_Textures.TryGetValue(name, out Texture t) ? t : null;
         public void SetTextureOffset(string name, Vector2 value) { m_Offsets[name] = value; }
-        public Vector2 GetTextureOffset(string name) => m_Offsets.TryGetValue(name, out Vector2 v) ? v : Vector2.zero;
         public void SetTextureScale(string name, Vector2 value) { m_Scales[name] = value; }
-        public Vector2 GetTextureScale(string name) => m_Scales.TryGetValue(name, out Vector2 v) ? v : Vector2.one;
-        public bool HasProperty(string name) => m_Floats.ContainsKey(name) || m_Colors.ContainsKey(name) || m_Textures.ContainsKey(name);
         public void EnableKeyword(string keyword) { m_Keywords.Add(keyword); }
-        public void DisableKeyword(string keyword) { m_Keywords.Remove(keyword); }
-        public bool IsKeywordEnabled(string keyword) => m_Keywords.Contains(keyword);
     }
 
     public class Mesh : Object
@@ -62,7 +52,6 @@ namespace UnityEngine
         public int blendShapeCount => m_BlendShapeNames.Count;
         public string GetBlendShapeName(int shapeIndex) => m_BlendShapeNames[shapeIndex];
         public int GetBlendShapeIndex(string blendShapeName) => m_BlendShapeNames.IndexOf(blendShapeName);
-        public void ClearBlendShapes() { m_BlendShapeNames.Clear(); }
 
         public void AddBlendShapeFrame(string shapeName, float frameWeight, Vector3[] deltaVertices, Vector3[] deltaNormals, Vector3[] deltaTangents)
         {
@@ -79,7 +68,6 @@ namespace UnityEngine
         [SerializeField] private Material[] m_Materials = new Material[0];
 
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
-        public bool isVisible => m_Enabled && gameObject.activeInHierarchy;
 
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
 
@@ -175,9 +163,6 @@ namespace UnityEngine
     {
         [SerializeField] private List<Vector3> m_Positions = new List<Vector3>();
 
-        public float widthMultiplier { get; set; } = 1f;
-        public bool useWorldSpace { get; set; } = true;
-
         public int positionCount
         {
             get => m_Positions.Count;
@@ -188,9 +173,6 @@ namespace UnityEngine
             }
         }
 
-        public void SetPosition(int index, Vector3 position) { m_Positions[index] = position; }
-        public Vector3 GetPosition(int index) => m_Positions[index];
-
         public void SetPositions(Vector3[] positions)
         {
             for (int i = 0; i < positions.Length && i < m_Positions.Count; i++)
@@ -198,21 +180,12 @@ namespace UnityEngine
                 m_Positions[i] = positions[i];
             }
         }
-
-        public int GetPositions(Vector3[] positions)
-        {
-            int n = Math.Min(positions.Length, m_Positions.Count);
-            m_Positions.CopyTo(0, positions, 0, n);
-            return n;
-        }
     }
 
     public enum TextureFormat
     {
-        Alpha8 = 1,
         RGB24 = 3,
         RGBA32 = 4,
-        ARGB32 = 5,
     }
 
     public class Texture : Object
@@ -267,9 +240,6 @@ namespace UnityEngine
 
         public int depth { get; set; }
         public static RenderTexture active { get; set; }
-
-        public bool Create() => true;
-        public void Release() { }
     }
 
     public class Sprite : Object
@@ -287,28 +257,18 @@ namespace UnityEngine
     public class Light : Behaviour
     {
         [SerializeField] private float m_Intensity = 1f;
-        [SerializeField] private Color m_Color = Color.white;
 
         public float intensity { get => m_Intensity; set => m_Intensity = value; }
-        public Color color { get => m_Color; set => m_Color = value; }
     }
 
     public class Camera : Behaviour
     {
         [SerializeField] private float m_FieldOfView = 60f;
         [SerializeField] private float m_NearClipPlane = 0.3f;
-        [SerializeField] private float m_FarClipPlane = 1000f;
         [SerializeField] private bool m_Orthographic;
         [SerializeField] private float m_OrthographicSize = 5f;
-        [SerializeField] private float m_Depth;
         [SerializeField] private RenderTexture m_TargetTexture;
 
-        public float fieldOfView { get => m_FieldOfView; set => m_FieldOfView = value; }
-        public float nearClipPlane { get => m_NearClipPlane; set => m_NearClipPlane = value; }
-        public float farClipPlane { get => m_FarClipPlane; set => m_FarClipPlane = value; }
-        public bool orthographic { get => m_Orthographic; set => m_Orthographic = value; }
-        public float orthographicSize { get => m_OrthographicSize; set => m_OrthographicSize = value; }
-        public float depth { get => m_Depth; set => m_Depth = value; }
         public RenderTexture targetTexture { get => m_TargetTexture; set => m_TargetTexture = value; }
 
         public int pixelWidth => m_TargetTexture != null ? m_TargetTexture.width : Screen.width;
@@ -372,25 +332,6 @@ namespace UnityEngine
                 local = ViewDirection(position) * position.z;
             }
             return transform.position + transform.rotation * local;
-        }
-
-        public Vector3 WorldToScreenPoint(Vector3 position)
-        {
-            Vector3 local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
-            float tan = Mathf.Tan(m_FieldOfView * 0.5f * Mathf.Deg2Rad);
-            float ndcX, ndcY;
-            if (m_Orthographic)
-            {
-                ndcX = local.x / (m_OrthographicSize * aspect);
-                ndcY = local.y / m_OrthographicSize;
-            }
-            else
-            {
-                float z = Mathf.Abs(local.z) < 1E-06f ? 1E-06f : local.z;
-                ndcX = local.x / (z * tan * aspect);
-                ndcY = local.y / (z * tan);
-            }
-            return new Vector3((ndcX + 1f) * 0.5f * pixelWidth, (ndcY + 1f) * 0.5f * pixelHeight, local.z);
         }
     }
 

@@ -6,8 +6,7 @@ namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode
     {
-        Single,
-        Additive
+        Single
     }
 
     public struct Scene : IEquatable<Scene>
@@ -29,16 +28,6 @@ namespace UnityEngine.SceneManagement
             get { return m_Data?.handle ?? 0; }
         }
 
-        public bool isLoaded
-        {
-            get { return m_Data is not null && m_Data.loaded; }
-        }
-
-        public bool IsValid()
-        {
-            return m_Data is not null;
-        }
-
         public GameObject[] GetRootGameObjects()
         {
             return m_Data is null ? new GameObject[0] : EngineCore.Roots(m_Data);
@@ -57,16 +46,6 @@ namespace UnityEngine.SceneManagement
         public override int GetHashCode()
         {
             return handle;
-        }
-
-        public static bool operator ==(Scene a, Scene b)
-        {
-            return a.m_Data == b.m_Data;
-        }
-
-        public static bool operator !=(Scene a, Scene b)
-        {
-            return a.m_Data != b.m_Data;
         }
     }
 

@@ -20,11 +20,6 @@ namespace UnityEngine
             get { return (float)s_UnscaledTime; }
         }
 
-        public static float realtimeSinceStartup
-        {
-            get { return (float)s_UnscaledTime; }
-        }
-
         public static float deltaTime
         {
             get { return s_DeltaTime; }
@@ -33,11 +28,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime
         {
             get { return s_UnscaledDeltaTime; }
-        }
-
-        public static int frameCount
-        {
-            get { return s_FrameCount; }
         }
 
         public static float timeScale

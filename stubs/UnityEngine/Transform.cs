@@ -53,16 +53,6 @@ namespace UnityEngine
             EngineCore.Reparented(m_GameObject, wasActive);
         }
 
-        public int childCount
-        {
-            get { return m_Children.Count; }
-        }
-
-        public Transform GetChild(int index)
-        {
-            return m_Children[index];
-        }
-
         public int GetSiblingIndex()
         {
             return m_Parent is null ? EngineCore.RootIndex(this) : m_Parent.m_Children.IndexOf(this);
@@ -119,12 +109,6 @@ namespace UnityEngine
             get { return m_Parent is null ? m_LocalScale : Multiply(m_Parent.lossyScale, m_LocalScale); }
         }
 
-        public Vector3 eulerAngles
-        {
-            get { return rotation.eulerAngles; }
-            set { rotation = Quaternion.Euler(value); }
-        }
-
         public Vector3 localEulerAngles
         {
             get { return m_LocalRotation.eulerAngles; }
@@ -171,11 +155,6 @@ namespace UnityEngine
             {
                 rotation = Quaternion.LookRotation(direction, worldUp);
             }
-        }
-
-        public void LookAt(Transform target)
-        {
-            LookAt(target.position, Vector3.up);
         }
 
         public void LookAt(Transform target, Vector3 worldUp)

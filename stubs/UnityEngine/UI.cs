@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine, UnityEngine.UI): rect transforms, canvases and uGUI; buttons, toggles and sliders raise their events.
+// Stand-in for the Unity engine (UnityEngine, UnityEngine.UI): rect transforms, canvases and uGUI; toggles and sliders raise their events.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -17,7 +17,6 @@ namespace UnityEngine
         public Vector2 anchorMin { get => m_AnchorMin; set => m_AnchorMin = value; }
         public Vector2 anchorMax { get => m_AnchorMax; set => m_AnchorMax = value; }
         public Vector2 sizeDelta { get => m_SizeDelta; set => m_SizeDelta = value; }
-        public Vector2 pivot { get => m_Pivot; set => m_Pivot = value; }
 
         public Vector2 anchoredPosition
         {
@@ -28,24 +27,11 @@ namespace UnityEngine
         public Rect rect => new Rect(-m_Pivot.x * m_SizeDelta.x, -m_Pivot.y * m_SizeDelta.y, m_SizeDelta.x, m_SizeDelta.y);
     }
 
-    public enum RenderMode
-    {
-        ScreenSpaceOverlay,
-        ScreenSpaceCamera,
-        WorldSpace,
-    }
-
     public class Canvas : Behaviour
     {
         [SerializeField] private Camera m_Camera;
-        [SerializeField] private RenderMode m_RenderMode;
-        [SerializeField] private int m_SortingOrder;
 
         public Camera worldCamera { get => m_Camera; set => m_Camera = value; }
-        public RenderMode renderMode { get => m_RenderMode; set => m_RenderMode = value; }
-        public int sortingOrder { get => m_SortingOrder; set => m_SortingOrder = value; }
-
-        public static void ForceUpdateCanvases() { }
     }
 
     public class CanvasGroup : Behaviour
@@ -68,18 +54,10 @@ namespace UnityEngine.UI
     {
         [SerializeField] private Color m_Color = Color.white;
         [SerializeField] private Material m_Material;
-        [SerializeField] private bool m_RaycastTarget = true;
 
         public virtual Color color { get => m_Color; set => m_Color = value; }
         public virtual Material material { get => m_Material == null ? (m_Material = new Material()) : m_Material; set => m_Material = value; }
-        public bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
         public RectTransform rectTransform => transform as RectTransform;
-        public Canvas canvas => GetComponentInParent<Canvas>();
-
-        public virtual void SetAllDirty() { }
-        public virtual void SetVerticesDirty() { }
-        public virtual void SetMaterialDirty() { }
-        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { Color c = m_Color; c.a = alpha; m_Color = c; }
     }
 
     public abstract class MaskableGraphic : Graphic
@@ -88,30 +66,11 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        public enum Type
-        {
-            Simple,
-            Sliced,
-            Tiled,
-            Filled,
-        }
-
         [SerializeField] private Sprite m_Sprite;
         [SerializeField] private float m_FillAmount = 1f;
-        [SerializeField] private Type m_Type;
-        [SerializeField] private bool m_PreserveAspect;
 
         public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
         public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp01(value); }
-        public Type type { get => m_Type; set => m_Type = value; }
-        public bool preserveAspect { get => m_PreserveAspect; set => m_PreserveAspect = value; }
-    }
-
-    public class RawImage : MaskableGraphic
-    {
-        [SerializeField] private Texture m_Texture;
-
-        public Texture texture { get => m_Texture; set => m_Texture = value; }
     }
 
     [Serializable]
@@ -125,13 +84,7 @@ namespace UnityEngine.UI
         [SerializeField] private float m_ColorMultiplier;
         [SerializeField] private float m_FadeDuration;
 
-        public Color normalColor { get => m_NormalColor; set => m_NormalColor = value; }
         public Color highlightedColor { get => m_HighlightedColor; set => m_HighlightedColor = value; }
-        public Color pressedColor { get => m_PressedColor; set => m_PressedColor = value; }
-        public Color selectedColor { get => m_SelectedColor; set => m_SelectedColor = value; }
-        public Color disabledColor { get => m_DisabledColor; set => m_DisabledColor = value; }
-        public float colorMultiplier { get => m_ColorMultiplier; set => m_ColorMultiplier = value; }
-        public float fadeDuration { get => m_FadeDuration; set => m_FadeDuration = value; }
 
         public static ColorBlock defaultColorBlock => new ColorBlock
         {
@@ -150,12 +103,9 @@ namespace UnityEngine.UI
     {
         [SerializeField] private bool m_Interactable = true;
         [SerializeField] private ColorBlock m_Colors = ColorBlock.defaultColorBlock;
-        [SerializeField] private Graphic m_TargetGraphic;
 
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
         public ColorBlock colors { get => m_Colors; set => m_Colors = value; }
-        public Graphic targetGraphic { get => m_TargetGraphic; set => m_TargetGraphic = value; }
-        public Image image { get => m_TargetGraphic as Image; set => m_TargetGraphic = value; }
 
         public bool IsInteractable()
         {
@@ -183,10 +133,9 @@ namespace UnityEngine.UI
 
         public virtual void OnPointerEnter(PointerEventData eventData) { }
         public virtual void OnPointerExit(PointerEventData eventData) { }
-        public virtual void Select() { EventSystem.current?.SetSelectedGameObject(gameObject); }
     }
 
-    public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Button : Selectable
     {
         [Serializable]
         public class ButtonClickedEvent : UnityEvent
@@ -196,29 +145,9 @@ namespace UnityEngine.UI
         [SerializeField] private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
 
         public ButtonClickedEvent onClick { get => m_OnClick; set => m_OnClick = value; }
-
-        /// <summary>A click: raises onClick if the button is active and interactable.</summary>
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData != null && eventData.button != PointerEventData.InputButton.Left)
-            {
-                return;
-            }
-            Press();
-        }
-
-        public virtual void OnSubmit(BaseEventData eventData) { Press(); }
-
-        private void Press()
-        {
-            if (IsActive() && IsInteractable())
-            {
-                m_OnClick.Invoke();
-            }
-        }
     }
 
-    public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Toggle : Selectable
     {
         [Serializable]
         public class ToggleEvent : UnityEvent<bool>
@@ -248,24 +177,6 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(m_IsOn);
             }
         }
-
-        /// <summary>A click: flips isOn if the toggle is active and interactable.</summary>
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData != null && eventData.button != PointerEventData.InputButton.Left)
-            {
-                return;
-            }
-            OnSubmit(eventData);
-        }
-
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
-            if (IsActive() && IsInteractable())
-            {
-                isOn = !isOn;
-            }
-        }
     }
 
     public class Slider : Selectable
@@ -286,11 +197,6 @@ namespace UnityEngine.UI
         public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value, true); } }
         public bool wholeNumbers { get => m_WholeNumbers; set { m_WholeNumbers = value; Set(m_Value, true); } }
         public float value { get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; set => Set(value, true); }
-        public float normalizedValue
-        {
-            get => Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, value);
-            set => this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value);
-        }
 
         public void SetValueWithoutNotify(float input) { Set(input, false); }
 
@@ -325,17 +231,11 @@ namespace UnityEngine.UI
 
     public class LayoutElement : UIBehaviour, ILayoutElement
     {
-        [SerializeField] private bool m_IgnoreLayout;
-        [SerializeField] private float m_MinWidth = -1f;
-        [SerializeField] private float m_MinHeight = -1f;
         [SerializeField] private float m_PreferredWidth = -1f;
         [SerializeField] private float m_PreferredHeight = -1f;
         [SerializeField] private float m_FlexibleWidth = -1f;
         [SerializeField] private float m_FlexibleHeight = -1f;
 
-        public bool ignoreLayout { get => m_IgnoreLayout; set => m_IgnoreLayout = value; }
-        public float minWidth { get => m_MinWidth; set => m_MinWidth = value; }
-        public float minHeight { get => m_MinHeight; set => m_MinHeight = value; }
         public float preferredWidth { get => m_PreferredWidth; set => m_PreferredWidth = value; }
         public float preferredHeight { get => m_PreferredHeight; set => m_PreferredHeight = value; }
         public float flexibleWidth { get => m_FlexibleWidth; set => m_FlexibleWidth = value; }
@@ -347,26 +247,5 @@ namespace UnityEngine.UI
         [SerializeField] protected RectOffset m_Padding = new RectOffset();
 
         public RectOffset padding { get => m_Padding; set => m_Padding = value; }
-    }
-
-    public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
-    {
-        [SerializeField] protected float m_Spacing;
-
-        public float spacing { get => m_Spacing; set => m_Spacing = value; }
-    }
-
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
-    {
-    }
-
-    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
-    {
-    }
-
-    public static class LayoutRebuilder
-    {
-        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
-        public static void MarkLayoutForRebuild(RectTransform rect) { }
     }
 }

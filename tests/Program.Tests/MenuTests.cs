@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Program.Tests
 {
-    public class MenuTests : GameTest
+    public class MenuTests : MatchTest
     {
         string SavePath => Path.Combine(DataDirectory, "GameData", "MainSave.pill");
 
@@ -49,6 +49,12 @@ namespace Program.Tests
         static string Text(string name)
         {
             return Commands.Find(name).GetComponent<TMP_Text>().text;
+        }
+
+        /// <summary>A part of a seat by name, shown or hidden.</summary>
+        static GameObject Part(Component unit, string name)
+        {
+            return unit.GetComponentsInChildren<Transform>(true).First(t => t.name == name).gameObject;
         }
 
         static T Field<T>(object target, string field)
@@ -310,6 +316,30 @@ namespace Program.Tests
             Assert.True(Engine.RunUntil(() => ActiveScene == SceneNames.TicketMachineScene, 10f, realTime: true));
         }
 
+        [Fact]
+        public void ASinglePlayerWinShowsTheRunStatsOfThatMatchAndLeadsOnToTheEndSceneAndTheTitle()
+        {
+            StartMatch();
+            ChooseItems();
+            Dispense();
+            Click(PillWhere(IsPlain));
+            WaitForTurn(player: false);
+            int toleranceLost = PlayerRunStats.ToleranceLost;
+            AiUnit.UpdateHealth(-AiUnit.CurrentHealth);
+            RunUntil(() => ActiveScene == SceneNames.WinScene);
+            RunUntil(() => UnityEngine.Object.FindAnyObjectByType<NextSceneButton>() != null, 20f);
+
+            Assert.Equal(new[] { "Pills taken: 1", "Resistance lost: " + toleranceLost, "Rounds survived: 0", "Side effects: " + PlayerRunStats.SideEffects },
+                Engine.SceneObjects(false).Where(o => o.name == "RunStatText").Select(o => o.GetComponent<TMP_Text>().text));
+            Assert.Same(Player.LocalPlayer, PhotoScene.Instance.ParticipantsInScene[0]);
+
+            Do("press " + EndSceneBuilders.AcceptPrefab + "(Clone)");
+            RunUntil(() => ActiveScene == SceneNames.EndScene, 2f);
+            Engine.RunSeconds(7.5f);
+            Assert.Equal(SceneNames.EndScene, ActiveScene);
+            RunUntil(() => ActiveScene == SceneNames.TitleScene, 2f);
+        }
+
         // Run stats and photo
 
         [Fact]
@@ -351,6 +381,24 @@ namespace Program.Tests
 
             Do("hover TicketMachine");
             Assert.Null(Commands.Find("PopUp"));
+        }
+
+        // Notifications
+
+        [Fact]
+        public void ShowMessageAsHostShowsTheLocalisedFormattedNoticeForItsTimeAndThenHidesIt()
+        {
+            BootToMatch();
+            Assert.Null(Commands.Find("NotificationText"));
+
+            NetworkSingletonBehaviour<NetworkNotificationArea>.Instance.ShowMessageAsHost("LobbyUI_Status_PlayerLeft", "Bob");
+            Engine.RunSeconds(0.4f);
+            Assert.Equal("Bob has left.", Text("NotificationText"));
+            Assert.Equal(1f, Commands.Find("Notification").GetComponent<CanvasGroup>().alpha);
+            Engine.RunSeconds(1.8f);
+            Assert.NotNull(Commands.Find("NotificationText"));
+            Engine.RunSeconds(0.5f);
+            Assert.Null(Commands.Find("NotificationText"));
         }
 
         // Music and screen effects
@@ -396,12 +444,38 @@ namespace Program.Tests
         // Customisation
 
         [Fact]
+        public void EachSeatDrawsItsLookInASinglePlayerMatchAndTheRunStatsKeepThePlayers()
+        {
+            StartMatch();
+            Engine.RunFrames(2);
+
+            Assert.Equal(new[] { "Gown B", "Gown A" }, new[] { PlayerUnit, AiUnit }.Select(u => Part(u, "Gown").GetComponent<MeshRenderer>().sharedMaterial.name));
+            Assert.Equal(new[] { 1 }, PlayerRunStats.CustomisationMaterialIndices);
+            SkinnedMeshRenderer face = Part(PlayerUnit, "Face").GetComponent<SkinnedMeshRenderer>();
+            Assert.Equal(PlayerRunStats.CustomisationBlendShapeValues.Single(), new[] { face.GetBlendShapeWeight(0), face.GetBlendShapeWeight(1) });
+            // The headwear drawn (the bandage) is hidden to its own player only.
+            Assert.Equal(new[] { 1 }, PlayerRunStats.CustomisationObjectIndices);
+            Assert.False(Part(PlayerUnit, "Bandage").activeSelf);
+            Assert.True(Part(AiUnit, "Bandage").activeSelf);
+
+            // The side effects of a pill the AI swallows change its own look only.
+            for (int i = 0; i < 5; i++)
+            {
+                AiUnit.GetComponent<CharacterMorphs>().RandomlyChangeCharacters();
+                Engine.RunSeconds(1f);
+            }
+            Assert.NotEqual(0f, Field<Unity.Netcode.NetworkVariable<float>>(AiUnit.GetComponent<CharacterMorphs>(), "_grossBlend").Value);
+            Assert.Equal(0f, PlayerRunStats.GrossBlend);
+        }
+
+        [Fact]
         public void PhotoSceneRestoresTheLookKeptInTheRunStats()
         {
             StartSinglePlayer();
             PlayerRunStats.MaskNumber = 3;
             PlayerRunStats.EyeSkinNormalMapIndex = 0;
             PlayerRunStats.VeinsBlend = 0.4f;
+            PlayerRunStats.CustomisationMaterialIndices = new() { 2 };
             NetworkManager.Singleton.SceneManager.LoadScene(SceneNames.MpEndScene, UnityEngine.SceneManagement.LoadSceneMode.Single);
             RunUntil(() => PhotoScene.HasInstance && PhotoScene.LocalParticipant?.AssociatedUnit != null);
             Engine.RunFrames(2);
@@ -409,6 +483,7 @@ namespace Program.Tests
             CharacterMorphs morphs = PhotoScene.LocalParticipant.AssociatedUnit.GetComponent<CharacterMorphs>();
             Assert.Equal(3, Field<Unity.Netcode.NetworkVariable<int>>(morphs, "_maskNumber").Value);
             Assert.Equal(0.4f, Field<Unity.Netcode.NetworkVariable<float>>(morphs, "_veinsBlend").Value);
+            Assert.Equal("Gown C", Part(morphs, "Gown").GetComponent<MeshRenderer>().sharedMaterial.name);
             Assert.Equal(2, UnitManager.Instance.AllUnits.Count);
         }
 
