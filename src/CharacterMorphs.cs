@@ -782,8 +782,8 @@ public class CharacterMorphs : NetworkBehaviour
     /// </summary>
     void SetFloatVariable(ref float varToSet, NetworkVariableTracker tracker)
     {
-        // Mended (here and in SetListVariable): in single player the host owns the AI's seat too, whose side effects
-        // were written over the local player's in the run stats.
+        // Only the local player's seat writes the run stats (here and in SetListVariable): in single player the host
+        // owns the AI's seat too.
         if (!_setCharacterMorphsAtStart && _unit.AssociatedRoundParticipant.IsLocalParticipant)
         {
             // Skipped while _setCharacterMorphsAtStart is set. Each tracker constructor fires this

@@ -17,7 +17,7 @@ public class EndScene : MonoBehaviour
     {
         // Stays 8 s on the end screen, then loads the title scene; no input shortens this.
         yield return new WaitForSeconds(8f);
-        // Mended: the match's offline session was left open, so the title took it for a lobby to return to.
+        // The match's offline session is left first, so that the title does not take it for a lobby to return to.
         var leaveTask = NetworkGameState.SessionManager?.IsInSession == true ? NetworkGameState.SessionManager.LeaveSession() : null;
         while (leaveTask != null && !leaveTask.IsCompleted) { yield return null; }
         SceneManager.LoadScene(_titleScene.SceneName);

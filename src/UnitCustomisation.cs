@@ -40,7 +40,7 @@ public class UnitCustomisation : NetworkBehaviour
         // owner.
         if (!_unit.IsOwner) return;
         Debug.Log($"[UNITCUSTOMISATION] - Randomising All Values and assigning to Run Stats");
-        // Mended: in single player the host owns the AI's seat too, whose picks replaced the local player's look in the run stats.
+        // In single player the host owns the AI's seat too: its picks must not replace the local player's look in the run stats.
         var localLook = (PlayerRunStats.CustomisationMaterialIndices, PlayerRunStats.CustomisationBlendShapeValues, PlayerRunStats.CustomisationObjectIndices);
 
         // Picks go into the run stats first, so SetFromRunStats can push them and later units can
