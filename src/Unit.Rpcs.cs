@@ -48,16 +48,7 @@ public partial class Unit : NetworkBehaviour
     }
 
     [Rpc(SendTo.Everyone)]
-    private void MovePrescribedPillItemRPC(NetworkItemReference itemReference)
-    {
-        var item = _itemsInInventory.FirstOrDefault(i => i.ItemIndex == itemReference.ItemIndex);
-
-        if (item != null)
-        {
-            item.transform.position = ItemMachineTransform.position;
-            item.transform.rotation = ItemMachineTransform.rotation;
-        }
-    }
+    private void MovePrescribedPillItemRPC(NetworkItemReference itemReference) => MoveItemTo(itemReference, ItemMachineTransform);
 
     [Rpc(SendTo.Everyone)]
     private void StartItemUseFeedbackRPC(NetworkItemReference itemReference)
@@ -89,38 +80,23 @@ public partial class Unit : NetworkBehaviour
     }
 
     [Rpc(SendTo.Everyone)]
-    private void StartVaccineUseRPC(NetworkItemReference itemReference)
-    {
-        var item = _itemsInInventory.FirstOrDefault(i => i.ItemIndex == itemReference.ItemIndex);
-
-        if (item != null)
-        {
-            item.transform.position = VaccineTransform.position;
-            item.transform.rotation = VaccineTransform.rotation;
-        }
-    }
+    private void StartVaccineUseRPC(NetworkItemReference itemReference) => MoveItemTo(itemReference, VaccineTransform);
 
     [Rpc(SendTo.Everyone)]
-    private void StartHealVaccineUseRPC(NetworkItemReference itemReference)
-    {
-        var item = _itemsInInventory.FirstOrDefault(i => i.ItemIndex == itemReference.ItemIndex);
-
-        if (item != null)
-        {
-            item.transform.position = VaccineTransform.position;
-            item.transform.rotation = VaccineTransform.rotation;
-        }
-    }
+    private void StartHealVaccineUseRPC(NetworkItemReference itemReference) => MoveItemTo(itemReference, VaccineTransform);
 
     [Rpc(SendTo.Everyone)]
-    private void StartUsingSkipRPC(NetworkItemReference itemReference)
+    private void StartUsingSkipRPC(NetworkItemReference itemReference) => MoveItemTo(itemReference, UseItemPosition);
+
+    /// <summary>Puts the referenced inventory item where place is.</summary>
+    private void MoveItemTo(NetworkItemReference itemReference, Transform place)
     {
         var item = _itemsInInventory.FirstOrDefault(i => i.ItemIndex == itemReference.ItemIndex);
 
         if (item != null)
         {
-            item.transform.position = UseItemPosition.position;
-            item.transform.rotation = UseItemPosition.rotation;
+            item.transform.position = place.position;
+            item.transform.rotation = place.rotation;
         }
     }
 
