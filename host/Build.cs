@@ -43,20 +43,17 @@ namespace Host
         /// <summary>Sets a serialized field (private ones too, as a scene file would), looked up on the type and its bases.</summary>
         public static T Set<T>(this T target, string field, object value)
         {
-            for (Type type = target.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                    ?? type.GetField($"<{field}>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (info != null)
-                {
-                    info.SetValue(target, value);
-                    return target;
-                }
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
+            Field(target, field).SetValue(target, value);
+            return target;
         }
 
         public static object Get(this object target, string field)
+        {
+            return Field(target, field).GetValue(target);
+        }
+
+        /// <summary>The instance field of that name (or the backing field of that auto-property) on the type and its bases.</summary>
+        static FieldInfo Field(object target, string field)
         {
             for (Type type = target.GetType(); type != null; type = type.BaseType)
             {
@@ -64,7 +61,7 @@ namespace Host
                     ?? type.GetField($"<{field}>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
                 if (info != null)
                 {
-                    return info.GetValue(target);
+                    return info;
                 }
             }
             throw new MissingFieldException(target.GetType().Name, field);

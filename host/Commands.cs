@@ -82,9 +82,10 @@ namespace Host
         public static GameObject Find(string name)
         {
             int hash = name.LastIndexOf('#');
-            bool numbered = hash > 0 && int.TryParse(name.Substring(hash + 1), out int index);
+            int index = 0;
+            bool numbered = hash > 0 && int.TryParse(name.Substring(hash + 1), out index);
             string path = numbered ? name.Substring(0, hash) : name;
-            int skip = numbered ? int.Parse(name.Substring(hash + 1)) - 1 : 0;
+            int skip = numbered ? index - 1 : 0;
             GameObject found = Engine.SceneObjects(false).Where(o => (o.name == path || PathOf(o).EndsWith("/" + path)) && !FadedOut(o.transform)).Skip(skip).FirstOrDefault();
             if (found == null)
             {

@@ -1,6 +1,5 @@
 // The start: a console program that does the engine's part for the game's scripts (see README.md).
 using System;
-using System.IO;
 
 namespace Host
 {

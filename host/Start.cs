@@ -3,7 +3,6 @@ using System;
 using System.Reflection;
 using System.Reflection.Emit;
 using StandIn;
-using UnityEngine;
 using UnityEngine.SceneManagement;
 
 namespace Host

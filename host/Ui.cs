@@ -40,6 +40,20 @@ namespace Host
             return player;
         }
 
+        /// <summary>A feedback player that scales target down to nothing (a reveal that takes its cover away).</summary>
+        public static MMF_Player ScaleAway(string name, Transform parent, Transform target)
+        {
+            MMF_Player player = Feedback(name, parent);
+            player.AddFeedback(new MMF_Scale
+            {
+                AnimateScaleTarget = target,
+                Mode = MMF_Scale.Modes.ToDestination,
+                DestinationScale = Vector3.zero,
+                AnimateScaleCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f),
+            });
+            return player;
+        }
+
         /// <summary>
         /// A button with a label child "NAMELabel"; with a target, onClick calls target.method as a scene's wiring would
         /// (with argument: the method's fixed parameter, as the inspector's static argument).

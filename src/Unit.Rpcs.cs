@@ -13,7 +13,7 @@ public partial class Unit : NetworkBehaviour
     [Rpc(SendTo.Everyone)]
     private void TryScaleItemRPC(NetworkItemReference itemReference)
     {
-        var item = _itemsInInventory.FirstOrDefault(i => i.ItemIndex == itemReference.ItemIndex);
+        var item = InventoryItem(itemReference);
 
         if (item != null)
         {
@@ -28,7 +28,7 @@ public partial class Unit : NetworkBehaviour
     [Rpc(SendTo.Everyone)]
     private void PlaceItemOnPodiumRPC(NetworkItemReference itemReference)
     {
-        var item = _itemsInInventory.FirstOrDefault(i => i.ItemIndex == itemReference.ItemIndex);
+        var item = InventoryItem(itemReference);
 
         if (item != null)
         {
@@ -53,7 +53,7 @@ public partial class Unit : NetworkBehaviour
     [Rpc(SendTo.Everyone)]
     private void StartItemUseFeedbackRPC(NetworkItemReference itemReference)
     {
-        var item = _itemsInInventory.FirstOrDefault(i => i.ItemIndex == itemReference.ItemIndex);
+        var item = InventoryItem(itemReference);
 
         if (item != null)
         {
@@ -65,7 +65,7 @@ public partial class Unit : NetworkBehaviour
     [Rpc(SendTo.Everyone)]
     private void PlayItemChosenSoundRPC(NetworkItemReference itemReference)
     {
-        var item = _itemsInInventory.FirstOrDefault(i => i.ItemIndex == itemReference.ItemIndex);
+        var item = InventoryItem(itemReference);
 
         if (item != null && item.ChooseItemSound != null)
         {
@@ -88,10 +88,16 @@ public partial class Unit : NetworkBehaviour
     [Rpc(SendTo.Everyone)]
     private void StartUsingSkipRPC(NetworkItemReference itemReference) => MoveItemTo(itemReference, UseItemPosition);
 
+    /// <summary>The item in this unit's inventory at the reference's ItemIndex, or null.</summary>
+    private Item InventoryItem(NetworkItemReference itemReference)
+    {
+        return _itemsInInventory.FirstOrDefault(i => i.ItemIndex == itemReference.ItemIndex);
+    }
+
     /// <summary>Puts the referenced inventory item where place is.</summary>
     private void MoveItemTo(NetworkItemReference itemReference, Transform place)
     {
-        var item = _itemsInInventory.FirstOrDefault(i => i.ItemIndex == itemReference.ItemIndex);
+        var item = InventoryItem(itemReference);
 
         if (item != null)
         {
@@ -103,7 +109,7 @@ public partial class Unit : NetworkBehaviour
     [Rpc(SendTo.Everyone)]
     private void DestroyPillWithHammerRPC(NetworkBehaviourReference pillReference, NetworkItemReference itemReference)
     {
-        var item = _itemsInInventory.FirstOrDefault(i => i.ItemIndex == itemReference.ItemIndex);
+        var item = InventoryItem(itemReference);
 
         if (item != null && pillReference.TryGet(out Pill pill))
         {
@@ -118,7 +124,7 @@ public partial class Unit : NetworkBehaviour
     [Rpc(SendTo.Everyone)]
     private void IdentifyPillRPC(NetworkBehaviourReference pillReference, NetworkItemReference itemReference)
     {
-        var item = _itemsInInventory.FirstOrDefault(i => i.ItemIndex == itemReference.ItemIndex);
+        var item = InventoryItem(itemReference);
 
         if (pillReference.TryGet(out Pill pill))
         {
@@ -129,7 +135,7 @@ public partial class Unit : NetworkBehaviour
     [Rpc(SendTo.Everyone)]
     private void ForceFeedPillRPC(NetworkBehaviourReference pillReference, NetworkItemReference itemReference, NetworkBehaviourReference targetUnitReference)
     {
-        var item = _itemsInInventory.FirstOrDefault(i => i.ItemIndex == itemReference.ItemIndex);
+        var item = InventoryItem(itemReference);
 
         if (item != null && pillReference.TryGet(out Pill pill) && targetUnitReference.TryGet(out Unit targetUnit))
         {
@@ -140,7 +146,7 @@ public partial class Unit : NetworkBehaviour
     [Rpc(SendTo.Everyone)]
     private void ChangePillRPC(NetworkBehaviourReference pillReference, NetworkItemReference itemReference)
     {
-        var item = _itemsInInventory.FirstOrDefault(i => i.ItemIndex == itemReference.ItemIndex);
+        var item = InventoryItem(itemReference);
 
         if (pillReference.TryGet(out Pill pill))
         {
@@ -151,7 +157,7 @@ public partial class Unit : NetworkBehaviour
     [Rpc(SendTo.Everyone)]
     private void DoublePillEffectsRPC(NetworkBehaviourReference pillReference, NetworkItemReference itemReference)
     {
-        var item = _itemsInInventory.FirstOrDefault(i => i.ItemIndex == itemReference.ItemIndex);
+        var item = InventoryItem(itemReference);
 
         if (pillReference.TryGet(out Pill pill))
         {
@@ -162,7 +168,7 @@ public partial class Unit : NetworkBehaviour
     [Rpc(SendTo.Everyone)]
     private void UsePrescribedPillRPC(NetworkItemReference itemReference)
     {
-        var item = _itemsInInventory.FirstOrDefault(i => i.ItemIndex == itemReference.ItemIndex);
+        var item = InventoryItem(itemReference);
 
         if (item != null)
         {

@@ -1,7 +1,5 @@
 // EndScene (the closing screen that returns to the title), MpEndScene (the multiplayer photo and run stats), and the photo
 // and run-stats part that the scenes after a match share.
-using MoreMountains.Feedbacks;
-using Unity.Netcode;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -36,7 +34,7 @@ namespace Host
         public static PhotoScene PhotoAndStats(Button acceptButton, int unitCount)
         {
             KeptObjects.BuildIfMissing();
-            Camera camera = TitleSceneBuilder.MainCamera();
+            TitleSceneBuilder.MainCamera();
             Host.Build.Object<UnityEngine.EventSystems.EventSystem>("EventSystem");
             Host.Build.Object<LocalisationManager>("LocalisationManager");
             Host.Build.Object<EscAndQuit>("EscAndQuit", null, e => e.Set("_titleScene", Scenes.Reference(SceneNames.TitleScene)));
@@ -45,11 +43,7 @@ namespace Host
             TitleSceneBuilder.PostProcessing(SceneNames.TitleScene);
             Host.Build.Object<PlayerRunStats>("PlayerRunStats", null, s => s.Set("_mainScene", Scenes.Reference(SceneNames.MainScene)));
 
-            GameObject networkGameManager = Host.Build.Object("NetworkGameManager");
-            Host.Build.Add<NetworkObject>(networkGameManager);
-            Host.Build.Add<NetworkGameManager>(networkGameManager, m => m
-                .Set("_playerPrefab", (GameObject)StandIn.Engine.Prefabs[MatchPrefabs.PlayerPrefab])
-                .Set("_spawnPoint", Host.Build.Object("PlayerSpawnPoint").transform));
+            MatchSceneBuilder.NetworkGameManager();
             Host.Build.Object<UnitManager>("UnitManager");
             var units = new System.Collections.Generic.List<Unit>();
             for (int i = 0; i < unitCount; i++)
@@ -107,14 +101,7 @@ namespace Host
             Host.Build.Add<LayoutElement>(row);
             Ui.Text("RunStatText", row.transform);
             Image cover = Ui.Image("RunStatCover", row.transform);
-            MMF_Player reveal = Ui.Feedback("RevealFeedback", row.transform);
-            reveal.AddFeedback(new MMF_Scale
-            {
-                AnimateScaleTarget = cover.transform,
-                Mode = MMF_Scale.Modes.ToDestination,
-                DestinationScale = Vector3.zero,
-                AnimateScaleCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f),
-            });
+            Ui.ScaleAway("RevealFeedback", row.transform, cover.transform);
             return row.transform;
         }
 

@@ -34,7 +34,7 @@ namespace Host
         /// Item.UseItem and routine do both themselves.</summary>
         static readonly string[] PillItems = { "DrugTest", "Centrifuge", "DoublePillEffects" };
 
-        public static void Register(Options options)
+        public static void Register()
         {
             foreach (string colour in new[] { "BluePill", "GreenPill", "RedPill" })
             {

@@ -1,13 +1,11 @@
 // MainScene (GameConfig.GameSceneSP): the match's managers and its units, with the fields the match logic dereferences.
 using System.Linq;
-using MoreMountains.Feedbacks;
 using StandIn;
 using TMPro;
 using Unity.Cinemachine;
 using Unity.Netcode;
 using UnityEngine;
 using UnityEngine.Animations.Rigging;
-using UnityEngine.UI;
 
 namespace Host
 {
@@ -44,11 +42,7 @@ namespace Host
             Host.Build.Object<DebugControls>("DebugControls");
             Host.Build.Object<Restart>("Restart");
 
-            GameObject networkGameManager = Host.Build.Object("NetworkGameManager");
-            Host.Build.Add<NetworkObject>(networkGameManager);
-            Host.Build.Add<NetworkGameManager>(networkGameManager, m => m
-                .Set("_playerPrefab", (GameObject)Engine.Prefabs[MatchPrefabs.PlayerPrefab])
-                .Set("_spawnPoint", Host.Build.Object("PlayerSpawnPoint").transform));
+            NetworkGameManager();
 
             GameObject roundManager = Host.Build.Object("RoundManager");
             Host.Build.Add<NetworkObject>(roundManager);
@@ -68,7 +62,7 @@ namespace Host
             CameraManager(camera);
             PostProcessing();
             MatchPrefabs.FillSounds(Host.Build.Object<MusicManager>("MusicManager"));
-            PopUps();
+            TitleSceneBuilder.PopUps();
             NotificationArea();
 
             float step = 360f / unitCount;
@@ -77,6 +71,16 @@ namespace Host
                 Quaternion facing = Quaternion.Euler(0f, 180f + i * step, 0f);
                 Unit(i, facing * new Vector3(0f, 0f, 1.5f), facing);
             }
+        }
+
+        /// <summary>The network game manager, which spawns a Player prefab per client at "PlayerSpawnPoint".</summary>
+        public static void NetworkGameManager()
+        {
+            GameObject manager = Host.Build.Object("NetworkGameManager");
+            Host.Build.Add<NetworkObject>(manager);
+            Host.Build.Add<NetworkGameManager>(manager, m => m
+                .Set("_playerPrefab", (GameObject)Engine.Prefabs[MatchPrefabs.PlayerPrefab])
+                .Set("_spawnPoint", Host.Build.Object("PlayerSpawnPoint").transform));
         }
 
         /// <summary>The dispenser: pill buckets (one drawn per match with PillsRandomized), its animator and screen, and the
@@ -177,22 +181,6 @@ namespace Host
                 .Set("_loseScene", Scenes.Reference(SceneNames.LoseScene))
                 .Set("_nextScene", Scenes.Reference(SceneNames.TitleScene))
                 .Set("_fullScreenEffectMaterial", new Material { name = "FullScreenEffect" }));
-        }
-
-        /// <summary>The hover pop-up (a pill's or item's name and description); shown only while something is hovered.</summary>
-        static void PopUps()
-        {
-            PopUpManager popUps = Host.Build.Object<PopUpManager>("PopUpManager");
-            GameObject popUp = Host.Build.Object("PopUp", popUps.transform);
-            TextMeshProUGUI primary = Ui.Text("PopUpPrimaryText", popUp.transform);
-            TextMeshProUGUI secondary = Ui.Text("PopUpSecondaryText", popUp.transform);
-            popUps.Set("_pillPopUpTransform", popUp.transform)
-                .Set("_pillPopUpPrimaryText", primary)
-                .Set("_primaryTextLayoutElement", Host.Build.Add<LayoutElement>(primary.gameObject))
-                .Set("_pillPopUpSecondaryText", secondary)
-                .Set("_secondaryTextLayoutElement", Host.Build.Add<LayoutElement>(secondary.gameObject))
-                .Set("_showUI", true);
-            popUp.SetActive(false);
         }
 
         /// <summary>The notices the host sends to every player (a player died or left): "Notification" with "NotificationText",

@@ -13,7 +13,7 @@ namespace Host
             Build.Add<NetworkManager>(networkManager);
             Build.Add<UnityTransport>(networkManager);
             Build.Add<LocalNetworkService>(networkManager, s => s.Set("_broadcastAddress", options.LanAddress).Set("_localAddressProbe", options.LanAddress));
-            MatchPrefabs.Register(options);
+            MatchPrefabs.Register();
         }
     }
 }

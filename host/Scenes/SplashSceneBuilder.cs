@@ -1,5 +1,4 @@
 // SplashScene: the splash animation, whose last event calls SplashScreen.TransitionToNextScene.
-using UnityEngine;
 
 namespace Host
 {

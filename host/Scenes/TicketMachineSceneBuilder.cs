@@ -1,6 +1,5 @@
 // TicketMachineScene: the unlock screen (InWorldMenuScreen, a row per unlock), its accept button, and the scene's managers.
 using MoreMountains.Feedbacks;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -49,7 +48,7 @@ namespace Host
                 .Set("_progressUnlockDatas", groups)
                 .Set("_unlockObjectParent", Host.Build.Object("UnlockRows", mainUI.transform).transform)
                 .Set("_unlockUIGroupPrefab", GroupPrefabObject())
-                .Set("_acceptButton", Accept(screen))
+                .Set("_acceptButton", Accept())
                 .Set("_startComputer", Host.Build.Object<Animator>("StartComputer"))
                 .Set("_unlockObjectSpawnTransform", Host.Build.Object("UnlockObjectSpawn").transform)
                 .Set("_textAppearSound", TitleSceneBuilder.Sound("TextAppear"))
@@ -62,7 +61,7 @@ namespace Host
         /// The in-world accept button "AcceptButton" (a collider the cursor clicks); AcceptButton and its tooltip are off until
         /// the screen arms them. AcceptButton comes first, so the cursor's receiver is it.
         /// </summary>
-        static AcceptButton Accept(InWorldMenuScreen screen)
+        static AcceptButton Accept()
         {
             GameObject button = Host.Build.Object("AcceptButton");
             AcceptButton accept = Host.Build.Add<AcceptButton>(button, a => a.enabled = false);
@@ -89,14 +88,7 @@ namespace Host
             UnlockUIObject unlock = Host.Build.Add<UnlockUIObject>(row);
             Host.Build.Add<LayoutElement>(row);
             Image redacted = Ui.Image("Redacted", r);
-            MMF_Player reveal = Ui.Feedback("RevealFeedback", r);
-            reveal.AddFeedback(new MMF_Scale
-            {
-                AnimateScaleTarget = redacted.transform,
-                Mode = MMF_Scale.Modes.ToDestination,
-                DestinationScale = Vector3.zero,
-                AnimateScaleCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f),
-            });
+            MMF_Player reveal = Ui.ScaleAway("RevealFeedback", r, redacted.transform);
             Button active = Ui.Button("ActiveButton", r, "Active", unlock, nameof(UnlockUIObject.ToggleUnlockActive));
             active.gameObject.SetActive(false);
             unlock.Set("_descriptionText", Ui.Text("Description", r))

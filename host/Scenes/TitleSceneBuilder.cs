@@ -149,7 +149,8 @@ namespace Host
                 .Set("_risingDroneSoundLayer2", Sound("RisingDroneLayer2", 0.25f));
         }
 
-        /// <summary>The tooltip that PopUpManager shows for the hovered UIPopUp: "PopUp" with "PopUpPrimary" and "PopUpSecondary".</summary>
+        /// <summary>The tooltip that PopUpManager shows for the hovered UIPopUp (a pill's, item's or button's name and description):
+        /// "PopUp" with "PopUpPrimary" and "PopUpSecondary", shown only while something is hovered.</summary>
         public static PopUpManager PopUps()
         {
             PopUpManager manager = Host.Build.Object<PopUpManager>("PopUpManager");
@@ -168,14 +169,17 @@ namespace Host
         /// <summary>A sound effect asset (its clips are blank: the audio stand-in plays nothing, but keeps the volume).</summary>
         public static SoundManager.EffectSoundBank Sound(string name, float volume = 1f)
         {
-            SoundManager.EffectSoundBank bank = ScriptableObject.CreateInstance<SoundManager.EffectSoundBank>().Set("_volume", volume);
-            bank.name = name;
-            return bank;
+            return Bank<SoundManager.EffectSoundBank>(name, volume);
         }
 
         public static SoundManager.AmbienceSoundBank Ambience(string name, float volume = 1f)
         {
-            SoundManager.AmbienceSoundBank bank = ScriptableObject.CreateInstance<SoundManager.AmbienceSoundBank>().Set("_volume", volume);
+            return Bank<SoundManager.AmbienceSoundBank>(name, volume);
+        }
+
+        static T Bank<T>(string name, float volume) where T : ScriptableObject
+        {
+            T bank = ScriptableObject.CreateInstance<T>().Set("_volume", volume);
             bank.name = name;
             return bank;
         }

@@ -1,7 +1,9 @@
 // What every test of the game shares: its own data folder, and the start booting the engine stand-in into a scene.
 using System;
 using System.IO;
+using System.Text;
 using Host;
+using Newtonsoft.Json.Linq;
 using StandIn;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -17,6 +19,15 @@ namespace Program.Tests
         protected void Boot(string scene, string name = "Ann", string language = "english", bool editor = false, int seed = 1)
         {
             Start.Boot(new Options { Scene = scene, DataDirectory = DataDirectory, Name = name, Language = language, Editor = editor, Seed = seed });
+        }
+
+        /// <summary>The game's save file in the test's data folder.</summary>
+        protected string SavePath => Path.Combine(DataDirectory, "GameData", "MainSave.pill");
+
+        /// <summary>The save file's JSON (the file is padded with zero bytes).</summary>
+        protected JObject SavedJson()
+        {
+            return JObject.Parse(Encoding.UTF8.GetString(File.ReadAllBytes(SavePath)).TrimEnd('\0'));
         }
 
         protected static string ActiveScene => SceneManager.GetActiveScene().name;

@@ -1,9 +1,7 @@
 using System.Collections;
 using System.Linq;
-using Host;
 using StandIn;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Program.Tests
@@ -11,35 +9,6 @@ namespace Program.Tests
     /// <summary>Items, the reroll, passives and the pill quest in a single-player match, for the player and for the AI.</summary>
     public class ItemTests : MatchTest
     {
-        /// <summary>
-        /// A match of unitCount units whose UnitPassives hold the given passives (scene data: nothing in the game grants
-        /// one), and an ItemManager offering only the given items when some are named (scene data too). Assets are named,
-        /// since booting reloads them.
-        /// </summary>
-        void StartMatchWith(int unitCount, string[] playerPassives, string[] aiPassives, string[] availableItems, params string[] unlocks)
-        {
-            Boot(SceneNames.MainScene);
-            Engine.SceneBuilders[SceneNames.MainScene] = () =>
-            {
-                MatchSceneBuilder.Build(unitCount);
-                GameObject[] objects = Engine.SceneObjects(true).ToArray();
-                objects.First(o => o.name == "Unit0").GetComponent<UnitPassives>().Set("_currentUnitPassives", playerPassives.Select(n => Resources.Load<PassiveData>("Passives/" + n)).ToList());
-                objects.First(o => o.name == "Unit1").GetComponent<UnitPassives>().Set("_currentUnitPassives", aiPassives.Select(n => Resources.Load<PassiveData>("Passives/" + n)).ToList());
-                if (availableItems.Length > 0)
-                {
-                    objects.First(o => o.name == "ItemManager").GetComponent<ItemManager>().Set("_availableItems", availableItems.Select(n => Resources.Load<ItemData>("Items/" + n)).ToList());
-                }
-            };
-            EditorPreferences.NumberOfPlayersTotalInOfflineMode = unitCount;
-            SceneManager.LoadScene(SceneNames.MainScene);
-            RunUntil(() => GameSaveDataController.IsInitialised);
-            GameSaveDataController.GetMainData().AlreadyUnlockedUnlocks.AddRange(unlocks);
-            Assert.True(Engine.RunUntil(() => RoundManager.HasInstance && Round.IsInitialised, 30f, realTime: true), "timed out");
-        }
-
-        static readonly string[] NoPassives = new string[0];
-        static readonly string[] AllItems = new string[0];
-
         /// <summary>
         /// The item offer with chosen items: the trays get them as SpawnItemChoices writes them (every AI option is aiItem,
         /// so the AI's own picks take two of it), and the player clicks its options in order.

@@ -55,6 +55,25 @@ namespace Program.Tests
             RunUntil(() => Session != null && ShownButtons.Contains("StartMatchButton"));
         }
 
+        /// <summary>The code on the clipboard, the lobby's join-with-code button, and the wait until this player is in.</summary>
+        void JoinByTheClipboardsCode(string code)
+        {
+            Commands.Execute("clipboard " + code);
+            Press("JoinWithCodeButton");
+            RunUntil(() => Session != null && ShownButtons.Contains("LeaveLobbyButton"));
+        }
+
+        /// <summary>What the other side reads of value's bytes.</summary>
+        static T RoundTrip<T>(T value) where T : INetworkSerializable, new()
+        {
+            var copy = new T();
+            using var writer = new FastBufferWriter(1024, Allocator.Temp, 2 << 15);
+            writer.WriteNetworkSerializable(in value);
+            using var reader = new FastBufferReader(new System.ArraySegment<byte>(writer.ToArray()), Allocator.Persistent);
+            reader.ReadNetworkSerializableInPlace(ref copy);
+            return copy;
+        }
+
         /// <summary>The player properties that the lobby's buttons give, for another player's game.</summary>
         static Dictionary<string, PlayerProperty> PlayerProperties(string name)
         {
@@ -189,9 +208,7 @@ namespace Program.Tests
             RunUntil(() => StatusText == "Joining lobby: failed");
             Assert.Null(Session);
 
-            Commands.Execute("clipboard " + bobs.Code);
-            Press("JoinWithCodeButton");
-            RunUntil(() => Session != null && ShownButtons.Contains("LeaveLobbyButton"));
+            JoinByTheClipboardsCode(bobs.Code);
             Assert.Equal(bobs.Id, Session.Id);
             Assert.False(Session.IsHost);
             Assert.Equal(2, bobs.PlayerCount);
@@ -274,9 +291,7 @@ namespace Program.Tests
             BootToTitle();
             IHostSession bobs = OtherHosts("Bob");
             OpenLobby();
-            Commands.Execute("clipboard " + bobs.Code);
-            Press("JoinWithCodeButton");
-            RunUntil(() => Session != null && ShownButtons.Contains("LeaveLobbyButton"));
+            JoinByTheClipboardsCode(bobs.Code);
 
             Answer(bobs.RemovePlayerAsync(Session.CurrentPlayer.Id));
             RunUntil(() => StatusText == "You were removed from the lobby.");
@@ -305,9 +320,7 @@ namespace Program.Tests
             BootToTitle();
             IHostSession carls = OtherHosts("Carl");
             OpenLobby();
-            Commands.Execute("clipboard " + carls.Code);
-            Press("JoinWithCodeButton");
-            RunUntil(() => Session != null && ShownButtons.Contains("LeaveLobbyButton"));
+            JoinByTheClipboardsCode(carls.Code);
             Press("LeaveLobbyButton");
             RunUntil(() => StatusText == "Leaving lobby: done");
             Assert.Equal(1, carls.PlayerCount);
@@ -328,14 +341,13 @@ namespace Program.Tests
             Assert.Equal("Not enough players to start.", StatusText);
 
             ISession bobs = OtherJoins("Bob");
-            string save = Path.Combine(DataDirectory, "GameData", "MainSave.pill");
-            File.Delete(save);
+            File.Delete(SavePath);
             string match = GameConfig.Instance.MainSceneToPlay(2).SceneName;
             Press("StartMatchButton");
             RunUntil(() => ActiveScene == match);
             Assert.True(bobs.IsLocked);
             Assert.True(bobs.GetProperty<bool>(SessionPropertyType.IsStarted));
-            Assert.True(File.Exists(save));
+            Assert.True(File.Exists(SavePath));
         }
 
         [Fact]
@@ -416,14 +428,7 @@ namespace Program.Tests
             Assert.Equal(76561197960265729UL, session.GetProperty<ulong>(SessionPropertyType.SteamLobbyOwnerID));
             Assert.Equal(3, session.CurrentPlayer.GetProperty<int>(PlayerPropertyType.ClientId));
 
-            LocalSession copy = new LocalSession();
-            using (var writer = new FastBufferWriter(1024, Allocator.Temp, 2 << 15))
-            {
-                LocalSession original = new LocalSession(session, session.Host);
-                writer.WriteNetworkSerializable(ref original);
-                using var reader = new FastBufferReader(new System.ArraySegment<byte>(writer.ToArray()), Allocator.Persistent);
-                reader.ReadNetworkSerializableInPlace(ref copy);
-            }
+            LocalSession copy = RoundTrip(new LocalSession(session, session.Host));
             Assert.Equal("76561197960265729", copy.Properties["SteamLobbyOwnerID"].Value);
             Assert.Equal("3", copy.CurrentPlayer.Properties["ClientId"].Value);
 
@@ -449,14 +454,7 @@ namespace Program.Tests
             var endPoint = new IPEndPoint(IPAddress.Loopback, 47771);
             LocalPlayer ann = new LocalPlayer(new Dictionary<string, PlayerProperty>(), endPoint);
             var infos = new Dictionary<LocalPlayer, LocalSessionInfo> { { ann, new LocalSessionInfo(new LocalHostSession(new SessionOptions { Name = "Ann", MaxPlayers = 2 }, 7777, endPoint)) } };
-            var holder = new DictionaryHolder { Value = infos };
-            var copy = new DictionaryHolder();
-            using (var writer = new FastBufferWriter(1024, Allocator.Temp, 2 << 15))
-            {
-                writer.WriteNetworkSerializable(ref holder);
-                using var reader = new FastBufferReader(new System.ArraySegment<byte>(writer.ToArray()), Allocator.Persistent);
-                reader.ReadNetworkSerializableInPlace(ref copy);
-            }
+            DictionaryHolder copy = RoundTrip(new DictionaryHolder { Value = infos });
             KeyValuePair<LocalPlayer, LocalSessionInfo> pair = Assert.Single(copy.Value);
             Assert.Equal((ann.Id, "Ann", 1), (pair.Key.Id, pair.Value.Name, pair.Value.AvailableSlots));
         }

@@ -3,6 +3,7 @@ using System.Linq;
 using Host;
 using StandIn;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Program.Tests
@@ -19,6 +20,38 @@ namespace Program.Tests
         protected void StartMatch(params string[] unlocks)
         {
             Boot(SceneNames.MainScene);
+            UntilTheMatchIsSetUp(unlocks);
+        }
+
+        protected static readonly string[] NoPassives = new string[0];
+        protected static readonly string[] AllItems = new string[0];
+
+        /// <summary>
+        /// A match of unitCount units whose UnitPassives hold the given passives (scene data: nothing in the game grants
+        /// one), and an ItemManager offering only the given items when some are named (scene data too). Assets are named,
+        /// since booting reloads them.
+        /// </summary>
+        protected void StartMatchWith(int unitCount, string[] playerPassives, string[] aiPassives, string[] availableItems, params string[] unlocks)
+        {
+            Boot(SceneNames.MainScene);
+            Engine.SceneBuilders[SceneNames.MainScene] = () =>
+            {
+                MatchSceneBuilder.Build(unitCount);
+                GameObject[] objects = Engine.SceneObjects(true).ToArray();
+                objects.First(o => o.name == "Unit0").GetComponent<UnitPassives>().Set("_currentUnitPassives", playerPassives.Select(n => Resources.Load<PassiveData>("Passives/" + n)).ToList());
+                objects.First(o => o.name == "Unit1").GetComponent<UnitPassives>().Set("_currentUnitPassives", aiPassives.Select(n => Resources.Load<PassiveData>("Passives/" + n)).ToList());
+                if (availableItems.Length > 0)
+                {
+                    objects.First(o => o.name == "ItemManager").GetComponent<ItemManager>().Set("_availableItems", availableItems.Select(n => Resources.Load<ItemData>("Items/" + n)).ToList());
+                }
+            };
+            EditorPreferences.NumberOfPlayersTotalInOfflineMode = unitCount;
+            SceneManager.LoadScene(SceneNames.MainScene);
+            UntilTheMatchIsSetUp(unlocks);
+        }
+
+        void UntilTheMatchIsSetUp(string[] unlocks)
+        {
             RunUntil(() => GameSaveDataController.IsInitialised);
             GameSaveDataController.GetMainData().AlreadyUnlockedUnlocks.AddRange(unlocks);
             // The offline session starts with tasks that take wall-clock time (the LAN service's socket).

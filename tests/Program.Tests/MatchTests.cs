@@ -1,9 +1,6 @@
-using System.IO;
 using System.Linq;
-using Host;
 using StandIn;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Program.Tests
@@ -197,7 +194,7 @@ namespace Program.Tests
             AiUnit.UpdateHealth(-AiUnit.CurrentHealth);
             RunUntil(() => ActiveScene == SceneNames.WinScene);
 
-            Assert.Equal(1, SavedGamesWon());
+            Assert.Equal(1, (int)SavedJson()["TotalGamesWon"]);
         }
 
         [Fact]
@@ -209,13 +206,7 @@ namespace Program.Tests
             PlayerUnit.UpdateHealth(-PlayerUnit.CurrentHealth);
             RunUntil(() => ActiveScene == SceneNames.LoseScene);
 
-            Assert.Equal(0, SavedGamesWon());
-        }
-
-        int SavedGamesWon()
-        {
-            string save = File.ReadAllText(Path.Combine(DataDirectory, "GameData", "MainSave.pill")).TrimEnd('\0');
-            return (int)Newtonsoft.Json.Linq.JObject.Parse(save)["TotalGamesWon"];
+            Assert.Equal(0, (int)SavedJson()["TotalGamesWon"]);
         }
 
         // The rules the jobs rest on.
@@ -267,11 +258,7 @@ namespace Program.Tests
         [Fact]
         public void TheTurnSkipsADeadParticipant()
         {
-            Boot(SceneNames.MainScene);
-            Engine.SceneBuilders[SceneNames.MainScene] = () => MatchSceneBuilder.Build(3);
-            EditorPreferences.NumberOfPlayersTotalInOfflineMode = 3;
-            SceneManager.LoadScene(SceneNames.MainScene);
-            Assert.True(Engine.RunUntil(() => RoundManager.HasInstance && Round.IsInitialised, 30f, realTime: true), "timed out");
+            StartMatchWith(3, NoPassives, NoPassives, AllItems);
             Assert.Equal(3, Round.ParticipantsInGame.Count);
 
             UnitManager.Instance.AllUnits[1].SetIsDead(true);

@@ -7,21 +7,18 @@ using TMPro;
 using Unity.Netcode;
 using UnityEngine;
 using UnityEngine.Audio;
-using UtilityModule;
 using Xunit;
 
 namespace Program.Tests
 {
     public class MenuTests : MatchTest
     {
-        string SavePath => Path.Combine(DataDirectory, "GameData", "MainSave.pill");
-
         /// <summary>What the save file holds now, read back as the game reads it.</summary>
         MainGameData Saved => GameSaveDataController.Instance.LoadGameDataFromPath(SavePath);
 
-        void BootToTitle(bool editor = false)
+        void BootToTitle()
         {
-            Boot(SceneNames.TitleScene, editor: editor);
+            Boot(SceneNames.TitleScene);
             RunUntil(() => GameSaveDataController.IsInitialised && I2.Loc.LocalizationManager.CurrentLanguage != null && PauseMenu.HasInstance
                 && ((ArrowSelectorBase)PauseMenu.Instance.Get("_languageSelector")).CurrentOption != "");
             Engine.RunFrames(2);
@@ -235,17 +232,10 @@ namespace Program.Tests
             Assert.Equal(1f, Time.timeScale);
         }
 
-        void BootToMatch(bool editor = false)
-        {
-            Boot(SceneNames.MainScene, editor: editor);
-            Assert.True(Engine.RunUntil(() => RoundManager.HasInstance && RoundManager.Instance.IsInitialised, 20f, realTime: true));
-            Engine.RunFrames(2);
-        }
-
         [Fact]
         public void EscapeInAMatchPausesAndSavesAndMainMenuLeavesForTheTitle()
         {
-            BootToMatch();
+            StartMatch();
             GameSaveDataController.GetMainData().TotalGamesWon = 2;
             Do("key Escape");
             Assert.True(PauseMenu.Instance.IsVisible);
@@ -266,7 +256,7 @@ namespace Program.Tests
         [Fact]
         public void PauseQuitButtonQuitsTheGame()
         {
-            BootToMatch();
+            StartMatch();
             Do("key Escape");
             Assert.False(Commands.Execute("press PauseQuitButton"));
             Assert.True(Engine.QuitRequested);
@@ -388,7 +378,7 @@ namespace Program.Tests
         [Fact]
         public void ShowMessageAsHostShowsTheLocalisedFormattedNoticeForItsTimeAndThenHidesIt()
         {
-            BootToMatch();
+            StartMatch();
             Assert.Null(Commands.Find("NotificationText"));
 
             NetworkSingletonBehaviour<NetworkNotificationArea>.Instance.ShowMessageAsHost("LobbyUI_Status_PlayerLeft", "Bob");
@@ -492,7 +482,7 @@ namespace Program.Tests
         [Fact]
         public void DebugKeysInAMatchWorkOnlyInTheEditor()
         {
-            BootToMatch();
+            StartMatch();
             Do("key LeftControl+H");
             Do("key Alpha2");
             Assert.Equal(0, Saved.TotalGamesWon);
@@ -582,15 +572,6 @@ namespace Program.Tests
             Assert.False(MatchSettings.IsUnlockedAndIsInMatch(UnlockData.Coin));
             Assert.True(MatchSettings.IsUnlockedAndIsInMatch(UnlockData.Coin, forMultiplayer: true));
             Assert.False(MatchSettings.IsUnlockedAndIsInMatch(UnlockData.PillTracker, forMultiplayer: true));
-        }
-
-        [Fact]
-        public void VolumeConversionGivesDecibelsWithSilenceAtMinusEighty()
-        {
-            Assert.Equal(0f, MiscUtils.DBVolume(1f));
-            Assert.Equal(-20f, MiscUtils.DBVolume(0.1f), 3);
-            Assert.Equal(-80f, MiscUtils.DBVolume(0f));
-            Assert.Equal(-80f, MiscUtils.DBVolume(0.00001f));
         }
 
         [Fact]

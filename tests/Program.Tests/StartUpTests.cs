@@ -1,10 +1,8 @@
 using System.IO;
 using System.Linq;
-using System.Text;
 using Host;
 using Newtonsoft.Json.Linq;
 using StandIn;
-using Steamworks;
 using UnityEngine;
 using Xunit;
 
@@ -12,20 +10,12 @@ namespace Program.Tests
 {
     public class StartUpTests : GameTest
     {
-        string SavePath => Path.Combine(DataDirectory, "GameData", "MainSave.pill");
-
         /// <summary>Boots into the title and runs until the save, the language and the player name are settled.</summary>
         void BootToTitle(string name = "Ann", string language = "english")
         {
             Boot(SceneNames.TitleScene, name, language);
             RunUntil(() => File.Exists(SavePath) && NetworkGameState.LocalPlayerName != null && LocalisationManager.AllowBackupStrings == (I2.Loc.LocalizationManager.CurrentLanguage == "English"));
             Engine.RunFrames(2);
-        }
-
-        JObject SavedJson()
-        {
-            string text = Encoding.UTF8.GetString(File.ReadAllBytes(SavePath)).TrimEnd('\0');
-            return JObject.Parse(text);
         }
 
         [Fact]
