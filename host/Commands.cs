@@ -63,6 +63,9 @@ namespace Host
                 case "clipboard":
                     Engine.ClipboardText = argument;
                     break;
+                case "other":
+                    Others.Execute(argument);
+                    break;
                 case "show":
                     Console.Out.Write(Show());
                     break;
@@ -102,28 +105,26 @@ namespace Host
                 return;
             }
             string value = words.Length > 1 ? words[1].Trim() : null;
-            if (target.GetComponent<Slider>() is Slider slider)
+            Selectable selectable = target.GetComponent<Selectable>();
+            if (selectable == null)
+            {
+                Console.WriteLine($"{words[0]} has no button, toggle or slider");
+            }
+            else if (!selectable.IsInteractable())
+            {
+                Console.WriteLine($"{words[0]} is not interactable");
+            }
+            else if (selectable is Slider slider)
             {
                 slider.value = float.Parse(value, CultureInfo.InvariantCulture);
             }
-            else if (target.GetComponent<Toggle>() is Toggle toggle)
+            else if (selectable is Toggle toggle)
             {
                 toggle.isOn = value == null ? !toggle.isOn : bool.Parse(value);
             }
-            else if (target.GetComponent<Button>() is Button button)
+            else if (selectable is Button button)
             {
-                if (button.IsInteractable())
-                {
-                    button.onClick.Invoke();
-                }
-                else
-                {
-                    Console.WriteLine($"{words[0]} is not interactable");
-                }
-            }
-            else
-            {
-                Console.WriteLine($"{words[0]} has no button, toggle or slider");
+                button.onClick.Invoke();
             }
             Engine.RunFrames(1);
         }
@@ -149,6 +150,10 @@ namespace Host
         public static string Show()
         {
             var text = new StringBuilder($"scene {UnityEngine.SceneManagement.SceneManager.GetActiveScene().name}\n");
+            if (!string.IsNullOrEmpty(Engine.ClipboardText))
+            {
+                text.Append($"clipboard: \"{Engine.ClipboardText}\"\n");
+            }
             foreach (GameObject o in Engine.SceneObjects(false))
             {
                 if (FadedOut(o.transform))

@@ -24,6 +24,7 @@ namespace Host
             OnlineServices.Reset();
             I2.Loc.LocalizationManager.Reset();
             Steamworks.SteamStandIn.Reset();
+            Others.Reset();
             Steamworks.SteamStandIn.PersonaName = options.Name;
             Steamworks.SteamStandIn.Language = options.Language;
             Scenes.Register(options);

@@ -1,5 +1,7 @@
-// Stand-in for Unity Gaming Services Authentication (Unity.Services.Authentication): anonymous sign-in in this process.
+// Stand-in for Unity Gaming Services Authentication (Unity.Services.Authentication): anonymous sign-in in this process,
+// one anonymous player per profile.
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Unity.Services.Core;
 
@@ -9,9 +11,12 @@ namespace Unity.Services.Authentication
     {
         bool IsSignedIn { get; }
         string PlayerId { get; }
+        string Profile { get; }
         Task SignInAnonymouslyAsync();
         /// <summary>clearCredentials: the next anonymous sign-in is a new player (new PlayerId).</summary>
         void SignOut(bool clearCredentials = false);
+        /// <summary>Signed out only: the next sign-in is the anonymous player of that profile.</summary>
+        void SwitchProfile(string profile);
     }
 
     public static class AuthenticationService
@@ -31,11 +36,13 @@ namespace Unity.Services.Authentication
         const string IdCharacters = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789";
         static readonly Random s_random = new Random();
 
-        string _cachedPlayerId;
+        readonly Dictionary<string, string> _cachedPlayerIds = new Dictionary<string, string>();
 
         public bool IsSignedIn { get; private set; }
 
-        public string PlayerId => IsSignedIn ? _cachedPlayerId : null;
+        public string PlayerId => IsSignedIn ? _cachedPlayerIds[Profile] : null;
+
+        public string Profile { get; private set; } = "default";
 
         public Task SignInAnonymouslyAsync()
         {
@@ -47,7 +54,7 @@ namespace Unity.Services.Authentication
             {
                 return Task.FromException(new InvalidOperationException("The player is already signed in."));
             }
-            if (_cachedPlayerId == null)
+            if (!_cachedPlayerIds.ContainsKey(Profile))
             {
                 char[] id = new char[28];
                 lock (s_random)
@@ -57,7 +64,7 @@ namespace Unity.Services.Authentication
                         id[i] = IdCharacters[s_random.Next(IdCharacters.Length)];
                     }
                 }
-                _cachedPlayerId = new string(id);
+                _cachedPlayerIds[Profile] = new string(id);
             }
             IsSignedIn = true;
             return Task.CompletedTask;
@@ -68,8 +75,17 @@ namespace Unity.Services.Authentication
             IsSignedIn = false;
             if (clearCredentials)
             {
-                _cachedPlayerId = null;
+                _cachedPlayerIds.Remove(Profile);
             }
+        }
+
+        public void SwitchProfile(string profile)
+        {
+            if (IsSignedIn)
+            {
+                throw new InvalidOperationException("Sign out before switching profiles.");
+            }
+            Profile = profile;
         }
     }
 }

@@ -792,7 +792,8 @@ namespace Unity.Services.Multiplayer
 
         // Where the real SDK starts Netcode for a session with a network (WithRelayNetwork): host on create,
         // client on join. Nothing to do without a NetworkManager; when it already runs in this process as this
-        // session's host, the joiner's client connects to it instead.
+        // session's host, the joiner's client connects to it instead. A player of another profile plays another
+        // person's game, whose own Netcode is not this process's.
         static bool StartNetcode(SessionRecord record, bool asHost, PlayerRecord joiner = null)
         {
             if (!record.UsesNetwork)
@@ -810,6 +811,10 @@ namespace Unity.Services.Multiplayer
                 {
                     joiner.NetcodeClientId = networkManager.ConnectRemoteClient();
                 }
+                return true;
+            }
+            if (AuthenticationService.Instance.Profile != "default")
+            {
                 return true;
             }
             record.NetcodeHostedHere = asHost;

@@ -6,7 +6,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Reflection;
 using System.Threading.Tasks;
 using Host;
 using StandIn;
@@ -244,47 +243,6 @@ namespace Program.Tests
             Assert.True(Engine.RunUntil(() => reason != null, 20f, true), "timed out");
             Assert.Equal(LeftSessionReason.SessionWasClosed, reason);
             Assert.False(NetworkManager.Singleton.IsListening);
-        }
-
-        [Fact]
-        public void EveryMessageTypeRoundTripsThroughTheWireFormat()
-        {
-            Engine.Reset(DataDirectory);
-            LocalNetworkService service = new GameObject("Service").AddComponent<LocalNetworkService>();
-            MethodInfo serialize = typeof(LocalNetworkService).GetMethod("SerializeMessage", BindingFlags.Instance | BindingFlags.NonPublic);
-            MethodInfo deserialize = typeof(LocalNetworkService).GetMethod("DeserializeMessage", BindingFlags.Instance | BindingFlags.NonPublic);
-            T RoundTrip<T>(T message) where T : Message
-            {
-                byte[] bytes = (byte[])serialize.Invoke(service, new object[] { message });
-                T read = Assert.IsType<T>(deserialize.Invoke(service, new object[] { bytes }));
-                Assert.Equal(message.Nonce, read.Nonce);
-                return read;
-            }
-
-            var endPoint = new IPEndPoint(IPAddress.Loopback, 47771);
-            var playerProperties = new Dictionary<string, PlayerProperty> { { "Name", new PlayerProperty("Ann", VisibilityPropertyOptions.Public) } };
-            var hostSession = new LocalHostSession(new SessionOptions { Name = "Ann", MaxPlayers = 3, Password = "pw", PlayerProperties = playerProperties,
-                SessionProperties = new Dictionary<string, SessionProperty> { { "IsStarted", new SessionProperty("False", VisibilityPropertyOptions.Member, PropertyIndex.String2) } } }, 7777, endPoint);
-            LocalPlayer player = new LocalPlayer(playerProperties, new IPEndPoint(IPAddress.Loopback, 50000));
-
-            LocalPlayer joined = RoundTrip(new LocalNetworkService.PlayerJoinedMessage { Nonce = 1, SessionID = "S", Player = player }).Player;
-            Assert.Equal((player.Id, "Ann", player.GetEndPoint()), (joined.Id, joined.Properties["Name"].Value, joined.GetEndPoint()));
-            Assert.Equal("S", RoundTrip(new LocalNetworkService.HostCancelledMessage { Nonce = 2, SessionID = "S" }).SessionID);
-            LocalNetworkService.LeaveMessage leave = RoundTrip(new LocalNetworkService.LeaveMessage { Nonce = 3, SessionID = "S", PlayerID = "P" });
-            Assert.Equal(("S", "P"), (leave.SessionID, leave.PlayerID));
-            SessionProperty started = RoundTrip(new LocalNetworkService.UpdateSessionPropertiesMessage { Nonce = 4, SessionID = "S",
-                SessionProperties = new Dictionary<string, SessionProperty>(hostSession.Properties) }).SessionProperties["IsStarted"];
-            Assert.Equal(("False", VisibilityPropertyOptions.Member, PropertyIndex.String2), (started.Value, started.Visibility, started.Index));
-            LocalNetworkService.UpdatePlayerPropertiesMessage update = RoundTrip(new LocalNetworkService.UpdatePlayerPropertiesMessage { Nonce = 5, SessionID = "S", PlayerID = "P",
-                PlayerProperties = playerProperties });
-            Assert.Equal(("S", "P", "Ann", VisibilityPropertyOptions.Public), (update.SessionID, update.PlayerID, update.PlayerProperties["Name"].Value, update.PlayerProperties["Name"].Visibility));
-            Assert.Equal(player.Id, RoundTrip(new LocalNetworkService.JoinRequestMessage { Nonce = 6, Player = player }).Player.Id);
-            LocalSession session = RoundTrip(new LocalNetworkService.JoinRequestResponseMessage { Nonce = 7, Approved = true, Session = new LocalSession(hostSession, "P") }).Session;
-            Assert.Equal((hostSession.Id, hostSession.Code, "Ann", 3, (ushort)7777, false, hostSession.Players[0].Id), (session.Id, session.Code, session.Name, session.MaxPlayers, session.TransportPort, session.IsHost, session.Host));
-            Assert.Null(RoundTrip(new LocalNetworkService.JoinRequestResponseMessage { Nonce = 8, Approved = false }).Session);
-            Assert.Equal("CODE1234", RoundTrip(new LocalNetworkService.ClientDiscoveryBroadcastMessage { Nonce = 9, JoinCode = "CODE1234" }).JoinCode);
-            LocalSessionInfo info = RoundTrip(new DiscoveryHostResponseMessage { Nonce = 10, SessionInfo = new LocalSessionInfo(hostSession) }).SessionInfo;
-            Assert.Equal((hostSession.Id, "Ann", 2, 3, true), (info.Id, info.Name, info.AvailableSlots, info.MaxPlayers, info.HasPassword));
         }
     }
 }

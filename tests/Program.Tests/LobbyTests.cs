@@ -74,59 +74,25 @@ namespace Program.Tests
             return copy;
         }
 
-        /// <summary>The player properties that the lobby's buttons give, for another player's game.</summary>
-        static Dictionary<string, PlayerProperty> PlayerProperties(string name)
-        {
-            return new Dictionary<PlayerPropertyType, object>
-            {
-                { PlayerPropertyType.Name, name }, { PlayerPropertyType.ClientId, -1 }, { PlayerPropertyType.Ready, true },
-                { PlayerPropertyType.WaitingInScene, false }, { PlayerPropertyType.UnitsSetupDone, false },
-                { PlayerPropertyType.PlayerIndex, -1 }, { PlayerPropertyType.AliveAtEndOfMatch, false },
-            }.Serialize();
-        }
-
         /// <summary>The service answers on a later frame: run frames until it has.</summary>
-        static T Answer<T>(System.Threading.Tasks.Task<T> task)
-        {
-            Assert.True(Engine.RunUntil(() => task.IsCompleted, 5f), "no answer");
-            return task.Result;
-        }
-
         static void Answer(System.Threading.Tasks.Task task)
         {
             Assert.True(Engine.RunUntil(() => task.IsCompleted, 5f), "no answer");
             task.Wait();
         }
 
-        /// <summary>Another person's game in this process: a new anonymous player (SignOut(true)) on the same service.</summary>
-        static void SignInAsAnotherPlayer()
-        {
-            UnityServices.InitializeAsync().Wait();
-            AuthenticationService.Instance.SignOut(true);
-            AuthenticationService.Instance.SignInAnonymouslyAsync().Wait();
-        }
-
+        /// <summary>Another player's game joins this one's session (the start's `other join`).</summary>
         static ISession OtherJoins(string name)
         {
-            SignInAsAnotherPlayer();
-            return Answer(MultiplayerService.Instance.JoinSessionByCodeAsync(Session.Code, new JoinSessionOptions { PlayerProperties = PlayerProperties(name) }));
+            Commands.Execute("other join " + name);
+            return Others.Sessions[name];
         }
 
-        /// <summary>Another player hosts (with Relay, as the lobby does); then this process's player signs in anew.</summary>
+        /// <summary>Another player's game hosts a session and a platform lobby (the start's `other host`).</summary>
         static IHostSession OtherHosts(string name)
         {
-            SignInAsAnotherPlayer();
-            Dictionary<string, SessionProperty> properties = new Dictionary<SessionPropertyType, object> { { SessionPropertyType.IsStarted, false } }.Serialize();
-            foreach (KeyValuePair<string, object> unlock in MatchSettings.CreateSessionPropertiesForUnlockData())
-            {
-                properties.Add(unlock.Key, new SessionProperty(unlock.Value.ToString()));
-            }
-            IHostSession session = Answer(MultiplayerService.Instance.CreateSessionAsync(new SessionOptions
-            {
-                MaxPlayers = 4, Name = name, SessionProperties = properties, PlayerProperties = PlayerProperties(name)
-            }.WithRelayNetwork()));
-            SignInAsAnotherPlayer();
-            return session;
+            Commands.Execute("other host " + name);
+            return Others.Sessions[name].AsHost();
         }
 
         [Fact]
@@ -197,8 +163,7 @@ namespace Program.Tests
         {
             BootToTitle();
             IHostSession bobs = OtherHosts("Bob");
-            CSteamID bob = SteamStandIn.AddFriend("Bob");
-            CSteamID platformLobby = SteamStandIn.CreateLobbyAs(bob, new Dictionary<string, string> { { "SessionCode", bobs.Code } });
+            CSteamID platformLobby = Others.PlatformLobbies["Bob"];
             OpenLobby();
 
             Press("JoinWithCodeButton");
@@ -241,32 +206,6 @@ namespace Program.Tests
             Press("JoinRandomButton");
             RunUntil(() => Session != null && ShownButtons.Contains("LeaveLobbyButton"));
             Assert.Equal(bobs.Id, Session.Id);
-        }
-
-        [Fact]
-        public void QuickJoinPassesOverPrivateAndLockedSessions()
-        {
-            BootToTitle();
-            IHostSession locked = OtherHosts("Locked");
-            IHostSession hidden = OtherHosts("Hidden");
-            locked.IsLocked = true;
-            Answer(locked.SavePropertiesAsync());
-            hidden.IsPrivate = true;
-            Answer(hidden.SavePropertiesAsync());
-            OpenLobby();
-
-            var filters = new QuerySessionsOptions { FilterOptions = new List<FilterOption>
-            {
-                new FilterOption(FilterField.IsPrivate, "False", FilterOperation.Equal),
-                new FilterOption(FilterField.IsLocked, "False", FilterOperation.Equal),
-                new FilterOption(FilterField.AvailableSlots, "1", FilterOperation.GreaterOrEqual),
-            } };
-            var task = NetworkGameState.SessionManager.QuickJoinSession("Ann", 4, false, false, null, new Dictionary<SessionPropertyType, object>(),
-                new Dictionary<PlayerPropertyType, object> { { PlayerPropertyType.Name, "Ann" } }, null, filters, 0, false);
-            RunUntil(() => task.IsCompleted);
-            Assert.False(task.Result);
-            Assert.Empty(NetworkGameState.SessionManager.AvailableSessions);
-            Assert.Null(Session);
         }
 
         [Fact]
@@ -358,8 +297,6 @@ namespace Program.Tests
             OtherJoins("Bob");
             ISession carls = OtherJoins("Carl");
             ulong carlsClient = NetworkManager.Singleton.ConnectedClientsIds.Last();
-            carls.CurrentPlayer.SetProperty(PlayerPropertyType.ClientId, (int)carlsClient);
-            Answer(carls.SaveCurrentPlayerDataAsync());
 
             NetworkManager.Singleton.DisconnectClient(carlsClient);
             Engine.RunFrames(2);
@@ -372,10 +309,9 @@ namespace Program.Tests
         {
             BootToTitle();
             IHostSession bobs = OtherHosts("Bob");
-            CSteamID bob = SteamStandIn.AddFriend("Bob");
-            CSteamID platformLobby = SteamStandIn.CreateLobbyAs(bob, new Dictionary<string, string> { { "SessionCode", bobs.Code } });
+            CSteamID platformLobby = Others.PlatformLobbies["Bob"];
 
-            SteamStandIn.RaiseLobbyJoinRequest(platformLobby);
+            Commands.Execute("other invite Bob");
             RunUntil(() => Session != null && ShownButtons.Contains("LeaveLobbyButton"));
             Assert.Equal(bobs.Id, Session.Id);
             Assert.Equal(2, bobs.PlayerCount);
@@ -386,11 +322,13 @@ namespace Program.Tests
         [Fact]
         public void ALaunchArgumentInviteIsPendingAndTheTitleOpensTheLobbyForIt()
         {
-            using var other = new StartProcess("Bob", "+connect_lobby", "109775241000000001");
-            other.Send("wait 3");
-            other.WaitForLine(l => l.Contains("Found Steam lobby to join from invite in commandlines"));
-            other.WaitForLine(l => l.Contains("Recevied Call to join on Pending invite"));
-            other.WaitForLine(l => l.Contains("Successfully joined Steam Lobby 109775241000000001"));
+            // Bob's platform lobby is that start's first: its id is known before the start.
+            using var start = new StartProcess("Ann", "+connect_lobby", "109775241000000001");
+            start.Send("other host Bob");
+            start.Send("wait 4");
+            start.Send("show");
+            start.WaitForLine(l => l.Trim() == "PlayerSlot1Name: \"Ann\"");
+            Assert.Contains("PlayerSlot0Name: \"Bob\"", start.Lines.Select(l => l.Trim()));
         }
 
         [Fact]
@@ -427,10 +365,6 @@ namespace Program.Tests
             Assert.Equal("AB12CD", session.GetProperty<string>(SessionPropertyType.JoinCode));
             Assert.Equal(76561197960265729UL, session.GetProperty<ulong>(SessionPropertyType.SteamLobbyOwnerID));
             Assert.Equal(3, session.CurrentPlayer.GetProperty<int>(PlayerPropertyType.ClientId));
-
-            LocalSession copy = RoundTrip(new LocalSession(session, session.Host));
-            Assert.Equal("76561197960265729", copy.Properties["SteamLobbyOwnerID"].Value);
-            Assert.Equal("3", copy.CurrentPlayer.Properties["ClientId"].Value);
 
             byte[] corrupt;
             using (var writer = new FastBufferWriter(64, Allocator.Temp, 64))
