@@ -240,6 +240,19 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AClientWhoseHostLeavesIsToldTheLobbyHasClosed()
+        {
+            BootToTitle();
+            IHostSession bobs = OtherHosts("Bob");
+            OpenLobby();
+            JoinByTheClipboardsCode(bobs.Code);
+            Commands.Execute("other leave Bob");
+            RunUntil(() => StatusText == "The lobby has closed.");
+            Assert.Null(Session);
+            RunUntil(() => ShownButtons.SequenceEqual(NoSessionButtons));
+        }
+
+        [Fact]
         public void TheHostClosesTheLobby()
         {
             BootToTitle();
