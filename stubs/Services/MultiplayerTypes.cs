@@ -6,7 +6,6 @@ namespace Unity.Services.Multiplayer
 {
     public enum SessionState
     {
-        None,
         Connected,
         Left,
         Deleted
@@ -14,9 +13,7 @@ namespace Unity.Services.Multiplayer
 
     public enum VisibilityPropertyOptions
     {
-        Public,
-        Member,
-        Private
+        Public
     }
 
     public enum PropertyIndex
@@ -44,7 +41,7 @@ namespace Unity.Services.Multiplayer
     /// <summary>A player property: text value and who may see it.</summary>
     public class PlayerProperty
     {
-        public PlayerProperty(string value, VisibilityPropertyOptions visibility = VisibilityPropertyOptions.Member)
+        public PlayerProperty(string value, VisibilityPropertyOptions visibility = VisibilityPropertyOptions.Public)
         {
             Value = value;
             Visibility = visibility;
@@ -98,21 +95,14 @@ namespace Unity.Services.Multiplayer
     public enum FilterField
     {
         AvailableSlots,
-        Name,
         IsLocked,
-        IsPrivate,
-        StringIndex1
+        IsPrivate
     }
 
     public enum FilterOperation
     {
         Equal,
-        NotEqual,
-        Less,
-        LessOrEqual,
-        Greater,
-        GreaterOrEqual,
-        Contains
+        GreaterOrEqual
     }
 
     public class FilterOption
@@ -170,25 +160,10 @@ namespace Unity.Services.Multiplayer
         public IList<ISessionInfo> Sessions { get; }
     }
 
-    public enum SessionError
-    {
-        Unknown,
-        NotAuthorized,
-        SessionNotFound,
-        SessionFull,
-        SessionLocked,
-        Forbidden,
-        NetworkSetupFailed,
-        NotSupported
-    }
-
     public class SessionException : Exception
     {
-        public SessionException(string message, SessionError error) : base(message)
+        public SessionException(string message) : base(message)
         {
-            Error = error;
         }
-
-        public SessionError Error { get; }
     }
 }

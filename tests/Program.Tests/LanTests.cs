@@ -149,11 +149,11 @@ namespace Program.Tests
             LocalHostSession host = HostOnOtherMachine(OtherMachine());
 
             Assert.True(Await(NetworkGameState.SessionManager.QueryAvailableSessions()));
-            ISessionInfo found = NetworkGameState.SessionManager.AvailableSessions.Single(s => s.Id == host.Id);
+            var found = (LocalSessionInfo)NetworkGameState.SessionManager.AvailableSessions.Single(s => s.Id == host.Id);
             Assert.Equal(("Bob", 3), (found.Name, found.AvailableSlots));
 
             Assert.True(Await(NetworkGameState.SessionManager.JoinSession(host.Code, PlayerProperties())));
-            Assert.Equal((host.Id, false, 2), (Session.Id, Session.IsHost, Session.PlayerCount));
+            Assert.Equal((host.Code, false, 2), (Session.Code, Session.IsHost, Session.PlayerCount));
             Assert.Equal(2, host.PlayerCount);
             Assert.Equal("Ann", host.Players[1].GetProperty<string>(PlayerPropertyType.Name));
             Assert.True(NetworkManager.Singleton.IsClient);

@@ -174,7 +174,7 @@ namespace Program.Tests
             Assert.Null(Session);
 
             JoinByTheClipboardsCode(bobs.Code);
-            Assert.Equal(bobs.Id, Session.Id);
+            Assert.Equal(bobs.Code, Session.Code);
             Assert.False(Session.IsHost);
             Assert.Equal(2, bobs.PlayerCount);
             Assert.Equal(new[] { "LeaveLobbyButton" }, ShownButtons);
@@ -205,7 +205,7 @@ namespace Program.Tests
             Press("JoinOptionsButton");
             Press("JoinRandomButton");
             RunUntil(() => Session != null && ShownButtons.Contains("LeaveLobbyButton"));
-            Assert.Equal(bobs.Id, Session.Id);
+            Assert.Equal(bobs.Code, Session.Code);
         }
 
         [Fact]
@@ -297,7 +297,7 @@ namespace Program.Tests
             string match = GameConfig.Instance.MainSceneToPlay(2).SceneName;
             Press("StartMatchButton");
             RunUntil(() => ActiveScene == match);
-            Assert.True(bobs.IsLocked);
+            Assert.True(Session.AsHost().IsLocked);
             Assert.True(bobs.GetProperty<bool>(SessionPropertyType.IsStarted));
             Assert.True(File.Exists(SavePath));
         }
@@ -326,7 +326,7 @@ namespace Program.Tests
 
             Commands.Execute("other invite Bob");
             RunUntil(() => Session != null && ShownButtons.Contains("LeaveLobbyButton"));
-            Assert.Equal(bobs.Id, Session.Id);
+            Assert.Equal(bobs.Code, Session.Code);
             Assert.Equal(2, bobs.PlayerCount);
             Assert.Equal(ERemoteInviteState.InviteJoinedSuccessfully, Platform.Instance.Networking.CurrentRemoteInviteState);
             Assert.Contains(new CSteamID(SteamStandIn.SteamId), SteamStandIn.GetLobbyMembers(platformLobby));
