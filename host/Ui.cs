@@ -47,9 +47,7 @@ namespace Host
             player.AddFeedback(new MMF_Scale
             {
                 AnimateScaleTarget = target,
-                Mode = MMF_Scale.Modes.ToDestination,
                 DestinationScale = Vector3.zero,
-                AnimateScaleCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f),
             });
             return player;
         }

@@ -21,8 +21,6 @@ namespace MoreMountains.Feedbacks
         {
             yield break;
         }
-
-        protected internal virtual void Stop() { }
     }
 
     /// <summary>Holds the feedbacks after it for PauseDuration seconds (scaled time).</summary>
@@ -46,25 +44,15 @@ namespace MoreMountains.Feedbacks
     }
 
     /// <summary>
-    /// Animates AnimateScaleTarget's local scale over AnimateScaleDuration (scaled time): Absolute maps the curve
-    /// from 0..1 to RemapCurveZero..RemapCurveOne on every axis; ToDestination goes from the current scale to
-    /// DestinationScale along the curve. Without a target it only takes its time.
+    /// Animates AnimateScaleTarget's local scale from the current one to DestinationScale along AnimateScaleCurve over
+    /// AnimateScaleDuration (scaled time). Without a target it only takes its time.
     /// </summary>
     [Serializable]
     public class MMF_Scale : MMF_Feedback
     {
-        public enum Modes
-        {
-            Absolute,
-            ToDestination,
-        }
-
-        public Modes Mode = Modes.Absolute;
         public Transform AnimateScaleTarget;
         public float AnimateScaleDuration = 0.2f;
-        public AnimationCurve AnimateScaleCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.3f, 1f), new Keyframe(1f, 0f));
-        public float RemapCurveZero = 1f;
-        public float RemapCurveOne = 2f;
+        public AnimationCurve AnimateScaleCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
         public Vector3 DestinationScale = new Vector3(0.5f, 0.5f, 0.5f);
 
         protected internal override IEnumerator Play(MMF_Player owner)
@@ -86,38 +74,18 @@ namespace MoreMountains.Feedbacks
             {
                 return;
             }
-            float v = AnimateScaleCurve.Evaluate(t);
-            AnimateScaleTarget.localScale = Mode == Modes.ToDestination
-                ? Vector3.LerpUnclamped(start, DestinationScale, v)
-                : Vector3.one * Mathf.LerpUnclamped(RemapCurveZero, RemapCurveOne, v);
+            AnimateScaleTarget.localScale = Vector3.LerpUnclamped(start, DestinationScale, AnimateScaleCurve.Evaluate(t));
         }
-    }
-
-    [Serializable]
-    public class MMFeedbacksEvents
-    {
-        public bool TriggerUnityEvents = true;
-        public UnityEvent OnPlay = new UnityEvent();
-        public UnityEvent OnStop = new UnityEvent();
-        public UnityEvent OnComplete = new UnityEvent();
-    }
-
-    public class MMFeedbacks : MonoBehaviour
-    {
-        public MMFeedbacksEvents Events = new MMFeedbacksEvents();
-
-        public virtual bool IsPlaying { get; protected set; }
-
-        public virtual void PlayFeedbacks() { }
-        public virtual void StopFeedbacks() { }
     }
 
     /// <summary>
     /// PlayFeedbacks runs the list in order as a coroutine on this object (nothing if it is inactive): each feedback
     /// starts, an MMF_Pause holds the rest; IsPlaying stays true until all have finished.
     /// </summary>
-    public class MMF_Player : MMFeedbacks
+    public class MMF_Player : MonoBehaviour
     {
+        public bool IsPlaying { get; private set; }
+
         public List<MMF_Feedback> FeedbacksList = new List<MMF_Feedback>();
 
         private int m_Running;
@@ -142,7 +110,7 @@ namespace MoreMountains.Feedbacks
             return null;
         }
 
-        public override void PlayFeedbacks()
+        public void PlayFeedbacks()
         {
             if (!isActiveAndEnabled)
             {
@@ -150,40 +118,22 @@ namespace MoreMountains.Feedbacks
             }
             if (IsPlaying)
             {
-                StopRunning();
+                StopFeedbacks();
             }
             StartCoroutine(Run(++m_Generation));
         }
 
-        public override void StopFeedbacks()
-        {
-            bool was = IsPlaying;
-            StopRunning();
-            if (was && Events.TriggerUnityEvents)
-            {
-                Events.OnStop.Invoke();
-            }
-        }
-
-        private void StopRunning()
+        public void StopFeedbacks()
         {
             StopAllCoroutines();
             m_Generation++;
             m_Running = 0;
             IsPlaying = false;
-            foreach (MMF_Feedback f in FeedbacksList)
-            {
-                f.Stop();
-            }
         }
 
         private IEnumerator Run(int generation)
         {
             IsPlaying = true;
-            if (Events.TriggerUnityEvents)
-            {
-                Events.OnPlay.Invoke();
-            }
             foreach (MMF_Feedback feedback in FeedbacksList.ToArray())
             {
                 if (feedback == null || !feedback.Active)
@@ -214,10 +164,6 @@ namespace MoreMountains.Feedbacks
                 yield return null;
             }
             IsPlaying = false;
-            if (Events.TriggerUnityEvents)
-            {
-                Events.OnComplete.Invoke();
-            }
         }
 
         private IEnumerator Track(IEnumerator work, int generation)

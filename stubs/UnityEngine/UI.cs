@@ -39,12 +39,10 @@ namespace UnityEngine
         [SerializeField] private float m_Alpha = 1f;
         [SerializeField] private bool m_Interactable = true;
         [SerializeField] private bool m_BlocksRaycasts = true;
-        [SerializeField] private bool m_IgnoreParentGroups;
 
         public float alpha { get => m_Alpha; set => m_Alpha = Mathf.Clamp01(value); }
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
         public bool blocksRaycasts { get => m_BlocksRaycasts; set => m_BlocksRaycasts = value; }
-        public bool ignoreParentGroups { get => m_IgnoreParentGroups; set => m_IgnoreParentGroups = value; }
     }
 }
 
@@ -76,30 +74,15 @@ namespace UnityEngine.UI
     [Serializable]
     public struct ColorBlock
     {
-        [SerializeField] private Color m_NormalColor;
         [SerializeField] private Color m_HighlightedColor;
-        [SerializeField] private Color m_PressedColor;
-        [SerializeField] private Color m_SelectedColor;
-        [SerializeField] private Color m_DisabledColor;
-        [SerializeField] private float m_ColorMultiplier;
-        [SerializeField] private float m_FadeDuration;
 
-        public Color highlightedColor { get => m_HighlightedColor; set => m_HighlightedColor = value; }
+        public Color highlightedColor => m_HighlightedColor;
 
-        public static ColorBlock defaultColorBlock => new ColorBlock
-        {
-            m_NormalColor = new Color(1f, 1f, 1f, 1f),
-            m_HighlightedColor = new Color(0.9607843f, 0.9607843f, 0.9607843f, 1f),
-            m_PressedColor = new Color(0.78431374f, 0.78431374f, 0.78431374f, 1f),
-            m_SelectedColor = new Color(0.9607843f, 0.9607843f, 0.9607843f, 1f),
-            m_DisabledColor = new Color(0.78431374f, 0.78431374f, 0.78431374f, 0.5019608f),
-            m_ColorMultiplier = 1f,
-            m_FadeDuration = 0.1f,
-        };
+        public static ColorBlock defaultColorBlock => new ColorBlock { m_HighlightedColor = new Color(0.9607843f, 0.9607843f, 0.9607843f, 1f) };
     }
 
-    /// <summary>Interactable when its own flag and every CanvasGroup above it (up to one ignoring its parents) allow it.</summary>
-    public class Selectable : UIBehaviour, IPointerEnterHandler, IPointerExitHandler
+    /// <summary>Interactable when its own flag and every CanvasGroup above it allow it.</summary>
+    public class Selectable : UIBehaviour
     {
         [SerializeField] private bool m_Interactable = true;
         [SerializeField] private ColorBlock m_Colors = ColorBlock.defaultColorBlock;
@@ -116,23 +99,13 @@ namespace UnityEngine.UI
             for (Transform t = transform; t != null; t = t.parent)
             {
                 CanvasGroup group = t.GetComponent<CanvasGroup>();
-                if (group != null && group.enabled)
+                if (group != null && group.enabled && !group.interactable)
                 {
-                    if (!group.interactable)
-                    {
-                        return false;
-                    }
-                    if (group.ignoreParentGroups)
-                    {
-                        break;
-                    }
+                    return false;
                 }
             }
             return true;
         }
-
-        public virtual void OnPointerEnter(PointerEventData eventData) { }
-        public virtual void OnPointerExit(PointerEventData eventData) { }
     }
 
     public class Button : Selectable
