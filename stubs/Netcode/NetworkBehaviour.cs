@@ -75,21 +75,8 @@ namespace Unity.Netcode
         {
         }
 
-        public virtual void OnLostOwnership()
-        {
-        }
-
-        protected virtual void OnOwnershipChanged(ulong previous, ulong current)
-        {
-        }
-
         public virtual void OnDestroy()
         {
-        }
-
-        internal void InvokeOwnershipChanged(ulong previous, ulong current)
-        {
-            OnOwnershipChanged(previous, current);
         }
 
         /// <summary>Finds the NetworkVariableBase fields (including NetworkList) by reflection and gives them this behaviour.</summary>

@@ -102,7 +102,7 @@ namespace Unity.Netcode
         public IReadOnlyList<ulong> ConnectedClientsIds => _connectedClientsIds;
         public ulong CurrentSessionOwner => ServerClientId;
         public NetworkTime ServerTime => new NetworkTime(30, UnityEngine.Time.unscaledTime);
-        public RpcTarget RpcTarget => _rpcTarget ??= new RpcTarget(this);
+        public RpcTarget RpcTarget => _rpcTarget ??= new RpcTarget();
 
         internal IReadOnlyDictionary<ulong, NetworkObject> SpawnedObjects => _spawnedObjects;
 

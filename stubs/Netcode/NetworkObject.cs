@@ -53,8 +53,8 @@ namespace Unity.Netcode
             manager.DespawnObject(this, destroy);
         }
 
-        /// <summary>Server only: gives the object to clientId; its behaviours get OnLostOwnership / OnGainedOwnership
-        /// (for the local client) and OnOwnershipChanged. No change, no events.</summary>
+        /// <summary>Server only: gives the object to clientId; its behaviours get OnGainedOwnership when that is the
+        /// local client. No change, no events.</summary>
         public void ChangeOwnership(ulong newOwnerClientId)
         {
             RequireServer();
@@ -73,15 +73,10 @@ namespace Unity.Netcode
             {
                 Invoke(behaviour, () =>
                 {
-                    if (previous == localClientId)
-                    {
-                        behaviour.OnLostOwnership();
-                    }
                     if (newOwnerClientId == localClientId)
                     {
                         behaviour.OnGainedOwnership();
                     }
-                    behaviour.InvokeOwnershipChanged(previous, newOwnerClientId);
                 });
             }
         }

@@ -25,15 +25,6 @@ namespace Unity.Netcode
 
         private NetworkBehaviour _networkBehaviour;
 
-        public readonly NetworkVariableReadPermission ReadPerm;
-        public readonly NetworkVariableWritePermission WritePerm;
-
-        protected NetworkVariableBase(NetworkVariableReadPermission readPerm = DefaultReadPerm, NetworkVariableWritePermission writePerm = DefaultWritePerm)
-        {
-            ReadPerm = readPerm;
-            WritePerm = writePerm;
-        }
-
         public string Name { get; internal set; }
 
         /// <summary>Gives the variable its behaviour, then calls OnInitialize (once per behaviour).</summary>
@@ -67,7 +58,6 @@ namespace Unity.Netcode
         private T _internalValue;
 
         public NetworkVariable(T value = default, NetworkVariableReadPermission readPerm = DefaultReadPerm, NetworkVariableWritePermission writePerm = DefaultWritePerm)
-            : base(readPerm, writePerm)
         {
             _internalValue = value;
         }
@@ -119,7 +109,6 @@ namespace Unity.Netcode
         }
 
         public NetworkList(IEnumerable<T> values = default, NetworkVariableReadPermission readPerm = DefaultReadPerm, NetworkVariableWritePermission writePerm = DefaultWritePerm)
-            : base(readPerm, writePerm)
         {
             if (values != null)
             {
