@@ -13,8 +13,6 @@ namespace UnityEngine.Events
     {
         EventDefined,
         Void,
-        Object,
-        Int,
         Float,
         String,
         Bool,
@@ -27,16 +25,12 @@ namespace UnityEngine.Events
         public Object target;
         public string methodName;
         public PersistentListenerMode mode;
-        public Object objectArgument;
-        public int intArgument;
         public float floatArgument;
         public string stringArgument;
         public bool boolArgument;
 
         internal object Argument => mode switch
         {
-            PersistentListenerMode.Object => objectArgument,
-            PersistentListenerMode.Int => intArgument,
             PersistentListenerMode.Float => floatArgument,
             PersistentListenerMode.String => stringArgument,
             PersistentListenerMode.Bool => boolArgument,
@@ -99,7 +93,7 @@ namespace UnityEngine.Events
 
         /// <summary>
         /// Stand-in: wires a call as a scene's inspector would. With an argument the method takes that one
-        /// (Object, int, float, string or bool); without, it takes none, or the event's own arguments if it has
+        /// (float, string or bool); without, it takes none, or the event's own arguments if it has
         /// parameters. Kept as serialized data, so Instantiate copies it and remaps the target.
         /// </summary>
         public void AddPersistentListener(Object target, string methodName, object argument = null)
@@ -110,10 +104,7 @@ namespace UnityEngine.Events
                 case null:
                     call.mode = HasParameterlessMethod(target, methodName) ? PersistentListenerMode.Void : PersistentListenerMode.EventDefined;
                     break;
-                case Object o: call.mode = PersistentListenerMode.Object; call.objectArgument = o; break;
-                case int i: call.mode = PersistentListenerMode.Int; call.intArgument = i; break;
                 case float f: call.mode = PersistentListenerMode.Float; call.floatArgument = f; break;
-                case double d: call.mode = PersistentListenerMode.Float; call.floatArgument = (float)d; break;
                 case string s: call.mode = PersistentListenerMode.String; call.stringArgument = s; break;
                 case bool b: call.mode = PersistentListenerMode.Bool; call.boolArgument = b; break;
                 default: throw new ArgumentException("Unsupported persistent argument type " + argument.GetType());

@@ -67,27 +67,18 @@ namespace UnityEngine
         public bool Equals(Vector2 other) => x.Equals(other.x) && y.Equals(other.y);
         public override bool Equals(object other) => other is Vector2 v && Equals(v);
         public override int GetHashCode() => HashCode.Combine(x, y);
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2})", x, y);
     }
 
     [Serializable, JsonObject(MemberSerialization.Fields)]
-    public struct Vector2Int : IEquatable<Vector2Int>
+    public struct Vector2Int
     {
         [JsonProperty("x")] private int m_X;
         [JsonProperty("y")] private int m_Y;
 
         public Vector2Int(int x, int y) { m_X = x; m_Y = y; }
 
-        public int x { get => m_X; set => m_X = value; }
-        public int y { get => m_Y; set => m_Y = value; }
-
-        public static bool operator ==(Vector2Int a, Vector2Int b) => a.x == b.x && a.y == b.y;
-        public static bool operator !=(Vector2Int a, Vector2Int b) => !(a == b);
-
-        public bool Equals(Vector2Int other) => this == other;
-        public override bool Equals(object other) => other is Vector2Int v && Equals(v);
-        public override int GetHashCode() => HashCode.Combine(x, y);
-        public override string ToString() => $"({x}, {y})";
+        public int x => m_X;
+        public int y => m_Y;
     }
 
     [Serializable, JsonObject(MemberSerialization.Fields)]
@@ -189,7 +180,6 @@ namespace UnityEngine
         public bool Equals(Vector4 other) => x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w);
         public override bool Equals(object other) => other is Vector4 v && Equals(v);
         public override int GetHashCode() => HashCode.Combine(x, y, z, w);
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2}, {3:F2})", x, y, z, w);
     }
 
     [Serializable, JsonObject(MemberSerialization.Fields)]
@@ -360,7 +350,6 @@ namespace UnityEngine
         public bool Equals(Quaternion other) => x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w);
         public override bool Equals(object other) => other is Quaternion q && Equals(q);
         public override int GetHashCode() => HashCode.Combine(x, y, z, w);
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F5}, {1:F5}, {2:F5}, {3:F5})", x, y, z, w);
     }
 
     [Serializable, JsonObject(MemberSerialization.Fields)]
@@ -406,7 +395,6 @@ namespace UnityEngine
         public bool Equals(Color other) => r.Equals(other.r) && g.Equals(other.g) && b.Equals(other.b) && a.Equals(other.a);
         public override bool Equals(object other) => other is Color c && Equals(c);
         public override int GetHashCode() => HashCode.Combine(r, g, b, a);
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
     }
 
     [Serializable, JsonObject(MemberSerialization.Fields)]
@@ -428,8 +416,6 @@ namespace UnityEngine
         }
 
         public Vector3 ClosestPoint(Vector3 point) => Vector3.Max(min, Vector3.Min(max, point));
-
-        public override string ToString() => $"Center: {m_Center}, Extents: {m_Extents}";
     }
 
     [Serializable, JsonObject(MemberSerialization.Fields)]
@@ -442,12 +428,8 @@ namespace UnityEngine
 
         public Rect(float x, float y, float width, float height) { m_XMin = x; m_YMin = y; m_Width = width; m_Height = height; }
 
-        public float x { get => m_XMin; set => m_XMin = value; }
-        public float y { get => m_YMin; set => m_YMin = value; }
-        public float width { get => m_Width; set => m_Width = value; }
-        public float height { get => m_Height; set => m_Height = value; }
-
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height);
+        public float width => m_Width;
+        public float height => m_Height;
     }
 
     [Serializable]
@@ -511,10 +493,10 @@ namespace UnityEngine
             m_OutTangent = outTangent;
         }
 
-        public float time { get => m_Time; set => m_Time = value; }
-        public float value { get => m_Value; set => m_Value = value; }
-        public float inTangent { get => m_InTangent; set => m_InTangent = value; }
-        public float outTangent { get => m_OutTangent; set => m_OutTangent = value; }
+        public float time => m_Time;
+        public float value => m_Value;
+        public float inTangent => m_InTangent;
+        public float outTangent => m_OutTangent;
     }
 
     [Serializable, JsonObject(MemberSerialization.Fields)]
@@ -523,13 +505,7 @@ namespace UnityEngine
         [SerializeField, JsonProperty("keys")] private Keyframe[] m_Keys;
 
         public AnimationCurve() { m_Keys = new Keyframe[0]; }
-        public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
-
-        public Keyframe[] keys
-        {
-            get => (Keyframe[])m_Keys.Clone();
-            set { m_Keys = value == null ? new Keyframe[0] : (Keyframe[])value.Clone(); Array.Sort(m_Keys, (a, b) => a.time.CompareTo(b.time)); }
-        }
+        public AnimationCurve(params Keyframe[] keys) { m_Keys = keys; }
 
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
         {
@@ -596,7 +572,7 @@ namespace UnityEngine
 
         public static void InitState(int seed) { s_State = Seeded(seed); }
 
-        // Unity's seeding and xorshift128 generator.
+        // xorshift128, seeded by a multiply-add chain (constant 1812433253).
         private static State Seeded(int seed)
         {
             State st;
