@@ -16,8 +16,6 @@ namespace I2.Loc
     /// </summary>
     public static class LocalizationManager
     {
-        private const string DefaultCategory = "Sheet1/";
-
         private static List<string> s_Languages;
         private static Dictionary<string, string[]> s_Terms;
         private static List<string> s_TermOrder;
@@ -87,14 +85,13 @@ namespace I2.Loc
 
         /// <summary>
         /// The term's text in the language (overrideLanguage, else the current one); an empty cell falls back to
-        /// the first language that has text (I2's default). A term without category also matches "Sheet1/term",
-        /// and "Sheet1/term" also matches "term". False (and null) if the term is missing or has no text.
+        /// the first language that has text (I2's default). False (and null) if the term is missing or has no text.
         /// </summary>
         public static bool TryGetTranslation(string Term, out string Translation, bool FixForRTL = true, int maxLineLengthForRTL = 0, bool ignoreRTLnumbers = true, bool applyParameters = false, GameObject localParametersRoot = null, string overrideLanguage = null, bool allowLocalizedParameters = true)
         {
             Load();
             Translation = null;
-            if (string.IsNullOrEmpty(Term) || !TryFindTerm(Term, out string[] row))
+            if (string.IsNullOrEmpty(Term) || !s_Terms.TryGetValue(Term, out string[] row))
             {
                 return false;
             }
@@ -114,17 +111,6 @@ namespace I2.Loc
                 }
             }
             return false;
-        }
-
-        private static bool TryFindTerm(string term, out string[] row)
-        {
-            if (s_Terms.TryGetValue(term, out row))
-            {
-                return true;
-            }
-            string alternative = term.StartsWith(DefaultCategory, StringComparison.Ordinal) ? term.Substring(DefaultCategory.Length)
-                : term.IndexOf('/') < 0 ? DefaultCategory + term : null;
-            return alternative != null && s_Terms.TryGetValue(alternative, out row);
         }
 
         private static string FindLanguage(string language)
