@@ -141,7 +141,7 @@ namespace Unity.Netcode
             NetworkObject networkObject = networkBehaviour.NetworkObject;
             if (networkObject == null || !networkObject.IsSpawned)
             {
-                throw new ArgumentException("NetworkBehaviourReference can only be created from spawned NetworkObjects.");
+                throw new ArgumentException("A NetworkBehaviourReference needs a behaviour on a spawned object.");
             }
             _networkObjectId = networkObject.NetworkObjectId;
             _networkBehaviourId = networkBehaviour.NetworkBehaviourId;

@@ -169,7 +169,7 @@ namespace Unity.Netcode
         {
             if (IsListening)
             {
-                Debug.LogWarning("[Netcode] Cannot start host while an instance is already running");
+                Debug.LogWarning("[Netcode] StartHost ignored: this manager is already running");
                 return false;
             }
             IsServer = true;
@@ -204,7 +204,7 @@ namespace Unity.Netcode
         {
             if (IsListening)
             {
-                Debug.LogWarning("[Netcode] Cannot start client while an instance is already running");
+                Debug.LogWarning("[Netcode] StartClient ignored: this manager is already running");
                 return false;
             }
             IsClient = true;

@@ -86,11 +86,11 @@ namespace Unity.Netcode
             NetworkManager manager = NetworkManager;
             if (manager == null || !manager.IsListening)
             {
-                throw new InvalidOperationException("NetworkManager is not listening, start a server or host before spawning objects");
+                throw new InvalidOperationException("Start a host or server first: the NetworkManager is not running");
             }
             if (!manager.IsServer)
             {
-                throw new InvalidOperationException("Only server can spawn, despawn or change the ownership of NetworkObjects");
+                throw new InvalidOperationException("Spawning, despawning and changing ownership are for the server alone");
             }
             return manager;
         }

@@ -40,7 +40,7 @@ namespace Unity.Netcode
 
         public bool IsReader => true;
         public FastBufferReader GetFastBufferReader() => _reader;
-        public FastBufferWriter GetFastBufferWriter() => throw new InvalidOperationException("Cannot retrieve a FastBufferWriter from a serializer where IsWriter = false");
+        public FastBufferWriter GetFastBufferWriter() => throw new InvalidOperationException("This serializer reads: it has no writer");
     }
 
     public struct BufferSerializerWriter : IReaderWriter
@@ -53,7 +53,7 @@ namespace Unity.Netcode
         }
 
         public bool IsReader => false;
-        public FastBufferReader GetFastBufferReader() => throw new InvalidOperationException("Cannot retrieve a FastBufferReader from a serializer where IsReader = false");
+        public FastBufferReader GetFastBufferReader() => throw new InvalidOperationException("This serializer writes: it has no reader");
         public FastBufferWriter GetFastBufferWriter() => _writer;
     }
 

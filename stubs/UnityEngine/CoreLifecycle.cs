@@ -372,7 +372,7 @@ namespace UnityEngine
             }
             if (go.transform.m_Parent is not null)
             {
-                Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects.");
+                Debug.LogWarning("DontDestroyOnLoad ignored: " + go.name + " is not a root object.");
                 return;
             }
             SetTreeState(go, false, DontDestroyScene);
@@ -529,7 +529,7 @@ namespace UnityEngine
         {
             if (Object.IsDead(original))
             {
-                throw new ArgumentException("The Object you want to instantiate is null.");
+                throw new ArgumentException("Instantiate was given a null or destroyed object.");
             }
             var map = new Dictionary<Object, Object>();
             if (original is ScriptableObject || !(original is GameObject || original is Component))
@@ -631,7 +631,7 @@ namespace UnityEngine
             }
             if (!owner.m_GameObject.activeInHierarchy)
             {
-                Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
+                Debug.LogError("StartCoroutine on the inactive object '" + owner.name + "': the coroutine does not run.");
                 return null;
             }
             var c = new Coroutine(owner, routine);
