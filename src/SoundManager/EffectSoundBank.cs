@@ -11,16 +11,15 @@ namespace SoundManager
     {
         [SerializeField] private AudioClip[] _clips = new AudioClip[0];
         [SerializeField] private float _volume = 1f;
-        [SerializeField] private bool _loop = false;
 
         public EffectSoundInstance Play()
         {
-            return EffectSoundInstance.Create(name, ChooseClip(), _volume, _loop, null);
+            return EffectSoundInstance.Create(name, ChooseClip(), _volume, false, null);
         }
 
         public EffectSoundInstance Play(Vector3 position)
         {
-            return EffectSoundInstance.Create(name, ChooseClip(), _volume, _loop, position);
+            return EffectSoundInstance.Create(name, ChooseClip(), _volume, false, position);
         }
 
         private AudioClip ChooseClip()
