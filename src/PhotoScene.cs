@@ -352,7 +352,7 @@ public class PhotoScene : SingletonBehaviour<PhotoScene>
 						// Disconnected clients are matched through their published ClientId
 						// property.
 						var disconnectedPlayer = NetworkGameState.SessionManager.CurrentSession.Players
-							.FirstOrDefault(p => p.GetProperty<ulong>(PlayerPropertyType.ClientId) == clientDisconnected);
+							.FirstOrDefault(p => p.GetProperty<int>(PlayerPropertyType.ClientId) == (int)clientDisconnected);
 						if (disconnectedPlayer != null)
 						{
 							Debug.Log($"[PHOTOSCENE] - Host found ");

@@ -592,7 +592,7 @@ public class RoundManager : NetworkSingletonBehaviour<RoundManager>
                 {
                     if (NetworkGameState.SessionManager.CurrentSession != null)
                     {
-                        IReadOnlyPlayer playerToRemove = NetworkGameState.SessionManager.CurrentSession.Players.FirstOrDefault(p => p.GetProperty<ulong>(PlayerPropertyType.ClientId) == clientDisconnected);
+                        IReadOnlyPlayer playerToRemove = NetworkGameState.SessionManager.CurrentSession.Players.FirstOrDefault(p => p.GetProperty<int>(PlayerPropertyType.ClientId) == (int)clientDisconnected);
                         if(playerToRemove != null)
                         {
                             Debug.Log("[ROUNDMANAGER] - Host found player to remove: " + playerToRemove.Id);
