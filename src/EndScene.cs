@@ -18,8 +18,15 @@ public class EndScene : MonoBehaviour
         // Stays 8 s on the end screen, then loads the title scene; no input shortens this.
         yield return new WaitForSeconds(8f);
         // The match's offline session is left first, so that the title does not take it for a lobby to return to.
-        var leaveTask = NetworkGameState.SessionManager?.IsInSession == true ? NetworkGameState.SessionManager.LeaveSession() : null;
-        while (leaveTask != null && !leaveTask.IsCompleted) { yield return null; }
+        if (NetworkGameState.SessionManager?.IsInSession == true)
+        {
+            var leaveTask = NetworkGameState.SessionManager.LeaveSession();
+
+            while (!leaveTask.IsCompleted)
+            {
+                yield return null;
+            }
+        }
         SceneManager.LoadScene(_titleScene.SceneName);
     }
 }

@@ -704,8 +704,8 @@ public class LobbyMenuUI : SingletonBehaviour<LobbyMenuUI>
         var unlockDataProperties = MatchSettings.CreateSessionPropertiesForUnlockData();
 
         _currentTaskName = LocalisationManager.LocaliseKey("LobbyUI_Task_Finding");
-        // The join slider value is the player count of the session hosted when no join succeeds,
-        // and four quick-join retries are made.
+        // canBeHost is false, so the join slider's value goes unused: when no join succeeds in the
+        // first pass or the four retries, the fallback host opens a session for 4 players.
         _currentTask = NetworkGameState.SessionManager.QuickJoinSession(name: NetworkGameState.LocalPlayerName, password: null, maxPlayers: _joinMaxPlayers, optionsToSet: queryOptions, numberOfRetries: 4, tryHostAfterRetries: true, canBeHost: false, isPrivate: false, sessionProperties: sessionPropertiesToSet, playerProperties: playerPropertiesToSet, otherSessionProperties: unlockDataProperties);
         SetupUIForSessionManagerState();
         GUIUtility.systemCopyBuffer = "";

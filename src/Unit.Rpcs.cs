@@ -88,13 +88,17 @@ public partial class Unit : NetworkBehaviour
     [Rpc(SendTo.Everyone)]
     private void StartUsingSkipRPC(NetworkItemReference itemReference) => MoveItemTo(itemReference, UseItemPosition);
 
-    /// <summary>The item in this unit's inventory at the reference's ItemIndex, or null.</summary>
+    /// <summary>
+    /// The item in this unit's inventory at the reference's ItemIndex, or null.
+    /// </summary>
     private Item InventoryItem(NetworkItemReference itemReference)
     {
         return _itemsInInventory.FirstOrDefault(i => i.ItemIndex == itemReference.ItemIndex);
     }
 
-    /// <summary>Puts the referenced inventory item where place is.</summary>
+    /// <summary>
+    /// Puts the referenced inventory item where place is.
+    /// </summary>
     private void MoveItemTo(NetworkItemReference itemReference, Transform place)
     {
         var item = InventoryItem(itemReference);

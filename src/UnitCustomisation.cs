@@ -70,7 +70,10 @@ public class UnitCustomisation : NetworkBehaviour
         }
         
         SetFromRunStats();
-        if (!_unit.AssociatedRoundParticipant.IsLocalParticipant) (PlayerRunStats.CustomisationMaterialIndices, PlayerRunStats.CustomisationBlendShapeValues, PlayerRunStats.CustomisationObjectIndices) = localLook;
+        if (!_unit.AssociatedRoundParticipant.IsLocalParticipant)
+        {
+            (PlayerRunStats.CustomisationMaterialIndices, PlayerRunStats.CustomisationBlendShapeValues, PlayerRunStats.CustomisationObjectIndices) = localLook;
+        }
         // This is set after the values are assigned, so Initialised only turns true once the picks
         // have been written.
         _initialised.Value = true;
