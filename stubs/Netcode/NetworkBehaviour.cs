@@ -75,21 +75,8 @@ namespace Unity.Netcode
         {
         }
 
-        public virtual void OnLostOwnership()
-        {
-        }
-
-        protected virtual void OnOwnershipChanged(ulong previous, ulong current)
-        {
-        }
-
         public virtual void OnDestroy()
         {
-        }
-
-        internal void InvokeOwnershipChanged(ulong previous, ulong current)
-        {
-            OnOwnershipChanged(previous, current);
         }
 
         /// <summary>Finds the NetworkVariableBase fields (including NetworkList) by reflection and gives them this behaviour.</summary>
@@ -154,7 +141,7 @@ namespace Unity.Netcode
             NetworkObject networkObject = networkBehaviour.NetworkObject;
             if (networkObject == null || !networkObject.IsSpawned)
             {
-                throw new ArgumentException("NetworkBehaviourReference can only be created from spawned NetworkObjects.");
+                throw new ArgumentException("A NetworkBehaviourReference needs a behaviour on a spawned object.");
             }
             _networkObjectId = networkObject.NetworkObjectId;
             _networkBehaviourId = networkBehaviour.NetworkBehaviourId;

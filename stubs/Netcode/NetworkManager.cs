@@ -102,7 +102,7 @@ namespace Unity.Netcode
         public IReadOnlyList<ulong> ConnectedClientsIds => _connectedClientsIds;
         public ulong CurrentSessionOwner => ServerClientId;
         public NetworkTime ServerTime => new NetworkTime(30, UnityEngine.Time.unscaledTime);
-        public RpcTarget RpcTarget => _rpcTarget ??= new RpcTarget(this);
+        public RpcTarget RpcTarget => _rpcTarget ??= new RpcTarget();
 
         internal IReadOnlyDictionary<ulong, NetworkObject> SpawnedObjects => _spawnedObjects;
 
@@ -169,7 +169,7 @@ namespace Unity.Netcode
         {
             if (IsListening)
             {
-                Debug.LogWarning("[Netcode] Cannot start host while an instance is already running");
+                Debug.LogWarning("[Netcode] StartHost ignored: this manager is already running");
                 return false;
             }
             IsServer = true;
@@ -204,7 +204,7 @@ namespace Unity.Netcode
         {
             if (IsListening)
             {
-                Debug.LogWarning("[Netcode] Cannot start client while an instance is already running");
+                Debug.LogWarning("[Netcode] StartClient ignored: this manager is already running");
                 return false;
             }
             IsClient = true;

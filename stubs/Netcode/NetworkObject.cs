@@ -53,8 +53,8 @@ namespace Unity.Netcode
             manager.DespawnObject(this, destroy);
         }
 
-        /// <summary>Server only: gives the object to clientId; its behaviours get OnLostOwnership / OnGainedOwnership
-        /// (for the local client) and OnOwnershipChanged. No change, no events.</summary>
+        /// <summary>Server only: gives the object to clientId; its behaviours get OnGainedOwnership when that is the
+        /// local client. No change, no events.</summary>
         public void ChangeOwnership(ulong newOwnerClientId)
         {
             RequireServer();
@@ -73,15 +73,10 @@ namespace Unity.Netcode
             {
                 Invoke(behaviour, () =>
                 {
-                    if (previous == localClientId)
-                    {
-                        behaviour.OnLostOwnership();
-                    }
                     if (newOwnerClientId == localClientId)
                     {
                         behaviour.OnGainedOwnership();
                     }
-                    behaviour.InvokeOwnershipChanged(previous, newOwnerClientId);
                 });
             }
         }
@@ -91,11 +86,11 @@ namespace Unity.Netcode
             NetworkManager manager = NetworkManager;
             if (manager == null || !manager.IsListening)
             {
-                throw new InvalidOperationException("NetworkManager is not listening, start a server or host before spawning objects");
+                throw new InvalidOperationException("Start a host or server first: the NetworkManager is not running");
             }
             if (!manager.IsServer)
             {
-                throw new InvalidOperationException("Only server can spawn, despawn or change the ownership of NetworkObjects");
+                throw new InvalidOperationException("Spawning, despawning and changing ownership are for the server alone");
             }
             return manager;
         }
