@@ -300,8 +300,10 @@ public class PauseMenu : SingletonBehaviour<PauseMenu>
             var bestResolution = nativeResOptions.Aggregate((currentHighest, x) => x.refreshRateRatio.value > currentHighest.refreshRateRatio.value ? x : currentHighest);
             Screen.SetResolution(bestResolution.width, bestResolution.height, FullScreenMode.ExclusiveFullScreen, bestResolution.refreshRateRatio);
 
-            // Rebuilds the lists from Screen.resolutions before the pickers are read again.
+            // Rebuilds the lists from Screen.resolutions and the pickers from the screen, so Apply
+            // reads the reset values.
             InitialiseDisplayOptions();
+            RefreshDisplaySettingsUI();
             OnApplyDisplaySettingsPressed();
         }
         else

@@ -211,8 +211,10 @@ namespace Program.Tests
             Assert.Equal(144, Screen.currentResolution.refreshRateRatio.value);
 
             Do("press RefreshRateLeftArrow");
-            string reset = Printed(() => Do("press ResetDisplayButton"));
-            Assert.Contains("Screen.SetResolution: 1920 x 1080 @ 144Hz ExclusiveFullScreen", reset);
+            Do("press ResolutionLeftArrow");
+            Do("press ResetDisplayButton");
+            Assert.Equal(("1920 x 1080 @ 144Hz", FullScreenMode.ExclusiveFullScreen), (Screen.currentResolution.ToString(), Screen.fullScreenMode));
+            Assert.Equal(("144hz", "1920 x 1080", "Exclusive fullscreen"), (Text("RefreshRateValue"), Text("ResolutionValue"), Text("FullscreenModeValue")));
         }
 
         // Pause (on the title, Escape is the settings menu's key)
