@@ -61,8 +61,8 @@ public class DoublePillEffectsState : EnemyState
 
     private bool ShouldUseOnAssignedPill(EnemyAI enemyAI)
     {
-        // Never doubles its own pill while holding a heal vaccine.
-        if (enemyAI.AssignedUnit.HasHealVaccine == true)
+        // Never doubles its own pill while holding a heal vaccine, nor with no pill chosen.
+        if (enemyAI.AssignedUnit.HasHealVaccine == true || enemyAI.ChosenPill == null)
         {
             return false;
         }

@@ -46,16 +46,16 @@ public class PrescribedPillState : EnemyState
     }
 
     /// <summary>
-    /// Needs a non-null ChosenPill and a non-empty CurrentPillQuest. True in three cases. First,
-    /// the chosen pill would drop tolerance to 0 or below, there is no vaccine, and the quest pill
-    /// would keep it above 0 (tolerance 2, chosen -2, quest +1). Second, the chosen pill is a known
-    /// killer and there is no heal vaccine. Third, it is the last quest step and no non-killer pill
-    /// of the quest type remains.
+    /// Needs a non-empty CurrentPillQuest. True in three cases. First, a pill is chosen, it would
+    /// drop tolerance to 0 or below, there is no vaccine, and the quest pill would keep it above 0
+    /// (tolerance 2, chosen -2, quest +1). Second, the chosen pill is a known killer and there is
+    /// no heal vaccine. Third, it is the last quest step and no non-killer pill of the quest type
+    /// remains.
     /// </summary>
     public override bool ShouldUseItem(EnemyAI enemyAI)
     {
         PillData pillQuest = enemyAI.AssignedUnit.CurrentPillQuest[enemyAI.AssignedUnit.CurrentPillQuest.Count - 1];
-        if (enemyAI.AssignedUnit.CurrentTolerance + enemyAI.ChosenPill.ToleranceInfluence <= 0 && !SingletonBehaviour<ItemManager>.Instance.HasVaccine(enemyAI.AssignedUnit) && enemyAI.AssignedUnit.CurrentTolerance + pillQuest.toleranceInfluence > 0)
+        if (enemyAI.ChosenPill != null && enemyAI.AssignedUnit.CurrentTolerance + enemyAI.ChosenPill.ToleranceInfluence <= 0 && !SingletonBehaviour<ItemManager>.Instance.HasVaccine(enemyAI.AssignedUnit) && enemyAI.AssignedUnit.CurrentTolerance + pillQuest.toleranceInfluence > 0)
         {
             return true;
         }

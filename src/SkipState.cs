@@ -52,7 +52,7 @@ public class SkipState : EnemyState
             return true;
         }
 
-        if (enemyAI.AssignedUnit.CurrentTolerance <= 2 && enemyAI.ChosenPill.ToleranceInfluence < 0 && !enemyAI.HasSkipped)
+        if (enemyAI.AssignedUnit.CurrentTolerance <= 2 && enemyAI.ChosenPill != null && enemyAI.ChosenPill.ToleranceInfluence < 0 && !enemyAI.HasSkipped)
         {
             return true;
         }

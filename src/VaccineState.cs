@@ -28,7 +28,7 @@ public class VaccineState : EnemyState
         // Skipped when already vaccinated or holding a heal vaccine. Otherwise uses the same
         // tolerance rule as shock therapy: a pill that does not raise tolerance, at tolerance 3 or
         // below.
-        if (!enemyAI.AssignedUnit.HasVaccine && !enemyAI.AssignedUnit.HasHealVaccine && enemyAI.ChosenPill.ToleranceInfluence <= 0 && enemyAI.AssignedUnit.CurrentTolerance <= 3)
+        if (!enemyAI.AssignedUnit.HasVaccine && !enemyAI.AssignedUnit.HasHealVaccine && enemyAI.ChosenPill != null && enemyAI.ChosenPill.ToleranceInfluence <= 0 && enemyAI.AssignedUnit.CurrentTolerance <= 3)
         {
             return true;
         }

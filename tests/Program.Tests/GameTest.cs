@@ -32,6 +32,23 @@ namespace Program.Tests
 
         protected static string ActiveScene => SceneManager.GetActiveScene().name;
 
+        /// <summary>What the action printed (the game's Debug lines, the engine's messages).</summary>
+        protected static string Printed(Action action)
+        {
+            TextWriter console = Console.Out;
+            var output = new StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            return output.ToString();
+        }
+
         protected static void RunUntil(Func<bool> condition, float maxSeconds = 30f)
         {
             Assert.True(Engine.RunUntil(condition, maxSeconds), "timed out");

@@ -538,7 +538,7 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void TheAiHammersALastPillItKnowsIsAKiller()
+        public void TheAiHammersALastPillItKnowsIsAKillerAndItsTurnEnds()
         {
             StartMatch();
             PlayerTurnWith(ItemData.Hammer, ItemData.Hammer, ItemData.Skip);
@@ -548,12 +548,20 @@ namespace Program.Tests
             Click(PillWhere(p => IsPlain(p) && p.ToleranceInfluence > 0));
             WaitForTurn(player: true);
             Assert.Equal(2, PillManager.Instance.CurrentPills.Count);
+            // Held too: their states run after the hammer's, with no pill chosen.
+            AiUnit.SetItemInventorySlot(ItemData.Vaccine, 2, Lives(ItemData.Vaccine));
+            AiUnit.SetItemInventorySlot(ItemData.DoublePillEffects, 3, Lives(ItemData.DoublePillEffects));
 
-            Click(PillWhere(p => !p.IsKillerPill));
-            RunUntil(() => State == RoundManager.RoundStates.OfferItems, 90f);
+            string printed = Printed(() =>
+            {
+                Click(PillWhere(p => !p.IsKillerPill));
+                RunUntil(() => State == RoundManager.RoundStates.OfferItems, 90f);
+                Engine.RunSeconds(2f);
+            });
 
-            Assert.Single(AiUnit.ItemsInInventory);
+            Assert.Equal(new[] { ItemData.DoublePillEffects, ItemData.Hammer, ItemData.Vaccine }, AiUnit.ItemsInInventory.Select(i => i.AssignedItemData).OrderBy(d => d.name));
             Assert.Equal(4, AiUnit.CurrentHealth);
+            Assert.DoesNotContain("Exception", printed);
         }
 
         [Fact]

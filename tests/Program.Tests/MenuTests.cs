@@ -66,22 +66,6 @@ namespace Program.Tests
                 .First(r => Field<TMP_Text>(r, "_descriptionText").text == description);
         }
 
-        static string Printed(Action action)
-        {
-            TextWriter console = Console.Out;
-            var output = new StringWriter();
-            Console.SetOut(output);
-            try
-            {
-                action();
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            return output.ToString();
-        }
-
         // Start single player
 
         [Fact]
