@@ -197,8 +197,9 @@ namespace Host
         /// <summary>
         /// A seat "UnitN": the patient (NetworkObject, Unit, UnitPassives, EnemyAI with its states, UnitIK, UnitCustomisation,
         /// CharacterMorphs), its item tray "UnitN/ItemOption0..3", inventory "UnitN/InventorySlot0..4", reroll button
-        /// "UnitN/RerollButton", health and tolerance icons, cameras, and the character animator whose clips (pliers, eye
-        /// spider, shock, lobotomy, force feed) raise their events: the pliers' PullToothOut, then SetAnimationFinish.
+        /// "UnitN/RerollButton" (shown with the ItemTrayReroll unlock), health and tolerance icons, cameras, and the
+        /// character animator whose clips (pliers, eye spider, shock, lobotomy, force feed) raise their events: the pliers'
+        /// PullToothOut, then SetAnimationFinish.
         /// </summary>
         public static Unit Unit(int index, Vector3 position, Quaternion rotation)
         {
@@ -280,6 +281,7 @@ namespace Host
             Host.Build.Add<Animator>(reroll);
             Host.Build.Add<UIPopUp>(reroll);
             Host.Build.Add<BoxCollider>(reroll);
+            Host.Build.Add<SetActiveBasedOnUnlock>(reroll, s => s.Set("_requiredUnlock", UnlockData.ItemTrayReroll));
             RerollItemTrayButton rerollButton = MatchPrefabs.FillSounds(Host.Build.Add<RerollItemTrayButton>(reroll));
 
             GameObject cursorTarget = Host.Build.Object("CursorTarget", t);

@@ -365,7 +365,7 @@ namespace Program.Tests
         [Fact]
         public void RerollCostsOneToleranceAndOffersNewItems()
         {
-            StartMatch();
+            StartMatch("ItemTrayReroll");
             OfferToAi(ItemData.Lobotomy);
             Item first = PlayerUnit.ItemOptions[0];
 
@@ -380,7 +380,7 @@ namespace Program.Tests
         [Fact]
         public void RerollIsRefusedBelowTwoTolerance()
         {
-            StartMatch();
+            StartMatch("ItemTrayReroll");
             OfferToAi(ItemData.Lobotomy);
             PlayerUnit.InfluenceTolerance(-4);
             RunUntil(() => !PlayerUnit.ToleranceIsUpdating);
@@ -409,7 +409,7 @@ namespace Program.Tests
         [Fact]
         public void HealOnRerollHealsWhenItsChanceComesUp()
         {
-            StartMatchWith(2, new[] { "Heal_OnReroll" }, NoPassives, AllItems);
+            StartMatchWith(2, new[] { "Heal_OnReroll" }, NoPassives, AllItems, "ItemTrayReroll");
             OfferToAi(ItemData.Lobotomy);
             RunUntil(() => AiUnit.ItemsInInventory.Count == 2);
             PlayerUnit.UpdateHealth(-1);

@@ -1,6 +1,8 @@
 // What the match tests share: booting into MainScene with unlocks, clicks, the item offer, dispensing and turns.
+using System.IO;
 using System.Linq;
 using Host;
+using Newtonsoft.Json.Linq;
 using StandIn;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -16,11 +18,21 @@ namespace Program.Tests
         protected static Unit PlayerUnit => UnitManager.Instance.AllUnits[0];
         protected static Unit AiUnit => UnitManager.Instance.AllUnits[1];
 
-        /// <summary>Boots into the match; unlocks are the ones a player who earned them has active (set before the match reads them).</summary>
+        /// <summary>Boots into the match; unlocks are the ones a player who earned them has in the save (and so active).</summary>
         protected void StartMatch(params string[] unlocks)
         {
+            Earned(unlocks);
             Boot(SceneNames.MainScene);
-            UntilTheMatchIsSetUp(unlocks);
+            UntilTheMatchIsSetUp();
+        }
+
+        void Earned(string[] unlocks)
+        {
+            if (unlocks.Length > 0)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(SavePath));
+                File.WriteAllText(SavePath, new JObject { ["AlreadyUnlockedUnlocks"] = new JArray(unlocks) }.ToString());
+            }
         }
 
         protected static readonly string[] NoPassives = new string[0];
@@ -33,6 +45,7 @@ namespace Program.Tests
         /// </summary>
         protected void StartMatchWith(int unitCount, string[] playerPassives, string[] aiPassives, string[] availableItems, params string[] unlocks)
         {
+            Earned(unlocks);
             Boot(SceneNames.MainScene);
             Engine.SceneBuilders[SceneNames.MainScene] = () =>
             {
@@ -47,13 +60,11 @@ namespace Program.Tests
             };
             EditorPreferences.NumberOfPlayersTotalInOfflineMode = unitCount;
             SceneManager.LoadScene(SceneNames.MainScene);
-            UntilTheMatchIsSetUp(unlocks);
+            UntilTheMatchIsSetUp();
         }
 
-        void UntilTheMatchIsSetUp(string[] unlocks)
+        void UntilTheMatchIsSetUp()
         {
-            RunUntil(() => GameSaveDataController.IsInitialised);
-            GameSaveDataController.GetMainData().AlreadyUnlockedUnlocks.AddRange(unlocks);
             // The offline session starts with tasks that take wall-clock time (the LAN service's socket).
             Assert.True(Engine.RunUntil(() => RoundManager.HasInstance && Round.IsInitialised, 30f, realTime: true), "timed out");
         }

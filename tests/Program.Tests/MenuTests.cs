@@ -116,6 +116,11 @@ namespace Program.Tests
             Do("click AcceptButton");
             RunUntil(() => PostProcessingManager.Instance.EyelidsAreClosed);
             RunUntil(() => ActiveScene == SceneNames.MainScene, 3f);
+
+            // A new save has not earned the tray's reroll.
+            RunUntil(() => RoundManager.HasInstance && State == RoundManager.RoundStates.OfferItems);
+            Assert.NotNull(Commands.Find("Unit0/ItemOption0"));
+            Assert.Null(Commands.Find("Unit0/RerollButton"));
         }
 
         // Settings
