@@ -39,7 +39,7 @@ namespace Host
             Host.Build.Object<LocalisationManager>("LocalisationManager");
             TitleSceneBuilder.PauseMenu();
             Host.Build.Object<EscAndQuit>("EscAndQuit", null, e => e.Set("_titleScene", Scenes.Reference(SceneNames.TitleScene)));
-            Host.Build.Object<DebugControls>("DebugControls");
+            DebugControls debugControls = Host.Build.Object<DebugControls>("DebugControls");
             Host.Build.Object<Restart>("Restart");
 
             NetworkGameManager();
@@ -69,7 +69,12 @@ namespace Host
             for (int i = 0; i < unitCount; i++)
             {
                 Quaternion facing = Quaternion.Euler(0f, 180f + i * step, 0f);
-                Unit(i, facing * new Vector3(0f, 0f, 1.5f), facing);
+                Unit unit = Unit(i, facing * new Vector3(0f, 0f, 1.5f), facing);
+                if (i == 0)
+                {
+                    // The player's seat: Ctrl+M changes its looks.
+                    debugControls.Set("_testUnit", unit);
+                }
             }
         }
 

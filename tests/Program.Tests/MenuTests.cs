@@ -486,6 +486,10 @@ namespace Program.Tests
             Assert.Equal(0.1f, Time.timeScale);
             Do("key Alpha1");
             Assert.Equal(1f, Time.timeScale);
+            // Ctrl+M rolls each of the player's side effects (a first roll with this seed changes none).
+            Do("key LeftControl+M");
+            Do("key LeftControl+M");
+            Assert.NotEqual(0f, Field<Unity.Netcode.NetworkVariable<float>>(PlayerUnit.GetComponent<CharacterMorphs>(), "_grossBlend").Value);
 
             Unit ai = UnitManager.Instance.AllUnits.First(u => !u.AssociatedRoundParticipant.IsLocalParticipant);
             int health = ai.CurrentHealth;
