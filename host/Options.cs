@@ -1,5 +1,6 @@
 // The start's options; read from the command line through the game's own GalviDex.CommandLine.
 using System.IO;
+using System.Linq;
 using GalviDex;
 
 namespace Host
@@ -15,6 +16,8 @@ namespace Host
         public bool Editor;
         public AutoQuickJoinMode AutoQuickJoin = AutoQuickJoinMode.Off;
         public int VirtualPlayer = 1;
+        /// <summary>Each "SEAT=NAME,NAME": a seat's passives (PassiveData asset names), as the match scene's inspector lists them.</summary>
+        public string[] Passives = new string[0];
 
         public static Options FromCommandLine()
         {
@@ -30,6 +33,7 @@ namespace Host
             }
             options.AutoQuickJoin = System.Enum.Parse<AutoQuickJoinMode>(CommandLine.GetArg("--auto-quick-join", "Off"), true);
             options.VirtualPlayer = CommandLine.GetArgInt("--virtual-player", options.VirtualPlayer);
+            options.Passives = CommandLine.GetAllArgs("--passives").ToArray();
             // The auto quick join is an editor preference: it plays as in the editor.
             options.Editor = CommandLine.HasArg("--editor") || options.AutoQuickJoin != AutoQuickJoinMode.Off;
             return options;

@@ -70,12 +70,20 @@ namespace Host
             {
                 Quaternion facing = Quaternion.Euler(0f, 180f + i * step, 0f);
                 Unit unit = Unit(i, facing * new Vector3(0f, 0f, 1.5f), facing);
+                unit.GetComponent<UnitPassives>().Set("_currentUnitPassives", Passives(i));
                 if (i == 0)
                 {
                     // The player's seat: Ctrl+M changes its looks.
                     debugControls.Set("_testUnit", unit);
                 }
             }
+        }
+
+        /// <summary>A seat's passives: the PassiveData assets that the start's `--passives SEAT=NAME,NAME` names for it.</summary>
+        static System.Collections.Generic.List<PassiveData> Passives(int seat)
+        {
+            return Start.Options.Passives.Select(p => p.Split('=')).Where(p => p[0] == seat.ToString())
+                .SelectMany(p => p[1].Split(',')).Select(name => Resources.Load<PassiveData>("Passives/" + name)).ToList();
         }
 
         /// <summary>The network game manager, which spawns a Player prefab per client at "PlayerSpawnPoint".</summary>

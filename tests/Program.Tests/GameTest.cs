@@ -16,9 +16,9 @@ namespace Program.Tests
     {
         protected readonly string DataDirectory = Path.Combine(Path.GetTempPath(), "pills-test-" + Guid.NewGuid().ToString("N"));
 
-        protected void Boot(string scene, string name = "Ann", string language = "english", bool editor = false, int seed = 1)
+        protected void Boot(string scene, string name = "Ann", string language = "english", bool editor = false, int seed = 1, string[] passives = null)
         {
-            Start.Boot(new Options { Scene = scene, DataDirectory = DataDirectory, Name = name, Language = language, Editor = editor, Seed = seed });
+            Start.Boot(new Options { Scene = scene, DataDirectory = DataDirectory, Name = name, Language = language, Editor = editor, Seed = seed, Passives = passives ?? new string[0] });
         }
 
         /// <summary>The game's save file in the test's data folder.</summary>

@@ -344,7 +344,7 @@ namespace Program.Tests
         [Fact]
         public void WithMoreThanOneOpponentATargetedItemWaitsForAClickOnAUnit()
         {
-            StartMatchWith(3, NoPassives, NoPassives, AllItems);
+            StartMatchWith(3, NoPassives, AllItems);
             PlayerTurnWith(ItemData.Lobotomy, ItemData.Pliers, ItemData.Skip);
             Unit third = UnitManager.Instance.AllUnits[2];
 
@@ -409,7 +409,7 @@ namespace Program.Tests
         [Fact]
         public void HealOnRerollHealsWhenItsChanceComesUp()
         {
-            StartMatchWith(2, new[] { "Heal_OnReroll" }, NoPassives, AllItems, "ItemTrayReroll");
+            StartMatchWith(2, new[] { "0=Heal_OnReroll" }, AllItems, "ItemTrayReroll");
             OfferToAi(ItemData.Lobotomy);
             RunUntil(() => AiUnit.ItemsInInventory.Count == 2);
             PlayerUnit.UpdateHealth(-1);
@@ -429,7 +429,7 @@ namespace Program.Tests
         [Fact]
         public void SwallowPassivesGainToleranceAndRaiseTheChanceOfLaterOnes()
         {
-            StartMatchWith(2, new[] { "IncreasePassiveChance_OnPillSwallow", "GainTolerance_OnPillSwallow" }, NoPassives, AllItems);
+            StartMatchWith(2, new[] { "0=IncreasePassiveChance_OnPillSwallow,GainTolerance_OnPillSwallow" }, AllItems);
             UnitPassives passives = PlayerUnit.AssignedUnitPassives;
             PlayerTurnWith(ItemData.Lobotomy, ItemData.Skip, ItemData.Skip);
 
@@ -445,7 +445,7 @@ namespace Program.Tests
         [Fact]
         public void DoubleDamagePliersCostTwoTolerance()
         {
-            StartMatchWith(2, new[] { "DoubleDMGPliers_OnItemUse" }, NoPassives, AllItems);
+            StartMatchWith(2, new[] { "0=DoubleDMGPliers_OnItemUse" }, AllItems);
             PlayerTurnWith(ItemData.Lobotomy, ItemData.Pliers, ItemData.Skip);
 
             Use(ItemData.Pliers);
@@ -457,7 +457,7 @@ namespace Program.Tests
         [Fact]
         public void DestroySwapBreaksTheItemTheTargetWouldGet()
         {
-            StartMatchWith(2, new[] { "DestroySwap_OnItemUse" }, NoPassives, AllItems);
+            StartMatchWith(2, new[] { "0=DestroySwap_OnItemUse" }, AllItems);
             PlayerTurnWith(ItemData.Hammer, ItemData.SwapItems, ItemData.Skip);
 
             Use(ItemData.SwapItems);
@@ -652,7 +652,7 @@ namespace Program.Tests
         [Fact]
         public void TheOfferHoldsEveryEligibleItemWhenFewerThanFourAre()
         {
-            StartMatchWith(2, NoPassives, NoPassives, new[] { "Hammer", "Pliers", "Skip" });
+            StartMatchWith(2, NoPassives, new[] { "Hammer", "Pliers", "Skip" });
 
             RunUntil(() => State == RoundManager.RoundStates.OfferItems);
             Engine.RunFrames(2);

@@ -39,23 +39,20 @@ namespace Program.Tests
         protected static readonly string[] AllItems = new string[0];
 
         /// <summary>
-        /// A match of unitCount units whose UnitPassives hold the given passives (scene data: nothing in the game grants
-        /// one), and an ItemManager offering only the given items when some are named (scene data too). Assets are named,
-        /// since booting reloads them.
+        /// A match of unitCount units whose seats hold the passives that the start's `--passives` gives ("0=NAME,NAME" for
+        /// the player's seat; nothing in the game grants one), and an ItemManager offering only the given items when some
+        /// are named (scene data). Assets are named, since booting reloads them.
         /// </summary>
-        protected void StartMatchWith(int unitCount, string[] playerPassives, string[] aiPassives, string[] availableItems, params string[] unlocks)
+        protected void StartMatchWith(int unitCount, string[] passives, string[] availableItems, params string[] unlocks)
         {
             Earned(unlocks);
-            Boot(SceneNames.MainScene);
+            Boot(SceneNames.MainScene, passives: passives);
             Engine.SceneBuilders[SceneNames.MainScene] = () =>
             {
                 MatchSceneBuilder.Build(unitCount);
-                GameObject[] objects = Engine.SceneObjects(true).ToArray();
-                objects.First(o => o.name == "Unit0").GetComponent<UnitPassives>().Set("_currentUnitPassives", playerPassives.Select(n => Resources.Load<PassiveData>("Passives/" + n)).ToList());
-                objects.First(o => o.name == "Unit1").GetComponent<UnitPassives>().Set("_currentUnitPassives", aiPassives.Select(n => Resources.Load<PassiveData>("Passives/" + n)).ToList());
                 if (availableItems.Length > 0)
                 {
-                    objects.First(o => o.name == "ItemManager").GetComponent<ItemManager>().Set("_availableItems", availableItems.Select(n => Resources.Load<ItemData>("Items/" + n)).ToList());
+                    Engine.SceneObjects(true).First(o => o.name == "ItemManager").GetComponent<ItemManager>().Set("_availableItems", availableItems.Select(n => Resources.Load<ItemData>("Items/" + n)).ToList());
                 }
             };
             EditorPreferences.NumberOfPlayersTotalInOfflineMode = unitCount;
