@@ -593,8 +593,6 @@ public partial class Unit : NetworkBehaviour
 				for (int i = 0; i < 4; i++)
 				{
 					var item = availableItems.ChooseRandom();
-					// Fewer eligible items than slots: the rest stay empty.
-					if (item == null) break;
 
 					if (item.onlyOfferOnePerTray)
 					{

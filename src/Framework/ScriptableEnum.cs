@@ -21,8 +21,7 @@ namespace Framework
         {
             get
             {
-                // Reloaded when the cached assets were destroyed (an engine reset).
-                if (_values == null || (_values.Length > 0 && _values[0] == null))
+                if (_values == null)
                 {
                     _values = Resources.LoadAll<ScriptableEnum>("")
                         .OrderBy(v => v.GetType().FullName, StringComparer.Ordinal)

@@ -344,7 +344,7 @@ namespace Program.Tests
         [Fact]
         public void WithMoreThanOneOpponentATargetedItemWaitsForAClickOnAUnit()
         {
-            StartMatchWith(3, NoPassives, AllItems);
+            StartMatchWith(3, NoPassives);
             PlayerTurnWith(ItemData.Lobotomy, ItemData.Pliers, ItemData.Skip);
             Unit third = UnitManager.Instance.AllUnits[2];
 
@@ -409,7 +409,7 @@ namespace Program.Tests
         [Fact]
         public void HealOnRerollHealsWhenItsChanceComesUp()
         {
-            StartMatchWith(2, new[] { "0=Heal_OnReroll" }, AllItems, "ItemTrayReroll");
+            StartMatchWith(2, new[] { "0=Heal_OnReroll" }, "ItemTrayReroll");
             OfferToAi(ItemData.Lobotomy);
             RunUntil(() => AiUnit.ItemsInInventory.Count == 2);
             PlayerUnit.UpdateHealth(-1);
@@ -429,7 +429,7 @@ namespace Program.Tests
         [Fact]
         public void SwallowPassivesGainToleranceAndRaiseTheChanceOfLaterOnes()
         {
-            StartMatchWith(2, new[] { "0=IncreasePassiveChance_OnPillSwallow,GainTolerance_OnPillSwallow" }, AllItems);
+            StartMatchWith(2, new[] { "0=IncreasePassiveChance_OnPillSwallow,GainTolerance_OnPillSwallow" });
             UnitPassives passives = PlayerUnit.AssignedUnitPassives;
             PlayerTurnWith(ItemData.Lobotomy, ItemData.Skip, ItemData.Skip);
 
@@ -445,7 +445,7 @@ namespace Program.Tests
         [Fact]
         public void DoubleDamagePliersCostTwoTolerance()
         {
-            StartMatchWith(2, new[] { "0=DoubleDMGPliers_OnItemUse" }, AllItems);
+            StartMatchWith(2, new[] { "0=DoubleDMGPliers_OnItemUse" });
             PlayerTurnWith(ItemData.Lobotomy, ItemData.Pliers, ItemData.Skip);
 
             Use(ItemData.Pliers);
@@ -457,7 +457,7 @@ namespace Program.Tests
         [Fact]
         public void DestroySwapBreaksTheItemTheTargetWouldGet()
         {
-            StartMatchWith(2, new[] { "0=DestroySwap_OnItemUse" }, AllItems);
+            StartMatchWith(2, new[] { "0=DestroySwap_OnItemUse" });
             PlayerTurnWith(ItemData.Hammer, ItemData.SwapItems, ItemData.Skip);
 
             Use(ItemData.SwapItems);
@@ -647,17 +647,6 @@ namespace Program.Tests
             Use(ItemData.SwapItems);
             Assert.Null(PlayerUnit.CurrentlyUsingItem);
             Assert.Equal(2, PlayerUnit.ItemsInInventory.Count);
-        }
-
-        [Fact]
-        public void TheOfferHoldsEveryEligibleItemWhenFewerThanFourAre()
-        {
-            StartMatchWith(2, NoPassives, new[] { "Hammer", "Pliers", "Skip" });
-
-            RunUntil(() => State == RoundManager.RoundStates.OfferItems);
-            Engine.RunFrames(2);
-
-            Assert.Equal(new[] { ItemData.Hammer, ItemData.Pliers, ItemData.Skip }, PlayerUnit.ItemOptions.Select(i => i.AssignedItemData).OrderBy(d => d.name));
         }
 
         [Fact]

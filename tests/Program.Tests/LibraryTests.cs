@@ -229,11 +229,6 @@ namespace Program.Tests
             Assert.Null(ScriptableEnum.GetValueFromGUID("unknown"));
             string[] guids = ItemData.AllItemDatas.Select(v => v.GUID).Concat(PillData.AllPillDatas.Select(v => v.GUID)).ToArray();
             Assert.Equal(guids.Length, guids.Distinct().Count());
-
-            Engine.Reset(DataDirectory);
-            var reloaded = (ItemData)ScriptableEnum.GetValueFromGUID(hammer.GUID);
-            Assert.NotSame(hammer, reloaded);
-            Assert.Equal("Hammer", reloaded.name);
         }
 
         [Fact]

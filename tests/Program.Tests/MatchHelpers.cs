@@ -36,25 +36,16 @@ namespace Program.Tests
         }
 
         protected static readonly string[] NoPassives = new string[0];
-        protected static readonly string[] AllItems = new string[0];
 
         /// <summary>
         /// A match of unitCount units whose seats hold the passives that the start's `--passives` gives ("0=NAME,NAME" for
-        /// the player's seat; nothing in the game grants one), and an ItemManager offering only the given items when some
-        /// are named (scene data). Assets are named, since booting reloads them.
+        /// the player's seat; nothing in the game grants one).
         /// </summary>
-        protected void StartMatchWith(int unitCount, string[] passives, string[] availableItems, params string[] unlocks)
+        protected void StartMatchWith(int unitCount, string[] passives, params string[] unlocks)
         {
             Earned(unlocks);
             Boot(SceneNames.MainScene, passives: passives);
-            Engine.SceneBuilders[SceneNames.MainScene] = () =>
-            {
-                MatchSceneBuilder.Build(unitCount);
-                if (availableItems.Length > 0)
-                {
-                    Engine.SceneObjects(true).First(o => o.name == "ItemManager").GetComponent<ItemManager>().Set("_availableItems", availableItems.Select(n => Resources.Load<ItemData>("Items/" + n)).ToList());
-                }
-            };
+            Engine.SceneBuilders[SceneNames.MainScene] = () => MatchSceneBuilder.Build(unitCount);
             EditorPreferences.NumberOfPlayersTotalInOfflineMode = unitCount;
             SceneManager.LoadScene(SceneNames.MainScene);
             UntilTheMatchIsSetUp();

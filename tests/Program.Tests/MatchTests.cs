@@ -258,7 +258,7 @@ namespace Program.Tests
         [Fact]
         public void TheTurnSkipsADeadParticipant()
         {
-            StartMatchWith(3, NoPassives, AllItems);
+            StartMatchWith(3, NoPassives);
             Assert.Equal(3, Round.ParticipantsInGame.Count);
 
             UnitManager.Instance.AllUnits[1].SetIsDead(true);
