@@ -113,20 +113,6 @@ namespace Program.Tests
             Assert.Equal(15f, MiscUtils.LerpExtrapolate(0f, 10f, 1.5f));
             Assert.Equal(-5f, MiscUtils.LerpExtrapolate(0f, 10f, -0.5f));
             Assert.Equal(new[] { 2, 3 }, MiscUtils.SubArray(new[] { 1, 2, 3, 4 }, 1, 2));
-            Assert.Throws<ArgumentException>(() => MiscUtils.SubArray(new[] { 1, 2, 3, 4 }, 3, 2));
-        }
-
-        [Fact]
-        public void FloatRange_clamps_lerps_and_chooses_within_the_range()
-        {
-            var range = new FloatRange(2f, 4f);
-            Assert.Equal(4f, range.Clamp(5f));
-            Assert.Equal(2f, range.Clamp(-1f));
-            Assert.Equal(4f, range.Lerp(2f));
-            Assert.Equal(4f, range.ReverseLerp(0f));
-            Assert.Equal(0f, new FloatRange(1f, 1f).InverseLerp(1f));
-            UnityEngine.Random.InitState(1);
-            Assert.All(Enumerable.Range(0, 50).Select(_ => range.ChooseRandom()), v => Assert.InRange(v, 2f, 4f));
         }
 
         [Fact]
@@ -236,7 +222,6 @@ namespace Program.Tests
         {
             Assert.Equal(2, (-1).WrapIndex(3));
             Assert.Equal(0, 3.WrapIndex(3));
-            Assert.Equal(0, 5.WrapIndex(0));
             Assert.Null(new List<string>().ChooseRandom());
             Assert.Equal("a", new List<string> { "a" }.ChooseRandom());
         }

@@ -186,18 +186,6 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void WinningSavesTheWinAndLoadsTheWinScene()
-        {
-            StartMatch();
-            RunUntil(() => State == RoundManager.RoundStates.OfferItems);
-
-            AiUnit.UpdateHealth(-AiUnit.CurrentHealth);
-            RunUntil(() => ActiveScene == SceneNames.WinScene);
-
-            Assert.Equal(1, (int)SavedJson()["TotalGamesWon"]);
-        }
-
-        [Fact]
         public void LosingLoadsTheLoseSceneAndSavesNoWin()
         {
             StartMatch();

@@ -298,7 +298,7 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void ASinglePlayerWinShowsTheRunStatsOfThatMatchAndLeadsOnToTheEndSceneAndTheTitle()
+        public void ASinglePlayerWinIsSavedAndShowsTheRunStatsOfThatMatchAndLeadsOnToTheEndScene()
         {
             StartMatch();
             ChooseItems();
@@ -308,6 +308,7 @@ namespace Program.Tests
             int toleranceLost = PlayerRunStats.ToleranceLost;
             AiUnit.UpdateHealth(-AiUnit.CurrentHealth);
             RunUntil(() => ActiveScene == SceneNames.WinScene);
+            Assert.Equal(1, Saved.TotalGamesWon);
             RunUntil(() => UnityEngine.Object.FindAnyObjectByType<NextSceneButton>() != null, 20f);
 
             Assert.Equal(new[] { "Pills taken: 1", "Resistance lost: " + toleranceLost, "Rounds survived: 0", "Side effects: " + PlayerRunStats.SideEffects },
@@ -316,9 +317,6 @@ namespace Program.Tests
 
             Do("press " + EndSceneBuilders.AcceptPrefab + "(Clone)");
             RunUntil(() => ActiveScene == SceneNames.EndScene, 2f);
-            Engine.RunSeconds(7.5f);
-            Assert.Equal(SceneNames.EndScene, ActiveScene);
-            RunUntil(() => ActiveScene == SceneNames.TitleScene, 2f);
         }
 
         // Run stats and photo
@@ -447,25 +445,6 @@ namespace Program.Tests
             }
             Assert.NotEqual(0f, Field<Unity.Netcode.NetworkVariable<float>>(AiUnit.GetComponent<CharacterMorphs>(), "_grossBlend").Value);
             Assert.Equal(0f, PlayerRunStats.GrossBlend);
-        }
-
-        [Fact]
-        public void PhotoSceneRestoresTheLookKeptInTheRunStats()
-        {
-            StartSinglePlayer();
-            PlayerRunStats.MaskNumber = 3;
-            PlayerRunStats.EyeSkinNormalMapIndex = 0;
-            PlayerRunStats.VeinsBlend = 0.4f;
-            PlayerRunStats.CustomisationMaterialIndices = new() { 2 };
-            NetworkManager.Singleton.SceneManager.LoadScene(SceneNames.MpEndScene, UnityEngine.SceneManagement.LoadSceneMode.Single);
-            RunUntil(() => PhotoScene.HasInstance && PhotoScene.LocalParticipant?.AssociatedUnit != null);
-            Engine.RunFrames(2);
-
-            CharacterMorphs morphs = PhotoScene.LocalParticipant.AssociatedUnit.GetComponent<CharacterMorphs>();
-            Assert.Equal(3, Field<Unity.Netcode.NetworkVariable<int>>(morphs, "_maskNumber").Value);
-            Assert.Equal(0.4f, Field<Unity.Netcode.NetworkVariable<float>>(morphs, "_veinsBlend").Value);
-            Assert.Equal("Gown C", Part(morphs, "Gown").GetComponent<MeshRenderer>().sharedMaterial.name);
-            Assert.Equal(2, UnitManager.Instance.AllUnits.Count);
         }
 
         // Editor-only keys

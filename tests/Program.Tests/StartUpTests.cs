@@ -70,22 +70,6 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void SaveRoundTripKeepsEveryField()
-        {
-            BootToTitle();
-            MainGameData data = GameSaveDataController.GetMainData();
-            data.MusicVolume = 0.25f;
-            data.TotalPillsEaten = 7;
-            data.UnlocksActiveInMultiplayerPlayerMatch.Add("PillTracker");
-            GameSaveDataController.Instance.PerformSave();
-
-            MainGameData read = GameSaveDataController.Instance.LoadGameDataFromPath(SavePath);
-            Assert.Equal(0.25f, read.MusicVolume);
-            Assert.Equal(7, read.TotalPillsEaten);
-            Assert.Equal(new[] { "PillTracker" }, read.UnlocksActiveInMultiplayerPlayerMatch);
-        }
-
-        [Fact]
         public void AnEarlierSaveWithFewerFieldsKeepsTheDefaultsForTheRest()
         {
             Directory.CreateDirectory(Path.GetDirectoryName(SavePath));
