@@ -39,7 +39,7 @@ namespace Host
             Host.Build.Object<LocalisationManager>("LocalisationManager");
             TitleSceneBuilder.PauseMenu();
             Host.Build.Object<EscAndQuit>("EscAndQuit", null, e => e.Set("_titleScene", Scenes.Reference(SceneNames.TitleScene)));
-            Host.Build.Object<DebugControls>("DebugControls");
+            DebugControls debugControls = Host.Build.Object<DebugControls>("DebugControls");
             Host.Build.Object<Restart>("Restart");
 
             NetworkGameManager();
@@ -69,8 +69,21 @@ namespace Host
             for (int i = 0; i < unitCount; i++)
             {
                 Quaternion facing = Quaternion.Euler(0f, 180f + i * step, 0f);
-                Unit(i, facing * new Vector3(0f, 0f, 1.5f), facing);
+                Unit unit = Unit(i, facing * new Vector3(0f, 0f, 1.5f), facing);
+                unit.GetComponent<UnitPassives>().Set("_currentUnitPassives", Passives(i));
+                if (i == 0)
+                {
+                    // The player's seat: Ctrl+M changes its looks.
+                    debugControls.Set("_testUnit", unit);
+                }
             }
+        }
+
+        /// <summary>A seat's passives: the PassiveData assets that the start's `--passives SEAT=NAME,NAME` names for it.</summary>
+        static System.Collections.Generic.List<PassiveData> Passives(int seat)
+        {
+            return Start.Options.Passives.Select(p => p.Split('=')).Where(p => p[0] == seat.ToString())
+                .SelectMany(p => p[1].Split(',')).Select(name => Resources.Load<PassiveData>("Passives/" + name)).ToList();
         }
 
         /// <summary>The network game manager, which spawns a Player prefab per client at "PlayerSpawnPoint".</summary>
@@ -197,8 +210,9 @@ namespace Host
         /// <summary>
         /// A seat "UnitN": the patient (NetworkObject, Unit, UnitPassives, EnemyAI with its states, UnitIK, UnitCustomisation,
         /// CharacterMorphs), its item tray "UnitN/ItemOption0..3", inventory "UnitN/InventorySlot0..4", reroll button
-        /// "UnitN/RerollButton", health and tolerance icons, cameras, and the character animator whose clips (pliers, eye
-        /// spider, shock, lobotomy, force feed) raise their events: the pliers' PullToothOut, then SetAnimationFinish.
+        /// "UnitN/RerollButton" (shown with the ItemTrayReroll unlock), health and tolerance icons, cameras, and the
+        /// character animator whose clips (pliers, eye spider, shock, lobotomy, force feed) raise their events: the pliers'
+        /// PullToothOut, then SetAnimationFinish.
         /// </summary>
         public static Unit Unit(int index, Vector3 position, Quaternion rotation)
         {
@@ -280,6 +294,7 @@ namespace Host
             Host.Build.Add<Animator>(reroll);
             Host.Build.Add<UIPopUp>(reroll);
             Host.Build.Add<BoxCollider>(reroll);
+            Host.Build.Add<SetActiveBasedOnUnlock>(reroll, s => s.Set("_requiredUnlock", UnlockData.ItemTrayReroll));
             RerollItemTrayButton rerollButton = MatchPrefabs.FillSounds(Host.Build.Add<RerollItemTrayButton>(reroll));
 
             GameObject cursorTarget = Host.Build.Object("CursorTarget", t);

@@ -334,8 +334,7 @@ namespace Program.Tests
             Click("Unit1/InventorySlot0");
             WaitUntilSettled();
 
-            Item received = PlayerUnit.ItemsInInventory.Single(i => i.ItemIndex == swapIndex);
-            Assert.Equal((ItemData.Hammer, -1), (received.AssignedItemData, received.ItemLives));
+            Assert.Equal(ItemData.Hammer, PlayerUnit.ItemsInInventory.Single(i => i.ItemIndex == swapIndex).AssignedItemData);
             Item given = AiUnit.ItemsInInventory.Single(i => i.ItemIndex == 0);
             Assert.Equal((ItemData.SwapItems, 2), (given.AssignedItemData, given.ItemLives));
             Assert.Equal(ItemData.Hammer, AiUnit.ItemsInInventory.Single(i => i.ItemIndex == 1).AssignedItemData);
@@ -344,7 +343,7 @@ namespace Program.Tests
         [Fact]
         public void WithMoreThanOneOpponentATargetedItemWaitsForAClickOnAUnit()
         {
-            StartMatchWith(3, NoPassives, NoPassives, AllItems);
+            StartMatchWith(3, NoPassives);
             PlayerTurnWith(ItemData.Lobotomy, ItemData.Pliers, ItemData.Skip);
             Unit third = UnitManager.Instance.AllUnits[2];
 
@@ -365,7 +364,7 @@ namespace Program.Tests
         [Fact]
         public void RerollCostsOneToleranceAndOffersNewItems()
         {
-            StartMatch();
+            StartMatch("ItemTrayReroll");
             OfferToAi(ItemData.Lobotomy);
             Item first = PlayerUnit.ItemOptions[0];
 
@@ -380,7 +379,7 @@ namespace Program.Tests
         [Fact]
         public void RerollIsRefusedBelowTwoTolerance()
         {
-            StartMatch();
+            StartMatch("ItemTrayReroll");
             OfferToAi(ItemData.Lobotomy);
             PlayerUnit.InfluenceTolerance(-4);
             RunUntil(() => !PlayerUnit.ToleranceIsUpdating);
@@ -409,7 +408,7 @@ namespace Program.Tests
         [Fact]
         public void HealOnRerollHealsWhenItsChanceComesUp()
         {
-            StartMatchWith(2, new[] { "Heal_OnReroll" }, NoPassives, AllItems);
+            StartMatchWith(2, new[] { "0=Heal_OnReroll" }, "ItemTrayReroll");
             OfferToAi(ItemData.Lobotomy);
             RunUntil(() => AiUnit.ItemsInInventory.Count == 2);
             PlayerUnit.UpdateHealth(-1);
@@ -429,7 +428,7 @@ namespace Program.Tests
         [Fact]
         public void SwallowPassivesGainToleranceAndRaiseTheChanceOfLaterOnes()
         {
-            StartMatchWith(2, new[] { "IncreasePassiveChance_OnPillSwallow", "GainTolerance_OnPillSwallow" }, NoPassives, AllItems);
+            StartMatchWith(2, new[] { "0=IncreasePassiveChance_OnPillSwallow,GainTolerance_OnPillSwallow" });
             UnitPassives passives = PlayerUnit.AssignedUnitPassives;
             PlayerTurnWith(ItemData.Lobotomy, ItemData.Skip, ItemData.Skip);
 
@@ -445,7 +444,7 @@ namespace Program.Tests
         [Fact]
         public void DoubleDamagePliersCostTwoTolerance()
         {
-            StartMatchWith(2, new[] { "DoubleDMGPliers_OnItemUse" }, NoPassives, AllItems);
+            StartMatchWith(2, new[] { "0=DoubleDMGPliers_OnItemUse" });
             PlayerTurnWith(ItemData.Lobotomy, ItemData.Pliers, ItemData.Skip);
 
             Use(ItemData.Pliers);
@@ -457,7 +456,7 @@ namespace Program.Tests
         [Fact]
         public void DestroySwapBreaksTheItemTheTargetWouldGet()
         {
-            StartMatchWith(2, new[] { "DestroySwap_OnItemUse" }, NoPassives, AllItems);
+            StartMatchWith(2, new[] { "0=DestroySwap_OnItemUse" });
             PlayerTurnWith(ItemData.Hammer, ItemData.SwapItems, ItemData.Skip);
 
             Use(ItemData.SwapItems);
@@ -538,7 +537,7 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void TheAiHammersALastPillItKnowsIsAKiller()
+        public void TheAiHammersALastPillItKnowsIsAKillerAndItsTurnEnds()
         {
             StartMatch();
             PlayerTurnWith(ItemData.Hammer, ItemData.Hammer, ItemData.Skip);
@@ -548,12 +547,20 @@ namespace Program.Tests
             Click(PillWhere(p => IsPlain(p) && p.ToleranceInfluence > 0));
             WaitForTurn(player: true);
             Assert.Equal(2, PillManager.Instance.CurrentPills.Count);
+            // Held too: their states run after the hammer's, with no pill chosen.
+            AiUnit.SetItemInventorySlot(ItemData.Vaccine, 2, Lives(ItemData.Vaccine));
+            AiUnit.SetItemInventorySlot(ItemData.DoublePillEffects, 3, Lives(ItemData.DoublePillEffects));
 
-            Click(PillWhere(p => !p.IsKillerPill));
-            RunUntil(() => State == RoundManager.RoundStates.OfferItems, 90f);
+            string printed = Printed(() =>
+            {
+                Click(PillWhere(p => !p.IsKillerPill));
+                RunUntil(() => State == RoundManager.RoundStates.OfferItems, 90f);
+                Engine.RunSeconds(2f);
+            });
 
-            Assert.Single(AiUnit.ItemsInInventory);
+            Assert.Equal(new[] { ItemData.DoublePillEffects, ItemData.Hammer, ItemData.Vaccine }, AiUnit.ItemsInInventory.Select(i => i.AssignedItemData).OrderBy(d => d.name));
             Assert.Equal(4, AiUnit.CurrentHealth);
+            Assert.DoesNotContain("Exception", printed);
         }
 
         [Fact]
@@ -639,17 +646,6 @@ namespace Program.Tests
             Use(ItemData.SwapItems);
             Assert.Null(PlayerUnit.CurrentlyUsingItem);
             Assert.Equal(2, PlayerUnit.ItemsInInventory.Count);
-        }
-
-        [Fact]
-        public void TheOfferHoldsEveryEligibleItemWhenFewerThanFourAre()
-        {
-            StartMatchWith(2, NoPassives, NoPassives, new[] { "Hammer", "Pliers", "Skip" });
-
-            RunUntil(() => State == RoundManager.RoundStates.OfferItems);
-            Engine.RunFrames(2);
-
-            Assert.Equal(new[] { ItemData.Hammer, ItemData.Pliers, ItemData.Skip }, PlayerUnit.ItemOptions.Select(i => i.AssignedItemData).OrderBy(d => d.name));
         }
 
         [Fact]

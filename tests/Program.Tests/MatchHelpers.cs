@@ -1,6 +1,8 @@
 // What the match tests share: booting into MainScene with unlocks, clicks, the item offer, dispensing and turns.
+using System.IO;
 using System.Linq;
 using Host;
+using Newtonsoft.Json.Linq;
 using StandIn;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -16,44 +18,41 @@ namespace Program.Tests
         protected static Unit PlayerUnit => UnitManager.Instance.AllUnits[0];
         protected static Unit AiUnit => UnitManager.Instance.AllUnits[1];
 
-        /// <summary>Boots into the match; unlocks are the ones a player who earned them has active (set before the match reads them).</summary>
+        /// <summary>Boots into the match; unlocks are the ones a player who earned them has in the save (and so active).</summary>
         protected void StartMatch(params string[] unlocks)
         {
+            Earned(unlocks);
             Boot(SceneNames.MainScene);
-            UntilTheMatchIsSetUp(unlocks);
+            UntilTheMatchIsSetUp();
+        }
+
+        void Earned(string[] unlocks)
+        {
+            if (unlocks.Length > 0)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(SavePath));
+                File.WriteAllText(SavePath, new JObject { ["AlreadyUnlockedUnlocks"] = new JArray(unlocks) }.ToString());
+            }
         }
 
         protected static readonly string[] NoPassives = new string[0];
-        protected static readonly string[] AllItems = new string[0];
 
         /// <summary>
-        /// A match of unitCount units whose UnitPassives hold the given passives (scene data: nothing in the game grants
-        /// one), and an ItemManager offering only the given items when some are named (scene data too). Assets are named,
-        /// since booting reloads them.
+        /// A match of unitCount units whose seats hold the passives that the start's `--passives` gives ("0=NAME,NAME" for
+        /// the player's seat; nothing in the game grants one).
         /// </summary>
-        protected void StartMatchWith(int unitCount, string[] playerPassives, string[] aiPassives, string[] availableItems, params string[] unlocks)
+        protected void StartMatchWith(int unitCount, string[] passives, params string[] unlocks)
         {
-            Boot(SceneNames.MainScene);
-            Engine.SceneBuilders[SceneNames.MainScene] = () =>
-            {
-                MatchSceneBuilder.Build(unitCount);
-                GameObject[] objects = Engine.SceneObjects(true).ToArray();
-                objects.First(o => o.name == "Unit0").GetComponent<UnitPassives>().Set("_currentUnitPassives", playerPassives.Select(n => Resources.Load<PassiveData>("Passives/" + n)).ToList());
-                objects.First(o => o.name == "Unit1").GetComponent<UnitPassives>().Set("_currentUnitPassives", aiPassives.Select(n => Resources.Load<PassiveData>("Passives/" + n)).ToList());
-                if (availableItems.Length > 0)
-                {
-                    objects.First(o => o.name == "ItemManager").GetComponent<ItemManager>().Set("_availableItems", availableItems.Select(n => Resources.Load<ItemData>("Items/" + n)).ToList());
-                }
-            };
+            Earned(unlocks);
+            Boot(SceneNames.MainScene, passives: passives);
+            Engine.SceneBuilders[SceneNames.MainScene] = () => MatchSceneBuilder.Build(unitCount);
             EditorPreferences.NumberOfPlayersTotalInOfflineMode = unitCount;
             SceneManager.LoadScene(SceneNames.MainScene);
-            UntilTheMatchIsSetUp(unlocks);
+            UntilTheMatchIsSetUp();
         }
 
-        void UntilTheMatchIsSetUp(string[] unlocks)
+        void UntilTheMatchIsSetUp()
         {
-            RunUntil(() => GameSaveDataController.IsInitialised);
-            GameSaveDataController.GetMainData().AlreadyUnlockedUnlocks.AddRange(unlocks);
             // The offline session starts with tasks that take wall-clock time (the LAN service's socket).
             Assert.True(Engine.RunUntil(() => RoundManager.HasInstance && Round.IsInitialised, 30f, realTime: true), "timed out");
         }

@@ -186,18 +186,6 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void WinningSavesTheWinAndLoadsTheWinScene()
-        {
-            StartMatch();
-            RunUntil(() => State == RoundManager.RoundStates.OfferItems);
-
-            AiUnit.UpdateHealth(-AiUnit.CurrentHealth);
-            RunUntil(() => ActiveScene == SceneNames.WinScene);
-
-            Assert.Equal(1, (int)SavedJson()["TotalGamesWon"]);
-        }
-
-        [Fact]
         public void LosingLoadsTheLoseSceneAndSavesNoWin()
         {
             StartMatch();
@@ -258,7 +246,7 @@ namespace Program.Tests
         [Fact]
         public void TheTurnSkipsADeadParticipant()
         {
-            StartMatchWith(3, NoPassives, NoPassives, AllItems);
+            StartMatchWith(3, NoPassives);
             Assert.Equal(3, Round.ParticipantsInGame.Count);
 
             UnitManager.Instance.AllUnits[1].SetIsDead(true);

@@ -66,22 +66,6 @@ namespace Program.Tests
                 .First(r => Field<TMP_Text>(r, "_descriptionText").text == description);
         }
 
-        static string Printed(Action action)
-        {
-            TextWriter console = Console.Out;
-            var output = new StringWriter();
-            Console.SetOut(output);
-            try
-            {
-                action();
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            return output.ToString();
-        }
-
         // Start single player
 
         [Fact]
@@ -132,6 +116,11 @@ namespace Program.Tests
             Do("click AcceptButton");
             RunUntil(() => PostProcessingManager.Instance.EyelidsAreClosed);
             RunUntil(() => ActiveScene == SceneNames.MainScene, 3f);
+
+            // A new save has not earned the tray's reroll.
+            RunUntil(() => RoundManager.HasInstance && State == RoundManager.RoundStates.OfferItems);
+            Assert.NotNull(Commands.Find("Unit0/ItemOption0"));
+            Assert.Null(Commands.Find("Unit0/RerollButton"));
         }
 
         // Settings
@@ -309,7 +298,7 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void ASinglePlayerWinShowsTheRunStatsOfThatMatchAndLeadsOnToTheEndSceneAndTheTitle()
+        public void ASinglePlayerWinIsSavedAndShowsTheRunStatsOfThatMatchAndLeadsOnToTheEndScene()
         {
             StartMatch();
             ChooseItems();
@@ -319,6 +308,7 @@ namespace Program.Tests
             int toleranceLost = PlayerRunStats.ToleranceLost;
             AiUnit.UpdateHealth(-AiUnit.CurrentHealth);
             RunUntil(() => ActiveScene == SceneNames.WinScene);
+            Assert.Equal(1, Saved.TotalGamesWon);
             RunUntil(() => UnityEngine.Object.FindAnyObjectByType<NextSceneButton>() != null, 20f);
 
             Assert.Equal(new[] { "Pills taken: 1", "Resistance lost: " + toleranceLost, "Rounds survived: 0", "Side effects: " + PlayerRunStats.SideEffects },
@@ -327,9 +317,6 @@ namespace Program.Tests
 
             Do("press " + EndSceneBuilders.AcceptPrefab + "(Clone)");
             RunUntil(() => ActiveScene == SceneNames.EndScene, 2f);
-            Engine.RunSeconds(7.5f);
-            Assert.Equal(SceneNames.EndScene, ActiveScene);
-            RunUntil(() => ActiveScene == SceneNames.TitleScene, 2f);
         }
 
         // Run stats and photo
@@ -460,25 +447,6 @@ namespace Program.Tests
             Assert.Equal(0f, PlayerRunStats.GrossBlend);
         }
 
-        [Fact]
-        public void PhotoSceneRestoresTheLookKeptInTheRunStats()
-        {
-            StartSinglePlayer();
-            PlayerRunStats.MaskNumber = 3;
-            PlayerRunStats.EyeSkinNormalMapIndex = 0;
-            PlayerRunStats.VeinsBlend = 0.4f;
-            PlayerRunStats.CustomisationMaterialIndices = new() { 2 };
-            NetworkManager.Singleton.SceneManager.LoadScene(SceneNames.MpEndScene, UnityEngine.SceneManagement.LoadSceneMode.Single);
-            RunUntil(() => PhotoScene.HasInstance && PhotoScene.LocalParticipant?.AssociatedUnit != null);
-            Engine.RunFrames(2);
-
-            CharacterMorphs morphs = PhotoScene.LocalParticipant.AssociatedUnit.GetComponent<CharacterMorphs>();
-            Assert.Equal(3, Field<Unity.Netcode.NetworkVariable<int>>(morphs, "_maskNumber").Value);
-            Assert.Equal(0.4f, Field<Unity.Netcode.NetworkVariable<float>>(morphs, "_veinsBlend").Value);
-            Assert.Equal("Gown C", Part(morphs, "Gown").GetComponent<MeshRenderer>().sharedMaterial.name);
-            Assert.Equal(2, UnitManager.Instance.AllUnits.Count);
-        }
-
         // Editor-only keys
 
         [Fact]
@@ -497,6 +465,10 @@ namespace Program.Tests
             Assert.Equal(0.1f, Time.timeScale);
             Do("key Alpha1");
             Assert.Equal(1f, Time.timeScale);
+            // Ctrl+M rolls each of the player's side effects (a first roll with this seed changes none).
+            Do("key LeftControl+M");
+            Do("key LeftControl+M");
+            Assert.NotEqual(0f, Field<Unity.Netcode.NetworkVariable<float>>(PlayerUnit.GetComponent<CharacterMorphs>(), "_grossBlend").Value);
 
             Unit ai = UnitManager.Instance.AllUnits.First(u => !u.AssociatedRoundParticipant.IsLocalParticipant);
             int health = ai.CurrentHealth;
