@@ -294,8 +294,8 @@ namespace Host
             Host.Build.Add<Animator>(reroll);
             Host.Build.Add<UIPopUp>(reroll);
             Host.Build.Add<BoxCollider>(reroll);
-            Host.Build.Add<SetActiveBasedOnUnlock>(reroll, s => s.Set("_requiredUnlock", UnlockData.ItemTrayReroll));
             RerollItemTrayButton rerollButton = MatchPrefabs.FillSounds(Host.Build.Add<RerollItemTrayButton>(reroll));
+            Host.Build.Add<SetActiveBasedOnUnlock>(reroll, s => s.Set("_requiredUnlock", UnlockData.ItemTrayReroll));
 
             GameObject cursorTarget = Host.Build.Object("CursorTarget", t);
             Host.Build.Add<BoxCollider>(cursorTarget);

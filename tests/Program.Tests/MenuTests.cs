@@ -245,6 +245,24 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void LanguageArrowInAMatchOnANewSaveTurnsTheHeldItemsPopUpsToTheNewLanguage()
+        {
+            StartMatch();
+            ChooseItems();
+            Dispense();
+            UIPopUp popUp = PlayerUnit.ItemsInInventory[0].GetComponent<UIPopUp>();
+            string english = popUp.PrimaryString;
+
+            Do("key Escape");
+            Do("press LanguageRightArrow");
+            Do("key Escape");
+
+            Assert.Equal("frFR", I2.Loc.LocalizationManager.CurrentLanguage);
+            Assert.NotEqual(english, popUp.PrimaryString);
+            Assert.Equal(PlayerUnit.ItemsInInventory[0].AssignedItemData.itemNameKey.Localise(), popUp.PrimaryString);
+        }
+
+        [Fact]
         public void PauseQuitButtonQuitsTheGame()
         {
             StartMatch();
