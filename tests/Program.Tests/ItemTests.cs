@@ -334,7 +334,8 @@ namespace Program.Tests
             Click("Unit1/InventorySlot0");
             WaitUntilSettled();
 
-            Assert.Equal(ItemData.Hammer, PlayerUnit.ItemsInInventory.Single(i => i.ItemIndex == swapIndex).AssignedItemData);
+            Item received = PlayerUnit.ItemsInInventory.Single(i => i.ItemIndex == swapIndex);
+            Assert.Equal((ItemData.Hammer, Lives(ItemData.Hammer)), (received.AssignedItemData, received.ItemLives));
             Item given = AiUnit.ItemsInInventory.Single(i => i.ItemIndex == 0);
             Assert.Equal((ItemData.SwapItems, 2), (given.AssignedItemData, given.ItemLives));
             Assert.Equal(ItemData.Hammer, AiUnit.ItemsInInventory.Single(i => i.ItemIndex == 1).AssignedItemData);
