@@ -69,9 +69,9 @@ public class ItemManager : SingletonBehaviour<ItemManager>
 
                 while (unitUsingItem.IsItemUseFeedbackPlaying)
                     yield return null;
-
-                RoundManager.Instance.SetAnimationPlaying(false);
             }
+
+            RoundManager.Instance.SetAnimationPlaying(false);
 
             if (useItem != null)
                 useItem.OnFinishedUsingItem();

@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Linq;
+using Host;
 using StandIn;
 using UnityEngine;
 using Xunit;
@@ -647,6 +648,20 @@ namespace Program.Tests
             Use(ItemData.SwapItems);
             Assert.Null(PlayerUnit.CurrentlyUsingItem);
             Assert.Equal(2, PlayerUnit.ItemsInInventory.Count);
+        }
+
+        [Fact]
+        public void AnItemWithoutAUseFeedbackDoesNotHoldTheRound()
+        {
+            StartMatch();
+            PlayerTurnWith(ItemData.Lobotomy, ItemData.Vaccine, ItemData.Skip);
+            Held(PlayerUnit, ItemData.Vaccine).Set("_useFeedback", null);
+
+            Use(ItemData.Vaccine);
+            Engine.RunSeconds(3f);
+
+            Assert.False(Round.AnimationPlaying);
+            Assert.Null(Held(PlayerUnit, ItemData.Vaccine));
         }
 
         [Fact]
