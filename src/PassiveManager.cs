@@ -15,8 +15,8 @@ public class PassiveManager : SingletonBehaviour<PassiveManager>
 			RoundManager.Instance.SetAnimationPlaying(true);
 		}
 
-		// Random.value lies in [0, 1], so a combined chance of 1 or more always triggers. A base
-		// chance of 10, from one Instant increase, passes every roll.
+		// Random.value lies in [0, 1], so a combined chance of 1 or more always triggers. One Instant
+		// increase adds .1 to the base chance, one swallow increase .05.
 		if (Random.value <= passiveData.chanceToTrigger + unitPassives.BasePassiveChance)
 		{
 			yield return TriggerPassiveRoutine(passiveData);
@@ -44,11 +44,11 @@ public class PassiveManager : SingletonBehaviour<PassiveManager>
 			{
 				// These increases stay on the unit, so they raise the chance of every later roll,
 				// including later passives in the same call.
-				unitPassives.IncreaseBasePassiveChance(10);
+				unitPassives.IncreaseBasePassiveChance(.1f);
 			}
 			if (passiveData == PassiveData.IncreasePassiveChance_OnPillSwallow)
 			{
-				unitPassives.IncreaseBasePassiveChance(5);
+				unitPassives.IncreaseBasePassiveChance(.05f);
 			}
 		}
 

@@ -428,19 +428,20 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void SwallowPassivesGainToleranceAndRaiseTheChanceOfLaterOnes()
+        public void ASwallowPassiveRaisesTheChanceOfLaterOnesByFivePercent()
         {
             StartMatchWith(2, new[] { "0=IncreasePassiveChance_OnPillSwallow,GainTolerance_OnPillSwallow" });
             UnitPassives passives = PlayerUnit.AssignedUnitPassives;
             PlayerTurnWith(ItemData.Lobotomy, ItemData.Skip, ItemData.Skip);
 
-            // The swallow's rolls come after the character's random changes; with this seed both passives' rolls come up.
+            // The swallow's rolls come after the character's random changes; with this seed the first passive's roll comes
+            // up and the second's, above its raised chance of .3, does not: the tolerance lost is not given back.
             Random.InitState(5);
             Click(PillWhere(p => IsPlain(p) && p.ToleranceInfluence < 0));
             RunUntil(() => RoundManager.ActiveParticipant.IsAI, 60f);
 
-            Assert.Equal(5f, passives.BasePassiveChance);
-            Assert.Equal(5, PlayerUnit.CurrentTolerance);
+            Assert.Equal(4, PlayerUnit.CurrentTolerance);
+            Assert.Equal(.05f, passives.BasePassiveChance);
         }
 
         [Fact]
