@@ -504,6 +504,8 @@ public class CharacterMorphs : NetworkBehaviour
             new NetworkVariableTracker(this,_eyeRBlendWeights,.18f,new FloatRange(10, 30),new FloatRange(0,100),_eyeRSkinMeshRenderer,1f,t=>SetListVariable(ref PlayerRunStats.EyeRBlendWeights,t)),
             new NetworkVariableTracker(this,_eyeLBlendWeights,.18f,new FloatRange(10, 30),new FloatRange(0,100),_eyeLSkinMeshRenderer,1f,t=>SetListVariable(ref PlayerRunStats.EyeLBlendWeights,t)),
         };
+        // The trackers now show the restored values: the owner records later changes in the run stats again.
+        if (_unit.IsOwner) _setCharacterMorphsAtStart = false;
     }
     /// <summary>
     /// As if it was awake, but when the local player is ready (not possible before this point)
