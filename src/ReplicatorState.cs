@@ -15,7 +15,7 @@ public class ReplicatorState : EnemyState
             List<Item> inventory = new List<Item>();
             foreach (Item item in enemyAI.AssignedUnit.ItemsInInventory)
             {
-                if (item.AssignedItemData == ItemData.CopyCat)
+                if (item.AssignedItemData == ItemData.CopyCat && item.ItemCanBeUsed)
                 {
                     inventory.Add(item);
                 }
@@ -28,7 +28,7 @@ public class ReplicatorState : EnemyState
 
     /// <summary>
     /// The item tested here and the one used in RunStateRoutine are each drawn at random,
-    /// separately.
+    /// separately; RunStateRoutine draws among the usable ones.
     /// </summary>
     public override bool ShouldUseItem(EnemyAI enemyAI)
     {

@@ -139,10 +139,11 @@ public class SwapItemState : EnemyState
             // If no candidate qualified, the swap item is not spent.
             if (chosenItem != null)
             {
+                // Only a usable swap item is drawn: ShouldUseItem found at least one.
                 List <Item> inventory = new List<Item>();
                 foreach (Item item in enemyAI.AssignedUnit.ItemsInInventory)
                 {
-                    if (item.AssignedItemData == ItemData.SwapItems)
+                    if (item.AssignedItemData == ItemData.SwapItems && item.ItemCanBeUsed)
                     {
                         inventory.Add(item);
                     }
