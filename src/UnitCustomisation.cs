@@ -143,12 +143,12 @@ public class UnitCustomisation : NetworkBehaviour
     {
         var report = $"[UNITCUSTOMISATION] - {gameObject.name} BlendShape change report:";
         // Outer list i pairs with blendShapeRanges[i] and inner value j with blendConfigs[j], in
-        // the order RandomiseAll built them.
-        for (int i = 0; i < _chosenBlendShapeValues.Value.MyFloatLists.Count; i++)
+        // the order RandomiseAll built them. Entries beyond the configured ranges and configs are ignored.
+        for (int i = 0; i < _chosenBlendShapeValues.Value.MyFloatLists.Count && i < blendShapeRanges.Length; i++)
         {
             var options = blendShapeRanges[i];
             var valuesList = _chosenBlendShapeValues.Value.MyFloatLists[i];
-            for (int j = 0; j < valuesList.Count; j++)
+            for (int j = 0; j < valuesList.Count && j < options.blendConfigs.Length; j++)
             {
                 var value = valuesList[j];
                 var blendShapeConfig = options.blendConfigs[j];
@@ -238,6 +238,8 @@ public class UnitCustomisation : NetworkBehaviour
 
     public void Initialise()
     {
+        // Every branch writes owner-only network variables, so non-owners leave it to the owner.
+        if (!_unit.IsOwner) return;
         if (RoundManager.IsMultiplayer || _randomiseEvenInSP)
         {
             if (_setCustomisationFromRunStatsAtStart)
