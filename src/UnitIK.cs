@@ -155,6 +155,10 @@ public class UnitIK : NetworkBehaviour
             _headIKConstraint.weight = 0.0f;
             return;
         }
+        // Once a cinematic camera or death no longer zeroes them, the constraints take the replicated weights again:
+        // a weight that settled meanwhile raises no change callback.
+        _handIKConstraint.weight = _handIKLookWeight.Value;
+        _headIKConstraint.weight = _headIKLookWeight.Value;
 
         // NOTE: Reminder, currently each player controls each of their units and
         // the constraint update is running simultaneously on each.
