@@ -61,11 +61,15 @@ public class PlayerRunStats : SingletonBehaviour<PlayerRunStats>
         GrossBlend = 0f;
         VeinsBlend = 0f;
         SickPaleBlend = 0;
+        SkinFlareBlend = 0f;
         PoxBlend = 0f;
         RashBlend = 0f;
+        MoldBlend = 0f;
+        MouthWartsBlend = 0f;
         EyeSkinRedBlend = 0f;
         EyeSkinCrackNormalBlend = 0f;
         GreenBruises = 0f;
+        SweatyBlend = 0f;
         NormalAmplifier = 0f;
         EyeSickBlend = 0f;
         EyeBloodShotBlend = 0f;
