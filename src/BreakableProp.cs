@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.AI;
 using Framework;
@@ -18,7 +19,8 @@ public class BreakableProp : MonoBehaviour
     /// </summary>
     public void Break()
     {
-        foreach (Transform gib in _gibParent)
+        // Listed first: each unparenting shifts the child list, which would skip the next gib.
+        foreach (Transform gib in _gibParent.Cast<Transform>().ToList())
         {
             // Unparented first so the gibs are not hidden along with the prop.
             gib.SetParent(null);
