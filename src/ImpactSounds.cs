@@ -49,8 +49,9 @@ public class ImpactSounds : MonoBehaviour
         if (Time.time - _spawnTime > 0.5f)
         {
             // With _checkMasses on, a body under 10% of this mass stays silent. For example, 0.15
-            // kg against 2 kg gives 0.075. Static colliders always play.
-            if (!_checkMasses || collision.rigidbody == null || (collision.rigidbody.mass / _rigidbody.mass) > 0.1f)
+            // kg against 2 kg gives 0.075. Static colliders, and hits on an object without its own
+            // body, always play.
+            if (!_checkMasses || collision.rigidbody == null || _rigidbody == null || (collision.rigidbody.mass / _rigidbody.mass) > 0.1f)
             {
                 EffectSoundInstance soundInstance = _impactSounds.Play(transform.position);
 

@@ -321,10 +321,10 @@ public class Item : MonoBehaviour, ICursorReceiver
 			return;
 
 		// For another unit's item, exit feedback plays only while the local active unit is
-		// choosing a swap item.
+		// choosing an item to copy or swap, as the enter feedback does.
 		if (_assignedUnit.AssociatedRoundParticipant.IsLocalParticipant == false)
 		{
-			if ((NetworkSingletonBehaviour<RoundManager>.HasInstance && RoundManager.IsLocalParticipantsTurn && RoundManager.ActiveParticipant.AssociatedUnit.IsChoosingSwapItem) == false)
+			if ((NetworkSingletonBehaviour<RoundManager>.HasInstance && RoundManager.IsLocalParticipantsTurn && (RoundManager.ActiveParticipant.AssociatedUnit.IsChoosingForCopyItem || RoundManager.ActiveParticipant.AssociatedUnit.IsChoosingSwapItem)) == false)
 				return;
 		}
 		

@@ -373,7 +373,7 @@ public class PillManager : NetworkSingletonBehaviour<PillManager>
             rotation = Quaternion.Euler(0f, 0f, 90f);
         }
 
-        var newSpawnPos = new Vector3(0f, 3.5f, 0f);
+        var newSpawnPos = spawnPosition;
         
         Pill pill = Instantiate(pillData.pillPrefab, newSpawnPos, rotation);
         pill.NetworkObject.Spawn();

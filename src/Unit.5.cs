@@ -232,7 +232,7 @@ public partial class Unit : NetworkBehaviour
     {
         Debug.Log($"[UNIT] - {(AssociatedRoundParticipant?.AssociatedPlayer?.PlayerName ?? "AI")} - Starts to use Amplifier on {pillToDouble.gameObject.name}");
 
-        this.IK.SetHeadIKUpdateMode(UnitIK.EIKUpdateMode.LerpFollowCursor);
+        this.IK.SetHeadIKUpdateMode(UnitIK.EIKUpdateMode.DecayToZero);
         this.DoublePillEffectsIsAnimating = true;
 
         if (doublePillEffectsitem != null)

@@ -322,7 +322,7 @@ public partial class Unit : NetworkBehaviour
 				{
 					if (PatientTransform.localScale.x < 0)
 					{
-						PillTrackerViewCamera.GetComponent<CinemachinePositionComposer>().TargetOffset.z = -1f;
+						TargetPillTrackerViewCamera.GetComponent<CinemachinePositionComposer>().TargetOffset.z = -1f;
 					}
 					TargetPillTrackerViewCamera.Priority = 1;
 				}
