@@ -60,8 +60,10 @@ public class GameSaveDataController : SingletonBehaviour<GameSaveDataController>
     public void PerformSave(string overridePath = null)
     {
         string pathUsed; 
-        SaveGameDataToDisk(saveState, out pathUsed, overridePath);
-        Debug.LogFormat("[GAMESAVEDATACONTROLLER] - Game Saved to {0}", pathUsed);
+        if (SaveGameDataToDisk(saveState, out pathUsed, overridePath))
+        {
+            Debug.LogFormat("[GAMESAVEDATACONTROLLER] - Game Saved to {0}", pathUsed);
+        }
     }
 
     public void PerformLoad(string overridePath = null, bool considerVersioning = true)
@@ -212,6 +214,9 @@ public class GameSaveDataController : SingletonBehaviour<GameSaveDataController>
         catch (Exception ex)
         {
             Debug.LogError(string.Format("Error Serializing main save data: MESSAGE: {0} \nSTACKTRACE: {1}", ex.Message, ex.StackTrace));
+            // Rethrown so that the save fails before the file is opened, and the file keeps the
+            // last good save.
+            throw;
         }
         return _writeBuffer;
     }

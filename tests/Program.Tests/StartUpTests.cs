@@ -84,6 +84,19 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void ASaveTooLargeForTheWriteBufferFailsAndLeavesTheFileAsItWas()
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(SavePath));
+            string saved = new JObject { ["TotalGamesWon"] = 2, ["AlreadyUnlockedUnlocks"] = new JArray(new string('x', 1048576)) }.ToString();
+            File.WriteAllText(SavePath, saved);
+
+            string printed = Printed(() => BootToTitle());
+            Assert.Contains("Error Serializing main save data", printed);
+            Assert.DoesNotContain("Game Saved", printed);
+            Assert.Equal(saved, File.ReadAllText(SavePath));
+        }
+
+        [Fact]
         public void LanguageIsDetectedOnceFromThePlatformThenTheSavedOneStands()
         {
             BootToTitle(language: "french");
