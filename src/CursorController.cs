@@ -199,7 +199,11 @@ public class CursorController : SingletonBehaviour<CursorController>
                 ExitCurrentHoveredCursor();
             }
 
-            SetCursorTextureMode(ECursorTextureMode.Point);
+            // As on a hit, the texture is the raycast's only while Useable; otherwise NoControl stays.
+            if (_currentUseability == ECursorUseability.Useable)
+            {
+                SetCursorTextureMode(ECursorTextureMode.Point);
+            }
         }
     }
 

@@ -103,7 +103,7 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void TheAiSwallowsAPillOnItsTurnAndTheTurnComesBack()
+        public void TheAiSwallowsAPillOnItsTurnUnderTheNoControlCursorAndTheTurnComesBack()
         {
             StartMatch();
             ChooseItems();
@@ -114,12 +114,17 @@ namespace Program.Tests
             }
             Click(PillWhere(IsPlain));
             WaitForTurn(player: false);
+            Engine.PointerTarget = null;
+            Engine.RunFrames(2);
+            Assert.Equal("NoControlCursor", Engine.CursorTexture.name);
 
             WaitForTurn(player: true);
 
             Assert.Equal(3, PillManager.Instance.CurrentPills.Count);
             Assert.Equal(1, PlayerRunStats.PillsTaken);
             Assert.Equal(0, Round.CurrentPlayerIndex);
+            Engine.RunFrames(2);
+            Assert.Equal("PointCursor", Engine.CursorTexture.name);
         }
 
         [Fact]
