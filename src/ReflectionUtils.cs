@@ -8,8 +8,8 @@ public static class ReflectionUtils
     /// <summary>
     /// Copies every readable property or field of source onto the destination member whose name
     /// matches ignoring case. Members missing from the destination, or not writable there, are
-    /// skipped. Runtime types are used, so members of derived types take part. The ref parameter
-    /// lets a struct destination keep the copied values.
+    /// skipped, and so are indexers. Runtime types are used, so members of derived types take
+    /// part. The ref parameter lets a struct destination keep the copied values.
     /// </summary>
     public static void CopyPropsTo<T1, T2>(this T1 source, ref T2 destination)
     {
@@ -89,7 +89,8 @@ public static class ReflectionUtils
 
     private static bool ShouldCopy(MemberInfo member)
     {
-        return true;
+        // An indexer has no single value to copy.
+        return !IsProperty(member) || ((PropertyInfo)member).GetIndexParameters().Length == 0;
     }
 
     private static bool IsProperty(MemberInfo member)

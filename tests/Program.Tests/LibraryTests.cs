@@ -69,10 +69,10 @@ namespace Program.Tests
             Assert.Throws<ArgumentException>(() => CommandLine.GetAllEnumArgs<int>("-mode").ToList());
         });
 
-        // Hidden is unwritable in Destination and OnlyHere missing there: both are skipped without error.
-        private class Source { public int Count = 3; public string Label { get; set; } = "L"; public int Hidden => 9; public float OnlyHere = 1f; }
+        // Hidden is unwritable in Destination, OnlyHere missing there and the indexers no member to copy: all are skipped without error.
+        private class Source { public int Count = 3; public string Label { get; set; } = "L"; public int Hidden => 9; public float OnlyHere = 1f; public int this[int row, int column] => row; }
         private class DerivedSource : Source { public int Extra = 4; private string secret = "s"; }
-        private class Destination { public int count; private string Secret; public string label; public int Hidden => 0; public int extra; }
+        private class Destination { public int count; private string Secret; public string label; public int Hidden => 0; public int extra; public int this[int row, int column] { get => 0; set { } } }
         private struct Point { public int X; public int Y; }
 
         [Fact]
