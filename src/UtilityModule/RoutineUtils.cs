@@ -48,11 +48,9 @@ namespace UtilityModule {
 		public static IEnumerator WaitUntilTimelineReachedEnd(PlayableDirector director, UnityEngine.Events.UnityAction completeAction) {
 			// Timeline hasn't stopped
 			if (director.extrapolationMode != DirectorWrapMode.None) {
-				// Any wrap mode other than None is switched to None here, and the routine ends at
-				// once without calling completeAction. Only a run started after the mode is None
-				// waits for the end.
+				// Any wrap mode other than None is switched to None here, so the timeline stops at
+				// its end and the wait below reaches it.
 				director.extrapolationMode = DirectorWrapMode.None;
-				yield break;
 			}
 			// Wait for timeline to complete
 			while (director.time < director.duration) {

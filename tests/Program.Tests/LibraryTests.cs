@@ -9,6 +9,7 @@ using GalviDex;
 using Host;
 using StandIn;
 using UnityEngine;
+using UnityEngine.Playables;
 using UtilityModule;
 using Xunit;
 
@@ -180,6 +181,20 @@ namespace Program.Tests
             group.Fade(1f, 0.1f);
             Engine.RunSeconds(1.5f);
             Assert.Equal(1f, group.alpha);
+        }
+
+        [Fact]
+        public void WaitUntilTimelineReachedEnd_on_a_held_timeline_waits_for_its_end_then_calls_the_action()
+        {
+            var director = Build.Object<PlayableDirector>("director");
+            director.duration = 1;
+            bool done = false;
+            Build.Object<Runner>("runner").StartCoroutine(RoutineUtils.WaitUntilTimelineReachedEnd(director, () => done = true));
+            Engine.RunFrames(2);
+            Assert.False(done);
+            director.time = 1;
+            Engine.RunFrames(2);
+            Assert.True(done);
         }
 
         private class UtilitySingleton : Singleton<UtilitySingleton> { }
