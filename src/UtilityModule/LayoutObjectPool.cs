@@ -88,6 +88,7 @@ namespace UtilityModule
         {
             Pool.Clear();
             ActiveItems.Clear();
+            GameObjects.Clear();
         }
     }
 

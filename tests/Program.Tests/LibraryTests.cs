@@ -197,6 +197,17 @@ namespace Program.Tests
             Assert.True(done);
         }
 
+        [Fact]
+        public void LayoutObjectPool_after_Clear_hides_the_item_it_made_since()
+        {
+            var pool = new LayoutObjectPool<Runner>(Build.Object<Runner>("item").gameObject, Build.Object("parent").transform);
+            pool.GetEnoughItems(1);
+            pool.Clear();
+            Runner item = pool.GetEnoughItems(1)[0];
+            pool.GetEnoughItems(0);
+            Assert.False(item.gameObject.activeSelf);
+        }
+
         private class UtilitySingleton : Singleton<UtilitySingleton> { }
         private class FrameworkSingleton : SingletonBehaviour<FrameworkSingleton> { }
 
