@@ -5,7 +5,7 @@ public static class Layer
 {
     public const int Default = 0;
     public const int TransparentFX = 1;
-    public const int IgnoreRaycast = -1;
+    public const int IgnoreRaycast = 2;
     public const int IgnoreAll = 3;
     public const int Water = 4;
     public const int UI = 5;

@@ -9,7 +9,7 @@ public static class LayerMasks
 	public static readonly LayerMask NO_LAYERS = 0;
 	public static readonly LayerMask Default = 1;
 	public static readonly LayerMask TransparentFX = 2;
-	public static readonly LayerMask IgnoreRaycast = 1 << 31;
+	public static readonly LayerMask IgnoreRaycast = 4;
 	public static readonly LayerMask IgnoreAll = 8;
 	public static readonly LayerMask Water = 16;
 	public static readonly LayerMask UI = 32;
