@@ -6,18 +6,25 @@ public class PillQuestUIObject : MonoBehaviour
 {
     private PillData _pillData;
     [SerializeField] private Image _pillImage;
+    private Material _pillMaterial;
 
     public void SetUp(PillData pillData)
     {
         _pillData = pillData;
         _pillImage.sprite = _pillData.pillSprite;
 
-        Material newMat = new Material(_pillImage.material);
+        // The copy is this object's own and is destroyed with it.
+        Material newMat = _pillMaterial = new Material(_pillImage.material);
 
         Texture2D tex = _pillData.pillSprite.texture;
         
         newMat.SetTexture("_Sprite", tex);
         _pillImage.material = newMat;
+    }
+
+    private void OnDestroy()
+    {
+        Destroy(_pillMaterial);
     }
 
     public void UpdateObject()

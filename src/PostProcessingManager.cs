@@ -57,13 +57,14 @@ public class PostProcessingManager : SingletonBehaviour<PostProcessingManager>
         {
             if (effect.isIncreasing)
             {
-                if (effect.targetAmount > effect.currentAmount)
+                if (effect.targetAmount > effect.currentAmount && effect.fullScreenRampAmount > 0)
                 {
                     effect.currentAmount += (effect.fullScreenRampAmount * Time.deltaTime);
                 }
                 else
                 {
-                    // Snaps any overshoot from the last frame step back onto the target.
+                    // Snaps any overshoot from the last frame step back onto the target, and a
+                    // zero ramp straight onto it.
                     effect.currentAmount = effect.targetAmount;
                     effect.isIncreasing = false;
                 }

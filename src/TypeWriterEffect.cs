@@ -26,6 +26,8 @@ public class TypeWriterEffect : MonoBehaviour
 
     public void StartTypewriter()
     {
+        // A restart replaces the run still typing, the only routine this component starts.
+        StopAllCoroutines();
         StartCoroutine(TypewriterRoutine());
     }
     IEnumerator TypewriterRoutine()

@@ -49,7 +49,7 @@ namespace Framework
 
         public float ReverseInverseLerp(float t)
         {
-            return Mathf.Lerp(Min, Max, t);
+            return Mathf.InverseLerp(Max, Min, t);
         }
 
         public float Clamp(float value)

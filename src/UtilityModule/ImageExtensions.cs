@@ -41,6 +41,12 @@ namespace UtilityModule
                 timeElapsed = Time.unscaledTime - timeStarted;
 
                 yield return null;
+
+                // A destroyed image ends the fade, as FadeCanvasGroup does for its group.
+                if (image == null)
+                {
+                    yield break;
+                }
             }
 
             // The final write sets the exact target alpha even if the last frame fell short.
