@@ -9,6 +9,7 @@ using GalviDex;
 using Host;
 using StandIn;
 using UnityEngine;
+using UnityEngine.Playables;
 using UtilityModule;
 using Xunit;
 
@@ -69,10 +70,10 @@ namespace Program.Tests
             Assert.Throws<ArgumentException>(() => CommandLine.GetAllEnumArgs<int>("-mode").ToList());
         });
 
-        // Hidden is unwritable in Destination and OnlyHere missing there: both are skipped without error.
-        private class Source { public int Count = 3; public string Label { get; set; } = "L"; public int Hidden => 9; public float OnlyHere = 1f; }
+        // Hidden is unwritable in Destination, OnlyHere missing there and the indexers no member to copy: all are skipped without error.
+        private class Source { public int Count = 3; public string Label { get; set; } = "L"; public int Hidden => 9; public float OnlyHere = 1f; public int this[int row, int column] => row; }
         private class DerivedSource : Source { public int Extra = 4; private string secret = "s"; }
-        private class Destination { public int count; private string Secret; public string label; public int Hidden => 0; public int extra; }
+        private class Destination { public int count; private string Secret; public string label; public int Hidden => 0; public int extra; public int this[int row, int column] { get => 0; set { } } }
         private struct Point { public int X; public int Y; }
 
         [Fact]
@@ -180,6 +181,31 @@ namespace Program.Tests
             group.Fade(1f, 0.1f);
             Engine.RunSeconds(1.5f);
             Assert.Equal(1f, group.alpha);
+        }
+
+        [Fact]
+        public void WaitUntilTimelineReachedEnd_on_a_held_timeline_waits_for_its_end_then_calls_the_action()
+        {
+            var director = Build.Object<PlayableDirector>("director");
+            director.duration = 1;
+            bool done = false;
+            Build.Object<Runner>("runner").StartCoroutine(RoutineUtils.WaitUntilTimelineReachedEnd(director, () => done = true));
+            Engine.RunFrames(2);
+            Assert.False(done);
+            director.time = 1;
+            Engine.RunFrames(2);
+            Assert.True(done);
+        }
+
+        [Fact]
+        public void LayoutObjectPool_after_Clear_hides_the_item_it_made_since()
+        {
+            var pool = new LayoutObjectPool<Runner>(Build.Object<Runner>("item").gameObject, Build.Object("parent").transform);
+            pool.GetEnoughItems(1);
+            pool.Clear();
+            Runner item = pool.GetEnoughItems(1)[0];
+            pool.GetEnoughItems(0);
+            Assert.False(item.gameObject.activeSelf);
         }
 
         private class UtilitySingleton : Singleton<UtilitySingleton> { }
