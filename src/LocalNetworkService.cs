@@ -167,12 +167,17 @@ public class LocalNetworkService : MonoBehaviour, IMultiplayerService
 			StartAsClient();
 		}
 
-        // Send message asking for all sessions on the local network
+		// Only the answers to this query count, not the sessions that an earlier query found.
+		_discoveredSessions.Clear();
+		_discoveredSessionsByID.Clear();
+		_hostEndPoints.Clear();
+
+        // Send message asking for all sessions on the local network (an empty join code matches every host)
         long nonce = GenerateNewNonce();
         BroadcastMessage(new ClientDiscoveryBroadcastMessage()
         {
             Nonce = nonce,
-            JoinCode = null,
+            JoinCode = "",
         });
 
         // Wait a while for responses to load
@@ -227,7 +232,7 @@ public class LocalNetworkService : MonoBehaviour, IMultiplayerService
 
     private async Task<ISession> JoinSession(IPEndPoint endPoint, string joinCode, JoinSessionOptions sessionOptions = null)
     {
-        LocalPlayer newPlayer = new LocalPlayer(sessionOptions.PlayerProperties, GetLocalEndPoint());
+        LocalPlayer newPlayer = new LocalPlayer(sessionOptions?.PlayerProperties ?? new Dictionary<string, PlayerProperty>(), GetLocalEndPoint());
         JoinRequestMessage message = new JoinRequestMessage()
         {
             Player = newPlayer,
@@ -415,7 +420,8 @@ public class LocalNetworkService : MonoBehaviour, IMultiplayerService
                     _updClient.MulticastLoopback = false;
                     break;
                 }
-                catch (Exception)
+                // The last port's failure is not swallowed: with no free port there is no client to listen on.
+                catch (Exception) when (i < _discoveryPortRange - 1)
                 {
                     
                 }
@@ -761,6 +767,11 @@ public class LocalNetworkService : MonoBehaviour, IMultiplayerService
     }
 
     private void OnApplicationQuit()
+    {
+        StopUPD();
+    }
+
+    private void OnDestroy()
     {
         StopUPD();
     }

@@ -224,10 +224,15 @@ public class SessionManager
 
 				// Uses the local session's host address but keeps the transport's configured port.
 				transport.SetConnectionData(((session as LocalSession).GetHostEndPoint().Address).ToString(), transport.ConnectionData.Port);
-				// The session becomes current only if the host actually starts.
+				// The session becomes current only if the host actually starts; otherwise it is closed.
 				if (NetworkManager.Singleton.StartHost())
 				{
 					OnSessionConnected(session);
+				}
+				else
+				{
+					await session.DeleteAsync();
+					return false;
 				}
 			}
 
@@ -296,6 +301,11 @@ public class SessionManager
 				if (NetworkManager.Singleton.StartClient())
 				{
 					OnSessionConnected(session);
+				}
+				else
+				{
+					await session.LeaveAsync();
+					return false;
 				}
 			}
 

@@ -106,12 +106,12 @@ namespace Program.Tests
             return other.AddComponent<LocalNetworkService>().Set("_broadcastAddress", "127.0.0.1").Set("_localAddressProbe", "127.0.0.1");
         }
 
-        /// <summary>The other machine hosts "Bob" (4 players, not started).</summary>
-        static LocalHostSession HostOnOtherMachine(LocalNetworkService other)
+        /// <summary>The other machine hosts "Bob" (or that name; 4 players, not started).</summary>
+        static LocalHostSession HostOnOtherMachine(LocalNetworkService other, string name = "Bob")
         {
             return (LocalHostSession)Await(other.CreateSessionAsync(new SessionOptions
             {
-                Name = "Bob", MaxPlayers = 4,
+                Name = name, MaxPlayers = 4,
                 SessionProperties = new Dictionary<SessionPropertyType, object> { { SessionPropertyType.IsStarted, false } }.Serialize(),
                 PlayerProperties = new Dictionary<PlayerPropertyType, object> { { PlayerPropertyType.Name, "Bob" } }.Serialize(),
             }));
@@ -157,6 +157,38 @@ namespace Program.Tests
             Assert.Equal(2, host.PlayerCount);
             Assert.Equal("Ann", host.Players[1].GetProperty<string>(PlayerPropertyType.Name));
             Assert.True(NetworkManager.Singleton.IsClient);
+        }
+
+        [Fact]
+        public void AJoinByCodeEntersThatCodesSessionAfterAnEarlierQueryAndNeedsNoOptions()
+        {
+            BootToTitleInOfflineMode();
+            LocalHostSession bobs = HostOnOtherMachine(OtherMachine());
+            Assert.True(Await(NetworkGameState.SessionManager.QueryAvailableSessions()));
+            LocalHostSession carls = HostOnOtherMachine(OtherMachine(), "Carl");
+
+            Assert.True(Await(NetworkGameState.SessionManager.JoinSession(carls.Code, PlayerProperties())));
+            Assert.Equal((carls.Code, 2), (Session.Code, carls.PlayerCount));
+
+            Assert.Equal(bobs.Code, Await(OtherMachine().JoinSessionByCodeAsync(bobs.Code)).Code);
+            Assert.Equal(2, bobs.PlayerCount);
+        }
+
+        [Fact]
+        public void WhenNetcodeCannotStartALanJoinOrHostFailsAndLeavesOrClosesItsSession()
+        {
+            BootToTitleInOfflineMode();
+            LocalHostSession bobs = HostOnOtherMachine(OtherMachine());
+            Assert.True(NetworkManager.Singleton.StartClient());
+
+            Assert.False(Await(NetworkGameState.SessionManager.JoinSession(bobs.Code, PlayerProperties())));
+            Assert.False(NetworkGameState.SessionManager.IsInSession);
+            RunUntilTrue(() => bobs.PlayerCount == 1);
+
+            Assert.False(Await(NetworkGameState.SessionManager.HostSession("Ann", 4, false, null, new Dictionary<SessionPropertyType, object>(), PlayerProperties())));
+            Assert.False(NetworkGameState.SessionManager.IsInSession);
+            QuerySessionsResults found = Await(OtherMachine().QuerySessionsAsync(new QuerySessionsOptions()));
+            Assert.Equal(new[] { "Bob" }, found.Sessions.Select(s => s.Name));
         }
 
         [Fact]
