@@ -10,6 +10,7 @@ using Unity.Netcode;
 using Unity.Services.Authentication;
 using Unity.Services.Core;
 using Unity.Services.Multiplayer;
+using Unity.Services.Relay;
 
 namespace Host
 {
@@ -92,10 +93,17 @@ namespace Host
             }
         }
 
-        /// <summary>A public session as the lobby's host button makes it, and a platform lobby holding its code.</summary>
+        /// <summary>
+        /// A public session as the lobby's host button makes it (its Relay allocation's join code in the session properties),
+        /// and a platform lobby holding its code.
+        /// </summary>
         static void Host(string name)
         {
-            Dictionary<string, SessionProperty> properties = new Dictionary<SessionPropertyType, object> { { SessionPropertyType.IsStarted, false } }.Serialize();
+            Guid allocation = RelayService.Instance.CreateAllocationAsync(4).Result.AllocationId;
+            Dictionary<string, SessionProperty> properties = new Dictionary<SessionPropertyType, object>
+            {
+                { SessionPropertyType.IsStarted, false }, { SessionPropertyType.JoinCode, RelayService.Instance.GetJoinCodeAsync(allocation).Result },
+            }.Serialize();
             foreach (KeyValuePair<string, object> unlock in MatchSettings.CreateSessionPropertiesForUnlockData())
             {
                 properties.Add(unlock.Key, new SessionProperty(unlock.Value.ToString()));

@@ -284,9 +284,9 @@ public class SessionManager
 
 			if (_networkMode == NetworkMode.Online)
 			{
-				// Online joiners use the session's Code to join the host's Relay allocation before
-				// they connect.
-				var allocation = await RelayService.Instance.JoinAllocationAsync(session.Code);
+				// Online joiners use the Relay join code that the host stored in the session
+				// properties to join the host's Relay allocation before they connect.
+				var allocation = await RelayService.Instance.JoinAllocationAsync(session.GetProperty<string>(SessionPropertyType.JoinCode));
 				var unityTransp = (NetworkManager.Singleton.NetworkConfig.NetworkTransport as UnityTransport);
 				unityTransp.SetRelayServerData(allocation.ToRelayServerData("udp"));
 

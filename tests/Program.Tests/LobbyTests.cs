@@ -9,6 +9,7 @@ using Steamworks;
 using TMPro;
 using Unity.Collections;
 using Unity.Netcode;
+using Unity.Netcode.Transports.UTP;
 using Unity.Services.Authentication;
 using Unity.Services.Core;
 using Unity.Services.Multiplayer;
@@ -177,6 +178,7 @@ namespace Program.Tests
             Assert.Equal(bobs.Code, Session.Code);
             Assert.False(Session.IsHost);
             Assert.Equal(2, bobs.PlayerCount);
+            Assert.NotEqual(System.Guid.Empty, NetworkManager.Singleton.GetComponent<UnityTransport>().RelayServerData.AllocationId);
             Assert.Equal(new[] { "LeaveLobbyButton" }, ShownButtons);
             Assert.Equal("Bob", Commands.Find("PlayerSlot0Name").GetComponent<TextMeshProUGUI>().text);
             Assert.Equal("Ann", Commands.Find("PlayerSlot1Name").GetComponent<TextMeshProUGUI>().text);
