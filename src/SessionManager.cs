@@ -477,9 +477,10 @@ public class SessionManager
 
 			LobbyMenuUI.SetLoadingIndicatorText(string.Format(LocalisationManager.LocaliseKey("LobbyUI_Status_QueryingLobbies", null), numberOfRetries));
 
-			await QueryAvailableSessions(optionsToSet);
+			// A failed query leaves no sessions to try, so the join pass is skipped.
+			bool queried = await QueryAvailableSessions(optionsToSet);
 
-			for (int i = 0; i < _availableSessions.Length; i++)
+			for (int i = 0; queried && i < _availableSessions.Length; i++)
 			{
 				LobbyMenuUI.SetLoadingIndicatorText(string.Format(LocalisationManager.LocaliseKey("LobbyUI_Status_JoiningLobbyAttempt", null),
 					_availableSessions.Length, _availableSessions[i].Name, numberOfRetries));
@@ -513,9 +514,9 @@ public class SessionManager
 
 				LobbyMenuUI.SetLoadingIndicatorText(string.Format(LocalisationManager.LocaliseKey("LobbyUI_Status_QueryingLobbies", null), retriesLeft));
 
-				await QueryAvailableSessions(optionsToSet);
+				queried = await QueryAvailableSessions(optionsToSet);
 
-				for (int i = 0; i < _availableSessions.Length; i++)
+				for (int i = 0; queried && i < _availableSessions.Length; i++)
 				{
 					LobbyMenuUI.SetLoadingIndicatorText(string.Format(LocalisationManager.LocaliseKey("LobbyUI_Status_JoiningLobbyAttempt", null),
 						_availableSessions.Length, _availableSessions[i].Name, retriesLeft));

@@ -211,6 +211,21 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void QuickJoinTriesAgainWhenItsFirstQueryFails()
+        {
+            BootToTitle();
+            IHostSession bobs = OtherHosts("Bob");
+            OpenLobby();
+            AuthenticationService.Instance.SignOut();
+            Press("JoinOptionsButton");
+            Press("JoinRandomButton");
+            Engine.RunFrames(5);
+            Answer(AuthenticationService.Instance.SignInAnonymouslyAsync());
+            Assert.True(Engine.RunUntil(() => Session != null, 10f, true), "timed out");
+            Assert.Equal(bobs.Code, Session.Code);
+        }
+
+        [Fact]
         public void TheHostKicksAPlayerWhoseSessionIsToldItWasRemoved()
         {
             BootToTitle();
