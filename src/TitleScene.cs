@@ -216,9 +216,9 @@ public class TitleScene : SingletonBehaviour<TitleScene>
             }
             else
             {
-                // Outside the title scene, offline mode returns without acting; otherwise the
-                // pause menu's MainMenu is used to leave.
-                if (NetworkGameState.NetworkMode == NetworkMode.Offline)
+                // Outside the title scene, an online or local game returns without acting; an
+                // offline game is left through the pause menu's MainMenu.
+                if (NetworkGameState.NetworkMode != NetworkMode.Offline)
                 {
                     Debug.Log("[PLATFORMNETWORKING] - Not accepting invite because we're already in a game");
 

@@ -350,6 +350,17 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AnInviteDuringASinglePlayerMatchLeavesItForTheTitleAndJoinsTheInviter()
+        {
+            Boot(SceneNames.MainScene);
+            Assert.True(Engine.RunUntil(() => RoundManager.HasInstance && RoundManager.Instance.IsInitialised, 30f, true), "timed out");
+            IHostSession bobs = OtherHosts("Bob");
+            Commands.Execute("other invite Bob");
+            Assert.True(Engine.RunUntil(() => Session != null && ShownButtons.Contains("LeaveLobbyButton"), 20f, true), "timed out");
+            Assert.Equal(bobs.Code, Session.Code);
+        }
+
+        [Fact]
         public void ALaunchArgumentInviteIsPendingAndTheTitleOpensTheLobbyForIt()
         {
             // Bob's platform lobby is that start's first: its id is known before the start.
