@@ -186,9 +186,9 @@ public class PhotoScene : SingletonBehaviour<PhotoScene>
 	{
 		base.OnDestroy();
 
-		// Handlers were attached to CurrentSession, so they are only detached while it still
-		// exists.
-		if (NetworkGameState.SessionManager?.CurrentSession != null)
+		// The leaving handler was attached to CurrentSession, so it is only detached while that
+		// still exists; the others are detached even after the session has been left.
+		if (NetworkGameState.SessionManager != null)
 		{
 			if (NetworkManager.Singleton != null)
 			{
@@ -197,7 +197,10 @@ public class PhotoScene : SingletonBehaviour<PhotoScene>
 
 			// Removing Subscription to events involving leaving the Session by any player
 			NetworkGameState.SessionManager.OnLeftSession -= OnLeftSession;
-			NetworkGameState.SessionManager.CurrentSession.PlayerLeaving -= OnPlayerLeaving;
+			if (NetworkGameState.SessionManager.CurrentSession != null)
+			{
+				NetworkGameState.SessionManager.CurrentSession.PlayerLeaving -= OnPlayerLeaving;
+			}
 		}
 	}
 
@@ -274,8 +277,9 @@ public class PhotoScene : SingletonBehaviour<PhotoScene>
 
 		LoadPhoto(bytes);
 
-		// Detach the texture so the camera renders to the screen again.
+		// Detach the texture so the camera renders to the screen again, and free it.
 		targetCamera.targetTexture = null;
+		Destroy(renderTexture);
 	}
 
 	// file loading code

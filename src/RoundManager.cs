@@ -183,14 +183,18 @@ public class RoundManager : NetworkSingletonBehaviour<RoundManager>
     public override void OnDestroy()
     {
         base.OnDestroy();
-        if (NetworkGameState.SessionManager?.CurrentSession != null)
+        Application.quitting -= OnIsQuitting;
+        if (NetworkGameState.SessionManager != null)
         {
             if (NetworkManager.Singleton != null)
             {
                 NetworkManager.Singleton.OnClientDisconnectCallback -= OnClientDisconnect;
             }
             NetworkGameState.SessionManager.OnLeftSession -= OnLeftSession;
-            NetworkGameState.SessionManager.CurrentSession.PlayerLeaving -= OnPlayerLeaving;
+            if (NetworkGameState.SessionManager.CurrentSession != null)
+            {
+                NetworkGameState.SessionManager.CurrentSession.PlayerLeaving -= OnPlayerLeaving;
+            }
         }
     }
     private void Update()

@@ -320,6 +320,27 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void APhotoSceneLeftWithItsSessionNoLongerAnswersTheNextSessionsClientDrops()
+        {
+            BootToTitle();
+            Press("StartButton");
+            Assert.True(Engine.RunUntil(() => ActiveScene == SceneNames.TicketMachineScene, 10f, true), "timed out");
+            NetworkManager.Singleton.SceneManager.LoadScene(SceneNames.MpEndScene, UnityEngine.SceneManagement.LoadSceneMode.Single);
+            RunUntil(() => Object.FindAnyObjectByType<EndMultiplayerEndSceneButton>() != null, 20f);
+            Answer(NetworkGameState.SessionManager.LeaveSession());
+            RunUntil(() => ActiveScene == SceneNames.TitleScene && TitleScene.HasInstance);
+
+            Host();
+            OtherJoins("Bob");
+            string printed = Printed(() =>
+            {
+                NetworkManager.Singleton.DisconnectClient(NetworkManager.Singleton.ConnectedClientsIds.Last());
+                Engine.RunFrames(2);
+            });
+            Assert.DoesNotContain("[PHOTOSCENE]", printed);
+        }
+
+        [Fact]
         public void TheHostRemovesAPlayerWhoseClientDropsWhileAnotherIsStillConnecting()
         {
             BootToTitle();
