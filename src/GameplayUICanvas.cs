@@ -83,6 +83,8 @@ public class GameplayUICanvas : SingletonBehaviour<GameplayUICanvas>
             while (NetworkGameState.SessionManager?.CurrentSession == null || readyPlayerCount < expectedPlayerCount)
             {
                 yield return null;
+                // The loop waits while there is no session, so nothing below is read without one.
+                if (NetworkGameState.SessionManager?.CurrentSession == null) continue;
                 
                 // Ensure this is always set
                 if (NetworkGameState.SessionManager.LocalPlayer.GetProperty<bool>(PlayerPropertyType.WaitingInScene) == false)
@@ -106,6 +108,7 @@ public class GameplayUICanvas : SingletonBehaviour<GameplayUICanvas>
             while (NetworkGameState.SessionManager?.CurrentSession == null || unitsSetupPlayerCount < expectedPlayerCount)
             {
                 yield return null;
+                if (NetworkGameState.SessionManager?.CurrentSession == null) continue;
                 
                 expectedPlayerCount = NetworkGameState.ExpectedPlayerCount;
                 unitsSetupPlayerCount = NetworkGameState.SessionManager.CurrentSession.Players.Count(p => p != null && p.GetProperty<bool>(PlayerPropertyType.UnitsSetupDone) == true);

@@ -183,7 +183,8 @@ public class LobbyMenuUI : SingletonBehaviour<LobbyMenuUI>
             Task<bool> setupTask = NetworkGameState.SessionManager.Initialize();
 
             SetLoadingIndicatorShowing(true);
-            while (NetworkGameState.SessionManager == null || NetworkManager.Singleton == null || NetworkGameState.SessionManager.IsInitialized == false || (setupTask != null && setupTask.IsCompleted == false))
+            // Waits for the task, not for success: a failed initialization still builds the UI below.
+            while (NetworkGameState.SessionManager == null || NetworkManager.Singleton == null || (setupTask != null && setupTask.IsCompleted == false))
             {
                 yield return null;
             }
@@ -211,7 +212,7 @@ public class LobbyMenuUI : SingletonBehaviour<LobbyMenuUI>
 
         // Wait for any pending host, join, leave or close task before the NetworkManager role
         // flags are read below. Those flags are only meaningful once the task has completed.
-        while (NetworkGameState.SessionManager == null || NetworkManager.Singleton == null || NetworkGameState.SessionManager.IsInitialized == false || (_currentTask != null && _currentTask.IsCompleted == false))
+        while (NetworkGameState.SessionManager == null || NetworkManager.Singleton == null || (_currentTask != null && _currentTask.IsCompleted == false))
         {
             yield return null;
         }

@@ -99,7 +99,7 @@ public class Player : NetworkBehaviour, IRoundParticipant
         _localPlayer = this;
         _playerName.Value = NetworkGameState.LocalPlayerName;
         _playerID.Value = NetworkGameState.SessionManager?.LocalPlayer?.Id ?? "NotOnline";
-        _playerIndex.Value = NetworkGameState.SessionManager.LocalPlayer.GetProperty<int>(PlayerPropertyType.PlayerIndex);
+        _playerIndex.Value = NetworkGameState.SessionManager?.LocalPlayer?.GetProperty<int>(PlayerPropertyType.PlayerIndex) ?? 0;
     }
 
     public override void OnNetworkSpawn()

@@ -45,7 +45,7 @@ public class SessionManager
 	public NetworkMode NetworkMode => _networkMode;
 
 	public ISession CurrentSession => _currentSession;
-	public IPlayer LocalPlayer => _currentSession.CurrentPlayer;
+	public IPlayer LocalPlayer => _currentSession?.CurrentPlayer;
 
 	public bool IsInitialized => _isInitialized;
 	
