@@ -45,7 +45,7 @@ public class SessionManager
 	public NetworkMode NetworkMode => _networkMode;
 
 	public ISession CurrentSession => _currentSession;
-	public IPlayer LocalPlayer => _currentSession.CurrentPlayer;
+	public IPlayer LocalPlayer => _currentSession?.CurrentPlayer;
 
 	public bool IsInitialized => _isInitialized;
 	
@@ -224,10 +224,15 @@ public class SessionManager
 
 				// Uses the local session's host address but keeps the transport's configured port.
 				transport.SetConnectionData(((session as LocalSession).GetHostEndPoint().Address).ToString(), transport.ConnectionData.Port);
-				// The session becomes current only if the host actually starts.
+				// The session becomes current only if the host actually starts; otherwise it is closed.
 				if (NetworkManager.Singleton.StartHost())
 				{
 					OnSessionConnected(session);
+				}
+				else
+				{
+					await session.DeleteAsync();
+					return false;
 				}
 			}
 
@@ -279,9 +284,9 @@ public class SessionManager
 
 			if (_networkMode == NetworkMode.Online)
 			{
-				// Online joiners use the session's Code to join the host's Relay allocation before
-				// they connect.
-				var allocation = await RelayService.Instance.JoinAllocationAsync(session.Code);
+				// Online joiners use the Relay join code that the host stored in the session
+				// properties to join the host's Relay allocation before they connect.
+				var allocation = await RelayService.Instance.JoinAllocationAsync(session.GetProperty<string>(SessionPropertyType.JoinCode));
 				var unityTransp = (NetworkManager.Singleton.NetworkConfig.NetworkTransport as UnityTransport);
 				unityTransp.SetRelayServerData(allocation.ToRelayServerData("udp"));
 
@@ -296,6 +301,11 @@ public class SessionManager
 				if (NetworkManager.Singleton.StartClient())
 				{
 					OnSessionConnected(session);
+				}
+				else
+				{
+					await session.LeaveAsync();
+					return false;
 				}
 			}
 
@@ -467,9 +477,10 @@ public class SessionManager
 
 			LobbyMenuUI.SetLoadingIndicatorText(string.Format(LocalisationManager.LocaliseKey("LobbyUI_Status_QueryingLobbies", null), numberOfRetries));
 
-			await QueryAvailableSessions(optionsToSet);
+			// A failed query leaves no sessions to try, so the join pass is skipped.
+			bool queried = await QueryAvailableSessions(optionsToSet);
 
-			for (int i = 0; i < _availableSessions.Length; i++)
+			for (int i = 0; queried && i < _availableSessions.Length; i++)
 			{
 				LobbyMenuUI.SetLoadingIndicatorText(string.Format(LocalisationManager.LocaliseKey("LobbyUI_Status_JoiningLobbyAttempt", null),
 					_availableSessions.Length, _availableSessions[i].Name, numberOfRetries));
@@ -503,9 +514,9 @@ public class SessionManager
 
 				LobbyMenuUI.SetLoadingIndicatorText(string.Format(LocalisationManager.LocaliseKey("LobbyUI_Status_QueryingLobbies", null), retriesLeft));
 
-				await QueryAvailableSessions(optionsToSet);
+				queried = await QueryAvailableSessions(optionsToSet);
 
-				for (int i = 0; i < _availableSessions.Length; i++)
+				for (int i = 0; queried && i < _availableSessions.Length; i++)
 				{
 					LobbyMenuUI.SetLoadingIndicatorText(string.Format(LocalisationManager.LocaliseKey("LobbyUI_Status_JoiningLobbyAttempt", null),
 						_availableSessions.Length, _availableSessions[i].Name, retriesLeft));

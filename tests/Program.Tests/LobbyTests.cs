@@ -9,6 +9,7 @@ using Steamworks;
 using TMPro;
 using Unity.Collections;
 using Unity.Netcode;
+using Unity.Netcode.Transports.UTP;
 using Unity.Services.Authentication;
 using Unity.Services.Core;
 using Unity.Services.Multiplayer;
@@ -177,6 +178,7 @@ namespace Program.Tests
             Assert.Equal(bobs.Code, Session.Code);
             Assert.False(Session.IsHost);
             Assert.Equal(2, bobs.PlayerCount);
+            Assert.NotEqual(System.Guid.Empty, NetworkManager.Singleton.GetComponent<UnityTransport>().RelayServerData.AllocationId);
             Assert.Equal(new[] { "LeaveLobbyButton" }, ShownButtons);
             Assert.Equal("Bob", Commands.Find("PlayerSlot0Name").GetComponent<TextMeshProUGUI>().text);
             Assert.Equal("Ann", Commands.Find("PlayerSlot1Name").GetComponent<TextMeshProUGUI>().text);
@@ -205,6 +207,21 @@ namespace Program.Tests
             Press("JoinOptionsButton");
             Press("JoinRandomButton");
             RunUntil(() => Session != null && ShownButtons.Contains("LeaveLobbyButton"));
+            Assert.Equal(bobs.Code, Session.Code);
+        }
+
+        [Fact]
+        public void QuickJoinTriesAgainWhenItsFirstQueryFails()
+        {
+            BootToTitle();
+            IHostSession bobs = OtherHosts("Bob");
+            OpenLobby();
+            AuthenticationService.Instance.SignOut();
+            Press("JoinOptionsButton");
+            Press("JoinRandomButton");
+            Engine.RunFrames(5);
+            Answer(AuthenticationService.Instance.SignInAnonymouslyAsync());
+            Assert.True(Engine.RunUntil(() => Session != null, 10f, true), "timed out");
             Assert.Equal(bobs.Code, Session.Code);
         }
 
@@ -303,6 +320,27 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void APhotoSceneLeftWithItsSessionNoLongerAnswersTheNextSessionsClientDrops()
+        {
+            BootToTitle();
+            Press("StartButton");
+            Assert.True(Engine.RunUntil(() => ActiveScene == SceneNames.TicketMachineScene, 10f, true), "timed out");
+            NetworkManager.Singleton.SceneManager.LoadScene(SceneNames.MpEndScene, UnityEngine.SceneManagement.LoadSceneMode.Single);
+            RunUntil(() => Object.FindAnyObjectByType<EndMultiplayerEndSceneButton>() != null, 20f);
+            Answer(NetworkGameState.SessionManager.LeaveSession());
+            RunUntil(() => ActiveScene == SceneNames.TitleScene && TitleScene.HasInstance);
+
+            Host();
+            OtherJoins("Bob");
+            string printed = Printed(() =>
+            {
+                NetworkManager.Singleton.DisconnectClient(NetworkManager.Singleton.ConnectedClientsIds.Last());
+                Engine.RunFrames(2);
+            });
+            Assert.DoesNotContain("[PHOTOSCENE]", printed);
+        }
+
+        [Fact]
         public void TheHostRemovesAPlayerWhoseClientDropsWhileAnotherIsStillConnecting()
         {
             BootToTitle();
@@ -330,6 +368,17 @@ namespace Program.Tests
             Assert.Equal(2, bobs.PlayerCount);
             Assert.Equal(ERemoteInviteState.InviteJoinedSuccessfully, Platform.Instance.Networking.CurrentRemoteInviteState);
             Assert.Contains(new CSteamID(SteamStandIn.SteamId), SteamStandIn.GetLobbyMembers(platformLobby));
+        }
+
+        [Fact]
+        public void AnInviteDuringASinglePlayerMatchLeavesItForTheTitleAndJoinsTheInviter()
+        {
+            Boot(SceneNames.MainScene);
+            Assert.True(Engine.RunUntil(() => RoundManager.HasInstance && RoundManager.Instance.IsInitialised, 30f, true), "timed out");
+            IHostSession bobs = OtherHosts("Bob");
+            Commands.Execute("other invite Bob");
+            Assert.True(Engine.RunUntil(() => Session != null && ShownButtons.Contains("LeaveLobbyButton"), 20f, true), "timed out");
+            Assert.Equal(bobs.Code, Session.Code);
         }
 
         [Fact]
