@@ -27,7 +27,7 @@ public class LocalNetworkService : MonoBehaviour, IMultiplayerService
     private Dictionary<string, LocalSession> _sessions = new Dictionary<string, LocalSession>();
     private bool _isRunning;
     private bool _isHost;
-    private UdpClient _updClient;
+    private UdpClient _udpClient;
     private LocalSession _currentSession;
     private IPEndPoint _localEndPoint;
     private List<LocalSessionInfo> _discoveredSessions;
@@ -35,7 +35,7 @@ public class LocalNetworkService : MonoBehaviour, IMultiplayerService
     private Dictionary<string, LocalSessionInfo> _discoveredSessionsByJoinCode;
     private Dictionary<string, IPEndPoint> _hostEndPoints;
 
-    private ConcurrentQueue<Message> _recievedMessageQueue = new ConcurrentQueue<Message>();
+    private ConcurrentQueue<Message> _receivedMessageQueue = new ConcurrentQueue<Message>();
     private List<Message> _messagesWaitingForResponse = new List<Message>();
 	private Task _listenTask;
 
@@ -328,7 +328,7 @@ public class LocalNetworkService : MonoBehaviour, IMultiplayerService
     private void StartAsHost(SessionOptions sessionOptions)
     {
         if (_isRunning)
-            StopUPD();
+            StopUDP();
 
         if (_currentSession != null)
         {
@@ -354,7 +354,7 @@ public class LocalNetworkService : MonoBehaviour, IMultiplayerService
     private void StartAsClient()
     {
         if (_isRunning)
-            StopUPD();
+            StopUDP();
 
         if (_currentSession != null)
         {
@@ -402,9 +402,9 @@ public class LocalNetworkService : MonoBehaviour, IMultiplayerService
 			}
 
             // Start
-            _updClient = new UdpClient(discoveryPort);
-            _updClient.EnableBroadcast = true;
-            _updClient.MulticastLoopback = false;
+            _udpClient = new UdpClient(discoveryPort);
+            _udpClient.EnableBroadcast = true;
+            _udpClient.MulticastLoopback = false;
         }
         // NotImplementedException is thrown when the device does not support listing active UDP endpoints
         catch (NotImplementedException)
@@ -415,9 +415,9 @@ public class LocalNetworkService : MonoBehaviour, IMultiplayerService
                 discoveryPort = (ushort)(_discoveryPortRangeStart + i);
                 try
                 {
-                    _updClient = new UdpClient(discoveryPort);
-                    _updClient.EnableBroadcast = true;
-                    _updClient.MulticastLoopback = false;
+                    _udpClient = new UdpClient(discoveryPort);
+                    _udpClient.EnableBroadcast = true;
+                    _udpClient.MulticastLoopback = false;
                     break;
                 }
                 // The last port's failure is not swallowed: with no free port there is no client to listen on.
@@ -433,7 +433,7 @@ public class LocalNetworkService : MonoBehaviour, IMultiplayerService
 		Log("UPD Started: " + (_isHost ? "Host" : "Client"));
     }
     
-    public void StopUPD()
+    public void StopUDP()
     {
         if (_isRunning)
 		{
@@ -441,10 +441,10 @@ public class LocalNetworkService : MonoBehaviour, IMultiplayerService
             _isHost = false;
 			_isRunning = false;
 
-            if (_updClient != null)
+            if (_udpClient != null)
             {
-                try { _updClient.Close(); } catch (Exception) { }
-                _updClient = null;
+                try { _udpClient.Close(); } catch (Exception) { }
+                _udpClient = null;
             }
             if (_listenTask != null)
                 _listenTask = null;
@@ -470,7 +470,7 @@ public class LocalNetworkService : MonoBehaviour, IMultiplayerService
 
             byte[] messageBytes = SerializeMessage(message);
 #pragma warning disable 4014
-            _updClient.SendAsync(messageBytes, messageBytes.Length, endPoint);
+            _udpClient.SendAsync(messageBytes, messageBytes.Length, endPoint);
 #pragma warning restore 4014
         }
         catch (Exception e)
@@ -491,7 +491,7 @@ public class LocalNetworkService : MonoBehaviour, IMultiplayerService
                 int port = (ushort)(_discoveryPortRangeStart + i);
 				IPEndPoint anyEndpoint = new IPEndPoint(IPAddress.Parse(_broadcastAddress), port);
 #pragma warning disable 4014
-				_updClient.SendAsync(messageBytes, messageBytes.Length, anyEndpoint);
+				_udpClient.SendAsync(messageBytes, messageBytes.Length, anyEndpoint);
 #pragma warning restore 4014
 			}
         }
@@ -511,10 +511,8 @@ public class LocalNetworkService : MonoBehaviour, IMultiplayerService
         int timeElapsed = 0;
         while (timeElapsed < timeout)
         {
-            bool messageFound = false;
-
             // Add all recieved messages to the queue to be reviewed
-            while (_recievedMessageQueue.TryDequeue(out Message m))
+            while (_receivedMessageQueue.TryDequeue(out Message m))
             {
                 _messagesWaitingForResponse.Add(m);
             }
@@ -538,7 +536,7 @@ public class LocalNetworkService : MonoBehaviour, IMultiplayerService
         throw new Exception("Request timed out. No response. Expected: " + typeof(T).Name);
     }
 
-    private Message OnMessageRecieved(Message message, IPEndPoint sender)
+    private Message OnMessageReceived(Message message, IPEndPoint sender)
     {
         Log("Recieved: " + message.GetType().Name + "\n" + sender);
 
@@ -611,7 +609,7 @@ public class LocalNetworkService : MonoBehaviour, IMultiplayerService
         {
             if (!_isHost)
             {
-                _recievedMessageQueue.Enqueue(joinResponse);
+                _receivedMessageQueue.Enqueue(joinResponse);
             }
         }
         else if (message is UpdatePlayerPropertiesMessage updatePlayerProperties)
@@ -697,14 +695,14 @@ public class LocalNetworkService : MonoBehaviour, IMultiplayerService
 			try
 			{
 				// Wait for a response
-				UdpReceiveResult data = await _updClient.ReceiveAsync();
+				UdpReceiveResult data = await _udpClient.ReceiveAsync();
 
 				// Recieved a message, deserialize it
 				Message message = DeserializeMessage(data.Buffer);
 				if (message != null)
 				{
 					// On message recieved, get a response if we have one
-					Message response = OnMessageRecieved(message, data.RemoteEndPoint);
+					Message response = OnMessageReceived(message, data.RemoteEndPoint);
 
 					// Respond if we have a response
 					if (response != null)
@@ -712,7 +710,7 @@ public class LocalNetworkService : MonoBehaviour, IMultiplayerService
 						Log("Sending: " + response.GetType().Name + "\n" + data.RemoteEndPoint);
 
 						byte[] messageBytes = SerializeMessage(response);
-						await _updClient.SendAsync(messageBytes, messageBytes.Length, data.RemoteEndPoint);
+						await _udpClient.SendAsync(messageBytes, messageBytes.Length, data.RemoteEndPoint);
 					}
 				}
 			}
@@ -768,12 +766,12 @@ public class LocalNetworkService : MonoBehaviour, IMultiplayerService
 
     private void OnApplicationQuit()
     {
-        StopUPD();
+        StopUDP();
     }
 
     private void OnDestroy()
     {
-        StopUPD();
+        StopUDP();
     }
     
     private void OnValidate()
@@ -794,7 +792,7 @@ public class LocalNetworkService : MonoBehaviour, IMultiplayerService
 		using (Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, 0))
 		{
 			socket.Connect(_localAddressProbe, 65530);
-            return new IPEndPoint((socket.LocalEndPoint as IPEndPoint).Address, (_updClient.Client.LocalEndPoint as IPEndPoint).Port);
+            return new IPEndPoint((socket.LocalEndPoint as IPEndPoint).Address, (_udpClient.Client.LocalEndPoint as IPEndPoint).Port);
         }
 	}
 
@@ -833,18 +831,18 @@ public class Message : INetworkSerializable
 {
     public long Nonce;
     private static Dictionary<Type, byte> _identifiersByType;
-    private static Dictionary<byte, Type> _typesByIdentifer;
+    private static Dictionary<byte, Type> _typesByIdentifier;
 
     private static void InitializeIdentifiers()
     {
         _identifiersByType = new Dictionary<Type, byte>();
-        _typesByIdentifer = new Dictionary<byte, Type>();
+        _typesByIdentifier = new Dictionary<byte, Type>();
         List<Type> messageTypes = new List<Type>(typeof(Message).GetAllSubtypesInUnityAssemblies(false));
         messageTypes.Sort((a, b) => a.FullName.CompareTo(b.FullName));
         for (int i = 0; i < messageTypes.Count; i++)
         {
             _identifiersByType.Add(messageTypes[i], (byte)i);
-            _typesByIdentifer.Add((byte)i, messageTypes[i]);
+            _typesByIdentifier.Add((byte)i, messageTypes[i]);
         }
     }
 
@@ -859,11 +857,11 @@ public class Message : INetworkSerializable
 
     public static Type GetMessageType(byte identifier)
     {
-        if (_typesByIdentifer == null)
+        if (_typesByIdentifier == null)
         {
             InitializeIdentifiers();
         }
-        return _typesByIdentifer[identifier];
+        return _typesByIdentifier[identifier];
     }
 
     public virtual void NetworkSerialize<T>(BufferSerializer<T> serializer) where T : IReaderWriter
