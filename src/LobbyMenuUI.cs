@@ -123,10 +123,10 @@ public class LobbyMenuUI : SingletonBehaviour<LobbyMenuUI>
         _settingToggles.Clear();
 
         // Only unlocks marked editable in the lobby get a toggle, ordered by wins required.
-        foreach (UnlockData lockedUnlock in UnlockData.AllUnlockDatas.Where(u => u.canBeEditedInMultiplayerLobby).OrderBy(u => u.numberOfWinsRequired))
+        foreach (UnlockData editableUnlock in UnlockData.AllUnlockDatas.Where(u => u.canBeEditedInMultiplayerLobby).OrderBy(u => u.numberOfWinsRequired))
         {
             var newToggle = Instantiate(_togglePrefab, _toggleParent);
-            newToggle.SetupWithUnlockData(lockedUnlock, this);
+            newToggle.SetupWithUnlockData(editableUnlock, this);
 
             _settingToggles.Add(newToggle);
         }

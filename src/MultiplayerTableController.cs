@@ -25,9 +25,9 @@ public class MultiplayerTableController : NetworkSingletonBehaviour<MultiplayerT
 
         if(unitReference.TryGet(out Unit unitToHighlight) == false) return;
         
-        foreach (var lightRenderer in _multiplayerTableLights)
+        foreach (var tableLight in _multiplayerTableLights)
         {
-            lightRenderer.SetUnitHighlighted(unitToHighlight, true);
+            tableLight.SetUnitHighlighted(unitToHighlight, true);
         }
     }
     
@@ -41,9 +41,9 @@ public class MultiplayerTableController : NetworkSingletonBehaviour<MultiplayerT
     {
         if(NetworkManager == null || NetworkManager.IsListening == false) return;
 
-        foreach (var lightRenderer in _multiplayerTableLights)
+        foreach (var tableLight in _multiplayerTableLights)
         {
-            lightRenderer.SetUnitHighlighted(null, false);
+            tableLight.SetUnitHighlighted(null, false);
         }
     }
 }

@@ -22,9 +22,9 @@ public class Photo : MonoBehaviour
 
 		// Vertical distance tilts around X. Horizontal distance, shifted by 10, tilts around Z.
 		float xRotationAmount = (directionToMouse.y * -_rotationAmount);
-		float yRotationAmount = (directionToMouse.x - 10f) * _rotationAmount;
+		float zRotationAmount = (directionToMouse.x - 10f) * _rotationAmount;
 
-		_rotationWrapper.localRotation = Quaternion.Euler(xRotationAmount, 0f, yRotationAmount);
+		_rotationWrapper.localRotation = Quaternion.Euler(xRotationAmount, 0f, zRotationAmount);
 	}
 
 	private void OnMouseExit()

@@ -360,10 +360,10 @@ public class SessionManager
 			{SessionPropertyType.IsStarted, true },
 		};
 		
-		var extraSesssionProperties = MatchSettings.CreateSessionPropertiesForUnlockData(false);
+		var extraSessionProperties = MatchSettings.CreateSessionPropertiesForUnlockData(false);
 
 		return await HostSession("Offline", 1, true, null, sessionProperties, playerProperties,
-			extraSesssionProperties);
+			extraSessionProperties);
 	}
 
 

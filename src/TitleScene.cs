@@ -96,7 +96,7 @@ public class TitleScene : SingletonBehaviour<TitleScene>
 
 			}
 			
-            MultiplayerButtonPressed(comingFromExisitingSession: true);
+            MultiplayerButtonPressed(comingFromExistingSession: true);
         }
         else
         {
@@ -159,7 +159,7 @@ public class TitleScene : SingletonBehaviour<TitleScene>
         PauseMenu.Instance.SetPauseMenuVisible(true);
     }
 
-    public void MultiplayerButtonPressed(bool comingFromExisitingSession = false)
+    public void MultiplayerButtonPressed(bool comingFromExistingSession = false)
     {
         if (!CanInteract)
         {
@@ -169,16 +169,16 @@ public class TitleScene : SingletonBehaviour<TitleScene>
         _multiplayerPressedFeedback.PlayFeedbacks();
         // The lobby is set up only once the multiplayer feedback ends; Assign keeps a single
         // tracked routine for repeated presses.
-        RoutineUtils.Assign(this, ref _multiplayerButtonPressRoutine, WaitForMutliplayerFeedBackToFinishBeforePerformingAction(new UnityAction(() =>
+        RoutineUtils.Assign(this, ref _multiplayerButtonPressRoutine, WaitForMultiplayerFeedBackToFinishBeforePerformingAction(new UnityAction(() =>
         {
-            _lobbyUI.SetupUIForSessionManagerState(comingFromExisitingSession);
+            _lobbyUI.SetupUIForSessionManagerState(comingFromExistingSession);
         })));
 
         StartCoroutine(_multiplayerButtonPressRoutine);
     }
 
     private IEnumerator _multiplayerButtonPressRoutine = null;
-    private IEnumerator WaitForMutliplayerFeedBackToFinishBeforePerformingAction(UnityAction actionToPerform)
+    private IEnumerator WaitForMultiplayerFeedBackToFinishBeforePerformingAction(UnityAction actionToPerform)
     {
         while (_multiplayerPressedFeedback.IsPlaying)
         {
@@ -207,7 +207,7 @@ public class TitleScene : SingletonBehaviour<TitleScene>
                 }
                 else if (!TitleScene.Instance.IsShowingMultiplayerMenu)
                 {
-                    TitleScene.Instance.MultiplayerButtonPressed(comingFromExisitingSession: false);
+                    TitleScene.Instance.MultiplayerButtonPressed(comingFromExistingSession: false);
                 }
                 else
                 {
