@@ -47,8 +47,8 @@ public class GameplayUICanvas : SingletonBehaviour<GameplayUICanvas>
         
         // The instance can exist before Initialized is set, so both conditions are checked.
         while (
-            NetworkSingletonBehaviour<NetworkGameManager>.HasInstance == false ||
-            NetworkSingletonBehaviour<NetworkGameManager>.Instance.Initialized == false
+            NetworkGameManager.HasInstance == false ||
+            NetworkGameManager.Instance.Initialized == false
         )
         {
             yield return null;
@@ -118,7 +118,7 @@ public class GameplayUICanvas : SingletonBehaviour<GameplayUICanvas>
             // both branches.
             _waitingForPlayersGroup.alpha = 0;
             
-            SingletonBehaviour<PostProcessingManager>.Instance.OpenEyelids();
+            PostProcessingManager.Instance.OpenEyelids();
         }
         else
         {

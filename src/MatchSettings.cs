@@ -48,7 +48,7 @@ public static class MatchSettings
                 mainData.UnlocksActiveInMultiplayerPlayerMatch.Add(unlockID);
 
                 // Saves once per newly added id. Nothing is saved when no id is new.
-                SingletonBehaviour<GameSaveDataController>.Instance.PerformSave();
+                GameSaveDataController.Instance.PerformSave();
             }
         }
     }
@@ -83,7 +83,7 @@ public static class MatchSettings
             }
         }
  
-        SingletonBehaviour<GameSaveDataController>.Instance.PerformSave();
+        GameSaveDataController.Instance.PerformSave();
     }
 
     /// <summary>

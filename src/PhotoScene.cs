@@ -48,7 +48,7 @@ public class PhotoScene : SingletonBehaviour<PhotoScene>
 	private IEnumerator Start()
 	{
 		// The network mode is only read after NetworkGameManager exists and is initialized.
-		while (!NetworkSingletonBehaviour<NetworkGameManager>.HasInstance || !NetworkSingletonBehaviour<NetworkGameManager>.Instance.Initialized)
+		while (!NetworkGameManager.HasInstance || !NetworkGameManager.Instance.Initialized)
 		{
 			yield return null;
 		}

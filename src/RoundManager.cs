@@ -163,9 +163,9 @@ public class RoundManager : NetworkSingletonBehaviour<RoundManager>
                 yield return null;
             }
 
-            if (NetworkSingletonBehaviour<MultiplayerTableController>.HasInstance)
+            if (MultiplayerTableController.HasInstance)
             {
-                NetworkSingletonBehaviour<MultiplayerTableController>.Instance.DisableAllLights();
+                MultiplayerTableController.Instance.DisableAllLights();
             }
             if (IsMultiplayer || !MatchSettings.IsUnlockedAndIsInMatch(UnlockData.Coin, IsMultiplayer))
             {
@@ -248,9 +248,9 @@ public class RoundManager : NetworkSingletonBehaviour<RoundManager>
                 break;
 
             case RoundStates.ChoosingPillOrUsingItem:
-                if (NetworkSingletonBehaviour<MultiplayerTableController>.HasInstance)
+                if (MultiplayerTableController.HasInstance)
                 {
-                    NetworkSingletonBehaviour<MultiplayerTableController>.Instance.SetUnitHighlighted(ActiveParticipant.AssociatedUnit);
+                    MultiplayerTableController.Instance.SetUnitHighlighted(ActiveParticipant.AssociatedUnit);
                 }
 
                 foreach (Unit unit in UnitManager.Instance.AllUnits)
@@ -637,9 +637,9 @@ public class RoundManager : NetworkSingletonBehaviour<RoundManager>
                 if (leavingPlayer != null)
                 {
                     Debug.Log("[ROUNDMANAGER] - Player leaving code: found participant to Deal with:" + leavingPlayer.AssociatedPlayer.PlayerName);
-                    if (NetworkSingletonBehaviour<NetworkNotificationArea>.HasInstance)
+                    if (NetworkNotificationArea.HasInstance)
                     {
-                        NetworkSingletonBehaviour<NetworkNotificationArea>.Instance.ShowMessageAsHost("LobbyUI_Status_PlayerLeft", leavingPlayer.AssociatedPlayer?.PlayerName ?? playerId);
+                        NetworkNotificationArea.Instance.ShowMessageAsHost("LobbyUI_Status_PlayerLeft", leavingPlayer.AssociatedPlayer?.PlayerName ?? playerId);
                     }
                     leavingPlayer.AssociatedUnit.SetIsDead(true);
                     if (leavingPlayer.AssociatedUnit.AssociatedRoundParticipant == ActiveParticipant)
