@@ -80,7 +80,7 @@ public class Item : MonoBehaviour, ICursorReceiver
 			if (_assignedItemData == ItemData.CopyCat)
 			{
 				// If there are no items from other players that have canBeCopied set to true, return false.
-				List<Item> allOtherPlayersItems = Framework.SingletonBehaviour<UnitManager>.Instance.GetUnitsExcluding(_assignedUnit, true).SelectMany(u => u.ItemsInInventory).ToList();
+				List<Item> allOtherPlayersItems = UnitManager.Instance.GetUnitsExcluding(_assignedUnit, true).SelectMany(u => u.ItemsInInventory).ToList();
 				allOtherPlayersItems.RemoveAll(i => !i.AssignedItemData.canBeCopied);
 				if (allOtherPlayersItems.Count == 0)
 				{
@@ -90,7 +90,7 @@ public class Item : MonoBehaviour, ICursorReceiver
 			
 			if (_assignedItemData == ItemData.SwapItems)
 			{
-				List<Item> allOtherPlayersItems = Framework.SingletonBehaviour<UnitManager>.Instance.GetUnitsExcluding(_assignedUnit, true).SelectMany(u => u.ItemsInInventory).ToList();
+				List<Item> allOtherPlayersItems = UnitManager.Instance.GetUnitsExcluding(_assignedUnit, true).SelectMany(u => u.ItemsInInventory).ToList();
 				allOtherPlayersItems.RemoveAll(i => !i.AssignedItemData.canBeSwapped);
 				if (allOtherPlayersItems.Count == 0)
 				{
@@ -175,7 +175,7 @@ public class Item : MonoBehaviour, ICursorReceiver
 		{
 			if (_assignedUnit.IsHost)
 			{
-				NetworkSingletonBehaviour<RoundManager>.Instance.StartNextTurnAsHost();
+				RoundManager.Instance.StartNextTurnAsHost();
 				return;
 			}
 		}
@@ -199,7 +199,7 @@ public class Item : MonoBehaviour, ICursorReceiver
 		{
 			// The pill material changes only during the pill-or-item phase on the local
 			// participant's turn.
-			if (NetworkSingletonBehaviour<RoundManager>.Instance.CurrentRoundState ==
+			if (RoundManager.Instance.CurrentRoundState ==
 					  RoundManager.RoundStates.ChoosingPillOrUsingItem &&
 				  RoundManager.IsLocalParticipantsTurn)
 			{
@@ -219,7 +219,7 @@ public class Item : MonoBehaviour, ICursorReceiver
 				// Spawns the last entry of the pill quest, so CurrentPillQuest must not be empty
 				// when this runs.
 				int pillQuestIndex = AssignedUnit.CurrentPillQuest.Count - 1;
-				NetworkSingletonBehaviour<PillManager>.Instance.SpawnPrescribedPill(AssignedUnit.CurrentPillQuest[pillQuestIndex], _itemOrPillSpawnPosition);
+				PillManager.Instance.SpawnPrescribedPill(AssignedUnit.CurrentPillQuest[pillQuestIndex], _itemOrPillSpawnPosition);
 			}
 		}
 	}
@@ -247,7 +247,7 @@ public class Item : MonoBehaviour, ICursorReceiver
 
 	public void EndAnimation()
 	{
-		NetworkSingletonBehaviour<RoundManager>.Instance.SetAnimationPlaying(false);
+		RoundManager.Instance.SetAnimationPlaying(false);
 	}
 
 	public void AssignPill(Pill pill)
@@ -304,9 +304,9 @@ public class Item : MonoBehaviour, ICursorReceiver
 		}
 
 		if (RoundManager.IsLocalParticipantsTurn
-			|| NetworkSingletonBehaviour<RoundManager>.Instance.CurrentRoundState == RoundManager.RoundStates.OfferItems)
+			|| RoundManager.Instance.CurrentRoundState == RoundManager.RoundStates.OfferItems)
 		{
-			if (!NetworkSingletonBehaviour<RoundManager>.Instance.AnimationPlaying && !Framework.SingletonBehaviour<UnitManager>.Instance.AnyoneIsChoosingEnemy())
+			if (!RoundManager.Instance.AnimationPlaying && !UnitManager.Instance.AnyoneIsChoosingEnemy())
 				_mouseEnterFeedback.PlayFeedbacks();
 		}
 	}
@@ -324,17 +324,17 @@ public class Item : MonoBehaviour, ICursorReceiver
 		// choosing an item to copy or swap, as the enter feedback does.
 		if (_assignedUnit.AssociatedRoundParticipant.IsLocalParticipant == false)
 		{
-			if ((NetworkSingletonBehaviour<RoundManager>.HasInstance && RoundManager.IsLocalParticipantsTurn && (RoundManager.ActiveParticipant.AssociatedUnit.IsChoosingForCopyItem || RoundManager.ActiveParticipant.AssociatedUnit.IsChoosingSwapItem)) == false)
+			if ((RoundManager.HasInstance && RoundManager.IsLocalParticipantsTurn && (RoundManager.ActiveParticipant.AssociatedUnit.IsChoosingForCopyItem || RoundManager.ActiveParticipant.AssociatedUnit.IsChoosingSwapItem)) == false)
 				return;
 		}
 		
 		// Don't play if it's another player's turn.
-		if (NetworkSingletonBehaviour<RoundManager>.HasInstance)
+		if (RoundManager.HasInstance)
 		{
-			if (RoundManager.IsLocalParticipantsTurn || NetworkSingletonBehaviour<RoundManager>.Instance.CurrentRoundState == RoundManager.RoundStates.OfferItems)
+			if (RoundManager.IsLocalParticipantsTurn || RoundManager.Instance.CurrentRoundState == RoundManager.RoundStates.OfferItems)
 			{
-				if (NetworkSingletonBehaviour<RoundManager>.Instance.AnimationPlaying == false
-				    && Framework.SingletonBehaviour<UnitManager>.Instance.AnyoneIsChoosingEnemy() == false
+				if (RoundManager.Instance.AnimationPlaying == false
+				    && UnitManager.Instance.AnyoneIsChoosingEnemy() == false
 				    && !_mouseExitFeedback.SafeIsUnityNull())
 					_mouseExitFeedback.PlayFeedbacks();
 			}
@@ -357,11 +357,11 @@ public class Item : MonoBehaviour, ICursorReceiver
 			return;
 		
 		// An animation is playing or we are choosing a unit, return.
-		if (NetworkSingletonBehaviour<RoundManager>.Instance.AnimationPlaying ||
-		    Framework.SingletonBehaviour<UnitManager>.Instance.AnyoneIsChoosingEnemy())
+		if (RoundManager.Instance.AnimationPlaying ||
+		    UnitManager.Instance.AnyoneIsChoosingEnemy())
 			return;
 
-		if (NetworkSingletonBehaviour<RoundManager>.Instance.CurrentRoundState ==
+		if (RoundManager.Instance.CurrentRoundState ==
 		    RoundManager.RoundStates.OfferItems)
 		{
 			// In the offer phase, only items that belong to the local player and are not yet in
@@ -373,7 +373,7 @@ public class Item : MonoBehaviour, ICursorReceiver
 			}
 		}
 		
-		if (NetworkSingletonBehaviour<RoundManager>.Instance.CurrentRoundState ==
+		if (RoundManager.Instance.CurrentRoundState ==
 		         RoundManager.RoundStates.ChoosingPillOrUsingItem)
 		{
 			if (RoundManager.IsLocalParticipantsTurn)
@@ -393,7 +393,7 @@ public class Item : MonoBehaviour, ICursorReceiver
 				{
 					// StartCoroutine runs ItemManager.UseItem up to its first yield before
 					// BeingUsed is set on the next line.
-					Framework.SingletonBehaviour<ItemManager>.Instance.StartCoroutine(Framework.SingletonBehaviour<ItemManager>.Instance.UseItem(this));
+					ItemManager.Instance.StartCoroutine(ItemManager.Instance.UseItem(this));
 					BeingUsed = true;
 					_chooseItemSound.Play(transform.position);
 				}
@@ -411,10 +411,10 @@ public class Item : MonoBehaviour, ICursorReceiver
 			return CursorController.ECursorTextureMode.Point;
 		
 		// An animation is playing or we are choosing a unit, return.
-		if (!NetworkSingletonBehaviour<RoundManager>.Instance.AnimationPlaying &&
-		    !Framework.SingletonBehaviour<UnitManager>.Instance.AnyoneIsChoosingEnemy())
+		if (!RoundManager.Instance.AnimationPlaying &&
+		    !UnitManager.Instance.AnyoneIsChoosingEnemy())
 		{
-			if (NetworkSingletonBehaviour<RoundManager>.Instance.CurrentRoundState ==
+			if (RoundManager.Instance.CurrentRoundState ==
 			    RoundManager.RoundStates.OfferItems)
 			{
 				if (!_assignedUnit.ItemsInInventory.Contains(this) && _assignedUnit.AssociatedRoundParticipant.IsLocalParticipant)
@@ -422,7 +422,7 @@ public class Item : MonoBehaviour, ICursorReceiver
 					return CursorController.ECursorTextureMode.Hover;
 				}
 			}
-			else if (NetworkSingletonBehaviour<RoundManager>.Instance.CurrentRoundState ==
+			else if (RoundManager.Instance.CurrentRoundState ==
 			         RoundManager.RoundStates.ChoosingPillOrUsingItem)
 			{
 				if (RoundManager.IsLocalParticipantsTurn)
@@ -458,10 +458,10 @@ public class Item : MonoBehaviour, ICursorReceiver
 			return CursorController.ECursorTextureMode.Point;
 		
 		// An animation is playing or we are choosing a unit, return.
-		if (!NetworkSingletonBehaviour<RoundManager>.Instance.AnimationPlaying &&
-		    !Framework.SingletonBehaviour<UnitManager>.Instance.AnyoneIsChoosingEnemy())
+		if (!RoundManager.Instance.AnimationPlaying &&
+		    !UnitManager.Instance.AnyoneIsChoosingEnemy())
 		{
-			if (NetworkSingletonBehaviour<RoundManager>.Instance.CurrentRoundState ==
+			if (RoundManager.Instance.CurrentRoundState ==
 			    RoundManager.RoundStates.OfferItems)
 			{
 				if (!_assignedUnit.ItemsInInventory.Contains(this) && _assignedUnit.AssociatedRoundParticipant.IsLocalParticipant)
@@ -469,7 +469,7 @@ public class Item : MonoBehaviour, ICursorReceiver
 					return CursorController.ECursorTextureMode.Grab;
 				}
 			}
-			else if (NetworkSingletonBehaviour<RoundManager>.Instance.CurrentRoundState ==
+			else if (RoundManager.Instance.CurrentRoundState ==
 			         RoundManager.RoundStates.ChoosingPillOrUsingItem)
 			{
 				if (RoundManager.IsLocalParticipantsTurn)

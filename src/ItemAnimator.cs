@@ -74,7 +74,7 @@ public class ItemAnimator : MonoBehaviour
 		// Vein effects apply only when the item belongs to the local participant.
 		if (_assignedItem.AssignedUnit.AssociatedRoundParticipant.IsLocalParticipant)
 		{
-			Framework.SingletonBehaviour<PostProcessingManager>.Instance.IncreasePurpleVeins();
+			PostProcessingManager.Instance.IncreasePurpleVeins();
 		}
 	}
 
@@ -82,23 +82,23 @@ public class ItemAnimator : MonoBehaviour
 	{
 		if (_assignedItem.AssignedUnit.AssociatedRoundParticipant.IsLocalParticipant)
 		{
-			Framework.SingletonBehaviour<PostProcessingManager>.Instance.IncreaseGreenVeins();
+			PostProcessingManager.Instance.IncreaseGreenVeins();
 		}
 	}
 	
 	public void ShowEyeRemoveEffect()
 	{
-		Framework.SingletonBehaviour<PostProcessingManager>.Instance.EyeRemoveEffect();
+		PostProcessingManager.Instance.EyeRemoveEffect();
 	}
 	
 	public void StartBlackOut()
 	{
-		Framework.SingletonBehaviour<PostProcessingManager>.Instance.StartBlackOutOn();
+		PostProcessingManager.Instance.StartBlackOutOn();
 	}
 
 	public void StopBlackOut()
 	{
-		Framework.SingletonBehaviour<PostProcessingManager>.Instance.StopBlackOutOff();
+		PostProcessingManager.Instance.StopBlackOutOff();
 	}
 	
 	public void SetAnimationFinish()

@@ -127,7 +127,7 @@ public class Pill : NetworkBehaviour, ICursorReceiver
     public void ChoosePill()
     {
         // Rejects a second pick in the same round and any pick while another animation runs.
-        if (!RoundManager.ActiveParticipant.AssociatedUnit.PillHasBeenChosenThisRound && !NetworkSingletonBehaviour<RoundManager>.Instance.AnimationPlaying)
+        if (!RoundManager.ActiveParticipant.AssociatedUnit.PillHasBeenChosenThisRound && !RoundManager.Instance.AnimationPlaying)
         {
             // The routine runs synchronously up to its first yield, so the animation flag and the
             // chosen-this-round flag are set before the known-pill lists are cleaned.
@@ -138,7 +138,7 @@ public class Pill : NetworkBehaviour, ICursorReceiver
     IEnumerator ChoosePillRoutine()
     {
         // Set first so cursor handlers and ChoosePill ignore input for the whole sequence.
-        NetworkSingletonBehaviour<RoundManager>.Instance.SetAnimationPlaying(true);
+        RoundManager.Instance.SetAnimationPlaying(true);
 
         _pickUpPillSound.Play(transform.position);
         Unit unit = RoundManager.ActiveParticipant.AssociatedUnit;
@@ -190,9 +190,9 @@ public class Pill : NetworkBehaviour, ICursorReceiver
 
         // Cleared before the pill is destroyed, so input resumes as soon as the pill leaves the
         // table.
-        NetworkSingletonBehaviour<RoundManager>.Instance.SetAnimationPlaying(false);
+        RoundManager.Instance.SetAnimationPlaying(false);
 
-        NetworkSingletonBehaviour<PillManager>.Instance.DestroyPill(this, true);
+        PillManager.Instance.DestroyPill(this, true);
     }
 
     /// <summary>
@@ -217,12 +217,12 @@ public class Pill : NetworkBehaviour, ICursorReceiver
         yield return new WaitForSeconds(0.5f);
 
         PlaySingleHeartBeatRPC(unitRef);
-        SingletonBehaviour<PostProcessingManager>.Instance.HeartbeatVolume(isLocalPlayer);
+        PostProcessingManager.Instance.HeartbeatVolume(isLocalPlayer);
 
         yield return new WaitForSeconds(1.0f);
 
         PlaySingleHeartBeatRPC(unitRef);
-        SingletonBehaviour<PostProcessingManager>.Instance.HeartbeatVolume(isLocalPlayer);
+        PostProcessingManager.Instance.HeartbeatVolume(isLocalPlayer);
 
         yield return new WaitForSeconds(1.0f);
 
@@ -230,7 +230,7 @@ public class Pill : NetworkBehaviour, ICursorReceiver
         {
             foreach (var effect in AssignedPillData.fullScreenEffects)
             {
-                SingletonBehaviour<PostProcessingManager>.Instance.AffectFullScreenEffect(effect.fullScreenEffectName, effect.increaseEffect, effect.rampUpEffect, effect.decayEffect);
+                PostProcessingManager.Instance.AffectFullScreenEffect(effect.fullScreenEffectName, effect.increaseEffect, effect.rampUpEffect, effect.decayEffect);
             }
         }
 
@@ -245,7 +245,7 @@ public class Pill : NetworkBehaviour, ICursorReceiver
             }
 
             // Copied so the loop does not iterate PillManager's live list.
-            var currentPills = new List<Pill>(NetworkSingletonBehaviour<PillManager>.Instance.CurrentPills);
+            var currentPills = new List<Pill>(PillManager.Instance.CurrentPills);
             // Once no other killer remains, every other pill with the same data is marked known
             // safe for all units.
             if (RemainingPillsOfTypeAreSafe(currentPills))
@@ -254,7 +254,7 @@ public class Pill : NetworkBehaviour, ICursorReceiver
                 {
                     if(pill.AssignedPillData == _pillData && pill != this)
                     {
-                        foreach (var unit in SingletonBehaviour<UnitManager>.Instance.AllUnits)
+                        foreach (var unit in UnitManager.Instance.AllUnits)
                         {
                             unit.AddKnownSafePill(pill);
                         }
@@ -381,7 +381,7 @@ public class Pill : NetworkBehaviour, ICursorReceiver
 
     public void RemovePillFromKnownKillerOrSafePills()
     {
-        foreach (var unit in SingletonBehaviour<UnitManager>.Instance.AllUnits)
+        foreach (var unit in UnitManager.Instance.AllUnits)
         {
             if (unit.KnownKillerPills.Contains(this))
             {
@@ -426,7 +426,7 @@ public class Pill : NetworkBehaviour, ICursorReceiver
 
     void ICursorReceiver.OnCursorEntered(Vector3 cursorPosition)
     {
-        if (NetworkSingletonBehaviour<RoundManager>.HasInstance && RoundManager.IsLocalParticipantsTurn && !NetworkSingletonBehaviour<RoundManager>.Instance.AnimationPlaying && !SingletonBehaviour<UnitManager>.Instance.AnyoneIsChoosingEnemy())
+        if (RoundManager.HasInstance && RoundManager.IsLocalParticipantsTurn && !RoundManager.Instance.AnimationPlaying && !UnitManager.Instance.AnyoneIsChoosingEnemy())
         {
             // While picking a target for the copy or swap item, the pill gives no hover feedback.
             if (RoundManager.ActiveParticipant.AssociatedUnit.IsChoosingForCopyItem || RoundManager.ActiveParticipant.AssociatedUnit.IsChoosingSwapItem)
@@ -460,7 +460,7 @@ public class Pill : NetworkBehaviour, ICursorReceiver
 
     void ICursorReceiver.OnCursorExited()
     {
-        if (NetworkSingletonBehaviour<RoundManager>.HasInstance && RoundManager.IsLocalParticipantsTurn && !NetworkSingletonBehaviour<RoundManager>.Instance.AnimationPlaying && !SingletonBehaviour<UnitManager>.Instance.AnyoneIsChoosingEnemy())
+        if (RoundManager.HasInstance && RoundManager.IsLocalParticipantsTurn && !RoundManager.Instance.AnimationPlaying && !UnitManager.Instance.AnyoneIsChoosingEnemy())
         {
             if (RoundManager.ActiveParticipant.AssociatedUnit.IsChoosingSwapItem || RoundManager.ActiveParticipant.AssociatedUnit.IsChoosingForCopyItem)
             {
@@ -490,7 +490,7 @@ public class Pill : NetworkBehaviour, ICursorReceiver
 
     void ICursorReceiver.OnCursorClickUp(Vector3 cursorPosition)
     {
-        if (NetworkSingletonBehaviour<RoundManager>.HasInstance && RoundManager.IsLocalParticipantsTurn && !NetworkSingletonBehaviour<RoundManager>.Instance.AnimationPlaying && !SingletonBehaviour<UnitManager>.Instance.AnyoneIsChoosingEnemy())
+        if (RoundManager.HasInstance && RoundManager.IsLocalParticipantsTurn && !RoundManager.Instance.AnimationPlaying && !UnitManager.Instance.AnyoneIsChoosingEnemy())
         {
             if (RoundManager.ActiveParticipant.AssociatedUnit.IsChoosingSwapItem || RoundManager.ActiveParticipant.AssociatedUnit.IsChoosingForCopyItem)
             {
@@ -529,7 +529,7 @@ public class Pill : NetworkBehaviour, ICursorReceiver
 
 
             // Runs after any accepted click, whether it used an item or swallowed the pill.
-            SingletonBehaviour<MusicManager>.Instance.StartDrone();
+            MusicManager.Instance.StartDrone();
         }
     }
 
@@ -539,7 +539,7 @@ public class Pill : NetworkBehaviour, ICursorReceiver
     /// </summary>
     CursorController.ECursorTextureMode ICursorReceiver.GetCursorTextureModeOnHover()
     {
-        if (RoundManager.IsLocalParticipantsTurn && !NetworkSingletonBehaviour<RoundManager>.Instance.AnimationPlaying && !SingletonBehaviour<UnitManager>.Instance.AnyoneIsChoosingEnemy())
+        if (RoundManager.IsLocalParticipantsTurn && !RoundManager.Instance.AnimationPlaying && !UnitManager.Instance.AnyoneIsChoosingEnemy())
         {
             if (RoundManager.ActiveParticipant.AssociatedUnit.IsChoosingForCopyItem || RoundManager.ActiveParticipant.AssociatedUnit.IsChoosingSwapItem)
             {
@@ -555,7 +555,7 @@ public class Pill : NetworkBehaviour, ICursorReceiver
 
     CursorController.ECursorTextureMode ICursorReceiver.GetCursorTextureModeOnHold()
     {
-        if (RoundManager.IsLocalParticipantsTurn && !NetworkSingletonBehaviour<RoundManager>.Instance.AnimationPlaying && !SingletonBehaviour<UnitManager>.Instance.AnyoneIsChoosingEnemy())
+        if (RoundManager.IsLocalParticipantsTurn && !RoundManager.Instance.AnimationPlaying && !UnitManager.Instance.AnyoneIsChoosingEnemy())
         {
             if (RoundManager.ActiveParticipant.AssociatedUnit.IsChoosingForCopyItem || RoundManager.ActiveParticipant.AssociatedUnit.IsChoosingSwapItem)
             {

@@ -29,7 +29,7 @@ public class PillDecisionState : EnemyState
         // rule has picked yet.
         enemyAI.AssignChosenPill(null);
         //this is a list of the remaining possible pill options
-        List<Pill> potentialPillOptions = NetworkSingletonBehaviour<PillManager>.Instance.CurrentPills.ToList();
+        List<Pill> potentialPillOptions = PillManager.Instance.CurrentPills.ToList();
 
         //this checks if any of the pill options yet to be selected are killer
         CheckIfKillerPills(enemyAI, potentialPillOptions);
@@ -66,7 +66,7 @@ public class PillDecisionState : EnemyState
             // removed afterwards.
             List<Pill> allHealingPills = potentialPillOptions.ToList();
 
-            foreach (Pill pill in NetworkSingletonBehaviour<PillManager>.Instance.CurrentPills.ToList())
+            foreach (Pill pill in PillManager.Instance.CurrentPills.ToList())
             {
                 if (pill.ToleranceInfluence <= 0)
                 {

@@ -32,10 +32,10 @@ public class PillDispenserButton : MonoBehaviour, ICursorReceiver
         // Only the host may dispense, only during the set-up state and not while PillManager is
         // animating, which blocks repeated dispensing mid-animation.
         if (RoundManager.LocalParticipant.AssociatedUnit.IsHost &&
-            NetworkSingletonBehaviour<RoundManager>.Instance.CurrentRoundState == RoundManager.RoundStates.SetUp &&
-            !NetworkSingletonBehaviour<PillManager>.Instance.CurrentlyAnimating)
+            RoundManager.Instance.CurrentRoundState == RoundManager.RoundStates.SetUp &&
+            !PillManager.Instance.CurrentlyAnimating)
         {
-            NetworkSingletonBehaviour<PillManager>.Instance.DispensePillsAsHost();
+            PillManager.Instance.DispensePillsAsHost();
         }
     }
 
@@ -43,8 +43,8 @@ public class PillDispenserButton : MonoBehaviour, ICursorReceiver
     {
         // Same condition as the click, so the hover cursor shows whether pressing would dispense.
         if (RoundManager.LocalParticipant.AssociatedUnit.IsHost &&
-            NetworkSingletonBehaviour<RoundManager>.Instance.CurrentRoundState == RoundManager.RoundStates.SetUp &&
-            !NetworkSingletonBehaviour<PillManager>.Instance.CurrentlyAnimating)
+            RoundManager.Instance.CurrentRoundState == RoundManager.RoundStates.SetUp &&
+            !PillManager.Instance.CurrentlyAnimating)
         {
             return CursorController.ECursorTextureMode.Hover;
         }
@@ -54,8 +54,8 @@ public class PillDispenserButton : MonoBehaviour, ICursorReceiver
     CursorController.ECursorTextureMode ICursorReceiver.GetCursorTextureModeOnHold()
     {
         if(RoundManager.LocalParticipant.AssociatedUnit.IsHost &&
-            NetworkSingletonBehaviour<RoundManager>.Instance.CurrentRoundState == RoundManager.RoundStates.SetUp && 
-            !NetworkSingletonBehaviour<PillManager>.Instance.CurrentlyAnimating)
+            RoundManager.Instance.CurrentRoundState == RoundManager.RoundStates.SetUp && 
+            !PillManager.Instance.CurrentlyAnimating)
         {
             return CursorController.ECursorTextureMode.Grab;
         }

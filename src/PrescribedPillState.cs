@@ -15,7 +15,7 @@ public class PrescribedPillState : EnemyState
 
     public override IEnumerator RunStateRoutine(EnemyAI enemyAI)
     {
-        if (SingletonBehaviour<ItemManager>.Instance.HasPrescribedPill(enemyAI.AssignedUnit) && ShouldUseItem(enemyAI))
+        if (ItemManager.Instance.HasPrescribedPill(enemyAI.AssignedUnit) && ShouldUseItem(enemyAI))
         {
             List<Item> inventory = new List<Item>();
             foreach (Item item in enemyAI.AssignedUnit.ItemsInInventory)
@@ -27,7 +27,7 @@ public class PrescribedPillState : EnemyState
             }
 
             Item chosenItem = inventory.ChooseRandom();
-            yield return SingletonBehaviour<ItemManager>.Instance.UseItem(chosenItem);
+            yield return ItemManager.Instance.UseItem(chosenItem);
             // Waits for the use animation to finish before reading CurrentPills, so the new pill
             // is present.
             yield return new WaitForSeconds(1f);
@@ -38,7 +38,7 @@ public class PrescribedPillState : EnemyState
             }
 
             // Relies on the prescribed pill being the last entry in CurrentPills.
-            Pill pill = NetworkSingletonBehaviour<PillManager>.Instance.CurrentPills[NetworkSingletonBehaviour<PillManager>.Instance.CurrentPills.Count - 1];
+            Pill pill = PillManager.Instance.CurrentPills[PillManager.Instance.CurrentPills.Count - 1];
             enemyAI.AssignedUnit.AddKnownSafePill(pill);
             enemyAI.AssignChosenPill(pill);
             yield return new WaitForSeconds(1f);
@@ -55,7 +55,7 @@ public class PrescribedPillState : EnemyState
     public override bool ShouldUseItem(EnemyAI enemyAI)
     {
         PillData pillQuest = enemyAI.AssignedUnit.CurrentPillQuest[enemyAI.AssignedUnit.CurrentPillQuest.Count - 1];
-        if (enemyAI.ChosenPill != null && enemyAI.AssignedUnit.CurrentTolerance + enemyAI.ChosenPill.ToleranceInfluence <= 0 && !SingletonBehaviour<ItemManager>.Instance.HasVaccine(enemyAI.AssignedUnit) && enemyAI.AssignedUnit.CurrentTolerance + pillQuest.toleranceInfluence > 0)
+        if (enemyAI.ChosenPill != null && enemyAI.AssignedUnit.CurrentTolerance + enemyAI.ChosenPill.ToleranceInfluence <= 0 && !ItemManager.Instance.HasVaccine(enemyAI.AssignedUnit) && enemyAI.AssignedUnit.CurrentTolerance + pillQuest.toleranceInfluence > 0)
         {
             return true;
         }
@@ -79,9 +79,9 @@ public class PrescribedPillState : EnemyState
     /// </summary>
     private bool HasPillTypeNeededToComplete(PillData pillData, EnemyAI enemyAI)
     {
-        List<Pill> pillsWithMatchingData = NetworkSingletonBehaviour<PillManager>.Instance.CurrentPills.ToList();
+        List<Pill> pillsWithMatchingData = PillManager.Instance.CurrentPills.ToList();
 
-        foreach (Pill pill in NetworkSingletonBehaviour<PillManager>.Instance.CurrentPills)
+        foreach (Pill pill in PillManager.Instance.CurrentPills)
         {
             if (pill.AssignedPillData != pillData || enemyAI.AssignedUnit.KnownKillerPills.Contains(pill))
             {

@@ -10,7 +10,7 @@ public class ReplicatorState : EnemyState
 {
     public override IEnumerator RunStateRoutine(EnemyAI enemyAI)
     {
-        if (SingletonBehaviour<ItemManager>.Instance.HasCopyCat(enemyAI.AssignedUnit) && ShouldUseItem(enemyAI))
+        if (ItemManager.Instance.HasCopyCat(enemyAI.AssignedUnit) && ShouldUseItem(enemyAI))
         {
             List<Item> inventory = new List<Item>();
             foreach (Item item in enemyAI.AssignedUnit.ItemsInInventory)
@@ -22,7 +22,7 @@ public class ReplicatorState : EnemyState
             }
 
             Item chosenItem = inventory.ChooseRandom();
-            yield return SingletonBehaviour<ItemManager>.Instance.UseItem(chosenItem);
+            yield return ItemManager.Instance.UseItem(chosenItem);
         }
     }
 

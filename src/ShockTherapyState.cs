@@ -7,7 +7,7 @@ public class ShockTherapyState : EnemyState
 {
     public override IEnumerator RunStateRoutine(EnemyAI enemyAI)
     {
-        if (SingletonBehaviour<ItemManager>.Instance.HasShockTherapy(enemyAI.AssignedUnit) && ShouldUseItem(enemyAI))
+        if (ItemManager.Instance.HasShockTherapy(enemyAI.AssignedUnit) && ShouldUseItem(enemyAI))
         {
             List<Item> inventory = new List<Item>();
             foreach (Item item in enemyAI.AssignedUnit.ItemsInInventory)
@@ -19,7 +19,7 @@ public class ShockTherapyState : EnemyState
             }
 
             Item chosenItem = inventory.ChooseRandom();
-            yield return SingletonBehaviour<ItemManager>.Instance.UseItem(chosenItem);
+            yield return ItemManager.Instance.UseItem(chosenItem);
         }
     }
 

@@ -9,7 +9,7 @@ public class SkipState : EnemyState
 {
     public override IEnumerator RunStateRoutine(EnemyAI enemyAI)
     {
-        if (SingletonBehaviour<ItemManager>.Instance.HasSkip(enemyAI.AssignedUnit) && ShouldUseItem(enemyAI))
+        if (ItemManager.Instance.HasSkip(enemyAI.AssignedUnit) && ShouldUseItem(enemyAI))
         {
             yield return UseSkip(enemyAI);
         }
@@ -32,7 +32,7 @@ public class SkipState : EnemyState
         }
 
         Item chosenItem = inventory.ChooseRandom();
-        yield return SingletonBehaviour<ItemManager>.Instance.UseItem(chosenItem);
+        yield return ItemManager.Instance.UseItem(chosenItem);
     }
 
     /// <summary>

@@ -25,7 +25,7 @@ public class SwapItemState : EnemyState
     {
         // ShouldUseItem runs before the HasSkipped check, so it draws a random swap item even when
         // the AI has already skipped.
-        if (SingletonBehaviour<ItemManager>.Instance.HasSwapItem(enemyAI.AssignedUnit) && ShouldUseItem(enemyAI) && !enemyAI.HasSkipped)
+        if (ItemManager.Instance.HasSwapItem(enemyAI.AssignedUnit) && ShouldUseItem(enemyAI) && !enemyAI.HasSkipped)
         {
             // Candidates are ranked in the order of the else-if chain below, from heal vaccine
             // down to CopyCat. Only the first type that the target holds and whose state's
@@ -33,7 +33,7 @@ public class SwapItemState : EnemyState
             Item chosenItem = null;
 
             //choose the best item to take from the target, using each item state's own check
-            if (SingletonBehaviour<ItemManager>.Instance.HasHealVaccine(enemyAI.AssignedUnit.CurrentUnitTarget) && healVaccineState.ShouldUseItem(enemyAI))
+            if (ItemManager.Instance.HasHealVaccine(enemyAI.AssignedUnit.CurrentUnitTarget) && healVaccineState.ShouldUseItem(enemyAI))
             {
                 // The chosenItem == null test keeps the first matching item in the target's
                 // inventory.
@@ -45,7 +45,7 @@ public class SwapItemState : EnemyState
                     }
                 }
             }
-            else if (SingletonBehaviour<ItemManager>.Instance.HasForceFeed(enemyAI.AssignedUnit.CurrentUnitTarget) && forceFeedState.ShouldUseItem(enemyAI))
+            else if (ItemManager.Instance.HasForceFeed(enemyAI.AssignedUnit.CurrentUnitTarget) && forceFeedState.ShouldUseItem(enemyAI))
             {
                 foreach (Item item in enemyAI.AssignedUnit.CurrentUnitTarget.ItemsInInventory)
                 {
@@ -55,7 +55,7 @@ public class SwapItemState : EnemyState
                     }
                 }
             }
-            else if (SingletonBehaviour<ItemManager>.Instance.HasCentrifuge(enemyAI.AssignedUnit.CurrentUnitTarget) && centrifugeState.ShouldUseItem(enemyAI))
+            else if (ItemManager.Instance.HasCentrifuge(enemyAI.AssignedUnit.CurrentUnitTarget) && centrifugeState.ShouldUseItem(enemyAI))
             {
                 foreach (Item item in enemyAI.AssignedUnit.CurrentUnitTarget.ItemsInInventory)
                 {
@@ -65,7 +65,7 @@ public class SwapItemState : EnemyState
                     }
                 }
             }
-            else if (SingletonBehaviour<ItemManager>.Instance.HasShockTherapy(enemyAI.AssignedUnit.CurrentUnitTarget) && shockTherapyState.ShouldUseItem(enemyAI))
+            else if (ItemManager.Instance.HasShockTherapy(enemyAI.AssignedUnit.CurrentUnitTarget) && shockTherapyState.ShouldUseItem(enemyAI))
             {
                 foreach (Item item in enemyAI.AssignedUnit.CurrentUnitTarget.ItemsInInventory)
                 {
@@ -75,7 +75,7 @@ public class SwapItemState : EnemyState
                     }
                 }
             }
-            else if (SingletonBehaviour<ItemManager>.Instance.HasVaccine(enemyAI.AssignedUnit.CurrentUnitTarget) && vaccineState.ShouldUseItem(enemyAI))
+            else if (ItemManager.Instance.HasVaccine(enemyAI.AssignedUnit.CurrentUnitTarget) && vaccineState.ShouldUseItem(enemyAI))
             {
                 foreach (Item item in enemyAI.AssignedUnit.CurrentUnitTarget.ItemsInInventory)
                 {
@@ -85,7 +85,7 @@ public class SwapItemState : EnemyState
                     }
                 }
             }
-            else if (SingletonBehaviour<ItemManager>.Instance.HasPliers(enemyAI.AssignedUnit.CurrentUnitTarget) && pliersState.ShouldUseItem(enemyAI))
+            else if (ItemManager.Instance.HasPliers(enemyAI.AssignedUnit.CurrentUnitTarget) && pliersState.ShouldUseItem(enemyAI))
             {
                 foreach (Item item in enemyAI.AssignedUnit.CurrentUnitTarget.ItemsInInventory)
                 {
@@ -95,7 +95,7 @@ public class SwapItemState : EnemyState
                     }
                 }
             }
-            else if (SingletonBehaviour<ItemManager>.Instance.HasLobotomy(enemyAI.AssignedUnit.CurrentUnitTarget) && lobotomyState.ShouldUseItem(enemyAI))
+            else if (ItemManager.Instance.HasLobotomy(enemyAI.AssignedUnit.CurrentUnitTarget) && lobotomyState.ShouldUseItem(enemyAI))
             {
                 foreach (Item item in enemyAI.AssignedUnit.CurrentUnitTarget.ItemsInInventory)
                 {
@@ -105,7 +105,7 @@ public class SwapItemState : EnemyState
                     }
                 }
             }
-            else if (SingletonBehaviour<ItemManager>.Instance.HasHammer(enemyAI.AssignedUnit.CurrentUnitTarget) && (hammerState.ShouldUseItem(enemyAI) || SingletonBehaviour<ItemManager>.Instance.HasLobotomy(enemyAI.AssignedUnit)))
+            else if (ItemManager.Instance.HasHammer(enemyAI.AssignedUnit.CurrentUnitTarget) && (hammerState.ShouldUseItem(enemyAI) || ItemManager.Instance.HasLobotomy(enemyAI.AssignedUnit)))
             {
                 foreach (Item item in enemyAI.AssignedUnit.CurrentUnitTarget.ItemsInInventory)
                 {
@@ -115,7 +115,7 @@ public class SwapItemState : EnemyState
                     }
                 }
             }
-            else if (SingletonBehaviour<ItemManager>.Instance.HasSkip(enemyAI.AssignedUnit.CurrentUnitTarget) && skipState.ShouldUseItem(enemyAI))
+            else if (ItemManager.Instance.HasSkip(enemyAI.AssignedUnit.CurrentUnitTarget) && skipState.ShouldUseItem(enemyAI))
             {
                 foreach (Item item in enemyAI.AssignedUnit.CurrentUnitTarget.ItemsInInventory)
                 {
@@ -125,7 +125,7 @@ public class SwapItemState : EnemyState
                     }
                 }
             }
-            else if (SingletonBehaviour<ItemManager>.Instance.HasCopyCat(enemyAI.AssignedUnit.CurrentUnitTarget) && replicatorState.ShouldUseItem(enemyAI))
+            else if (ItemManager.Instance.HasCopyCat(enemyAI.AssignedUnit.CurrentUnitTarget) && replicatorState.ShouldUseItem(enemyAI))
             {
                 foreach (Item item in enemyAI.AssignedUnit.CurrentUnitTarget.ItemsInInventory)
                 {
@@ -150,7 +150,7 @@ public class SwapItemState : EnemyState
                 }
 
                 Item chosenSwapItem = inventory.ChooseRandom();
-                yield return SingletonBehaviour<ItemManager>.Instance.UseItem(chosenSwapItem);
+                yield return ItemManager.Instance.UseItem(chosenSwapItem);
                 yield return new WaitForSeconds(1f);
 
                 yield return enemyAI.AssignedUnit.SwapWithItemRoutine(chosenItem);

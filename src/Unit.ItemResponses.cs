@@ -141,7 +141,7 @@ public partial class Unit : NetworkBehaviour
         IK.SetHeadIKUpdateMode(UnitIK.EIKUpdateMode.LerpFollowCursor);
         
         // If there is more than 1 player alive, we need to 'feed' the eye to the selected target.
-        if (Framework.SingletonBehaviour<UnitManager>.Instance.AllUnits.Count(u => u.IsAlive) >= 2)
+        if (UnitManager.Instance.AllUnits.Count(u => u.IsAlive) >= 2)
         {
             yield return new WaitForSeconds(1f);
             _isWaitingForAllClientsToBeReadyForNextState = true;

@@ -76,7 +76,7 @@ public partial class Unit : NetworkBehaviour
         {
             // A GUID that matches no available item gives null here, which is treated as an empty
             // slot.
-            ItemData itemData = SingletonBehaviour<ItemManager>.Instance.AvailableItems.FirstOrDefault(item =>
+            ItemData itemData = ItemManager.Instance.AvailableItems.FirstOrDefault(item =>
                 item.GUID == ItemOptionReferences[i].ItemGUID.ToString());
 
             Item itemOpt = _itemsOptions.FirstOrDefault(item => item.ItemIndex == i);
@@ -140,7 +140,7 @@ public partial class Unit : NetworkBehaviour
     {
         for (int i = 0; i < 5; i++)
         {
-            ItemData itemData = SingletonBehaviour<ItemManager>.Instance.AvailableItems.FirstOrDefault(item =>
+            ItemData itemData = ItemManager.Instance.AvailableItems.FirstOrDefault(item =>
                 item.GUID == InventoryItemReferences[i].ItemGUID.ToString());
 
             Item itemInInv = _itemsInInventory.FirstOrDefault(item => item.ItemIndex == i);
@@ -397,7 +397,7 @@ public partial class Unit : NetworkBehaviour
 
         CurrentUnitTarget.PlayItemChosenSoundRPC(CurrentUnitTarget.InventoryItemReferences[chosenItem.ItemIndex]);
 
-        NetworkSingletonBehaviour<RoundManager>.Instance.SetAnimationPlaying(true);
+        RoundManager.Instance.SetAnimationPlaying(true);
 
         // Item data, index and lives are copied out now. The slot writes below destroy and
         // recreate the Item objects.
@@ -416,7 +416,7 @@ public partial class Unit : NetworkBehaviour
         CurrentUnitTarget.SetCameraTypeForUnitOwnerRPC(CameraManager.CameraType.ItemView, true);
 
         //N.B. Hacker casam
-        foreach (var unit in SingletonBehaviour<UnitManager>.Instance.AllUnits)
+        foreach (var unit in UnitManager.Instance.AllUnits)
         {
             if (unit != this && unit != CurrentUnitTarget)
             {
@@ -445,7 +445,7 @@ public partial class Unit : NetworkBehaviour
         yield return new WaitForSeconds(0.75f);
 
         //switch casams
-        foreach (var unit in SingletonBehaviour<UnitManager>.Instance.AllUnits)
+        foreach (var unit in UnitManager.Instance.AllUnits)
         {
             if (unit != this && unit != CurrentUnitTarget)
             {
@@ -507,7 +507,7 @@ public partial class Unit : NetworkBehaviour
         yield return new WaitForSeconds(0.25f);
 
         //switch casams
-        foreach (var unit in SingletonBehaviour<UnitManager>.Instance.AllUnits)
+        foreach (var unit in UnitManager.Instance.AllUnits)
         {
             if (unit != this && unit != CurrentUnitTarget)
             {
@@ -530,7 +530,7 @@ public partial class Unit : NetworkBehaviour
         ResetAfterSwapRPC();
 
         // Cleared last, after the camera reset has been sent to every client.
-        NetworkSingletonBehaviour<RoundManager>.Instance.SetAnimationPlaying(false);
+        RoundManager.Instance.SetAnimationPlaying(false);
     }
 
     [Rpc(SendTo.Owner)]
@@ -554,11 +554,11 @@ public partial class Unit : NetworkBehaviour
     {
         if (AssociatedRoundParticipant.IsLocalParticipant)
         {
-            SingletonBehaviour<CameraManager>.Instance.ChangeCameraType(CameraManager.CameraType.TableView, null, false);
+            CameraManager.Instance.ChangeCameraType(CameraManager.CameraType.TableView, null, false);
         }
         else
         {
-            SingletonBehaviour<CameraManager>.Instance.ChangeCameraType(CameraManager.CameraType.EnemyView, null, false);
+            CameraManager.Instance.ChangeCameraType(CameraManager.CameraType.EnemyView, null, false);
         }
     }
 
@@ -570,17 +570,17 @@ public partial class Unit : NetworkBehaviour
     {
         Debug.Log($"[UNIT] - {AssociatedRoundParticipant?.AssociatedPlayer?.PlayerName ?? "AI"} - Item duplication of {chosenItem.AssignedUnit.AssociatedRoundParticipant?.AssociatedPlayer?.PlayerName ?? "AI"}'s {chosenItem.name} started");
 
-        NetworkSingletonBehaviour<RoundManager>.Instance.SetAnimationPlaying(true);
+        RoundManager.Instance.SetAnimationPlaying(true);
 
         SetTargetUnit(chosenItem.AssignedUnit);
 
         if (AssociatedRoundParticipant.IsLocalParticipant)
         {
-            SingletonBehaviour<CameraManager>.Instance.ChangeCameraType(CameraManager.CameraType.ItemView, null, false);
+            CameraManager.Instance.ChangeCameraType(CameraManager.CameraType.ItemView, null, false);
         }
         else
         {
-            SingletonBehaviour<CameraManager>.Instance.ChangeCameraType(CameraManager.CameraType.EnemyView,
+            CameraManager.Instance.ChangeCameraType(CameraManager.CameraType.EnemyView,
                 AssociatedRoundParticipant.AssociatedUnit, false);
         }
 
@@ -632,14 +632,14 @@ public partial class Unit : NetworkBehaviour
 
         if (AssociatedRoundParticipant.IsLocalParticipant)
         {
-            SingletonBehaviour<CameraManager>.Instance.ChangeCameraType(CameraManager.CameraType.TableView, null, false);
+            CameraManager.Instance.ChangeCameraType(CameraManager.CameraType.TableView, null, false);
         }
         else
         {
-            SingletonBehaviour<CameraManager>.Instance.ChangeCameraType(CameraManager.CameraType.EnemyView, AssociatedRoundParticipant.AssociatedUnit, false);
+            CameraManager.Instance.ChangeCameraType(CameraManager.CameraType.EnemyView, AssociatedRoundParticipant.AssociatedUnit, false);
         }
 
-        NetworkSingletonBehaviour<RoundManager>.Instance.SetAnimationPlaying(false);
+        RoundManager.Instance.SetAnimationPlaying(false);
     }
 
     /// <summary>
@@ -648,7 +648,7 @@ public partial class Unit : NetworkBehaviour
     /// </summary>
     public IEnumerator UsePliers()
     {
-        NetworkSingletonBehaviour<RoundManager>.Instance.SetAnimationPlaying(true);
+        RoundManager.Instance.SetAnimationPlaying(true);
 
         int teethIndex = -1;
         var visibleTeeth = CurrentUnitTarget.CharacterMorphs.Teeth.Where(t => t.IsVisible).ToList();
@@ -687,6 +687,6 @@ public partial class Unit : NetworkBehaviour
         ResetCamerasAfterPliersAnimationRPC();
 
 
-        NetworkSingletonBehaviour<RoundManager>.Instance.SetAnimationPlaying(false);
+        RoundManager.Instance.SetAnimationPlaying(false);
     }
 }

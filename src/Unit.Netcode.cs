@@ -131,11 +131,11 @@ public partial class Unit : NetworkBehaviour
 		{
 			// The death message goes out only on a change from alive to dead, and only in
 			// multiplayer for a unit with a player. Match evaluation below runs on every change.
-			if (!previousValue && newValue && RoundManager.IsMultiplayer && NetworkSingletonBehaviour<NetworkNotificationArea>.HasInstance && AssociatedRoundParticipant.AssociatedPlayer != null)
+			if (!previousValue && newValue && RoundManager.IsMultiplayer && NetworkNotificationArea.HasInstance && AssociatedRoundParticipant.AssociatedPlayer != null)
 			{
-				NetworkSingletonBehaviour<NetworkNotificationArea>.Instance.ShowMessageAsHost("LobbyUI_Status_PlayerDied", AssociatedRoundParticipant.AssociatedPlayer.PlayerName);
+				NetworkNotificationArea.Instance.ShowMessageAsHost("LobbyUI_Status_PlayerDied", AssociatedRoundParticipant.AssociatedPlayer.PlayerName);
 			}
-			NetworkSingletonBehaviour<RoundManager>.Instance.EvaluateMatchStateBasedOnUnitDeathsAsHost();
+			RoundManager.Instance.EvaluateMatchStateBasedOnUnitDeathsAsHost();
 		}
 
 		if (previousValue != newValue)
@@ -159,9 +159,9 @@ public partial class Unit : NetworkBehaviour
 	private IEnumerator EditMaxHpAndToleranceOfLocalUnit(int amount)
 	{
 		// do camera switch and wait
-		CameraManager.CameraType cachedCamera = Framework.SingletonBehaviour<CameraManager>.Instance.CurrentCameraType;
+		CameraManager.CameraType cachedCamera = CameraManager.Instance.CurrentCameraType;
 
-		Framework.SingletonBehaviour<CameraManager>.Instance.ChangeCameraType(CameraManager.CameraType.PlayerHealthView);
+		CameraManager.Instance.ChangeCameraType(CameraManager.CameraType.PlayerHealthView);
 
 		yield return new WaitForSeconds(0.5f);
 
@@ -188,7 +188,7 @@ public partial class Unit : NetworkBehaviour
 		yield return new WaitForSeconds(0.5f);
 
 		// do camera switch back
-		Framework.SingletonBehaviour<CameraManager>.Instance.ChangeCameraType(cachedCamera);
+		CameraManager.Instance.ChangeCameraType(cachedCamera);
 	}
 	#endregion
 
@@ -244,7 +244,7 @@ public partial class Unit : NetworkBehaviour
 		// try get unit from network behavior ref
 		if (unitReference.TryGet(out Unit unit))
 		{
-			Framework.SingletonBehaviour<CameraManager>.Instance.SetEnemyViewTarget(unit, shouldLookAtTray);
+			CameraManager.Instance.SetEnemyViewTarget(unit, shouldLookAtTray);
 		}
 
 	}
@@ -371,7 +371,7 @@ public partial class Unit : NetworkBehaviour
 			_pillQuestUIObjects.Add(pillQuestUIObject);
 		}
 		
-		NetworkSingletonBehaviour<PillManager>.Instance.SetPillQuestOverlays(this, false);
+		PillManager.Instance.SetPillQuestOverlays(this, false);
 		
 		Debug.Log("[UNIT] - " + (AssociatedRoundParticipant?.AssociatedPlayer?.PlayerName ?? "AI") + " - Pill Quest setup: " + string.Join(", ", _pillsToTakeForPillQuest.Select(p => p.name)));
 	}
@@ -441,15 +441,15 @@ public partial class Unit : NetworkBehaviour
 	{
 		PillQuestIsUpdating = true;
 
-		NetworkSingletonBehaviour<PillManager>.Instance.SetPillQuestOverlays(this, true);
+		PillManager.Instance.SetPillQuestOverlays(this, true);
 
 		if (AssociatedRoundParticipant.IsLocalParticipant)
 		{
-			Framework.SingletonBehaviour<CameraManager>.Instance.ChangeCameraType(CameraManager.CameraType.SelfPillTrackerView);
+			CameraManager.Instance.ChangeCameraType(CameraManager.CameraType.SelfPillTrackerView);
 		}
 		else
 		{
-			Framework.SingletonBehaviour<CameraManager>.Instance.ChangeCameraType(CameraManager.CameraType.TargetPillTrackerView);
+			CameraManager.Instance.ChangeCameraType(CameraManager.CameraType.TargetPillTrackerView);
 		}
 
 		yield return new WaitForSeconds(1f);
@@ -464,7 +464,7 @@ public partial class Unit : NetworkBehaviour
 			}
 		}
 		
-		NetworkSingletonBehaviour<PillManager>.Instance.SetResetPillQuestIcons();
+		PillManager.Instance.SetResetPillQuestIcons();
 		
 		yield return new WaitForSeconds(0.5f);
 
@@ -473,7 +473,7 @@ public partial class Unit : NetworkBehaviour
 		if (IsOwner)
 		{
 			// Only the owner reports completion, so it is reported once and not once per peer.
-			NetworkSingletonBehaviour<PillManager>.Instance.SetPillQuestCompleteAsClient();
+			PillManager.Instance.SetPillQuestCompleteAsClient();
 		}
 
 		// This flag gates the TargetPillTrackerView camera.
@@ -558,9 +558,9 @@ public partial class Unit : NetworkBehaviour
 			}
 			
 			// A copy is filtered, so removing entries never touches the list being iterated.
-			List<ItemData> availableItems = Framework.SingletonBehaviour<ItemManager>.Instance.AvailableItems.ToList();
+			List<ItemData> availableItems = ItemManager.Instance.AvailableItems.ToList();
 
-			foreach (ItemData availableItem in Framework.SingletonBehaviour<ItemManager>.Instance.AvailableItems)
+			foreach (ItemData availableItem in ItemManager.Instance.AvailableItems)
 			{
 				if (!availableItem.HasRequiredUnlockDatas())
 				{
@@ -577,7 +577,7 @@ public partial class Unit : NetworkBehaviour
 
 			if (_hasChosenEyeSpider)
 			{
-				foreach (ItemData availableItem in Framework.SingletonBehaviour<ItemManager>.Instance.AvailableItems)
+				foreach (ItemData availableItem in ItemManager.Instance.AvailableItems)
 				{
 					if (availableItem == ItemData.EyeSpider)
 					{
@@ -610,7 +610,7 @@ public partial class Unit : NetworkBehaviour
 
 			if (AssociatedRoundParticipant.IsLocalParticipant)
 			{
-				Framework.SingletonBehaviour<MusicManager>.Instance.StopDrone();
+				MusicManager.Instance.StopDrone();
 			}
 			
 			if (_itemsInInventory.Count >= 5)
@@ -671,7 +671,7 @@ public partial class Unit : NetworkBehaviour
 		{
 			if (newValue)
 			{
-				NetworkSingletonBehaviour<RoundManager>.Instance.EvaluateWhetherAllPlayersHaveChosenItems();
+				RoundManager.Instance.EvaluateWhetherAllPlayersHaveChosenItems();
 			}
 		}
 	}
@@ -680,7 +680,7 @@ public partial class Unit : NetworkBehaviour
 	private IEnumerator DelayBeforeCameraSwitchAfterChoosingItems()
 	{
 		yield return new WaitForSeconds(1.5f);
-		Framework.SingletonBehaviour<CameraManager>.Instance.ChangeCameraType(CameraManager.CameraType.PillDispenserView); // switch back to pill dispenser camera 
+		CameraManager.Instance.ChangeCameraType(CameraManager.CameraType.PillDispenserView); // switch back to pill dispenser camera 
 	}
 	
 

@@ -76,7 +76,7 @@ public partial class Unit : NetworkBehaviour
     [Rpc(SendTo.Owner)]
     private void SetCameraTypeForUnitOwnerRPC(CameraManager.CameraType cameraType, bool lookAtEnemysTray)
     {
-        SingletonBehaviour<CameraManager>.Instance.ChangeCameraType(cameraType, null, lookAtEnemysTray);
+        CameraManager.Instance.ChangeCameraType(cameraType, null, lookAtEnemysTray);
     }
 
     [Rpc(SendTo.Everyone)]

@@ -114,14 +114,14 @@ public partial class Unit : NetworkBehaviour
         // The local player sees the shock from the first-person camera animator. Everyone else
         // sees it on this unit's character animator.
         if (AssociatedRoundParticipant.IsLocalParticipant)
-            SingletonBehaviour<CameraManager>.Instance.ElectrocuteAnimator.SetBool("Activated", true);
+            CameraManager.Instance.ElectrocuteAnimator.SetBool("Activated", true);
         else
             _characterAnimator.SetBool("ShockTherapy", true);
 
         if (AssociatedRoundParticipant.IsLocalParticipant)
-            SingletonBehaviour<CameraManager>.Instance.ChangeCameraType(CameraManager.CameraType.PillDispenserView);
+            CameraManager.Instance.ChangeCameraType(CameraManager.CameraType.PillDispenserView);
         else
-            SingletonBehaviour<CameraManager>.Instance.ChangeCameraType(CameraManager.CameraType.SelfCloseUpView);
+            CameraManager.Instance.ChangeCameraType(CameraManager.CameraType.SelfCloseUpView);
 
         // Polls every frame until HasAnimationFinished turns true. If it never does, this client
         // never reports ready to the server.
@@ -129,9 +129,9 @@ public partial class Unit : NetworkBehaviour
             yield return null;
 
         if (AssociatedRoundParticipant.IsLocalParticipant)
-            SingletonBehaviour<CameraManager>.Instance.ChangeCameraType(CameraManager.CameraType.PlayerHealthView);
+            CameraManager.Instance.ChangeCameraType(CameraManager.CameraType.PlayerHealthView);
         else
-            SingletonBehaviour<CameraManager>.Instance.ChangeCameraType(CameraManager.CameraType.EnemyHealthView, this);
+            CameraManager.Instance.ChangeCameraType(CameraManager.CameraType.EnemyHealthView, this);
 
         // Reports to the server that this client has finished the close-up.
         this.TellServerImReadyForNextStateRPC();
@@ -143,12 +143,12 @@ public partial class Unit : NetworkBehaviour
         // Runs on every client. Non-local clients aim the enemy view at the active participant's
         // unit, not at this unit.
         if (AssociatedRoundParticipant.IsLocalParticipant)
-            SingletonBehaviour<CameraManager>.Instance.ChangeCameraType(CameraManager.CameraType.TableView);
+            CameraManager.Instance.ChangeCameraType(CameraManager.CameraType.TableView);
         else
-            SingletonBehaviour<CameraManager>.Instance.ChangeCameraType(CameraManager.CameraType.EnemyView, RoundManager.ActiveParticipant.AssociatedUnit);
+            CameraManager.Instance.ChangeCameraType(CameraManager.CameraType.EnemyView, RoundManager.ActiveParticipant.AssociatedUnit);
 
         if (AssociatedRoundParticipant.IsLocalParticipant)
-            SingletonBehaviour<CameraManager>.Instance.ElectrocuteAnimator.SetBool("Activated", false);
+            CameraManager.Instance.ElectrocuteAnimator.SetBool("Activated", false);
         else
             _characterAnimator.SetBool("ShockTherapy", false);
     }
@@ -173,7 +173,7 @@ public partial class Unit : NetworkBehaviour
 
         if (changePillItem != null)
         {
-            NetworkSingletonBehaviour<RoundManager>.Instance.SetAnimationPlaying(true);
+            RoundManager.Instance.SetAnimationPlaying(true);
 
             // Only the owner may move the pill. Making it kinematic stops physics from acting on
             // it while it sits inside the item.
@@ -187,7 +187,7 @@ public partial class Unit : NetworkBehaviour
             // Every client hides the mesh, even those that do not own the pill.
             pillToChange.HidePillMeshLocally();
 
-            SingletonBehaviour<CameraManager>.Instance.SetUseItemCameraTarget(changePillItem.transform, changePillItem.AssignedUnit, 1.5f);
+            CameraManager.Instance.SetUseItemCameraTarget(changePillItem.transform, changePillItem.AssignedUnit, 1.5f);
             changePillItem.UseFeedback.PlayFeedbacks();
 
             while (changePillItem.UseFeedback.IsPlaying)
@@ -237,7 +237,7 @@ public partial class Unit : NetworkBehaviour
 
         if (doublePillEffectsitem != null)
         {
-            NetworkSingletonBehaviour<RoundManager>.Instance.SetAnimationPlaying(true);
+            RoundManager.Instance.SetAnimationPlaying(true);
 
             if (pillToDouble.IsOwner) pillToDouble.RB.isKinematic = true;
             Vector3 originalPosition = pillToDouble.transform.position;
@@ -247,7 +247,7 @@ public partial class Unit : NetworkBehaviour
             if (pillToDouble.IsOwner) pillToDouble.transform.position = doublePillEffectsitem.ItemOrPillSpawnPosition.position;
             pillToDouble.HidePillMeshLocally();
 
-            SingletonBehaviour<CameraManager>.Instance.SetUseItemCameraTarget(doublePillEffectsitem.transform, doublePillEffectsitem.AssignedUnit, 1.5f);
+            CameraManager.Instance.SetUseItemCameraTarget(doublePillEffectsitem.transform, doublePillEffectsitem.AssignedUnit, 1.5f);
             doublePillEffectsitem.UseFeedback.PlayFeedbacks();
 
             while (doublePillEffectsitem.UseFeedback.IsPlaying)
@@ -292,7 +292,7 @@ public partial class Unit : NetworkBehaviour
         yield return WaitForAllClientsToBeReadyForNextState();
 
         this.IK.SetHeadIKUpdateMode(UnitIK.EIKUpdateMode.LerpFollowCursor);
-        NetworkSingletonBehaviour<RoundManager>.Instance.SetAnimationPlaying(false);
+        RoundManager.Instance.SetAnimationPlaying(false);
     }
 
     [Rpc(SendTo.Everyone)]
@@ -311,14 +311,14 @@ public partial class Unit : NetworkBehaviour
 
         // "Labotomy" must match the animator parameter name exactly as spelled.
         if (AssociatedRoundParticipant.IsLocalParticipant)
-            SingletonBehaviour<CameraManager>.Instance.LobotomyAnimator.SetBool("Activated", true);
+            CameraManager.Instance.LobotomyAnimator.SetBool("Activated", true);
         else
             _characterAnimator.SetBool("Labotomy", true);
 
         if (AssociatedRoundParticipant.IsLocalParticipant)
-            SingletonBehaviour<CameraManager>.Instance.ChangeCameraType(CameraManager.CameraType.PillDispenserView);
+            CameraManager.Instance.ChangeCameraType(CameraManager.CameraType.PillDispenserView);
         else
-            SingletonBehaviour<CameraManager>.Instance.ChangeCameraType(CameraManager.CameraType.SelfCloseUpView);
+            CameraManager.Instance.ChangeCameraType(CameraManager.CameraType.SelfCloseUpView);
 
         // Waits 0.1 s before polling the finished flag, which the shock therapy routine does not
         // do.
@@ -327,9 +327,9 @@ public partial class Unit : NetworkBehaviour
             yield return null;
 
         if (AssociatedRoundParticipant.IsLocalParticipant)
-            SingletonBehaviour<CameraManager>.Instance.ChangeCameraType(CameraManager.CameraType.PlayerHealthView);
+            CameraManager.Instance.ChangeCameraType(CameraManager.CameraType.PlayerHealthView);
         else
-            SingletonBehaviour<CameraManager>.Instance.ChangeCameraType(CameraManager.CameraType.EnemyHealthView, this);
+            CameraManager.Instance.ChangeCameraType(CameraManager.CameraType.EnemyHealthView, this);
 
         this.TellServerImReadyForNextStateRPC();
     }
@@ -338,12 +338,12 @@ public partial class Unit : NetworkBehaviour
     private void ResetAfterLobotomyRPC()
     {
         if (AssociatedRoundParticipant.IsLocalParticipant)
-            SingletonBehaviour<CameraManager>.Instance.ChangeCameraType(CameraManager.CameraType.TableView);
+            CameraManager.Instance.ChangeCameraType(CameraManager.CameraType.TableView);
         else
-            SingletonBehaviour<CameraManager>.Instance.ChangeCameraType(CameraManager.CameraType.EnemyView, RoundManager.ActiveParticipant.AssociatedUnit);
+            CameraManager.Instance.ChangeCameraType(CameraManager.CameraType.EnemyView, RoundManager.ActiveParticipant.AssociatedUnit);
 
         if (AssociatedRoundParticipant.IsLocalParticipant)
-            SingletonBehaviour<CameraManager>.Instance.LobotomyAnimator.SetBool("Activated", false);
+            CameraManager.Instance.LobotomyAnimator.SetBool("Activated", false);
         else
             _characterAnimator.SetBool("Labotomy", false);
 
@@ -362,7 +362,7 @@ public partial class Unit : NetworkBehaviour
         // Completes when every client's UsePrescribedPillRoutine has reported ready.
         yield return WaitForAllClientsToBeReadyForNextState();
         this.IK.SetHeadIKUpdateMode(UnitIK.EIKUpdateMode.LerpFollowCursor);
-        NetworkSingletonBehaviour<RoundManager>.Instance.SetAnimationPlaying(false);
+        RoundManager.Instance.SetAnimationPlaying(false);
     }
 
     private IEnumerator UsePrescribedPillRoutine(Item prescribedPillItem)
@@ -371,7 +371,7 @@ public partial class Unit : NetworkBehaviour
 
         this.IK.SetHeadIKUpdateMode(UnitIK.EIKUpdateMode.None);
         this.PrescribedPillIsAnimating = true;
-        NetworkSingletonBehaviour<RoundManager>.Instance.SetAnimationPlaying(true);
+        RoundManager.Instance.SetAnimationPlaying(true);
 
         prescribedPillItem.UseFeedback.PlayFeedbacks();
 
@@ -429,18 +429,18 @@ public partial class Unit : NetworkBehaviour
 
         // Only with more than two units are the close-up and medium rigs turned toward the enemy
         // view camera. A null unit list counts as zero, so the rigs keep their authored rotation.
-        if ((SingletonBehaviour<UnitManager>.Instance.AllUnits?.Count ?? 0) > 2)
+        if ((UnitManager.Instance.AllUnits?.Count ?? 0) > 2)
         {
             // Local rotations are saved before LookAt overwrites them.
             _originalCloseUpRotation   = CloseUpCameraRig.transform.localRotation;
             _originalMediumUpRotation  = MediumUpCameraRig.transform.localRotation;
-            CloseUpCameraRig.LookAt (SingletonBehaviour<CameraManager>.Instance.EnemyViewCamera.transform.position);
-            MediumUpCameraRig.LookAt(SingletonBehaviour<CameraManager>.Instance.EnemyViewCamera.transform.position);
+            CloseUpCameraRig.LookAt (CameraManager.Instance.EnemyViewCamera.transform.position);
+            MediumUpCameraRig.LookAt(CameraManager.Instance.EnemyViewCamera.transform.position);
         }
 
         // The pill tracker rig is aimed whatever the unit count.
         _originaPillTrackerUpRotation = TargetPillTrackerViewCameraRig.transform.localRotation; 
-        TargetPillTrackerViewCameraRig.LookAt(SingletonBehaviour<CameraManager>.Instance.EnemyViewCamera.transform.position);
+        TargetPillTrackerViewCameraRig.LookAt(CameraManager.Instance.EnemyViewCamera.transform.position);
 
         _hasConfiguredCamerasOnce = true;
     }

@@ -54,9 +54,9 @@ public class UnitCursorTarget : MonoBehaviour, ICursorReceiver
         {
             _unit.SetSpotLightActive(true);
             // The table controller is optional; without it only this unit's spotlight changes.
-            if (NetworkSingletonBehaviour<MultiplayerTableController>.HasInstance)
+            if (MultiplayerTableController.HasInstance)
             {
-                NetworkSingletonBehaviour<MultiplayerTableController>.Instance.SetUnitHighlighted(_unit);
+                MultiplayerTableController.Instance.SetUnitHighlighted(_unit);
             }
         }
     }
@@ -66,10 +66,10 @@ public class UnitCursorTarget : MonoBehaviour, ICursorReceiver
         if (RoundManager.IsLocalParticipantsTurn && RoundManager.ActiveParticipant.AssociatedUnit.IsChoosingEnemy && _unit != RoundManager.ActiveParticipant.AssociatedUnit)
         {
             _unit.SetSpotLightActive(false);
-            if (NetworkSingletonBehaviour<MultiplayerTableController>.HasInstance)
+            if (MultiplayerTableController.HasInstance)
             {
                 // Leaving clears every light, not just this unit's highlight.
-                NetworkSingletonBehaviour<MultiplayerTableController>.Instance.DisableAllLights();
+                MultiplayerTableController.Instance.DisableAllLights();
             }
         }
     }

@@ -133,13 +133,13 @@ public class UnitIK : NetworkBehaviour
         // NOTE: Just killing these in the reveal section as a way to make sure that there's nothing funky going on
         // with the hands and faces which could equally be done through making sure that they both have ownership, but 
         // there's probably more processing there than required.
-        if (Framework.SingletonBehaviour<CameraManager>.HasInstance && NetworkSingletonBehaviour<RoundManager>.HasInstance && NetworkSingletonBehaviour<RoundManager>.Instance.IsInitialised)
+        if (CameraManager.HasInstance && RoundManager.HasInstance && RoundManager.Instance.IsInitialised)
         {
             // While the active participant targets this unit under a cinematic camera, both
             // weights are forced to zero locally every frame. The replicated values are left
             // untouched.
             if (RoundManager.ActiveParticipant?.AssociatedUnit?.CurrentUnitTarget == Unit && 
-                CameraManager.IsCinematic(Framework.SingletonBehaviour<CameraManager>.Instance.CurrentCameraType))
+                CameraManager.IsCinematic(CameraManager.Instance.CurrentCameraType))
             {
                 _handIKConstraint.weight = 0.0f;
                 _headIKConstraint.weight = 0.0f;
@@ -162,8 +162,8 @@ public class UnitIK : NetworkBehaviour
 
         // NOTE: Reminder, currently each player controls each of their units and
         // the constraint update is running simultaneously on each.
-        if (NetworkSingletonBehaviour<RoundManager>.HasInstance &&
-            NetworkSingletonBehaviour<RoundManager>.Instance.IsInitialised &&
+        if (RoundManager.HasInstance &&
+            RoundManager.Instance.IsInitialised &&
             RoundManager.LocalParticipant.AssociatedUnit == Unit && Unit.IsOwner)
         {
             // Handles Head Tilt Freneticism.
@@ -361,7 +361,7 @@ public class UnitIK : NetworkBehaviour
     {
         // NOTE: We want to start increasing the weight of the head constraint for the player once the round starts
         // as it makes for some more natural head turning to start from the end of the crew select section.
-        if (NetworkSingletonBehaviour<RoundManager>.HasInstance &&
+        if (RoundManager.HasInstance &&
             RoundManager.LocalParticipant.AssociatedUnit == Unit)
         {
             _shouldIncreaseHeadIkWeight = true;

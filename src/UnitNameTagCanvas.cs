@@ -31,7 +31,7 @@ public class UnitNameTagCanvas : MonoBehaviour
         _nameTag.text = _unit.AssociatedRoundParticipant.AssociatedPlayer.PlayerName;
         _initialised = true;
         
-        if (NetworkSingletonBehaviour<RoundManager>.HasInstance)
+        if (RoundManager.HasInstance)
         {
             // Other players' tags are dimmed to 0.2. The local player's own tag stays at alpha 0.
             if (_unit.AssociatedRoundParticipant != RoundManager.LocalParticipant)
@@ -39,7 +39,7 @@ public class UnitNameTagCanvas : MonoBehaviour
                 _group.alpha = 0.2f;
             }
         }
-        else if (SingletonBehaviour<PhotoScene>.HasInstance)
+        else if (PhotoScene.HasInstance)
         {
             // NOTE: This doesn't work well for units highlighting in photo mode, but we don't
             // currently have robust handling for determining whether a unit has a selected character. 

@@ -7,7 +7,7 @@ public class VaccineState : EnemyState
 {
     public override IEnumerator RunStateRoutine(EnemyAI enemyAI)
     {
-        if (SingletonBehaviour<ItemManager>.Instance.HasVaccine(enemyAI.AssignedUnit) && !enemyAI.HasSkipped && ShouldUseItem(enemyAI))
+        if (ItemManager.Instance.HasVaccine(enemyAI.AssignedUnit) && !enemyAI.HasSkipped && ShouldUseItem(enemyAI))
         {
             List<Item> inventory = new List<Item>();
             foreach (Item item in enemyAI.AssignedUnit.ItemsInInventory)
@@ -19,7 +19,7 @@ public class VaccineState : EnemyState
             }
 
             Item chosenItem = inventory.ChooseRandom();
-            yield return SingletonBehaviour<ItemManager>.Instance.UseItem(chosenItem);
+            yield return ItemManager.Instance.UseItem(chosenItem);
         }
     }
 
