@@ -25,7 +25,7 @@ public class CharacterMorphs : NetworkBehaviour
         CharacterMorphs _coroutineHost;
         int _numberOfIncreases;
         float _likelihoodOfHappening;
-        float _likelihoodIncreasePerOccurence;
+        float _likelihoodIncreasePerOccurrence;
         FloatRange _increaseRange;
         FloatRange _clampRange;
         Material _materialToEdit;
@@ -72,13 +72,13 @@ public class CharacterMorphs : NetworkBehaviour
         /// <summary>
         /// Constructor for an individual float variable to edit
         /// </summary>
-        public NetworkVariableTracker(CharacterMorphs coroutineHost, NetworkVariable<float> networkVariable, float likelihoodOfHappening,float likelihoodIncreasePerOccurence, FloatRange increaseRange, FloatRange clampRange,
+        public NetworkVariableTracker(CharacterMorphs coroutineHost, NetworkVariable<float> networkVariable, float likelihoodOfHappening,float likelihoodIncreasePerOccurrence, FloatRange increaseRange, FloatRange clampRange,
             Material materialToEdit, string materialVariable, float lerpSpeed, Action<NetworkVariableTracker> onValueChangedOwner)
         {
             _coroutineHost = coroutineHost;
             NetworkVariable = networkVariable;
             _likelihoodOfHappening = likelihoodOfHappening;
-            _likelihoodIncreasePerOccurence = likelihoodIncreasePerOccurence;
+            _likelihoodIncreasePerOccurrence = likelihoodIncreasePerOccurrence;
             _increaseRange = increaseRange;
             _clampRange = clampRange;
             _materialToEdit = materialToEdit;
@@ -126,7 +126,7 @@ public class CharacterMorphs : NetworkBehaviour
                 // _increasePercentage at 10, a skin variable rolls at .1, then at .2 after one
                 // increase and .4 after three. From nine increases on, the roll always passes. Eye
                 // and mouth trackers pass 0 per occurrence, so their chance stays fixed.
-                if (Random.value <= _likelihoodOfHappening + (_likelihoodIncreasePerOccurence * _numberOfIncreases))
+                if (Random.value <= _likelihoodOfHappening + (_likelihoodIncreasePerOccurrence * _numberOfIncreases))
                 {
                     // The clamp keeps the value inside the clamp range however many increases
                     // land, e.g. 0..1 for the skin effects.
@@ -373,7 +373,7 @@ public class CharacterMorphs : NetworkBehaviour
     /// <summary>
     /// needed to help track all of the 'randomly changeable' variables and run them from an update list
     /// </summary>
-    List<NetworkVariableTracker> _randomlyEffectedNetworkVariables = new List<NetworkVariableTracker>();
+    List<NetworkVariableTracker> _randomlyAffectedNetworkVariables = new List<NetworkVariableTracker>();
     //Nose renderers needed to be referenced for editing but not sure why i did it this way, probably to allow for a listed list 
     [SerializeField] Renderer[] _noseRenderers;
     [SerializeField] SkinnedMeshRenderer _earLSkinMeshRenderer;
@@ -409,13 +409,13 @@ public class CharacterMorphs : NetworkBehaviour
     private void OnDisable()
     {
         //Close off all of the tracked network variables
-        for (int i = 0; i < _randomlyEffectedNetworkVariables.Count; i++)
+        for (int i = 0; i < _randomlyAffectedNetworkVariables.Count; i++)
         {
             // Unsubscribes so the disposed trackers no longer react to network changes.
-            _randomlyEffectedNetworkVariables[i].Dispose();
-            _randomlyEffectedNetworkVariables[i] = null;
+            _randomlyAffectedNetworkVariables[i].Dispose();
+            _randomlyAffectedNetworkVariables[i] = null;
         }
-        _randomlyEffectedNetworkVariables.Clear();
+        _randomlyAffectedNetworkVariables.Clear();
         
         //Close out the manually holds network variable
         if (VaccineEffectTracker != null)
@@ -474,7 +474,7 @@ public class CharacterMorphs : NetworkBehaviour
         VaccineEffectTracker = new NetworkVariableTracker(this, _vaccineBlend, 0f,0f, new FloatRange(0f, _maxBlendAmount), new FloatRange(0, 1), _characterSkinMaterialInstance, "_Purple_Vaccine_Juice_Blend",.1f, t => SetFloatVariable(ref PlayerRunStats.VaccineBlend, t));
         
         //Randomly tracked variables
-        _randomlyEffectedNetworkVariables = new List<NetworkVariableTracker>()
+        _randomlyAffectedNetworkVariables = new List<NetworkVariableTracker>()
         {
             new NetworkVariableTracker(this,_grossBlend,.1f, .01f * _increasePercentage,new FloatRange(0, _maxBlendAmount),new FloatRange(0, 1), _characterSkinMaterialInstance, "_Gross_01_Blend", .3f,t=>SetFloatVariable(ref PlayerRunStats.GrossBlend,t)),
             new NetworkVariableTracker(this,_veinsBlend,.1f, .01f * _increasePercentage,new FloatRange(0, _maxBlendAmount),new FloatRange(0, 1), _characterSkinMaterialInstance, "_Veins_Blend", .3f,t=>SetFloatVariable(ref PlayerRunStats.VeinsBlend,t)),
@@ -746,7 +746,7 @@ public class CharacterMorphs : NetworkBehaviour
         }
         
         //Attempt to randomly change every variable by a small amount
-        foreach (NetworkVariableTracker networkVariable in _randomlyEffectedNetworkVariables)
+        foreach (NetworkVariableTracker networkVariable in _randomlyAffectedNetworkVariables)
         {
             networkVariable.TryIncreaseValue();
         }
@@ -769,7 +769,7 @@ public class CharacterMorphs : NetworkBehaviour
             float sideEffects = 0;
             // Only the trackers in this list count. The vaccine tracker is kept outside it, so it
             // never adds to SideEffects and is never rolled here.
-            foreach (var networkTracker in _randomlyEffectedNetworkVariables)
+            foreach (var networkTracker in _randomlyAffectedNetworkVariables)
             {
                 sideEffects += networkTracker.SideEffectStatValue;
             }
@@ -988,7 +988,7 @@ public class CharacterMorphs : NetworkBehaviour
     private void ReportAllRandomValues()
     {
         string report = $"Random Value Report:";
-        foreach (NetworkVariableTracker networkVariableTracker in _randomlyEffectedNetworkVariables)
+        foreach (NetworkVariableTracker networkVariableTracker in _randomlyAffectedNetworkVariables)
         {
             if (networkVariableTracker.NetworkVariable != null)
             {

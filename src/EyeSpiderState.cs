@@ -14,19 +14,19 @@ public class EyeSpiderState : EnemyState
             {
                 // One-second pause before use, so the AI's action can be followed.
                 yield return new WaitForSeconds(1f);
-                List<Item> tosterInInventory = new List<Item>();
+                List<Item> eyeSpidersInInventory = new List<Item>();
                 foreach (Item item in enemyAI.AssignedUnit.ItemsInInventory)
                 {
                     if (item.AssignedItemData == ItemData.EyeSpider)
                     {
-                        tosterInInventory.Add(item);
+                        eyeSpidersInInventory.Add(item);
                     }
                 }
                 // The count check keeps ChooseRandom off an empty list.
-                if (tosterInInventory != null && tosterInInventory.Count > 0)
+                if (eyeSpidersInInventory != null && eyeSpidersInInventory.Count > 0)
                 {
-                    Item randomTosterItem = tosterInInventory.ChooseRandom();
-                    yield return ItemManager.Instance.UseItem(randomTosterItem);
+                    Item randomEyeSpiderItem = eyeSpidersInInventory.ChooseRandom();
+                    yield return ItemManager.Instance.UseItem(randomEyeSpiderItem);
                 }
             }
         }

@@ -19,7 +19,7 @@ public class ItemManager : SingletonBehaviour<ItemManager>
 
     /// <summary>
     /// Coroutine; the caller must yield on it to wait for the effect and feedback to end.
-    /// SetItemUseFininshed runs last on every path.
+    /// SetItemUseFinished runs last on every path.
     /// </summary>
     public IEnumerator UseItem(Item useItem)
     {
@@ -77,7 +77,7 @@ public class ItemManager : SingletonBehaviour<ItemManager>
                 useItem.OnFinishedUsingItem();
         }
 
-        unitUsingItem.SetItemUseFininshed();
+        unitUsingItem.SetItemUseFinished();
     }
 
     /// <summary>

@@ -19,8 +19,8 @@ public class LobotomyState : EnemyState
                     lobotomyInInventory.Add(item);
                 }
             }
-            Item randomLobotomiesInInventory = lobotomyInInventory.ChooseRandom();
-            yield return ItemManager.Instance.UseItem(randomLobotomiesInInventory);
+            Item randomLobotomyItem = lobotomyInInventory.ChooseRandom();
+            yield return ItemManager.Instance.UseItem(randomLobotomyItem);
         }
     }
 

@@ -12,16 +12,16 @@ public class PliersState : EnemyState
     {
         if (ItemManager.Instance.HasPliers(enemyAI.AssignedUnit) && !enemyAI.HasSkipped && ShouldUseItem(enemyAI))
         {
-            List<Item> inventory = new List<Item>();
+            List<Item> pliersInInventory = new List<Item>();
             foreach (Item item in enemyAI.AssignedUnit.ItemsInInventory)
             {
                 if (item.AssignedItemData == ItemData.Pliers)
                 {
-                    inventory.Add(item);
+                    pliersInInventory.Add(item);
                 }
             }
 
-            Item chosenItem = inventory.ChooseRandom();
+            Item chosenItem = pliersInInventory.ChooseRandom();
             yield return ItemManager.Instance.UseItem(chosenItem);
         }
     }

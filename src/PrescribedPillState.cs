@@ -17,16 +17,16 @@ public class PrescribedPillState : EnemyState
     {
         if (ItemManager.Instance.HasPrescribedPill(enemyAI.AssignedUnit) && ShouldUseItem(enemyAI))
         {
-            List<Item> inventory = new List<Item>();
+            List<Item> prescribedPillsInInventory = new List<Item>();
             foreach (Item item in enemyAI.AssignedUnit.ItemsInInventory)
             {
                 if (item.AssignedItemData == ItemData.PrescribedPill)
                 {
-                    inventory.Add(item);
+                    prescribedPillsInInventory.Add(item);
                 }
             }
 
-            Item chosenItem = inventory.ChooseRandom();
+            Item chosenItem = prescribedPillsInInventory.ChooseRandom();
             yield return ItemManager.Instance.UseItem(chosenItem);
             // Waits for the use animation to finish before reading CurrentPills, so the new pill
             // is present.

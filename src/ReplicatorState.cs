@@ -12,16 +12,16 @@ public class ReplicatorState : EnemyState
     {
         if (ItemManager.Instance.HasCopyCat(enemyAI.AssignedUnit) && ShouldUseItem(enemyAI))
         {
-            List<Item> inventory = new List<Item>();
+            List<Item> copyCatsInInventory = new List<Item>();
             foreach (Item item in enemyAI.AssignedUnit.ItemsInInventory)
             {
                 if (item.AssignedItemData == ItemData.CopyCat && item.ItemCanBeUsed)
                 {
-                    inventory.Add(item);
+                    copyCatsInInventory.Add(item);
                 }
             }
 
-            Item chosenItem = inventory.ChooseRandom();
+            Item chosenItem = copyCatsInInventory.ChooseRandom();
             yield return ItemManager.Instance.UseItem(chosenItem);
         }
     }
@@ -32,15 +32,15 @@ public class ReplicatorState : EnemyState
     /// </summary>
     public override bool ShouldUseItem(EnemyAI enemyAI)
     {
-        List<Item> inventory = new List<Item>();
+        List<Item> copyCatsInInventory = new List<Item>();
         foreach (Item item in enemyAI.AssignedUnit.ItemsInInventory)
         {
             if (item.AssignedItemData == ItemData.CopyCat)
             {
-                inventory.Add(item);
+                copyCatsInInventory.Add(item);
             }
         }
-        if (inventory.Count > 0 && inventory.ChooseRandom().ItemCanBeUsed)
+        if (copyCatsInInventory.Count > 0 && copyCatsInInventory.ChooseRandom().ItemCanBeUsed)
         {
             return true;
         }

@@ -9,16 +9,16 @@ public class ShockTherapyState : EnemyState
     {
         if (ItemManager.Instance.HasShockTherapy(enemyAI.AssignedUnit) && ShouldUseItem(enemyAI))
         {
-            List<Item> inventory = new List<Item>();
+            List<Item> shockTherapiesInInventory = new List<Item>();
             foreach (Item item in enemyAI.AssignedUnit.ItemsInInventory)
             {
                 if (item.AssignedItemData == ItemData.ShockTherapy)
                 {
-                    inventory.Add(item);
+                    shockTherapiesInInventory.Add(item);
                 }
             }
 
-            Item chosenItem = inventory.ChooseRandom();
+            Item chosenItem = shockTherapiesInInventory.ChooseRandom();
             yield return ItemManager.Instance.UseItem(chosenItem);
         }
     }

@@ -22,16 +22,16 @@ public class SkipState : EnemyState
         yield return new WaitForSeconds(1f);
         enemyAI.SetHasSkipped();
 
-        List<Item> inventory = new List<Item>();
+        List<Item> skipsInInventory = new List<Item>();
         foreach (Item item in enemyAI.AssignedUnit.ItemsInInventory)
         {
             if (item.AssignedItemData == ItemData.Skip)
             {
-                inventory.Add(item);
+                skipsInInventory.Add(item);
             }
         }
 
-        Item chosenItem = inventory.ChooseRandom();
+        Item chosenItem = skipsInInventory.ChooseRandom();
         yield return ItemManager.Instance.UseItem(chosenItem);
     }
 

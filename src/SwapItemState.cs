@@ -140,16 +140,16 @@ public class SwapItemState : EnemyState
             if (chosenItem != null)
             {
                 // Only a usable swap item is drawn: ShouldUseItem found at least one.
-                List <Item> inventory = new List<Item>();
+                List <Item> swapItemsInInventory = new List<Item>();
                 foreach (Item item in enemyAI.AssignedUnit.ItemsInInventory)
                 {
                     if (item.AssignedItemData == ItemData.SwapItems && item.ItemCanBeUsed)
                     {
-                        inventory.Add(item);
+                        swapItemsInInventory.Add(item);
                     }
                 }
 
-                Item chosenSwapItem = inventory.ChooseRandom();
+                Item chosenSwapItem = swapItemsInInventory.ChooseRandom();
                 yield return ItemManager.Instance.UseItem(chosenSwapItem);
                 yield return new WaitForSeconds(1f);
 
@@ -207,15 +207,15 @@ public class SwapItemState : EnemyState
     /// </summary>
     public override bool ShouldUseItem(EnemyAI enemyAI)
     {
-        List<Item> inventory = new List<Item>();
+        List<Item> swapItemsInInventory = new List<Item>();
         foreach (Item item in enemyAI.AssignedUnit.ItemsInInventory)
         {
             if (item.AssignedItemData == ItemData.SwapItems)
             {
-                inventory.Add(item);
+                swapItemsInInventory.Add(item);
             }
         }
-        if (inventory.ChooseRandom().ItemCanBeUsed)
+        if (swapItemsInInventory.ChooseRandom().ItemCanBeUsed)
         {
             return true;
         }

@@ -47,7 +47,7 @@ public partial class Unit : NetworkBehaviour
     /// </summary>
     public void SetItemInventorySlot(ItemData itemToSet, int index, int itemLives)
     {
-        if (index > -1 && index < 5)
+        if (index > -1 && index < INVENTORYSLOTCOUNT)
         {
             InventoryItemReferences[index] =
                 itemToSet != null ? new NetworkItemReference(itemToSet.GUID, index, itemLives) : default;
@@ -59,7 +59,7 @@ public partial class Unit : NetworkBehaviour
     /// </summary>
     public void SetItemOptionTraySlot(ItemData itemToSet, int index, int itemLives)
     {
-        if (index > -1 && index < 4)
+        if (index > -1 && index < ITEMOPTIONSLOTCOUNT)
         {
             ItemOptionReferences[index] =
                 itemToSet != null ? new NetworkItemReference(itemToSet.GUID, index, itemLives) : default;
@@ -72,7 +72,7 @@ public partial class Unit : NetworkBehaviour
     /// </summary>
     private void OnItemOptionGUIDListChanged()
     {
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < ITEMOPTIONSLOTCOUNT; i++)
         {
             // A GUID that matches no available item gives null here, which is treated as an empty
             // slot.
@@ -138,7 +138,7 @@ public partial class Unit : NetworkBehaviour
     /// </summary>
     private void OnInventoryItemGUIDListChanged()
     {
-        for (int i = 0; i < 5; i++)
+        for (int i = 0; i < INVENTORYSLOTCOUNT; i++)
         {
             ItemData itemData = ItemManager.Instance.AvailableItems.FirstOrDefault(item =>
                 item.GUID == InventoryItemReferences[i].ItemGUID.ToString());
@@ -205,7 +205,7 @@ public partial class Unit : NetworkBehaviour
 
     public void AddItemFromOptionTray(Item chosenItem)
     {
-        var hasInventorySpace = _itemsInInventory.Count < 5;
+        var hasInventorySpace = _itemsInInventory.Count < INVENTORYSLOTCOUNT;
         var destroyTray = !hasInventorySpace;
         // A negative ItemIndex means the Item has no tray slot to clear.
         if (chosenItem.ItemIndex >= 0)
@@ -229,7 +229,7 @@ public partial class Unit : NetworkBehaviour
 
             // Reads the local Item list, so it only changes once the inventory change callback has
             // run.
-            hasInventorySpace = _itemsInInventory.Count < 5; //if inventory full, then, break
+            hasInventorySpace = _itemsInInventory.Count < INVENTORYSLOTCOUNT; //if inventory full, then, break
         }
 
         //No more than 2 items can be added from the tray and if inventory is full then break
@@ -256,10 +256,10 @@ public partial class Unit : NetworkBehaviour
     /// ask for changes through this RPC. A GUID with no match clears the slot.
     /// </summary>
     [Rpc(SendTo.Owner)]
-    private void SetItemInventorySlotRemotelyRPC(int invetoryIndex, FixedString64Bytes itemGuid, int itemLives)
+    private void SetItemInventorySlotRemotelyRPC(int inventoryIndex, FixedString64Bytes itemGuid, int itemLives)
     {
         var itemData = ItemData.AllItemDatas.FirstOrDefault(i => i.GUID == itemGuid.Value);
-        SetItemInventorySlot(itemData, invetoryIndex, itemLives);
+        SetItemInventorySlot(itemData, inventoryIndex, itemLives);
     }
 
     [Rpc(SendTo.Owner)]
@@ -337,7 +337,7 @@ public partial class Unit : NetworkBehaviour
         }
     }
 
-    public void SetItemUseFininshed()
+    public void SetItemUseFinished()
     {
         StopUsingItemOnPodiumRPC();
     }

@@ -494,12 +494,12 @@ public partial class Unit : NetworkBehaviour
 		Debug.Log($"[UNIT] - {AssociatedRoundParticipant?.AssociatedPlayer?.PlayerName ?? "AI"} - Pill quest pill {pillIndex} taken successfully");
 	}
 
-	public void SetPillQuestOverlay(bool isVisible, bool acheivedPillQuest)
+	public void SetPillQuestOverlay(bool isVisible, bool achievedPillQuest)
 	{
 		_pillQuestOverlay.enabled = isVisible;
 		_pillQuestIcon.enabled = isVisible;
 		
-		if (acheivedPillQuest)
+		if (achievedPillQuest)
 		{
 			// _pillQuestIcons needs at least three sprites: 0 for achieved, 1 for the cross, 2 for
 			// reset.
@@ -588,9 +588,9 @@ public partial class Unit : NetworkBehaviour
 
 			// Four slots are filled only when fewer than 5 items are held. Items can repeat unless
 			// onlyOfferOnePerTray is set.
-			if (_itemsInInventory.Count < 5)
+			if (_itemsInInventory.Count < INVENTORYSLOTCOUNT)
 			{
-				for (int i = 0; i < 4; i++)
+				for (int i = 0; i < ITEMOPTIONSLOTCOUNT; i++)
 				{
 					var item = availableItems.ChooseRandom();
 
@@ -613,7 +613,7 @@ public partial class Unit : NetworkBehaviour
 				MusicManager.Instance.StopDrone();
 			}
 			
-			if (_itemsInInventory.Count >= 5)
+			if (_itemsInInventory.Count >= INVENTORYSLOTCOUNT)
 			{
 				// With 5 or more items no slots were filled, so the choice counts as done right
 				// away and round evaluation can go on.
@@ -633,8 +633,8 @@ public partial class Unit : NetworkBehaviour
 	
 	public void DestroyItemTrayOptions()
 	{
-		for (int i = 0; i < 4; i++){
-			// A null item clears the slot. The 4 here matches the slot count in SpawnItemChoices.
+		for (int i = 0; i < ITEMOPTIONSLOTCOUNT; i++){
+			// A null item clears the slot.
 			SetItemOptionTraySlot(null, i, 0);
 		}
 		SetTrayOpen(false);

@@ -88,14 +88,14 @@ public partial class Unit : NetworkBehaviour
 
     // ------------------------------------------------------------------
 
-    public NetworkList<NetworkItemReference> ItemOptionReferences = new NetworkList<NetworkItemReference>(new NetworkItemReference[4],
+    public NetworkList<NetworkItemReference> ItemOptionReferences = new NetworkList<NetworkItemReference>(new NetworkItemReference[ITEMOPTIONSLOTCOUNT],
         NetworkVariableReadPermission.Everyone,
         NetworkVariableWritePermission.Server);
     /// <summary>
     /// Starts with five default entries so slots can be indexed by ItemIndex straight away. The
     /// option list above starts with four.
     /// </summary>
-    public NetworkList<NetworkItemReference> InventoryItemReferences = new NetworkList<NetworkItemReference>(new NetworkItemReference[5],
+    public NetworkList<NetworkItemReference> InventoryItemReferences = new NetworkList<NetworkItemReference>(new NetworkItemReference[INVENTORYSLOTCOUNT],
         NetworkVariableReadPermission.Everyone,
         NetworkVariableWritePermission.Server);
 
@@ -228,29 +228,29 @@ public partial class Unit : NetworkBehaviour
         DoublePillEffectsRPC(pillToDouble, InventoryItemReferences[doublePillEffectsItem.ItemIndex]);
     }
 
-    public IEnumerator DoublePillEffectsRoutine(Pill pillToDouble, Item doublePillEffectsitem)
+    public IEnumerator DoublePillEffectsRoutine(Pill pillToDouble, Item doublePillEffectsItem)
     {
         Debug.Log($"[UNIT] - {(AssociatedRoundParticipant?.AssociatedPlayer?.PlayerName ?? "AI")} - Starts to use Amplifier on {pillToDouble.gameObject.name}");
 
         this.IK.SetHeadIKUpdateMode(UnitIK.EIKUpdateMode.DecayToZero);
         this.DoublePillEffectsIsAnimating = true;
 
-        if (doublePillEffectsitem != null)
+        if (doublePillEffectsItem != null)
         {
             RoundManager.Instance.SetAnimationPlaying(true);
 
             if (pillToDouble.IsOwner) pillToDouble.RB.isKinematic = true;
             Vector3 originalPosition = pillToDouble.transform.position;
 
-            doublePillEffectsitem.AssignPill(pillToDouble);
+            doublePillEffectsItem.AssignPill(pillToDouble);
 
-            if (pillToDouble.IsOwner) pillToDouble.transform.position = doublePillEffectsitem.ItemOrPillSpawnPosition.position;
+            if (pillToDouble.IsOwner) pillToDouble.transform.position = doublePillEffectsItem.ItemOrPillSpawnPosition.position;
             pillToDouble.HidePillMeshLocally();
 
-            CameraManager.Instance.SetUseItemCameraTarget(doublePillEffectsitem.transform, doublePillEffectsitem.AssignedUnit, 1.5f);
-            doublePillEffectsitem.UseFeedback.PlayFeedbacks();
+            CameraManager.Instance.SetUseItemCameraTarget(doublePillEffectsItem.transform, doublePillEffectsItem.AssignedUnit, 1.5f);
+            doublePillEffectsItem.UseFeedback.PlayFeedbacks();
 
-            while (doublePillEffectsitem.UseFeedback.IsPlaying)
+            while (doublePillEffectsItem.UseFeedback.IsPlaying)
                 yield return null;
 
             // Raises the tolerance multiplier once for each use of the amplifier.
@@ -439,7 +439,7 @@ public partial class Unit : NetworkBehaviour
         }
 
         // The pill tracker rig is aimed whatever the unit count.
-        _originaPillTrackerUpRotation = TargetPillTrackerViewCameraRig.transform.localRotation; 
+        _originalPillTrackerUpRotation = TargetPillTrackerViewCameraRig.transform.localRotation; 
         TargetPillTrackerViewCameraRig.LookAt(CameraManager.Instance.EnemyViewCamera.transform.position);
 
         _hasConfiguredCamerasOnce = true;

@@ -167,7 +167,7 @@ public partial class Unit : NetworkBehaviour
 
     [field: SerializeField] public Transform TargetPillTrackerViewCameraRig { get; private set; } = default;
     [field: SerializeField] public CinemachineCamera TargetPillTrackerViewCamera { get; private set; } = default;
-    private Quaternion _originaPillTrackerUpRotation = default;
+    private Quaternion _originalPillTrackerUpRotation = default;
 
     [field: SerializeField] public CinemachineCamera PillTrackerViewCamera { get; private set; } = default;
 

@@ -46,9 +46,9 @@ public class UnitCustomisation : NetworkBehaviour
         // Picks go into the run stats first, so SetFromRunStats can push them and later units can
         // reuse them.
         PlayerRunStats.CustomisationMaterialIndices = new();
-        foreach (var rendererOptions in rendererOptions)
+        foreach (var rendererOption in rendererOptions)
         {
-            PlayerRunStats.CustomisationMaterialIndices.Add(rendererOptions.RandomlyChooseMaterialForRenderer());
+            PlayerRunStats.CustomisationMaterialIndices.Add(rendererOption.RandomlyChooseMaterialForRenderer());
         }
 
         PlayerRunStats.CustomisationBlendShapeValues = new();
@@ -64,9 +64,9 @@ public class UnitCustomisation : NetworkBehaviour
         }
 
         PlayerRunStats.CustomisationObjectIndices = new();
-        foreach (var objectSwitchOptions in objectSwitchOptions)
+        foreach (var objectSwitchOption in objectSwitchOptions)
         {
-            PlayerRunStats.CustomisationObjectIndices.Add(objectSwitchOptions.RandomlySetObjectActive());
+            PlayerRunStats.CustomisationObjectIndices.Add(objectSwitchOption.RandomlySetObjectActive());
         }
         
         SetFromRunStats();
@@ -357,10 +357,10 @@ public class UnitCustomisation : NetworkBehaviour
             
             if(likelyElementList.Count==0) return -1;
             
-            var chosenLikelyMaterial = likelyElementList[Random.Range(0, likelyElementList.Count)];
+            var chosenLikelyObject = likelyElementList[Random.Range(0, likelyElementList.Count)];
             // The pick is mapped back by object, so options sharing an object, or several null
             // entries, always report the first match.
-            return System.Array.FindIndex(objectToSetActiveOptions, option => option.objectChoice == chosenLikelyMaterial);
+            return System.Array.FindIndex(objectToSetActiveOptions, option => option.objectChoice == chosenLikelyObject);
         }
 
         [System.Serializable]

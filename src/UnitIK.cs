@@ -310,9 +310,9 @@ public class UnitIK : NetworkBehaviour
     private Vector3 RestrictPointToBoxes(Vector3 pointToRestrict, BoxCollider[] boxes)
     {
         bool pointIsInAnyBox = false;
-        foreach (var headZone in boxes)
+        foreach (var box in boxes)
         {
-            if (headZone.bounds.Contains(pointToRestrict))
+            if (box.bounds.Contains(pointToRestrict))
             {
                 pointIsInAnyBox = true;
                 break; // Point is in one of the allowed bounds, no need to check further
@@ -325,9 +325,9 @@ public class UnitIK : NetworkBehaviour
             float closestDistance = float.MaxValue;
             Vector3 closestBoxPoint = pointToRestrict;
             
-            foreach (var headZone in boxes)
+            foreach (var box in boxes)
             {
-                Vector3 boxClosestPoint = headZone.ClosestPoint(pointToRestrict);
+                Vector3 boxClosestPoint = box.ClosestPoint(pointToRestrict);
                 float distanceToClosestPoint = Vector3.Distance(boxClosestPoint, pointToRestrict);
                 if (distanceToClosestPoint < closestDistance)
                 {

@@ -38,7 +38,7 @@ public class UnitManager : SingletonBehaviour<UnitManager>
     public void AssignUnitsFromRoundParticipants(List<IRoundParticipant> participants)
     {
         // This copy lets assigned units be removed without altering AllUnits mid-loop.
-        List<Unit> tmpUnits = AllUnits.ToList();
+        List<Unit> unassignedUnits = AllUnits.ToList();
 
         Debug.Log($"[UNITMANAGER] - Assigning {AllUnits.Count} Units to {participants.Count} Participants");
         
@@ -46,11 +46,11 @@ public class UnitManager : SingletonBehaviour<UnitManager>
         {
             // Participant i gets the unit whose UnitIndex is i. If none exists, that participant
             // gets no unit.
-            Unit unit = tmpUnits.FirstOrDefault(u => u.UnitIndex == i);
+            Unit unit = unassignedUnits.FirstOrDefault(u => u.UnitIndex == i);
             if (unit != null)
             {
                 unit.AssignAssociatedRoundParticipant(participants[i]);
-                tmpUnits.Remove(unit);
+                unassignedUnits.Remove(unit);
 
                 // NOTE: Right now I'm manually spawning each unit from host, as well as
                 // setting their ownership to the appropriate player so that they are able to control
@@ -74,7 +74,7 @@ public class UnitManager : SingletonBehaviour<UnitManager>
             }
         }
 
-        foreach (Unit unit in tmpUnits)
+        foreach (Unit unit in unassignedUnits)
         {
             if (AllUnits.Contains(unit))
             {

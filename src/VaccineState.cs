@@ -9,16 +9,16 @@ public class VaccineState : EnemyState
     {
         if (ItemManager.Instance.HasVaccine(enemyAI.AssignedUnit) && !enemyAI.HasSkipped && ShouldUseItem(enemyAI))
         {
-            List<Item> inventory = new List<Item>();
+            List<Item> vaccinesInInventory = new List<Item>();
             foreach (Item item in enemyAI.AssignedUnit.ItemsInInventory)
             {
                 if (item.AssignedItemData == ItemData.Vaccine)
                 {
-                    inventory.Add(item);
+                    vaccinesInInventory.Add(item);
                 }
             }
 
-            Item chosenItem = inventory.ChooseRandom();
+            Item chosenItem = vaccinesInInventory.ChooseRandom();
             yield return ItemManager.Instance.UseItem(chosenItem);
         }
     }
