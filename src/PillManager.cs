@@ -93,11 +93,11 @@ public class PillManager : NetworkSingletonBehaviour<PillManager>
         SetUpPillQuestAsHost(RoundManager.Instance.CurrentRound);
     }
 
-    public void SetPillQuestOverlays(Unit pillQuestAcheivedUnit, bool isVisible)
+    public void SetPillQuestOverlays(Unit pillQuestAchievedUnit, bool isVisible)
     {
         foreach (var unit in UnitManager.Instance.AllUnits)
         {
-            if (pillQuestAcheivedUnit == unit)
+            if (pillQuestAchievedUnit == unit)
             {
                 unit.SetPillQuestOverlay(isVisible, true);
             }
@@ -373,9 +373,7 @@ public class PillManager : NetworkSingletonBehaviour<PillManager>
             rotation = Quaternion.Euler(0f, 0f, 90f);
         }
 
-        var newSpawnPos = spawnPosition;
-        
-        Pill pill = Instantiate(pillData.pillPrefab, newSpawnPos, rotation);
+        Pill pill = Instantiate(pillData.pillPrefab, spawnPosition, rotation);
         pill.NetworkObject.Spawn();
         pill.NetworkObject.ChangeOwnership(RoundManager.ActiveParticipant.ParticipantClientID);
         _pillsInGame.Add(pill);

@@ -14,12 +14,12 @@ public class PillQuestUIObject : MonoBehaviour
         _pillImage.sprite = _pillData.pillSprite;
 
         // The copy is this object's own and is destroyed with it.
-        Material newMat = _pillMaterial = new Material(_pillImage.material);
+        _pillMaterial = new Material(_pillImage.material);
 
         Texture2D tex = _pillData.pillSprite.texture;
         
-        newMat.SetTexture("_Sprite", tex);
-        _pillImage.material = newMat;
+        _pillMaterial.SetTexture("_Sprite", tex);
+        _pillImage.material = _pillMaterial;
     }
 
     private void OnDestroy()

@@ -24,14 +24,13 @@ public class PliersAnimationMessages : MonoBehaviour
 
             // Parented under the spawn point so the loose tooth moves with the pliers until
             // DropTooth releases it.
-            Rigidbody spawnedTooth = Instantiate(
+            _spawnedTooth = Instantiate(
                 _targetTooth.RigidBodyTooth,
                 _spawnToothTransform.position,
                 _spawnToothTransform.rotation,
                 _spawnToothTransform
             );
 
-            _spawnedTooth = spawnedTooth;
             // Clearing the target stops Update from moving the pliers to the hidden tooth.
             _targetTooth = null;
         }
