@@ -1,5 +1,5 @@
 /// <summary>
-/// Must match scene file names exactly, as SceneField.SceneName returns them without extension.
+/// Must match scene file names exactly, as SceneReference.SceneName returns them without extension.
 /// </summary>
 public static class SceneNames
 {
