@@ -82,9 +82,9 @@ public class CursorController : SingletonBehaviour<CursorController>
     {
         // CameraManager may be absent in a scene, and the pointer delta is forwarded only when it
         // exists.
-        if (SingletonBehaviour<CameraManager>.HasInstance)
+        if (CameraManager.HasInstance)
         {
-            SingletonBehaviour<CameraManager>.Instance.SetPlayerCursorVector(Input.mousePositionDelta);
+            CameraManager.Instance.SetPlayerCursorVector(Input.mousePositionDelta);
         }
 
         ProcessScreenRayToWorld();
@@ -185,7 +185,7 @@ public class CursorController : SingletonBehaviour<CursorController>
 
             // The local unit's IK follows any interactable hit, whatever the useability, once
             // RoundManager is initialised.
-            if (NetworkSingletonBehaviour<RoundManager>.HasInstance && NetworkSingletonBehaviour<RoundManager>.Instance.IsInitialised)
+            if (RoundManager.HasInstance && RoundManager.Instance.IsInitialised)
             {
                 RoundManager.LocalParticipant.AssociatedUnit.IK.SetCursorPosition(hit.point);
             }
@@ -262,7 +262,7 @@ public class CursorController : SingletonBehaviour<CursorController>
                 break;
             case RoundManager.RoundStates.SetUp:
                 // During set-up only the host interacts; other clients get the no-control cursor.
-                SetCursorUseable(NetworkSingletonBehaviour<RoundManager>.Instance.IsHost ? ECursorUseability.Useable : ECursorUseability.NotUseableButVisible);
+                SetCursorUseable(RoundManager.Instance.IsHost ? ECursorUseability.Useable : ECursorUseability.NotUseableButVisible);
                 break;
             case RoundManager.RoundStates.ChangingTurn:
                 SetCursorUseable(ECursorUseability.NotUseableButVisible);
@@ -301,23 +301,23 @@ public class CursorController : SingletonBehaviour<CursorController>
     public static void UpdateCursorVisibilityBasedOnState()
     {
         // No controller, it doesn't matter if we are in cinematic or not
-        if (!SingletonBehaviour<CursorController>.HasInstance)
+        if (!CursorController.HasInstance)
         {
             SetCursorUseable(ECursorUseability.Useable);
             return;
         }
 
         // Pause menu cursor
-        if (SingletonBehaviour<PauseMenu>.HasInstance && SingletonBehaviour<PauseMenu>.Instance.IsVisible)
+        if (PauseMenu.HasInstance && PauseMenu.Instance.IsVisible)
         {
             SetCursorUseable(ECursorUseability.Useable);
             return;
         }
 
         // In a round
-        if (NetworkSingletonBehaviour<RoundManager>.HasInstance)
+        if (RoundManager.HasInstance)
         {
-            SingletonBehaviour<CursorController>.Instance.OnRoundStateChanged(NetworkSingletonBehaviour<RoundManager>.Instance.CurrentRoundState);
+            CursorController.Instance.OnRoundStateChanged(RoundManager.Instance.CurrentRoundState);
             return;
         }
         
@@ -331,7 +331,7 @@ public class CursorController : SingletonBehaviour<CursorController>
     /// </summary>
     private static void SetCursorUseable(ECursorUseability useability)
     {
-        if (!SingletonBehaviour<CursorController>.HasInstance)
+        if (!CursorController.HasInstance)
         {
             return;
         }
@@ -345,7 +345,7 @@ public class CursorController : SingletonBehaviour<CursorController>
             case ECursorUseability.NotUseableButVisible:
                 Cursor.lockState = CursorLockMode.None;
                 Cursor.visible = true;
-                SingletonBehaviour<CursorController>.Instance.SetCursorTextureMode(ECursorTextureMode.NoControl);
+                CursorController.Instance.SetCursorTextureMode(ECursorTextureMode.NoControl);
                 break;
             case ECursorUseability.Useable:
                 Cursor.lockState = CursorLockMode.None;
@@ -355,6 +355,6 @@ public class CursorController : SingletonBehaviour<CursorController>
         }
 
         // Read by ProcessScreenRayToWorld on the next frame to decide whether receivers get input.
-        SingletonBehaviour<CursorController>.Instance._currentUseability = useability;
+        CursorController.Instance._currentUseability = useability;
     }
 }

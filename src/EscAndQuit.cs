@@ -11,11 +11,11 @@ public class EscAndQuit : MonoBehaviour
     {
         // Escape does nothing until a PauseMenu exists. It toggles the menu and saves on both
         // opening and closing.
-        if (Input.GetKeyDown(KeyCode.Escape) && SingletonBehaviour<PauseMenu>.HasInstance)
+        if (Input.GetKeyDown(KeyCode.Escape) && PauseMenu.HasInstance)
         {
-            var visible = !SingletonBehaviour<PauseMenu>.Instance.IsVisible;
-            SingletonBehaviour<PauseMenu>.Instance.SetPauseMenuVisible(visible);
-            SingletonBehaviour<GameSaveDataController>.Instance.PerformSave(null);
+            var visible = !PauseMenu.Instance.IsVisible;
+            PauseMenu.Instance.SetPauseMenuVisible(visible);
+            GameSaveDataController.Instance.PerformSave(null);
         }
     }
 

@@ -41,7 +41,7 @@ public class GameSaveDataController : SingletonBehaviour<GameSaveDataController>
     private IEnumerator Start()
     {
         // Loading waits until GameSettings exists.
-        while (! SingletonBehaviour<GameSettings>.HasInstance)
+        while (! GameSettings.HasInstance)
         {
             yield return null;
         }

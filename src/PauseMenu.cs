@@ -175,7 +175,7 @@ public class PauseMenu : SingletonBehaviour<PauseMenu>
     {
         SetPauseMenuVisible(false);
         // Slider changes only update MainGameData in memory; this save writes them out.
-        SingletonBehaviour<GameSaveDataController>.Instance.PerformSave(null);
+        GameSaveDataController.Instance.PerformSave(null);
     }
 
     public void WishlistButton()
@@ -396,8 +396,8 @@ public class PauseMenu : SingletonBehaviour<PauseMenu>
         if (gameData.Language != newLanguage)
         {
             gameData.Language = newLanguage;
-            SingletonBehaviour<LocalisationManager>.Instance.SetLanguage(newLanguage);
-            SingletonBehaviour<GameSaveDataController>.Instance.PerformSave(null);
+            LocalisationManager.Instance.SetLanguage(newLanguage);
+            GameSaveDataController.Instance.PerformSave(null);
         }
     }
 

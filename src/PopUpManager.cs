@@ -33,7 +33,7 @@ public class PopUpManager : SingletonBehaviour<PopUpManager>
             if (uiPopUp != null && uiPopUp.enabled)
             {
                 // While a round animation plays, this falls through to the hide branch.
-                if (!NetworkSingletonBehaviour<RoundManager>.HasInstance || !NetworkSingletonBehaviour<RoundManager>.Instance.AnimationPlaying)
+                if (!RoundManager.HasInstance || !RoundManager.Instance.AnimationPlaying)
                 {
                     // With _showUI off, a hovered pop-up is treated like no pop-up and gets
                     // hidden.
@@ -43,7 +43,7 @@ public class PopUpManager : SingletonBehaviour<PopUpManager>
                         if ((!_isVisible || _currentUIPopUp != uiPopUp) &&
                             (uiPopUp.AssignedUnit == null ||
                              uiPopUp.AssignedUnit.AssociatedRoundParticipant.IsLocalParticipant ||
-                             !NetworkSingletonBehaviour<RoundManager>.HasInstance ||
+                             !RoundManager.HasInstance ||
                              (RoundManager.IsLocalParticipantsTurn && RoundManager.ActiveParticipant.AssociatedUnit.IsChoosingSwapItem)))
                         {
                             ShowPopUp(uiPopUp.PrimaryString, uiPopUp.SecondaryString);

@@ -16,7 +16,7 @@ public class SetActiveBasedOnUnlock : MonoBehaviour
     {
         // Waits until the save is loaded and unlocks are populated. Start only runs on an active
         // object, so an object that begins inactive is never switched on here.
-        while(!SingletonBehaviour<GameSaveDataController>.HasInstance || !GameSaveDataController.IsInitialised)
+        while(!GameSaveDataController.HasInstance || !GameSaveDataController.IsInitialised)
         {
             yield return null;
         }
