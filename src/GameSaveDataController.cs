@@ -119,14 +119,14 @@ public class GameSaveDataController : SingletonBehaviour<GameSaveDataController>
                 pathUsed = overridePath;
             }
 
-            var saveString = GetMainDataAsBytes(stateToSave);
+            var saveBytes = GetMainDataAsBytes(stateToSave);
 
             // FileMode.Create truncates an existing file, so each save replaces the whole file.
             using (FileStream fileIO = File.Open(pathUsed, FileMode.Create, FileAccess.Write))
             {
                 // Writes the full buffer rather than just the JSON length, so the file is
                 // c_BufferSize bytes with zero bytes after the JSON.
-                fileIO.Write(saveString, 0, saveString.Length);
+                fileIO.Write(saveBytes, 0, saveBytes.Length);
 
             }
 
@@ -223,10 +223,10 @@ public class GameSaveDataController : SingletonBehaviour<GameSaveDataController>
 
     private bool ReadBytesFromPath(string pathToRead, out byte[] readData)
     {
-        // Starting at -1 means a failed open never matches byteBytes; a zero-length file counts as
+        // Starting at -1 means a failed open never matches bytesRead; a zero-length file counts as
         // a full read.
         int numBytes = -1;
-        int byteBytes = 0;
+        int bytesRead = 0;
         readData = null;
 
         try
@@ -238,7 +238,7 @@ public class GameSaveDataController : SingletonBehaviour<GameSaveDataController>
                 readData = new byte[numBytes];
                 // A single Read may return fewer bytes than requested; the final comparison then
                 // reports failure.
-                byteBytes = fileIO.Read(readData, 0, numBytes);
+                bytesRead = fileIO.Read(readData, 0, numBytes);
             }
         }
         catch (IOException)
@@ -246,7 +246,7 @@ public class GameSaveDataController : SingletonBehaviour<GameSaveDataController>
            
         }
         //check that we actually read every byte
-        return (numBytes == byteBytes);
+        return (numBytes == bytesRead);
     }
 
     /// <summary>

@@ -374,8 +374,7 @@ public class PauseMenu : SingletonBehaviour<PauseMenu>
     /// </summary>
     public void OnRefreshRateSet(int indexSelected)
     {
-        var newRefreshRateSelectedIndex = indexSelected;
-        _filteredResolutions = _possibleResolutionsByHZ[_allRefreshRates[newRefreshRateSelectedIndex]];
+        _filteredResolutions = _possibleResolutionsByHZ[_allRefreshRates[indexSelected]];
 
         var currentResolution = new Vector2(Screen.width, Screen.height);
         var startingResolutionIndex = _filteredResolutions.FindIndex(r => r.width == currentResolution.x && r.height == currentResolution.y);

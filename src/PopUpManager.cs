@@ -71,12 +71,10 @@ public class PopUpManager : SingletonBehaviour<PopUpManager>
         
         _pillPopUpPrimaryText.text = primaryString;
         // Read after assigning the text so the layout element is sized to the new string.
-        var preferredWidth = _pillPopUpPrimaryText.preferredWidth;
-        _primaryTextLayoutElement.preferredWidth = preferredWidth;
+        _primaryTextLayoutElement.preferredWidth = _pillPopUpPrimaryText.preferredWidth;
         
         _pillPopUpSecondaryText.text = secondaryString;
-        var preferredWidth2 = _pillPopUpSecondaryText.preferredWidth;
-        _secondaryTextLayoutElement.preferredWidth = preferredWidth2;
+        _secondaryTextLayoutElement.preferredWidth = _pillPopUpSecondaryText.preferredWidth;
         
         _pillPopUpTransform.gameObject.SetActive(true);
     }

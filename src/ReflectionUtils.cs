@@ -33,7 +33,7 @@ public static class ReflectionUtils
     
     private static void SetObjectValue<T>(ref T obj, MemberInfo member, object value)
     {
-        object target = obj.GetType().IsValueType ? obj : (object)obj;
+        object target = obj;
         SetMemberValue(ref target, member, value);
         obj = (T)target;
     }

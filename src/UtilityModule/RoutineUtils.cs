@@ -846,14 +846,14 @@ namespace UtilityModule {
 			// If no curve provided, just use linear
 			curveToUse ??= AnimationCurve.Linear(0f, 0f, 1f, 1f);
 			
-			float startWidth = elementToSet.flexibleHeight;
+			float startHeight = elementToSet.flexibleHeight;
 			
 			float timeAtStart = Time.unscaledTime;
 			float timeElapsed = Time.unscaledTime - timeAtStart;
 			
 			while (timeElapsed < timeToTake) {
 				timeElapsed = Time.unscaledTime - timeAtStart;
-				elementToSet.flexibleHeight = MiscUtils.LerpExtrapolate(startWidth, targetHeight, curveToUse.Evaluate(timeElapsed / timeToTake));
+				elementToSet.flexibleHeight = MiscUtils.LerpExtrapolate(startHeight, targetHeight, curveToUse.Evaluate(timeElapsed / timeToTake));
 				yield return null;
 			}
 			
@@ -944,7 +944,7 @@ namespace UtilityModule {
 			// get the points that the line renderer initially has
 			int startPoints = line.positionCount;
 			// get the points that the line renderer will have when finished, from 0 -> 1 * the number of overall points (equals how many points we end on)
-			int targetpoints = expand ? Mathf.RoundToInt(toPosition * pts.Length) : 0;
+			int targetPoints = expand ? Mathf.RoundToInt(toPosition * pts.Length) : 0;
 
 			// Example: toPosition 0.5 with 11 points gives RoundToInt(5.5) = 6. Contracting always
 			// ends at 0 whatever toPosition is.
@@ -973,7 +973,7 @@ namespace UtilityModule {
 			// Whilst the progress time is less than the specified time
 			while (timeElapsed < dur) {
 				// Calculate number of valid points remaining, and shift those from start to target by the specified curve
-				validPoints = Mathf.RoundToInt(MiscUtils.LerpExtrapolate(startPoints, targetpoints, curve.Evaluate(timeElapsed / dur)));
+				validPoints = Mathf.RoundToInt(MiscUtils.LerpExtrapolate(startPoints, targetPoints, curve.Evaluate(timeElapsed / dur)));
 
 				// Set our number of valid positions, making sure it is not negative
 				line.positionCount = Mathf.Max(0, validPoints);
@@ -1022,29 +1022,29 @@ namespace UtilityModule {
 			}
 
 			// Ensure the final number of positions are correct, based on method called when calculating the target points if expanding or not
-			line.positionCount = targetpoints;
+			line.positionCount = targetPoints;
 			
 			// Set positions to be the initial points, cut off at when we ended
 			line.SetPositions(pts);
 			
 			if (shouldCallUpdateMethod) {
-				tipPositionUpdate(pts[Mathf.Max(0, targetpoints - 1)]);
+				tipPositionUpdate(pts[Mathf.Max(0, targetPoints - 1)]);
 			}
 
 			// Texture tile animation
 			if (tileLine)
 			{
-				line.material.SetTextureScale(lineTileSettings.TileParameter, new Vector4(lineTileSettings.TilePerPoint * targetpoints, 1));
+				line.material.SetTextureScale(lineTileSettings.TileParameter, new Vector4(lineTileSettings.TilePerPoint * targetPoints, 1));
 			}
 
 			if (shouldInverseAnimate) {
-				lineToInverseAnimate.positionCount = pts.Length - targetpoints;
-				lineToInverseAnimate.SetPositions(MiscUtils.SubArray(pts, targetpoints, pts.Length - targetpoints));
+				lineToInverseAnimate.positionCount = pts.Length - targetPoints;
+				lineToInverseAnimate.SetPositions(MiscUtils.SubArray(pts, targetPoints, pts.Length - targetPoints));
 		
 				// Texture tile animation
 				if (tileInverseLine)
 				{
-					diffInvTexPosScale = inverseLineTileSettings.TilePerPoint * (pts.Length - targetpoints);
+					diffInvTexPosScale = inverseLineTileSettings.TilePerPoint * (pts.Length - targetPoints);
 					lineToInverseAnimate.material.SetTextureScale(inverseLineTileSettings.TileParameter, new Vector4(diffInvTexPosScale, 1));
 					lineToInverseAnimate.material.SetTextureOffset(inverseLineTileSettings.TileParameter, new Vector4(maxInvTexScale - diffInvTexPosScale, 0));
 				}
