@@ -127,8 +127,8 @@ namespace Host
                 .Set("_lastDeathFeedback", Ui.Feedback("LastDeathFeedback", t, 1.5f))
                 .Set("_loseScene", Scenes.Reference(SceneNames.LoseScene))
                 .Set("_deathRingSound", Sound("DeathRing", 0.8f))
-                .Set("_closeEyelidsFeedback", Ui.Feedback("CloseEyelidsFeedback", t, 0.75f))
-                .Set("_openEyelidsFeedback", Ui.Feedback("OpenEyelidsFeedback", t, 0.75f))
+                .Set("_closeEyelidsFeedback", Ui.Feedback("CloseEyelidsFeedback", t, MatchSceneBuilder.EyelidSeconds))
+                .Set("_openEyelidsFeedback", Ui.Feedback("OpenEyelidsFeedback", t, MatchSceneBuilder.EyelidSeconds))
                 .Set("_nextScene", Scenes.Reference(nextScene))
                 .Set("_fullScreenEffectMaterial", new Material { name = "FullScreenEffect" })
                 .Set("_fullScreenEffects", effects);

@@ -668,8 +668,7 @@ namespace Unity.Services.Multiplayer
         internal void Delete(SessionRecord record)
         {
             SessionRegistry.Records.Remove(record);
-            List<InProcessSession> views = record.Views.ToList();
-            foreach (InProcessSession view in views)
+            foreach (InProcessSession view in record.Views.ToList())
             {
                 Detach(view);
                 view.OnDeleted();
