@@ -22,7 +22,7 @@ namespace Program.Tests
 
         void OfferToAi(ItemData aiItem)
         {
-            RunUntil(() => State == RoundManager.RoundStates.OfferItems && PlayerUnit.ItemOptions.Count == 4 && AiUnit.ItemOptions.Count == 4);
+            RunUntil(() => State == RoundManager.RoundStates.OfferItems && PlayerUnit.ItemOptions.Count == Unit.ITEMOPTIONSLOTCOUNT && AiUnit.ItemOptions.Count == Unit.ITEMOPTIONSLOTCOUNT);
             for (int i = 0; i < Unit.ITEMOPTIONSLOTCOUNT; i++)
             {
                 AiUnit.SetItemOptionTraySlot(aiItem, i, Lives(aiItem));
@@ -31,7 +31,7 @@ namespace Program.Tests
 
         void Take(params ItemData[] playerItems)
         {
-            RunUntil(() => PlayerUnit.ItemOptions.Count == 4);
+            RunUntil(() => PlayerUnit.ItemOptions.Count == Unit.ITEMOPTIONSLOTCOUNT);
             for (int i = 0; i < playerItems.Length; i++)
             {
                 PlayerUnit.SetItemOptionTraySlot(playerItems[i], i, Lives(playerItems[i]));
@@ -371,7 +371,7 @@ namespace Program.Tests
             Item first = PlayerUnit.ItemOptions[0];
 
             Click("Unit0/RerollButton");
-            RunUntil(() => PlayerUnit.ItemOptions.Count == 4 && !PlayerUnit.ToleranceIsUpdating);
+            RunUntil(() => PlayerUnit.ItemOptions.Count == Unit.ITEMOPTIONSLOTCOUNT && !PlayerUnit.ToleranceIsUpdating);
 
             Assert.True(first == null);
             Assert.Equal(4, PlayerUnit.CurrentTolerance);
@@ -418,12 +418,12 @@ namespace Program.Tests
 
             Random.InitState(SeedWhoseFirstRoll(within: false, PassiveData.Heal_OnReroll.chanceToTrigger));
             Click("Unit0/RerollButton");
-            RunUntil(() => PlayerUnit.ItemOptions.Count == 4 && !PlayerUnit.ToleranceIsUpdating);
+            RunUntil(() => PlayerUnit.ItemOptions.Count == Unit.ITEMOPTIONSLOTCOUNT && !PlayerUnit.ToleranceIsUpdating);
             Assert.Equal(3, PlayerUnit.CurrentHealth);
 
             Random.InitState(SeedWhoseFirstRoll(within: true, PassiveData.Heal_OnReroll.chanceToTrigger));
             Click("Unit0/RerollButton");
-            RunUntil(() => PlayerUnit.ItemOptions.Count == 4 && !PlayerUnit.ToleranceIsUpdating && !PlayerUnit.HealthIsUpdating);
+            RunUntil(() => PlayerUnit.ItemOptions.Count == Unit.ITEMOPTIONSLOTCOUNT && !PlayerUnit.ToleranceIsUpdating && !PlayerUnit.HealthIsUpdating);
             Assert.Equal((4, 3), (PlayerUnit.CurrentHealth, PlayerUnit.CurrentTolerance));
         }
 
@@ -596,7 +596,7 @@ namespace Program.Tests
             Assert.Equal(new[] { ItemData.SwapItems }, AiUnit.ItemsInInventory.Select(i => i.AssignedItemData));
         }
 
-        // The rules the jobs rest on.
+        // The rules the items rest on.
 
         [Fact]
         public void AVaccineIsSpentByAHealthChangeWithoutChangingIt()

@@ -1,4 +1,4 @@
-// The library calls the jobs rest on: GalviDex.CommandLine, ReflectionUtils, the UtilityModule helpers and the Framework rules.
+// The library calls the game rests on: GalviDex.CommandLine, ReflectionUtils, the UtilityModule helpers and the Framework rules.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -71,7 +71,7 @@ namespace Program.Tests
         /// <summary>The item offer: the player takes the first two options; the round sets up once the AI has its own.</summary>
         protected void ChooseItems()
         {
-            RunUntil(() => State == RoundManager.RoundStates.OfferItems && PlayerUnit.ItemOptions.Count == 4);
+            RunUntil(() => State == RoundManager.RoundStates.OfferItems && PlayerUnit.ItemOptions.Count == Unit.ITEMOPTIONSLOTCOUNT);
             Click("Unit0/ItemOption0");
             Click("Unit0/ItemOption1");
             RunUntil(() => State == RoundManager.RoundStates.SetUp);

@@ -55,7 +55,7 @@ namespace Program.Tests
         public void ItemOfferPutsTwoClickedItemsInTheInventoryAndTheAiPicksItsOwn()
         {
             StartMatch();
-            RunUntil(() => State == RoundManager.RoundStates.OfferItems && PlayerUnit.ItemOptions.Count == 4);
+            RunUntil(() => State == RoundManager.RoundStates.OfferItems && PlayerUnit.ItemOptions.Count == Unit.ITEMOPTIONSLOTCOUNT);
             ItemData first = PlayerUnit.ItemOptions.First(i => i.ItemIndex == 0).AssignedItemData;
 
             Assert.All(PlayerUnit.ItemOptions, i => Assert.Contains(i.AssignedItemData, ItemManager.Instance.AvailableItems));
@@ -202,7 +202,7 @@ namespace Program.Tests
             Assert.Equal(0, (int)SavedJson()["TotalGamesWon"]);
         }
 
-        // The rules the jobs rest on.
+        // The rules the match rests on.
 
         [Fact]
         public void ToleranceClampsAtItsMaximumAndReachingZeroCostsAHeartAndRefillsIt()
@@ -266,7 +266,7 @@ namespace Program.Tests
         public void WithoutUnlocksTheOfferHoldsOnlyUngatedItems()
         {
             StartMatch();
-            RunUntil(() => State == RoundManager.RoundStates.OfferItems && PlayerUnit.ItemOptions.Count == 4);
+            RunUntil(() => State == RoundManager.RoundStates.OfferItems && PlayerUnit.ItemOptions.Count == Unit.ITEMOPTIONSLOTCOUNT);
 
             for (int i = 0; i < 10; i++)
             {
@@ -280,7 +280,7 @@ namespace Program.Tests
         public void ActiveItemUnlocksLetTheirItemsBeOffered()
         {
             StartMatch("CentrifugeUnlock", "AmplifierUnlock", "HealVaccineUnlock", "ShockTherapyUnlock", "LobotomyUnlock", "MouthClampUnlock", "EyeSpiderUnlock");
-            RunUntil(() => State == RoundManager.RoundStates.OfferItems && PlayerUnit.ItemOptions.Count == 4);
+            RunUntil(() => State == RoundManager.RoundStates.OfferItems && PlayerUnit.ItemOptions.Count == Unit.ITEMOPTIONSLOTCOUNT);
 
             bool gatedOffered = false;
             for (int i = 0; i < 20 && !gatedOffered; i++)

@@ -388,7 +388,7 @@ namespace Program.Tests
             StartMatch();
             Assert.Null(Commands.Find("NotificationText"));
 
-            NetworkSingletonBehaviour<NetworkNotificationArea>.Instance.ShowMessageAsHost("LobbyUI_Status_PlayerLeft", "Bob");
+            NetworkNotificationArea.Instance.ShowMessageAsHost("LobbyUI_Status_PlayerLeft", "Bob");
             Engine.RunSeconds(0.4f);
             Assert.Equal("Bob has left.", Text("NotificationText"));
             Assert.Equal(1f, Commands.Find("Notification").GetComponent<CanvasGroup>().alpha);
