@@ -40,6 +40,6 @@ public class EndMultiplayerEndSceneButton : MonoBehaviour
             }
         }
         
-        NetworkManager.Singleton.SceneManager.LoadScene("TitleScene", UnityEngine.SceneManagement.LoadSceneMode.Single);    
+        NetworkManager.Singleton.SceneManager.LoadScene(SceneNames.TitleScene, UnityEngine.SceneManagement.LoadSceneMode.Single);    
     }
 }

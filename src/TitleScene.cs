@@ -198,7 +198,7 @@ public class TitleScene : SingletonBehaviour<TitleScene>
             Debug.Log("[PLATFORMNETWORKING] - Received Call to handle invite while one is pending");
 
             // If where already in the title scene handle the invite immediately
-            if (SceneManager.GetActiveScene().name.CompareTo("TitleScene") == 0)
+            if (SceneManager.GetActiveScene().name.CompareTo(SceneNames.TitleScene) == 0)
             {
                 // With no title scene instance this path only logs.
                 if (!TitleScene.HasInstance)
